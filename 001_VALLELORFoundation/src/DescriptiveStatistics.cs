@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using Microsoft.Contracts;
+using System.Diagnostics.Contracts;
 using VALLELOR.Foundation;
 
 namespace VALLELOR.Foundation

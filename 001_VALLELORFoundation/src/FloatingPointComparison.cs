@@ -1,6 +1,6 @@
 using System;
 
-using Microsoft.Contracts;
+using System.Diagnostics.Contracts;
 
 using Extreme.FloatingPoint;
 

@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Contracts;
+using System.Diagnostics.Contracts;
 using VALLELOR.Foundation.Infrastructure;
 
 namespace VALLELOR.Foundation
