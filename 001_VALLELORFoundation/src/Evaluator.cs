@@ -74,6 +74,14 @@ namespace VALLELOR.Foundation
         public abstract TimeIntervalCollection GetAvailabilityIntervals(TimeIntervalCollection consideredIntervals);
 
         /// <summary>
+        /// Gets all intervals over which this evaluator can compute values.
+        /// </summary>
+        public TimeIntervalCollection AvailabilityIntervals
+        {
+            get { return GetAvailabilityIntervals(TimeIntervalCollection.Infinite); }
+        }
+
+        /// <summary>
         /// Creates a copy of this instance.
         /// </summary>
         /// <param name="context">The context of the copy.</param>

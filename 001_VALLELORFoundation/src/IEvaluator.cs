@@ -29,7 +29,7 @@ namespace VALLELOR.Foundation
     /// An evaluator that computes a value of type <typeparamref name="T"/> at a date.
     /// </summary>
     /// <typeparam name="T">The type of the value.</typeparam>
-    public interface IEvaluator<T> : IEvaluator
+    public interface IEvaluator<T> : IEvaluator, IIsTimeVarying
     {
         /// <summary>
         /// Computes the value at the given date.

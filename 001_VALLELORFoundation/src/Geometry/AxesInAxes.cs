@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using VALLELOR.Foundation.Coordinates;
 using VALLELOR.Foundation.Diagnostics;
-using VALLELOR.Foundation.Graphics;
 using VALLELOR.Foundation.Infrastructure;
 using VALLELOR.Foundation.Time;
 
