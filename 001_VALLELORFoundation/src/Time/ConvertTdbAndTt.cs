@@ -1,7 +1,6 @@
 using System;
 
 using VALLELOR.Foundation.Time;
-using VALLELOR.Foundation.Time.Advanced;
 
 namespace VALLELOR.Foundation.Time
 {
