@@ -25,14 +25,6 @@ namespace VALLELOR.Foundation.Time
             m_seconds = seconds;
         }
 
-        /// <summary>
-        /// Initializes a new instance from days, hours, minutes and seconds.
-        /// </summary>
-        public Duration(int days, int hours, int minutes, double seconds)
-            : this(days, hours * TimeConstants.SecondsPerHour + minutes * TimeConstants.SecondsPerMinute + seconds)
-        {
-        }
-
         /// <summary>Gets a zero-length duration.</summary>
         public static Duration Zero
         {
@@ -75,34 +67,10 @@ namespace VALLELOR.Foundation.Time
             get { return m_days + m_seconds / TimeConstants.SecondsPerDay; }
         }
 
-        /// <summary>Gets the length of this duration in hours.</summary>
-        public double TotalHours
-        {
-            get { return TotalSeconds / TimeConstants.SecondsPerHour; }
-        }
-
-        /// <summary>Gets the length of this duration in minutes.</summary>
-        public double TotalMinutes
-        {
-            get { return TotalSeconds / TimeConstants.SecondsPerMinute; }
-        }
-
         /// <summary>Creates a duration of the given number of seconds.</summary>
         public static Duration FromSeconds(double seconds)
         {
             return new Duration(0, seconds);
-        }
-
-        /// <summary>Creates a duration of the given number of minutes.</summary>
-        public static Duration FromMinutes(double minutes)
-        {
-            return FromDays(minutes / TimeConstants.MinutesPerDay);
-        }
-
-        /// <summary>Creates a duration of the given number of hours.</summary>
-        public static Duration FromHours(double hours)
-        {
-            return FromDays(hours / TimeConstants.HoursPerDay);
         }
 
         /// <summary>Creates a duration of the given (possibly fractional) number of days.</summary>
@@ -148,22 +116,10 @@ namespace VALLELOR.Foundation.Time
             return new Duration(ClampToInt(whole), (days - whole) * TimeConstants.SecondsPerDay + m_seconds / divisor);
         }
 
-        /// <summary>Divides this duration by another, giving their ratio.</summary>
-        public double Divide(Duration divisor)
-        {
-            return TotalSeconds / divisor.TotalSeconds;
-        }
-
         /// <summary>Gets the duration of opposite sign.</summary>
         public Duration Negate()
         {
             return new Duration(-m_days, -m_seconds);
-        }
-
-        /// <summary>Gets the absolute value of this duration.</summary>
-        public Duration Abs()
-        {
-            return m_days < 0 || m_seconds < 0.0 ? Negate() : this;
         }
 
         /// <summary>Whether this duration equals another within <paramref name="epsilon"/> seconds.</summary>
@@ -245,12 +201,6 @@ namespace VALLELOR.Foundation.Time
 
         /// <summary>Divides a duration by a divisor.</summary>
         public static Duration operator /(Duration left, double right)
-        {
-            return left.Divide(right);
-        }
-
-        /// <summary>Divides a duration by another, giving their ratio.</summary>
-        public static double operator /(Duration left, Duration right)
         {
             return left.Divide(right);
         }

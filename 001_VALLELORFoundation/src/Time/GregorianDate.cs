@@ -10,7 +10,7 @@ namespace VALLELOR.Foundation.Time
     /// it holds more precision than <see cref="DateTime"/>. It names no time standard by itself.
     /// </summary>
     [CSToJavaImmutableValueType]
-    public struct GregorianDate : IEquatable<GregorianDate>, IComparable<GregorianDate>
+    public struct GregorianDate : IEquatable<GregorianDate>
     {
         private readonly int m_year;
         private readonly int m_month;
@@ -29,7 +29,7 @@ namespace VALLELOR.Foundation.Time
         }
 
         /// <summary>Initializes a new instance from its calendar fields.</summary>
-        public GregorianDate(int year, int month, int day, int hour, int minute, double second)
+        private GregorianDate(int year, int month, int day, int hour, int minute, double second)
         {
             if (month < 1 || month > 12 || day < 1 || day > DateTime.DaysInMonth(year, month) ||
                 hour < 0 || hour > 23 || minute < 0 || minute > 59 || second < 0.0 || second >= 61.0)
@@ -93,36 +93,6 @@ namespace VALLELOR.Foundation.Time
         public int Year
         {
             get { return m_year; }
-        }
-
-        /// <summary>Gets the month (1 to 12).</summary>
-        public int Month
-        {
-            get { return m_month; }
-        }
-
-        /// <summary>Gets the day of the month.</summary>
-        public int Day
-        {
-            get { return m_day; }
-        }
-
-        /// <summary>Gets the hour (0 to 23).</summary>
-        public int Hour
-        {
-            get { return m_hour; }
-        }
-
-        /// <summary>Gets the minute (0 to 59).</summary>
-        public int Minute
-        {
-            get { return m_minute; }
-        }
-
-        /// <summary>Gets the seconds of the minute, with fraction.</summary>
-        public double Second
-        {
-            get { return m_second; }
         }
 
         /// <summary>Gets the day of the year, 1 for January 1.</summary>
@@ -274,25 +244,6 @@ namespace VALLELOR.Foundation.Time
         public override int GetHashCode()
         {
             return JulianDayNumber.GetHashCode() ^ SecondsOfDay.GetHashCode();
-        }
-
-        /// <inheritdoc />
-        public int CompareTo(GregorianDate other)
-        {
-            int result = JulianDayNumber.CompareTo(other.JulianDayNumber);
-            return result != 0 ? result : SecondsOfDay.CompareTo(other.SecondsOfDay);
-        }
-
-        /// <summary>Whether two dates are equal.</summary>
-        public static bool operator ==(GregorianDate left, GregorianDate right)
-        {
-            return left.Equals(right);
-        }
-
-        /// <summary>Whether two dates differ.</summary>
-        public static bool operator !=(GregorianDate left, GregorianDate right)
-        {
-            return !left.Equals(right);
         }
 
         private static GregorianDate FromDateTime(DateTime dateTime)

@@ -117,12 +117,6 @@ namespace VALLELOR.Foundation.Time
             get { return new JulianDate(int.MaxValue / 2, 0.0, TimeStandard.InternationalAtomicTime); }
         }
 
-        /// <summary>Gets the current instant (UTC from the system clock).</summary>
-        public static JulianDate Now
-        {
-            get { return new JulianDate(DateTime.UtcNow); }
-        }
-
         /// <summary>Gets the whole Julian day number; the day starts at noon.</summary>
         public int Day
         {
@@ -147,12 +141,6 @@ namespace VALLELOR.Foundation.Time
             get { return m_day + m_secondsOfDay / TimeConstants.SecondsPerDay; }
         }
 
-        /// <summary>Gets this date as a modified Julian date number of days.</summary>
-        public double ModifiedJulianDate
-        {
-            get { return (m_day - TimeConstants.ModifiedJulianDateDifference) + m_secondsOfDay / TimeConstants.SecondsPerDay; }
-        }
-
         #endregion
 
         #region Conversion
@@ -171,7 +159,7 @@ namespace VALLELOR.Foundation.Time
         /// Tries to convert this date to another time standard; false when the instant has no representation in it
         /// (a leap second in UTC).
         /// </summary>
-        public bool TryConvertTimeStandard(TimeStandard standard, out JulianDate result)
+        private bool TryConvertTimeStandard(TimeStandard standard, out JulianDate result)
         {
             if (standard == Standard)
             {
@@ -199,13 +187,7 @@ namespace VALLELOR.Foundation.Time
         /// <summary>Converts this date to a calendar date in UTC.</summary>
         public GregorianDate ToGregorianDate()
         {
-            return ToGregorianDate(TimeStandard.CoordinatedUniversalTime);
-        }
-
-        /// <summary>Converts this date to a calendar date in the given time standard.</summary>
-        public GregorianDate ToGregorianDate(TimeStandard standard)
-        {
-            JulianDate date = ToTimeStandard(standard);
+            JulianDate date = ToTimeStandard(TimeStandard.CoordinatedUniversalTime);
             return GregorianDate.FromJulianDay(date.m_day, date.m_secondsOfDay);
         }
 
@@ -258,18 +240,6 @@ namespace VALLELOR.Foundation.Time
             return Add(Duration.FromSeconds(seconds));
         }
 
-        /// <summary>Adds minutes.</summary>
-        public JulianDate AddMinutes(double minutes)
-        {
-            return Add(Duration.FromMinutes(minutes));
-        }
-
-        /// <summary>Adds hours.</summary>
-        public JulianDate AddHours(double hours)
-        {
-            return Add(Duration.FromHours(hours));
-        }
-
         /// <summary>Adds days.</summary>
         public JulianDate AddDays(double days)
         {
@@ -282,24 +252,6 @@ namespace VALLELOR.Foundation.Time
             return AddSeconds(-seconds);
         }
 
-        /// <summary>Subtracts minutes.</summary>
-        public JulianDate SubtractMinutes(double minutes)
-        {
-            return AddMinutes(-minutes);
-        }
-
-        /// <summary>Subtracts hours.</summary>
-        public JulianDate SubtractHours(double hours)
-        {
-            return AddHours(-hours);
-        }
-
-        /// <summary>Subtracts days.</summary>
-        public JulianDate SubtractDays(double days)
-        {
-            return AddDays(-days);
-        }
-
         /// <summary>Gets the seconds from this date to <paramref name="other"/> (positive when other is later).</summary>
         public double SecondsDifference(JulianDate other)
         {
@@ -310,12 +262,6 @@ namespace VALLELOR.Foundation.Time
         public double MinutesDifference(JulianDate other)
         {
             return SecondsDifference(other) / TimeConstants.SecondsPerMinute;
-        }
-
-        /// <summary>Gets the hours from this date to <paramref name="other"/>.</summary>
-        public double HoursDifference(JulianDate other)
-        {
-            return SecondsDifference(other) / TimeConstants.SecondsPerHour;
         }
 
         /// <summary>Gets the days from this date to <paramref name="other"/>.</summary>

@@ -14,12 +14,6 @@ namespace VALLELOR.Foundation.Time
         /// <summary>The number of seconds in a day.</summary>
         public const double SecondsPerDay = 86400.0;
 
-        /// <summary>The number of minutes in a day.</summary>
-        public const double MinutesPerDay = 1440.0;
-
-        /// <summary>The number of hours in a day.</summary>
-        public const double HoursPerDay = 24.0;
-
         /// <summary>The number of days in a Julian century.</summary>
         public const double DaysPerJulianCentury = 36525.0;
 
