@@ -4,7 +4,6 @@ namespace VALLELOR.Foundation.Coordinates
     using System.Globalization;
     using System.Text;
     using VALLELOR.Foundation;
-    using VALLELOR.Foundation.Numerics;
 
     /// <summary>
     /// Represents a 3-dimensional (3D) azimuth-elevation-range spherical coordinate.  The azimuth is

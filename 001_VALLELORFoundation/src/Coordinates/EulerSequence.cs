@@ -4,7 +4,6 @@ namespace VALLELOR.Foundation.Coordinates
     using System.Text;
     using VALLELOR.Foundation;
     using VALLELOR.Foundation.Geometry;
-    using VALLELOR.Foundation.Numerics;
 
     /// <summary>
     /// Represents a transformation from the space of one coordinate system to another via the sequential rotation of three
