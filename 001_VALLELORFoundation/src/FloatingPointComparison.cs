@@ -2,7 +2,7 @@ using System;
 
 using Microsoft.Contracts;
 
-using Extreme.FloatingPoint;
+using VALLELOR.Foundation.NumericalMethods;
 
 using VALLELOR.Foundation;
 

@@ -1,5 +1,5 @@
 using VALLELOR.Foundation.Time;
-using Microsoft.Contracts;
+using System.Diagnostics.Contracts;
 using VALLELOR.Foundation.Infrastructure;
 
 namespace VALLELOR.Foundation.Access

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Microsoft.Contracts;
+using System.Diagnostics.Contracts;
 using VALLELOR.Foundation.Infrastructure;
 using VALLELOR.Foundation.Time;
 

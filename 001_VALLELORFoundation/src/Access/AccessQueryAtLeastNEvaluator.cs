@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using VALLELOR.Foundation.Infrastructure;
 using VALLELOR.Foundation.Time;
-using VALLELOR.Foundation.Utilities;
 using VALLELOR.Foundation.Access;
 
 namespace VALLELOR.Foundation.Access

@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Contracts;
+using System.Diagnostics.Contracts;
 using VALLELOR.Foundation.Geometry;
 using VALLELOR.Foundation.Infrastructure;
 using VALLELOR.Foundation.Time;

@@ -1,4 +1,4 @@
-using Microsoft.Contracts;
+using System.Diagnostics.Contracts;
 using VALLELOR.Foundation.Infrastructure;
 using VALLELOR.Foundation.Time;
 using VALLELOR.Foundation.Geometry;

@@ -386,7 +386,7 @@ namespace VALLELOR.Foundation.NumericalMethods
 			m_hnew = Math.Abs(htry);
 			if (!m_fixStepSize)
 			{
-				htry = (Direction == StepDirection.Forward) ? m_hnew : -m_hnew;
+				htry = (Direction == IntegrationSense.Forward) ? m_hnew : -m_hnew;
 			}
 
 			m_wasRejected = false;

@@ -57,6 +57,12 @@ namespace VALLELOR.Foundation.NumericalMethods {
             }
         }
         
+        internal static string IntegratorDerivativesWrongDimension {
+            get {
+                return ResourceManager.GetString("IntegratorDerivativesWrongDimension", resourceCulture);
+            }
+        }
+        
         internal static string MustExplorerAtLeastOneFunction {
             get {
                 return ResourceManager.GetString("MustExplorerAtLeastOneFunction", resourceCulture);

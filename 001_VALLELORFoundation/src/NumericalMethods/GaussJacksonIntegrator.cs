@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using VALLELOR.Foundation.NumericalMethods.Advanced;
 using VALLELOR.Foundation.Infrastructure;
-using VALLELOR.Foundation.Diagnostics;
 
 namespace VALLELOR.Foundation.NumericalMethods
 {

@@ -1,4 +1,4 @@
-using Microsoft.Contracts;
+using System.Diagnostics.Contracts;
 
 namespace VALLELOR.Foundation.NumericalMethods
 {

@@ -1,0 +1,69 @@
+namespace VALLELOR.Foundation.NumericalMethods.Advanced
+{
+    /// <summary>
+    /// A threshold crossing of a function of a double, found precisely between the two samples of
+    /// its <see cref="Indication"/>.
+    /// </summary>
+    public class DoubleFunctionThresholdCrossingFound : DoubleFunctionFinding
+    {
+        private readonly DoubleFunctionThresholdCrossingIndicated m_indication;
+        private readonly double m_crossingVariable;
+        private readonly double m_crossingValue;
+
+        /// <summary>Initializes a new instance.</summary>
+        public DoubleFunctionThresholdCrossingFound(DoubleFunctionThresholdCrossingIndicated indication,
+                                                    double crossingVariable, double crossingValue)
+        {
+            m_indication = indication;
+            m_crossingVariable = crossingVariable;
+            m_crossingValue = crossingValue;
+        }
+
+        /// <summary>Gets the explorer that found the crossing.</summary>
+        public DoubleFunctionExplorer Explorer
+        {
+            get { return m_indication.Explorer; }
+        }
+
+        /// <summary>Gets the function that crosses the threshold.</summary>
+        public DoubleFunctionDetails Function
+        {
+            get { return m_indication.Function; }
+        }
+
+        /// <summary>Gets the threshold crossed.</summary>
+        public DoubleFunctionThresholdDetails Threshold
+        {
+            get { return m_indication.Threshold; }
+        }
+
+        /// <summary>Gets the variable at the crossing.</summary>
+        public double CrossingVariable
+        {
+            get { return m_crossingVariable; }
+        }
+
+        /// <summary>Gets the function value at the crossing.</summary>
+        public double CrossingValue
+        {
+            get { return m_crossingValue; }
+        }
+
+        /// <summary>Gets the slope of the function through the crossing.</summary>
+        public FunctionSegmentSlope Slope
+        {
+            get { return m_indication.Slope; }
+        }
+
+        /// <summary>Gets the indication this crossing was found from.</summary>
+        public DoubleFunctionThresholdCrossingIndicated Indication
+        {
+            get { return m_indication; }
+        }
+
+        internal override void Raise()
+        {
+            Explorer.OnThresholdCrossingFound(this);
+        }
+    }
+}

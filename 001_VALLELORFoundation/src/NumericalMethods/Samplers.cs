@@ -1,0 +1,136 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using VALLELOR.Foundation.Infrastructure;
+using VALLELOR.Foundation.NumericalMethods.Advanced;
+using VALLELOR.Foundation.Time;
+
+namespace VALLELOR.Foundation.NumericalMethods
+{
+    /// <summary>A function of a <see cref="JulianDate"/> explored by a <see cref="JulianDateFunctionExplorer"/>.</summary>
+    public delegate double JulianDateSimpleFunction(JulianDate date);
+
+    /// <summary>A function of a <see cref="Duration"/> explored by a <see cref="DurationFunctionExplorer"/>.</summary>
+    public delegate double DurationSimpleFunction(Duration duration);
+
+    /// <summary>Gives the next sample of a <see cref="JulianDateFunctionExplorer"/> after <paramref name="lastSample"/>.</summary>
+    public delegate JulianDate JulianDateSampleSuggestionCallback(JulianDate start, JulianDate stop, JulianDate lastSample);
+
+    /// <summary>Gives the next sample of a <see cref="DurationFunctionExplorer"/> after <paramref name="lastSample"/>.</summary>
+    public delegate Duration DurationSampleSuggestionCallback(Duration start, Duration stop, Duration lastSample);
+
+    /// <summary>Chooses the samples of a function of a double.</summary>
+    public interface IDoubleFunctionSampler : IThreadAware
+    {
+        /// <summary>Gets whether the function's own sample suggestions are used.</summary>
+        bool UsesFunctionSuggestion { get; }
+
+        /// <summary>Gets the sample after <paramref name="lastSample"/> within the interval.</summary>
+        double GetNextSample(double intervalStart, double intervalStop, double lastSample);
+    }
+
+    /// <summary>Chooses the samples of a function of a <see cref="Duration"/>.</summary>
+    public interface IDurationFunctionSampler : IThreadAware
+    {
+        /// <summary>Gets whether the function's own sample suggestions are used.</summary>
+        bool UsesFunctionSuggestion { get; }
+
+        /// <summary>Gets the sample after <paramref name="lastSample"/> within the interval.</summary>
+        Duration GetNextSample(Duration intervalStart, Duration intervalStop, Duration lastSample);
+    }
+
+    /// <summary>Chooses the samples of a function of a <see cref="JulianDate"/>.</summary>
+    public interface IJulianDateFunctionSampler : IThreadAware
+    {
+        /// <summary>Gets whether the function's own sample suggestions are used.</summary>
+        bool UsesFunctionSuggestion { get; }
+
+        /// <summary>Gets the sample after <paramref name="lastSample"/> within the interval.</summary>
+        JulianDate GetNextSample(JulianDate intervalStart, JulianDate intervalStop, JulianDate lastSample);
+    }
+
+    /// <summary>Event arguments for <see cref="JulianDateFunctionExplorer.LocalExtremumFound"/>.</summary>
+    public class JulianDateExtremumFoundEventArgs : EventArgs
+    {
+        private readonly JulianDateFunctionExtremumFound m_finding;
+
+        /// <summary>Initializes a new instance.</summary>
+        public JulianDateExtremumFoundEventArgs(JulianDateFunctionExtremumFound finding)
+        {
+            m_finding = finding;
+        }
+
+        /// <summary>Gets the extremum found.</summary>
+        public JulianDateFunctionExtremumFound Finding
+        {
+            get { return m_finding; }
+        }
+    }
+
+    /// <summary>Event arguments for <see cref="JulianDateFunctionExplorer.ThresholdCrossingFound"/>.</summary>
+    public class JulianDateThresholdCrossingFoundEventArgs : EventArgs
+    {
+        private readonly JulianDateFunctionThresholdCrossingFound m_finding;
+
+        /// <summary>Initializes a new instance.</summary>
+        public JulianDateThresholdCrossingFoundEventArgs(JulianDateFunctionThresholdCrossingFound finding)
+        {
+            m_finding = finding;
+        }
+
+        /// <summary>Gets the crossing found.</summary>
+        public JulianDateFunctionThresholdCrossingFound Finding
+        {
+            get { return m_finding; }
+        }
+    }
+
+    /// <summary>
+    /// A list that keeps its storage when cleared. Its enumerator reads the count afresh at each
+    /// step, so items added while it is enumerated are visited too.
+    /// </summary>
+    internal sealed class DynamicallyGrowingList<T> : IEnumerable<T>
+    {
+        private T[] m_items = new T[8];
+        private int m_count;
+
+        public int Count
+        {
+            get { return m_count; }
+        }
+
+        public T this[int index]
+        {
+            get
+            {
+                if (index < 0 || index >= m_count)
+                    throw new ArgumentOutOfRangeException("index");
+                return m_items[index];
+            }
+        }
+
+        public void Add(T item)
+        {
+            if (m_count == m_items.Length)
+                Array.Resize(ref m_items, m_items.Length * 2);
+            m_items[m_count++] = item;
+        }
+
+        public void Clear()
+        {
+            Array.Clear(m_items, 0, m_count);
+            m_count = 0;
+        }
+
+        public IEnumerator<T> GetEnumerator()
+        {
+            for (int i = 0; i < m_count; ++i)
+                yield return m_items[i];
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+    }
+}
