@@ -57,6 +57,12 @@ namespace VALLELOR.Foundation.NumericalMethods {
             }
         }
         
+        internal static string DiffEqNotSecondOrder {
+            get {
+                return ResourceManager.GetString("DiffEqNotSecondOrder", resourceCulture);
+            }
+        }
+        
         internal static string IntegratorDerivativesWrongDimension {
             get {
                 return ResourceManager.GetString("IntegratorDerivativesWrongDimension", resourceCulture);
