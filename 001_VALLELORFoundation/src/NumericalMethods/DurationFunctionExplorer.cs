@@ -38,7 +38,7 @@ namespace VALLELOR.Foundation.NumericalMethods
         public event EventHandler<DurationThresholdCrossingIndicatedEventArgs> ThresholdCrossingIndicated;
 
         /// <summary>Raised when three samples indicate a local extremum.</summary>
-        public event EventHandler<DurationExtremumIndicatedEventArgs> ExtremumIndicated;
+        public event EventHandler<DurationExtremumIndicatedEventArgs> LocalExtremumIndicated;
 
         /// <summary>Raised when a threshold crossing has been found precisely.</summary>
         public event EventHandler<DurationThresholdCrossingFoundEventArgs> ThresholdCrossingFound;
@@ -154,7 +154,7 @@ namespace VALLELOR.Foundation.NumericalMethods
 
         internal void OnLocalExtremumIndicated(DurationFunctionExtremumIndicated finding)
         {
-            var handler = ExtremumIndicated;
+            var handler = LocalExtremumIndicated;
             if (handler != null)
                 handler(this, new DurationExtremumIndicatedEventArgs(finding));
         }
