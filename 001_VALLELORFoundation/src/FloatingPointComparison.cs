@@ -2,7 +2,7 @@ using System;
 
 using System.Diagnostics.Contracts;
 
-using Extreme.FloatingPoint;
+using VALLELOR.Foundation.NumericalMethods;
 
 using VALLELOR.Foundation;
 
