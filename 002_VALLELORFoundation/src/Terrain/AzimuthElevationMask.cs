@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using VALLELOR.Foundation.Celestial;
 using VALLELOR.Foundation.Coordinates;
 using VALLELOR.Foundation.Infrastructure;
-using ModelsLocalization = VALLELOR.Foundation.Terrain.ModelsResources;
+using ModelsLocalization = VALLELOR.Foundation.Terrain.ModelsLocalization;
 
 namespace VALLELOR.Foundation.Terrain
 {
