@@ -1,6 +1,5 @@
 namespace VALLELOR.Foundation.Platforms {
     using VALLELOR.Foundation.Infrastructure;
-    using VALLELOR.Foundation.Platforms.Sensors;
 
     /// <summary>
     /// Represents an <see cref="IService"/> interface for getting a detector pitch.

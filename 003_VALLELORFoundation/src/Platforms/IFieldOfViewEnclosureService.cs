@@ -2,8 +2,6 @@ namespace VALLELOR.Foundation.Platforms {
     using VALLELOR.Foundation;
     using VALLELOR.Foundation.Geometry;
     using VALLELOR.Foundation.Infrastructure;
-    using VALLELOR.Foundation.Platforms.Enclosures;
-    using VALLELOR.Foundation.Platforms.Sensors;
 
     /// <summary>
     /// Represents an <see cref="VALLELOR.Foundation.Infrastructure.IService"/> interface for computing whether

@@ -2,7 +2,6 @@ namespace VALLELOR.Foundation.Platforms {
     using VALLELOR.Foundation.Celestial;
     using VALLELOR.Foundation.Geometry.Shapes;
     using VALLELOR.Foundation.Infrastructure;
-    using VALLELOR.Foundation.Platforms.Sensors;
 
     /// <summary>
     /// Represents an <see cref="IService"/> interface for validating whether a platform/sensor has the ability to project
