@@ -1,15 +1,100 @@
+using System;
 using Basic_Astrodynamics;
+using Mytest;
 using Xunit;
 
 namespace VALLELOR.Tests
 {
     public class BasicAstrodynamicsTests
     {
+        const double ArcsecPerRad = 180 * 3600 / Math.PI;
+
         [Fact]
         public void CrossProductOfAxesGivesTheThirdAxis()
         {
             Vector z = new Vector(1, 0, 0) ^ new Vector(0, 1, 0);
             Assert.Equal(new double[] { 0, 0, 1 }, z.DoubleArray);
+        }
+
+        // 1987 April 10, 0h (MJD 46895): IAU 1980 nutation, obliquity and sidereal time.
+        [Fact]
+        public void NutationObliquityAndSiderealTimeMatchThePublishedExample()
+        {
+            double dpsi, deps;
+            TimeAngle.NutAngles(46895.0, out dpsi, out deps);
+            // The published values are rounded to 0.001" and drop terms below 0.0003".
+            Assert.InRange(dpsi * ArcsecPerRad, -3.789, -3.787);
+            Assert.InRange(deps * ArcsecPerRad, 9.442, 9.444);
+            Assert.Equal(84387.407, TimeAngle.MeanObliquity(46895.0) * ArcsecPerRad, 2);
+
+            double gmstSec = (13 * 3600 + 10 * 60 + 46.3668) / 86400.0 * 2 * Math.PI;
+            double gastSec = (13 * 3600 + 10 * 60 + 46.1351) / 86400.0 * 2 * Math.PI;
+            Assert.Equal(gmstSec, new Time(46895.0).GMST(), 8);
+            Assert.Equal(gastSec, TimeAngle.GAST(46895.0), 7);
+            // IAU 1994 adds 0.00264" sin Ω + 0.000063" sin 2Ω to the equation of the equinoxes.
+            Assert.InRange((TimeAngle.iau_GST94(46895.0) - TimeAngle.GAST(46895.0)) * ArcsecPerRad, -0.00275, 0.00275);
+        }
+
+        // A star at J2000 (α 41.054063°, δ 49.227750°) precessed to JD 2462088.69.
+        [Fact]
+        public void PrecessionCarriesAJ2000DirectionToTheMeanEquatorOfDate()
+        {
+            double a0 = 41.054063 * Math.PI / 180, d0 = 49.227750 * Math.PI / 180;
+            Matrix u = new Matrix(new double[] { Math.Cos(d0) * Math.Cos(a0), Math.Cos(d0) * Math.Sin(a0), Math.Sin(d0) });
+            Matrix mean = new Matrix(3, 1);
+            ICRS.J2000_2_MeanOfDate(u, 62088.19, ref mean);
+            Assert.Equal(41.547214, Math.Atan2(mean[1, 0], mean[0, 0]) * 180 / Math.PI, 5);
+            Assert.Equal(49.348483, Math.Asin(mean[2, 0]) * 180 / Math.PI, 5);
+
+            Matrix back = new Matrix(3, 1);
+            ICRS.MeanOfDate_2_J2000(mean, 62088.19, ref back);
+            Matrix teme = new Matrix(3, 1), j2000 = new Matrix(3, 1);
+            ICRS.J2000_2_TEMEofDate(u, 62088.19, ref teme);
+            ICRS.TEMEofDate_2_J2000(teme, 62088.19, ref j2000);
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.Equal(u[i, 0], back[i, 0], 12);
+                Assert.Equal(u[i, 0], j2000[i, 0], 12);
+            }
+        }
+
+        [Fact]
+        public void WeightedRegressionRecoversAnExactLinearLaw()
+        {
+            double[,] X = new double[6, 2];
+            double[] Y = new double[6], W = new double[6];
+            for (int k = 0; k < 6; k++)
+            {
+                X[k, 0] = 1; X[k, 1] = k;
+                Y[k] = 2 - 0.5 * k;
+                W[k] = 1 + k;
+            }
+            Linear_Regression L = new Linear_Regression();
+            Assert.True(L.Regress(Y, X, W));
+            Assert.Equal(2, L.C[0], 10);
+            Assert.Equal(-0.5, L.C[1], 10);
+            Assert.Equal(0, L.StandardDeviation, 10);
+            // Two unknowns need more than two observations.
+            Assert.False(new Linear_Regression().Regress(new double[] { 1, 2 }, new double[,] { { 1, 0 }, { 1, 1 } }, new double[] { 1, 1 }));
+        }
+
+        [Fact]
+        public void Xyz2AerAgreesWithTheEarthFixedLookAngles()
+        {
+            double[] lla = { 40 * Math.PI / 180, 116 * Math.PI / 180, 50 };
+            double mjd = 60000.25;
+            double[] aer = { 1.1, 0.4, 1.2e6 };
+            double[] ecef = new double[3], j2000 = new double[3];
+            ITRS.Aer_Facility2ECEF(aer, lla, ref ecef);
+            ICRS.ECEF_PolarWandering_2_J2000(ecef, mjd, ref j2000);
+
+            double[] got = new double[3];
+            Forecast.Xyz2Aer(new double[] { mjd, j2000[0], j2000[1], j2000[2], 7000, 0, 0 }, lla, mjd, ref got);
+            double[] expected = new double[3];
+            ITRS.ECEF2Aer_Facility(ecef, lla, ref expected);
+            Assert.Equal(aer[0], expected[0], 9);
+            for (int i = 0; i < 2; i++) Assert.Equal(expected[i], got[i], 9);
+            Assert.Equal(expected[2], got[2], 4);
         }
     }
 }

@@ -5,6 +5,8 @@ namespace Basic_Astrodynamics
 {
     public static class Mathematical
     {
+        public const double Pi2 = 2 * Math.PI;
+        public const double RadPerDeg = Math.PI / 180.0;
         /// <summary>
         /// Remainder whose sign follows Y. Convert.ToInt32 rounds to the nearest integer (ties to
         /// even), so X - Y*n falls in roughly [-Y/2, Y/2]; a negative result is then shifted up by

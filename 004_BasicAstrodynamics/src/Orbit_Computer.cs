@@ -1,6 +1,5 @@
 using System;
 
-using VALLELOR.Foundation.Core; 
 using VALLELOR.Foundation.Platforms; 
 
 namespace Basic_Astrodynamics
