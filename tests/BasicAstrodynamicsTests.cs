@@ -16,23 +16,19 @@ namespace VALLELOR.Tests
             Assert.Equal(new double[] { 0, 0, 1 }, z.DoubleArray);
         }
 
-        // 1987 April 10, 0h (MJD 46895): IAU 1980 nutation, obliquity and sidereal time.
+        // Reference values of the IAU 1980 nutation and the 1982/1994 sidereal times at MJD 53736.
         [Fact]
-        public void NutationObliquityAndSiderealTimeMatchThePublishedExample()
+        public void NutationAndSiderealTimeMatchTheIauReferenceValues()
         {
             double dpsi, deps;
-            TimeAngle.NutAngles(46895.0, out dpsi, out deps);
-            // The published values are rounded to 0.001" and drop terms below 0.0003".
-            Assert.InRange(dpsi * ArcsecPerRad, -3.789, -3.787);
-            Assert.InRange(deps * ArcsecPerRad, 9.442, 9.444);
-            Assert.Equal(84387.407, TimeAngle.MeanObliquity(46895.0) * ArcsecPerRad, 2);
-
-            double gmstSec = (13 * 3600 + 10 * 60 + 46.3668) / 86400.0 * 2 * Math.PI;
-            double gastSec = (13 * 3600 + 10 * 60 + 46.1351) / 86400.0 * 2 * Math.PI;
-            Assert.Equal(gmstSec, new Time(46895.0).GMST(), 8);
-            Assert.Equal(gastSec, TimeAngle.GAST(46895.0), 7);
-            // IAU 1994 adds 0.00264" sin Ω + 0.000063" sin 2Ω to the equation of the equinoxes.
-            Assert.InRange((TimeAngle.iau_GST94(46895.0) - TimeAngle.GAST(46895.0)) * ArcsecPerRad, -0.00275, 0.00275);
+            TimeAngle.NutAngles(53736.0, out dpsi, out deps);
+            Assert.Equal(-0.9643658353226563966e-5, dpsi, 14);
+            Assert.Equal(0.4060051006879713322e-4, deps, 14);
+            Assert.Equal(0.4090751347643816218, TimeAngle.MeanObliquity(54388.0), 14);
+            Assert.Equal(1.754174981860675096, new Time(53736.0).GMST(), 12);
+            Assert.Equal(1.754166136020645203, TimeAngle.iau_GST94(53736.0), 12);
+            // GAST leaves out the two IAU 1994 terms in the Moon's node (at most 0.0027").
+            Assert.InRange((TimeAngle.iau_GST94(53736.0) - TimeAngle.GAST(53736.0)) * ArcsecPerRad, -0.00275, 0.00275);
         }
 
         // A star at J2000 (α 41.054063°, δ 49.227750°) precessed to JD 2462088.69.
