@@ -48,8 +48,23 @@ namespace uPLibrary.Networking.M2Mqtt
         private volatile Connection current;
         private int lastId;
 
-        /// <summary>A message arrived on a subscribed topic.</summary>
-        public event EventHandler<MqttMsgPublishEventArgs> MqttMsgPublishReceived;
+        private readonly ManualResetEventSlim handlerAttached = new ManualResetEventSlim();
+        private EventHandler<MqttMsgPublishEventArgs> publishReceived;
+
+        /// <summary>A message arrived on a subscribed topic. Messages that arrive before a handler is attached (e.g. those the
+        /// broker kept for this client's session, sent right after CONNACK) wait for it.</summary>
+        public event EventHandler<MqttMsgPublishEventArgs> MqttMsgPublishReceived
+        {
+            add
+            {
+                lock (handlerAttached) publishReceived += value;
+                handlerAttached.Set();
+            }
+            remove
+            {
+                lock (handlerAttached) publishReceived -= value;
+            }
+        }
 
         /// <summary>The connection to the broker dropped (raised on its receiving thread).</summary>
         public event EventHandler ConnectionClosed;
@@ -267,7 +282,10 @@ namespace uPLibrary.Networking.M2Mqtt
         private void Dispatch()
         {
             foreach (MqttMsgPublishEventArgs e in inbox.GetConsumingEnumerable())
-                Raise(() => MqttMsgPublishReceived?.Invoke(this, e));
+            {
+                handlerAttached.Wait();
+                Raise(() => publishReceived?.Invoke(this, e));
+            }
         }
 
         // A handler's exception is written out and does not end the client's threads.
