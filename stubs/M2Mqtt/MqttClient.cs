@@ -44,12 +44,11 @@ namespace uPLibrary.Networking.M2Mqtt
         private readonly Dictionary<ushort, byte[]> subAcks = new Dictionary<ushort, byte[]>();
         private readonly HashSet<ushort> qos2Pending = new HashSet<ushort>(); // QoS 2 ids delivered, PUBREL still to come
         private readonly BlockingCollection<MqttMsgPublishEventArgs> inbox = new BlockingCollection<MqttMsgPublishEventArgs>();
+        private readonly ManualResetEventSlim handlerAttached = new ManualResetEventSlim();
+        private EventHandler<MqttMsgPublishEventArgs> publishReceived;
         private Thread dispatcher;
         private volatile Connection current;
         private int lastId;
-
-        private readonly ManualResetEventSlim handlerAttached = new ManualResetEventSlim();
-        private EventHandler<MqttMsgPublishEventArgs> publishReceived;
 
         /// <summary>A message arrived on a subscribed topic. Messages that arrive before a handler is attached (e.g. those the
         /// broker kept for this client's session, sent right after CONNACK) wait for it.</summary>
