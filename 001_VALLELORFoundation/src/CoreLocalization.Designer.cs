@@ -12,7 +12,7 @@ namespace VALLELOR.Foundation
     // with the /str option, or rebuild your VS project.
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal class CoreLocalization {
+    internal partial class CoreLocalization {
         
         private static global::System.Resources.ResourceManager resourceMan;
         

@@ -116,6 +116,12 @@ namespace VALLELOR.Foundation.Time
             return new Duration(ClampToInt(whole), (days - whole) * TimeConstants.SecondsPerDay + m_seconds / divisor);
         }
 
+        /// <summary>Divides this duration by another, giving their ratio.</summary>
+        public double Divide(Duration divisor)
+        {
+            return TotalSeconds / divisor.TotalSeconds;
+        }
+
         /// <summary>Gets the duration of opposite sign.</summary>
         public Duration Negate()
         {
@@ -201,6 +207,12 @@ namespace VALLELOR.Foundation.Time
 
         /// <summary>Divides a duration by a divisor.</summary>
         public static Duration operator /(Duration left, double right)
+        {
+            return left.Divide(right);
+        }
+
+        /// <summary>Divides a duration by another, giving their ratio.</summary>
+        public static double operator /(Duration left, Duration right)
         {
             return left.Divide(right);
         }
