@@ -9,7 +9,7 @@ namespace VALLELOR.Foundation
 {
     /// <exclude />
     [CSToJavaExcludeBase("IEvaluator<Motion<T>>")]
-    public abstract class MotionEvaluator<T> : Function<JulianDate, T>, IEvaluator<T>, IEvaluator<Motion<T>>
+    public abstract class MotionEvaluator<T> : Function<JulianDate, T>, IEvaluator<T>, IEvaluator<Motion<T>>, IIsTimeVarying
     {
         #region Constructors
 
@@ -48,6 +48,15 @@ namespace VALLELOR.Foundation
         /// <param name="consideredIntervals">The intervals to consider.</param>
         /// <returns>The intervals over which this evaluator is available.</returns>
         public abstract TimeIntervalCollection GetAvailabilityIntervals(TimeIntervalCollection consideredIntervals);
+
+        /// <summary>
+        /// Gets a value indicating whether an evaluation may fail because the date lies where this
+        /// evaluator is not available: true unless it is available at all times.
+        /// </summary>
+        public virtual bool MayFailTimeCheck
+        {
+            get { return !GetAvailabilityIntervals(TimeIntervalCollection.Infinite).IsInfinite; }
+        }
 
         /// <summary>
         /// Updates the evaluator references held by this instance.

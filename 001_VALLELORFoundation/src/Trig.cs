@@ -1,6 +1,5 @@
 using System;
 using VALLELOR.Foundation.Geometry;
-using VALLELOR.Foundation.Spatial;
 
 namespace VALLELOR.Foundation
 {

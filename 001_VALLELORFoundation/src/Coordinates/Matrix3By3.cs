@@ -246,6 +246,12 @@ namespace VALLELOR.Foundation.Coordinates
                 m_m31 * other.m_m13 + m_m32 * other.m_m23 + m_m33 * other.m_m33);
         }
 
+        /// <summary>Multiplies this matrix by the matrix of an elementary rotation (this × rotation).</summary>
+        public Matrix3By3 Multiply(ElementaryRotation rotation)
+        {
+            return Multiply(new Matrix3By3(rotation));
+        }
+
         /// <summary>Multiplies this matrix by a column vector.</summary>
         public Cartesian Multiply(Cartesian vector)
         {

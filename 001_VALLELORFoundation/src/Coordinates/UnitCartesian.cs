@@ -57,6 +57,14 @@ namespace VALLELOR.Foundation.Coordinates
         }
 
         /// <summary>
+        /// Initializes a unit vector in the x-y plane from a two-dimensional unit vector.
+        /// </summary>
+        public UnitCartesian(UnitRectangular coordinates)
+            : this(coordinates.X, coordinates.Y, 0.0, Normalization.Normalized)
+        {
+        }
+
+        /// <summary>
         /// Initializes a unit vector from unit spherical coordinates (clock from +X, cone from +Z).
         /// </summary>
         public UnitCartesian(UnitSpherical coordinates)

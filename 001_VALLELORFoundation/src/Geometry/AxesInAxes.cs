@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using VALLELOR.Foundation.Coordinates;
 using VALLELOR.Foundation.Diagnostics;
-using VALLELOR.Foundation.Graphics;
 using VALLELOR.Foundation.Infrastructure;
 using VALLELOR.Foundation.Time;
 
@@ -245,12 +244,12 @@ namespace VALLELOR.Foundation.Geometry
 
             public override bool IsThreadSafe
             {
-                get { return m_evaluators.EvaluatorCollectionIsThreadSafe(); }
+                get { return EvaluatorHelper.EvaluatorCollectionIsThreadSafe(m_evaluators); }
             }
 
             public override bool IsTimeVarying
             {
-                get { return m_evaluators.TimeIntervalCollectionIsTimeVarying(); }
+                get { return EvaluatorHelper.TimeIntervalCollectionIsTimeVarying(m_evaluators); }
             }
             
             public Evaluator(EvaluatorGroup group, Axes definedIn, TimeIntervalCollection<AxesTransformationChain> chains)
@@ -391,7 +390,7 @@ namespace VALLELOR.Foundation.Geometry
             /// which takes a time as a parameter.</remarks>
             public override bool IsTimeVarying
             {
-                get { return m_forward.EvaluatorCollectionIsTimeVarying() || m_backward.EvaluatorCollectionIsTimeVarying(); }
+                get { return EvaluatorHelper.EvaluatorCollectionIsTimeVarying(m_forward) || EvaluatorHelper.EvaluatorCollectionIsTimeVarying(m_backward); }
             }
 
             /// <inheritdoc />
@@ -399,7 +398,7 @@ namespace VALLELOR.Foundation.Geometry
 
 	        public override bool IsThreadSafe
             {
-                get { return m_forward.EvaluatorCollectionIsThreadSafe() && m_backward.EvaluatorCollectionIsThreadSafe(); }
+                get { return EvaluatorHelper.EvaluatorCollectionIsThreadSafe(m_forward) && EvaluatorHelper.EvaluatorCollectionIsThreadSafe(m_backward); }
             }
 
             public SimpleEvaluator(EvaluatorGroup group, Axes definedIn, AxesTransformationChain chain)
@@ -432,8 +431,8 @@ namespace VALLELOR.Foundation.Geometry
 
             public override void UpdateEvaluatorReferences(CopyContext context)
             {
-                m_forward.UpdateCollectionReferences(context);
-                m_backward.UpdateCollectionReferences(context);
+                EvaluatorHelper.UpdateCollectionReferences(m_forward, context);
+                EvaluatorHelper.UpdateCollectionReferences(m_backward, context);
             }
 
             /// <summary>

@@ -138,7 +138,7 @@ namespace VALLELOR.Foundation.Geometry
         /// <param name="point">The point to observe.</param>
         /// <param name="inFrame">The reference frame in which the point will be observed.</param>
         /// <param name="group">The group to which shared resources will be added (such as the underlying evaluator).</param>
-        public static PointEvaluator ObservePoint(Point point, ReferenceFrame inFrame, EvaluatorGroup group)
+        public static PointEvaluator ObservePoint(this Point point, ReferenceFrame inFrame, EvaluatorGroup group)
         {
             // Only the point is checked. Unwrap returns null for null, so this check keeps a null
             // point from reaching PointInReferenceFrame.
@@ -174,7 +174,7 @@ namespace VALLELOR.Foundation.Geometry
         /// <param name="vector">The vector to observe.</param>
         /// <param name="inAxes">The axes on which <paramref name="vector"/> will be observed.</param>
         /// <param name="group">The group to which shared resources will be added (such as the underlying evaluator).</param>
-        public static VectorEvaluator ObserveVector(Vector vector, Axes inAxes, EvaluatorGroup group)
+        public static VectorEvaluator ObserveVector(this Vector vector, Axes inAxes, EvaluatorGroup group)
         {
             // Only the vector is checked. A null vector would otherwise pass through Unwrap as
             // null.

@@ -1,7 +1,6 @@
 using System;
 using VALLELOR.Foundation.Coordinates;
 using VALLELOR.Foundation.Diagnostics;
-using VALLELOR.Foundation.Graphics;
 
 namespace VALLELOR.Foundation.Geometry.Shapes
 {

@@ -232,7 +232,7 @@ namespace VALLELOR.Foundation.Geometry.Shapes
             // The search runs only when the samples at fractions 0, 0.5 and 1 pass the bracket
             // check.
             if (BrentFindExtremum.CheckInitialBracketingPoints(0.0, f0, 0.5, f5, 1.0, f1, extremeAdjust) !=
-                default(BrentFindExtremumTerminationCode))
+                default(ExtremumKind))
             {
                 BrentFindExtremum extremeFinder = new BrentFindExtremum(latDifference, extremeAdjust, extremeAdjust,
                     ConvergenceCriteria.Function);

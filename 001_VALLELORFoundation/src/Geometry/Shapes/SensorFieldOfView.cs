@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using VALLELOR.Foundation.Coordinates;
-using VALLELOR.Foundation.Utilities;
 
 namespace VALLELOR.Foundation.Geometry.Shapes
 {

@@ -1,0 +1,115 @@
+using System;
+using System.Globalization;
+using System.Text;
+using VALLELOR.Foundation.Infrastructure;
+
+namespace VALLELOR.Foundation.Coordinates
+{
+    /// <summary>
+    /// Universal Polar Stereographic coordinates: the polar region (north or south) and the
+    /// easting and northing, in meters, within it.
+    /// </summary>
+    [CSToJavaImmutableValueType]
+    public struct UniversalPolarStereographic : IEquatable<UniversalPolarStereographic>
+    {
+        private readonly PoleIndicator m_hemisphere;
+        private readonly double m_easting;
+        private readonly double m_northing;
+
+        private static readonly UniversalPolarStereographic s_undefined = new UniversalPolarStereographic(PoleIndicator.Neither, Double.NaN, Double.NaN);
+
+        /// <summary>Initializes coordinates from the polar region, the easting and the northing.</summary>
+        public UniversalPolarStereographic(PoleIndicator hemisphere, double easting, double northing)
+        {
+            m_hemisphere = hemisphere;
+            m_easting = easting;
+            m_northing = northing;
+        }
+
+        /// <summary>Gets coordinates in neither polar region, with NaN easting and northing.</summary>
+        public static UniversalPolarStereographic Undefined
+        {
+            get { return s_undefined; }
+        }
+
+        /// <summary>Gets the polar region: <see cref="PoleIndicator.North"/> or <see cref="PoleIndicator.South"/>.</summary>
+        public PoleIndicator Hemisphere
+        {
+            get { return m_hemisphere; }
+        }
+
+        /// <summary>Gets the easting, in meters.</summary>
+        public double Easting
+        {
+            get { return m_easting; }
+        }
+
+        /// <summary>Gets the northing, in meters.</summary>
+        public double Northing
+        {
+            get { return m_northing; }
+        }
+
+        /// <summary>
+        /// Gets a value indicating whether the coordinates are in neither polar region or have a NaN easting or northing.
+        /// </summary>
+        public bool IsUndefined
+        {
+            get
+            {
+                return !((m_hemisphere == PoleIndicator.North || m_hemisphere == PoleIndicator.South)
+                         && !Double.IsNaN(m_easting) && !Double.IsNaN(m_northing));
+            }
+        }
+
+        /// <summary>Tells whether the regions match and the easting and northing are each within <paramref name="epsilon"/>.</summary>
+        public bool EqualsEpsilon(UniversalPolarStereographic other, double epsilon)
+        {
+            return m_hemisphere == other.m_hemisphere &&
+                   Math.Abs(m_easting - other.m_easting) < epsilon &&
+                   Math.Abs(m_northing - other.m_northing) < epsilon;
+        }
+
+        /// <inheritdoc/>
+        public bool Equals(UniversalPolarStereographic other)
+        {
+            return m_hemisphere == other.m_hemisphere && m_easting == other.m_easting && m_northing == other.m_northing;
+        }
+
+        /// <inheritdoc/>
+        public override bool Equals(object obj)
+        {
+            return obj is UniversalPolarStereographic && Equals((UniversalPolarStereographic)obj);
+        }
+
+        /// <inheritdoc/>
+        public override int GetHashCode()
+        {
+            return HashCode.Combine(m_hemisphere.GetHashCode(), m_easting.GetHashCode(), m_northing.GetHashCode());
+        }
+
+        /// <summary>Tells whether two sets of coordinates are exactly equal.</summary>
+        public static bool operator ==(UniversalPolarStereographic left, UniversalPolarStereographic right)
+        {
+            return left.Equals(right);
+        }
+
+        /// <summary>Tells whether two sets of coordinates differ.</summary>
+        public static bool operator !=(UniversalPolarStereographic left, UniversalPolarStereographic right)
+        {
+            return !left.Equals(right);
+        }
+
+        /// <summary>Returns the coordinates as "hemisphere, easting, northing".</summary>
+        public override string ToString()
+        {
+            var builder = new StringBuilder(80);
+            builder.Append(m_hemisphere.ToString());
+            builder.Append(", ");
+            builder.Append(m_easting.ToString(CultureInfo.CurrentCulture));
+            builder.Append(", ");
+            builder.Append(m_northing.ToString(CultureInfo.CurrentCulture));
+            return builder.ToString();
+        }
+    }
+}
