@@ -112,5 +112,33 @@ namespace VALLELOR.Tests
             Assert.False(union.IsInsideExtent(0.0, 0.0));
             Assert.False(union.IsInsideExtent(2.7, 0.25));
         }
+
+        [Fact]
+        public void KinematicTransformationInverseUndoesTransform()
+        {
+            var translation = new Motion<Cartesian>(new Cartesian(1.0, -2.0, 3.0), new Cartesian(0.1, 0.2, -0.3), new Cartesian(0.01, 0.0, 0.02));
+            var rotation = new Motion<UnitQuaternion, Cartesian>(
+                new UnitQuaternion(new AngleAxisRotation(0.7, new UnitCartesian(1.0, 1.0, 0.0))),
+                new Cartesian(0.0, 0.0, 0.5), new Cartesian(0.05, 0.0, 0.0));
+            var transformation = new KinematicTransformation(translation, rotation);
+            var point = new Motion<Cartesian>(new Cartesian(4.0, 5.0, 6.0), new Cartesian(-1.0, 0.0, 2.0), new Cartesian(0.3, 0.3, 0.3));
+
+            Motion<Cartesian> back = transformation.Invert().Transform(transformation.Transform(point, 2), 2);
+            for (int i = 0; i <= 2; i++)
+            {
+                Assert.True(back[i].EqualsEpsilon(point[i], 1e-12));
+            }
+        }
+
+        [Fact]
+        public void FixedPointSeenFromSpinningAxesMovesBackward()
+        {
+            // Axes spinning at 1 rad/s about z: a point fixed on the x-axis appears to move toward -y.
+            var transformation = new KinematicTransformation(
+                new Motion<Cartesian>(Cartesian.Zero, Cartesian.Zero),
+                new Motion<UnitQuaternion, Cartesian>(UnitQuaternion.Identity, new Cartesian(0.0, 0.0, 1.0)));
+            Motion<Cartesian> seen = transformation.Transform(new Motion<Cartesian>(new Cartesian(2.0, 0.0, 0.0), Cartesian.Zero));
+            Assert.True(seen.FirstDerivative.EqualsEpsilon(new Cartesian(0.0, -2.0, 0.0), Tolerance));
+        }
     }
 }
