@@ -1,8 +1,8 @@
 using System;
 
-using Microsoft.Contracts;
+using System.Diagnostics.Contracts;
 
-using Extreme.FloatingPoint;
+using VALLELOR.Foundation.NumericalMethods;
 
 using VALLELOR.Foundation;
 
