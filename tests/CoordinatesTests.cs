@@ -140,5 +140,23 @@ namespace VALLELOR.Tests
             Motion<Cartesian> seen = transformation.Transform(new Motion<Cartesian>(new Cartesian(2.0, 0.0, 0.0), Cartesian.Zero));
             Assert.True(seen.FirstDerivative.EqualsEpsilon(new Cartesian(0.0, -2.0, 0.0), Tolerance));
         }
+
+        [Fact]
+        public void LongitudeLatitudeRadiusMotionMatchesFiniteDifference()
+        {
+            Func<double, LongitudeLatitudeRadius> llr = t => new LongitudeLatitudeRadius(0.3 + 0.2 * t, -0.4 + 0.1 * t * t, 7000.0 + 5.0 * t);
+            Func<double, Motion<LongitudeLatitudeRadius>> motion = t => new Motion<LongitudeLatitudeRadius>(
+                llr(t), new LongitudeLatitudeRadius(0.2, 0.2 * t, 5.0), new LongitudeLatitudeRadius(0.0, 0.2, 0.0));
+            const double t0 = 0.7;
+            const double h = 1e-4;
+
+            Motion<Cartesian> converted = Cartesian.ConvertMotion(motion(t0), 2);
+            Cartesian ahead = Cartesian.ConvertMotion(motion(t0 + h), 1).FirstDerivative;
+            Cartesian behind = Cartesian.ConvertMotion(motion(t0 - h), 1).FirstDerivative;
+
+            Assert.True(converted.Value.EqualsEpsilon(new Cartesian(llr(t0)), 1e-9));
+            Assert.True(converted.FirstDerivative.EqualsEpsilon((new Cartesian(llr(t0 + h)) - new Cartesian(llr(t0 - h))) / (2.0 * h), 1e-5));
+            Assert.True(converted.SecondDerivative.EqualsEpsilon((ahead - behind) / (2.0 * h), 1e-5));
+        }
     }
 }

@@ -381,10 +381,10 @@ namespace VALLELOR.Foundation.Coordinates
             double latDDot = second.Latitude;
             double rDDot = second.Radius;
             // Rates of the unit vectors: up' = lat'·north + lon'·cosLat·east,
-            // east' = -lon'·(cosLat·up - sinLat·north), north' = -lat'·up + lon'·sinLat·east.
+            // east' = -lon'·(cosLat·up - sinLat·north), north' = -lat'·up - lon'·sinLat·east.
             Cartesian upDot = latDot * north + (lonDot * cosLat) * east;
             Cartesian eastDot = -lonDot * (cosLat * up - sinLat * north);
-            Cartesian northDot = -latDot * up + (lonDot * sinLat) * east;
+            Cartesian northDot = -latDot * up - (lonDot * sinLat) * east;
 
             Cartesian acceleration = rDDot * up + rDot * upDot
                                      + (rDot * cosLat * lonDot - r * sinLat * latDot * lonDot + r * cosLat * lonDDot) * east
