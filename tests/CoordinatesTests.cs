@@ -97,6 +97,19 @@ namespace VALLELOR.Tests
         {
             Assert.Equal(Constants.HalfPi, UnitCartesian.DihedralAngle(UnitCartesian.UnitX, UnitCartesian.UnitY, UnitCartesian.UnitZ), 12);
             Assert.Equal(-Constants.HalfPi, UnitCartesian.DihedralAngle(UnitCartesian.UnitX, UnitCartesian.UnitY, -UnitCartesian.UnitZ), 12);
+
+            // Its rates agree with finite differences of the angle.
+            Func<double, Motion<UnitCartesian, Cartesian>[]> at = t => new[]
+            {
+                UnitCartesian.ConvertMotion(new Motion<Cartesian>(new Cartesian(Math.Cos(t), Math.Sin(t), 0.3 * t), new Cartesian(-Math.Sin(t), Math.Cos(t), 0.3), new Cartesian(-Math.Cos(t), -Math.Sin(t), 0.0)), 2),
+                UnitCartesian.ConvertMotion(new Motion<Cartesian>(new Cartesian(t * t, 1.0, 0.5), new Cartesian(2.0 * t, 0.0, 0.0), new Cartesian(2.0, 0.0, 0.0)), 2),
+                UnitCartesian.ConvertMotion(new Motion<Cartesian>(new Cartesian(0.1 * t, 0.2, 1.0), new Cartesian(0.1, 0.0, 0.0), Cartesian.Zero), 2),
+            };
+            Func<double, Motion<double>> angle = t => { var m = at(t); return UnitCartesian.DihedralAngle(m[0], m[1], m[2], 2); };
+            const double t0 = 0.4;
+            const double h = 1e-5;
+            Assert.Equal((angle(t0 + h).Value - angle(t0 - h).Value) / (2.0 * h), angle(t0).FirstDerivative, 6);
+            Assert.Equal((angle(t0 + h).FirstDerivative - angle(t0 - h).FirstDerivative) / (2.0 * h), angle(t0).SecondDerivative, 5);
         }
 
         [Fact]
