@@ -44,12 +44,26 @@ namespace uPLibrary.Networking.M2Mqtt
         private readonly Dictionary<ushort, byte[]> subAcks = new Dictionary<ushort, byte[]>();
         private readonly HashSet<ushort> qos2Pending = new HashSet<ushort>(); // QoS 2 ids delivered, PUBREL still to come
         private readonly BlockingCollection<MqttMsgPublishEventArgs> inbox = new BlockingCollection<MqttMsgPublishEventArgs>();
+        private readonly ManualResetEventSlim handlerAttached = new ManualResetEventSlim();
+        private EventHandler<MqttMsgPublishEventArgs> publishReceived;
         private Thread dispatcher;
         private volatile Connection current;
         private int lastId;
 
-        /// <summary>A message arrived on a subscribed topic.</summary>
-        public event EventHandler<MqttMsgPublishEventArgs> MqttMsgPublishReceived;
+        /// <summary>A message arrived on a subscribed topic. Messages that arrive before a handler is attached (e.g. those the
+        /// broker kept for this client's session, sent right after CONNACK) wait for it.</summary>
+        public event EventHandler<MqttMsgPublishEventArgs> MqttMsgPublishReceived
+        {
+            add
+            {
+                lock (handlerAttached) publishReceived += value;
+                handlerAttached.Set();
+            }
+            remove
+            {
+                lock (handlerAttached) publishReceived -= value;
+            }
+        }
 
         /// <summary>The connection to the broker dropped (raised on its receiving thread).</summary>
         public event EventHandler ConnectionClosed;
@@ -267,7 +281,10 @@ namespace uPLibrary.Networking.M2Mqtt
         private void Dispatch()
         {
             foreach (MqttMsgPublishEventArgs e in inbox.GetConsumingEnumerable())
-                Raise(() => MqttMsgPublishReceived?.Invoke(this, e));
+            {
+                handlerAttached.Wait();
+                Raise(() => publishReceived?.Invoke(this, e));
+            }
         }
 
         // A handler's exception is written out and does not end the client's threads.
