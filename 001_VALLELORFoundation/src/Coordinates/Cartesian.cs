@@ -51,24 +51,6 @@ namespace VALLELOR.Foundation.Coordinates
         }
 
         /// <summary>
-        /// Initializes a set of <see cref="Cartesian"/> coordinates from the first three elements of an array.
-        /// </summary>
-        public Cartesian(double[] elements)
-            : this(elements, 0)
-        {
-        }
-
-        /// <summary>
-        /// Initializes a set of <see cref="Cartesian"/> coordinates from a unit direction and a magnitude.
-        /// </summary>
-        public Cartesian(UnitCartesian direction, double magnitude)
-        {
-            m_x = direction.X * magnitude;
-            m_y = direction.Y * magnitude;
-            m_z = direction.Z * magnitude;
-        }
-
-        /// <summary>
         /// Initializes a set of <see cref="Cartesian"/> coordinates from spherical coordinates.
         /// </summary>
         public Cartesian(Spherical coordinates)
@@ -78,16 +60,6 @@ namespace VALLELOR.Foundation.Coordinates
             m_x = coordinates.Magnitude * sinCone * Math.Cos(coordinates.Clock);
             m_y = coordinates.Magnitude * sinCone * Math.Sin(coordinates.Clock);
             m_z = coordinates.Magnitude * Math.Cos(coordinates.Cone);
-        }
-
-        /// <summary>
-        /// Initializes a set of <see cref="Cartesian"/> coordinates from cylindrical coordinates.
-        /// </summary>
-        public Cartesian(Cylindrical coordinates)
-        {
-            m_x = coordinates.Radial * Math.Cos(coordinates.Clock);
-            m_y = coordinates.Radial * Math.Sin(coordinates.Clock);
-            m_z = coordinates.Z;
         }
 
         /// <summary>
@@ -136,12 +108,6 @@ namespace VALLELOR.Foundation.Coordinates
         public double Z
         {
             get { return m_z; }
-        }
-
-        /// <summary>Gets the number of elements, always 3.</summary>
-        public int Length
-        {
-            get { return s_length; }
         }
 
         /// <summary>Gets the element at <paramref name="index"/>: 0 for X, 1 for Y, 2 for Z.</summary>
@@ -202,24 +168,6 @@ namespace VALLELOR.Foundation.Coordinates
                     return x < z ? UnitCartesian.UnitX : UnitCartesian.UnitZ;
                 }
                 return y < z ? UnitCartesian.UnitY : UnitCartesian.UnitZ;
-            }
-        }
-
-        /// <summary>
-        /// Gets the axis which is most parallel to this instance: the one of its largest component.
-        /// </summary>
-        public UnitCartesian MostParallelAxis
-        {
-            get
-            {
-                double x = Math.Abs(m_x);
-                double y = Math.Abs(m_y);
-                double z = Math.Abs(m_z);
-                if (x > y)
-                {
-                    return x > z ? UnitCartesian.UnitX : UnitCartesian.UnitZ;
-                }
-                return y > z ? UnitCartesian.UnitY : UnitCartesian.UnitZ;
             }
         }
 
@@ -308,12 +256,6 @@ namespace VALLELOR.Foundation.Coordinates
             return Math.Atan2(Cross(other).Magnitude, Dot(other));
         }
 
-        /// <summary>Gives the angle in radians, in [0, π], between this vector and a unit vector.</summary>
-        public double AngleBetween(UnitCartesian other)
-        {
-            return AngleBetween(new Cartesian(other));
-        }
-
         /// <summary>
         /// Expresses this vector in the axes reached by the given rotation: the rotation's
         /// matrix times this vector.
@@ -327,18 +269,6 @@ namespace VALLELOR.Foundation.Coordinates
         public Cartesian Rotate(Matrix3By3 rotation)
         {
             return rotation.Multiply(this);
-        }
-
-        /// <summary>Applies an elementary rotation to this vector.</summary>
-        public Cartesian Rotate(ElementaryRotation rotation)
-        {
-            return new Matrix3By3(rotation).Multiply(this);
-        }
-
-        /// <summary>Applies an angle-axis rotation to this vector.</summary>
-        public Cartesian Rotate(AngleAxisRotation rotation)
-        {
-            return Rotate(new UnitQuaternion(rotation));
         }
 
         /// <summary>

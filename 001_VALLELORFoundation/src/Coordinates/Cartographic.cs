@@ -26,41 +26,10 @@ namespace VALLELOR.Foundation.Coordinates
             m_height = height;
         }
 
-        /// <summary>
-        /// Initializes a position from three elements of an array (longitude, latitude, height), starting at <paramref name="startIndex"/>.
-        /// </summary>
-        public Cartographic(double[] elements, int startIndex)
-        {
-            if (elements == null)
-            {
-                throw new ArgumentNullException("elements");
-            }
-            if (startIndex < 0 || startIndex >= elements.Length || elements.Length - startIndex < 3)
-            {
-                throw new ArgumentOutOfRangeException("elements",
-                    String.Format(CultureInfo.CurrentCulture, CoreLocalization.MustBeConstructedFromSpecificNumberOfElements, typeof(Cartographic), 3));
-            }
-            m_longitude = elements[startIndex];
-            m_latitude = elements[startIndex + 1];
-            m_height = elements[startIndex + 2];
-        }
-
-        /// <summary>Initializes a position from the first three elements of an array.</summary>
-        public Cartographic(double[] elements)
-            : this(elements, 0)
-        {
-        }
-
         /// <summary>Gets the position with all coordinates zero.</summary>
         public static Cartographic Zero
         {
             get { return s_zero; }
-        }
-
-        /// <summary>Gets a position with all coordinates equal to <see cref="Double.NaN"/>.</summary>
-        public static Cartographic Undefined
-        {
-            get { return s_undefined; }
         }
 
         /// <summary>Gets the longitude, in radians.</summary>
@@ -79,37 +48,6 @@ namespace VALLELOR.Foundation.Coordinates
         public double Height
         {
             get { return m_height; }
-        }
-
-        /// <summary>Gets the number of elements, always 3.</summary>
-        public int Length
-        {
-            get { return 3; }
-        }
-
-        /// <summary>Gets the element at <paramref name="index"/>: 0 for longitude, 1 for latitude, 2 for height.</summary>
-        public double this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0:
-                        return m_longitude;
-                    case 1:
-                        return m_latitude;
-                    case 2:
-                        return m_height;
-                    default:
-                        throw new ArgumentOutOfRangeException("index");
-                }
-            }
-        }
-
-        /// <summary>Gets a value indicating whether any coordinate is <see cref="Double.NaN"/>.</summary>
-        public bool IsUndefined
-        {
-            get { return Double.IsNaN(m_longitude) || Double.IsNaN(m_latitude) || Double.IsNaN(m_height); }
         }
 
         /// <summary>Tells whether each coordinate is within <paramref name="epsilon"/> of the other's.</summary>

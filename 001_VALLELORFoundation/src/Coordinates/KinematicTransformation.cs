@@ -21,48 +21,10 @@ namespace VALLELOR.Foundation.Coordinates
             m_rotational = rotationalMotion;
         }
 
-        /// <summary>Gets the motion of the new frame's origin, in the old frame.</summary>
-        public Motion<Cartesian> TranslationalMotion
-        {
-            get { return m_translational; }
-        }
-
-        /// <summary>Gets the motion of the rotation from the old axes to the new ones.</summary>
-        public Motion<UnitQuaternion, Cartesian> RotationalMotion
-        {
-            get { return m_rotational; }
-        }
-
         /// <summary>Gets the position of the new frame's origin in the old frame.</summary>
         public Cartesian Translation
         {
             get { return m_translational.Value; }
-        }
-
-        /// <summary>Gets the velocity of the new frame's origin in the old frame.</summary>
-        public Cartesian Velocity
-        {
-            get
-            {
-                if (m_translational.Order < 1)
-                {
-                    throw new InvalidOperationException(CoreLocalization.DoesNotHaveTranslationalVelocity);
-                }
-                return m_translational.FirstDerivative;
-            }
-        }
-
-        /// <summary>Gets the acceleration of the new frame's origin in the old frame.</summary>
-        public Cartesian Acceleration
-        {
-            get
-            {
-                if (m_translational.Order < 2)
-                {
-                    throw new InvalidOperationException(CoreLocalization.DoesNotHaveTranslationalAcceleration);
-                }
-                return m_translational.SecondDerivative;
-            }
         }
 
         /// <summary>Gets the rotation from the old axes to the new ones.</summary>
@@ -81,19 +43,6 @@ namespace VALLELOR.Foundation.Coordinates
                     throw new InvalidOperationException(CoreLocalization.DoesNotHaveRotationalVelocity);
                 }
                 return m_rotational.FirstDerivative;
-            }
-        }
-
-        /// <summary>Gets the angular acceleration of the new axes, in the old axes.</summary>
-        public Cartesian RotationalAcceleration
-        {
-            get
-            {
-                if (m_rotational.Order < 2)
-                {
-                    throw new InvalidOperationException(CoreLocalization.DoesNotHaveRotationalAcceleration);
-                }
-                return m_rotational.SecondDerivative;
             }
         }
 

@@ -92,12 +92,6 @@ namespace VALLELOR.Foundation.Coordinates
         {
         }
 
-        /// <summary>Initializes the rotation matrix of a yaw-pitch-roll sequence, through its Euler sequence.</summary>
-        public Matrix3By3(YawPitchRoll sequence)
-            : this(new EulerSequence(sequence))
-        {
-        }
-
         /// <summary>Initializes a matrix equal to a symmetric one.</summary>
         public Matrix3By3(Matrix3By3Symmetric matrix)
             : this(matrix.M11, matrix.M12, matrix.M13, matrix.M12, matrix.M22, matrix.M23, matrix.M13, matrix.M23, matrix.M33)
@@ -113,18 +107,6 @@ namespace VALLELOR.Foundation.Coordinates
         public static Matrix3By3 Identity
         {
             get { return s_identity; }
-        }
-
-        /// <summary>Gets the matrix of zeros.</summary>
-        public static Matrix3By3 Zero
-        {
-            get { return s_zero; }
-        }
-
-        /// <summary>Gets a matrix with all elements equal to <see cref="Double.NaN"/>.</summary>
-        public static Matrix3By3 Undefined
-        {
-            get { return s_undefined; }
         }
 
         /// <summary>Gets the element of row 1, column 1.</summary>
@@ -164,17 +146,6 @@ namespace VALLELOR.Foundation.Coordinates
                     case 8: return m_m33;
                 }
                 throw new ArgumentOutOfRangeException(row < 0 || row > 2 ? "row" : "column");
-            }
-        }
-
-        /// <summary>Gets a value indicating whether any element is <see cref="Double.NaN"/>.</summary>
-        public bool IsUndefined
-        {
-            get
-            {
-                return Double.IsNaN(m_m11) || Double.IsNaN(m_m12) || Double.IsNaN(m_m13) ||
-                       Double.IsNaN(m_m21) || Double.IsNaN(m_m22) || Double.IsNaN(m_m23) ||
-                       Double.IsNaN(m_m31) || Double.IsNaN(m_m32) || Double.IsNaN(m_m33);
             }
         }
 
@@ -269,12 +240,6 @@ namespace VALLELOR.Foundation.Coordinates
                                   m_m31 * scalar, m_m32 * scalar, m_m33 * scalar);
         }
 
-        /// <summary>Divides each element by a scalar.</summary>
-        public Matrix3By3 Divide(double scalar)
-        {
-            return Multiply(1.0 / scalar);
-        }
-
         /// <summary>Adds another matrix, element by element.</summary>
         public Matrix3By3 Add(Matrix3By3 other)
         {
@@ -302,39 +267,15 @@ namespace VALLELOR.Foundation.Coordinates
         }
 
         /// <summary>Multiplies a matrix by a scalar.</summary>
-        public static Matrix3By3 operator *(Matrix3By3 left, double right)
-        {
-            return left.Multiply(right);
-        }
-
-        /// <summary>Multiplies a matrix by a scalar.</summary>
         public static Matrix3By3 operator *(double left, Matrix3By3 right)
         {
             return right.Multiply(left);
-        }
-
-        /// <summary>Divides a matrix by a scalar.</summary>
-        public static Matrix3By3 operator /(Matrix3By3 left, double right)
-        {
-            return left.Divide(right);
-        }
-
-        /// <summary>Adds two matrices.</summary>
-        public static Matrix3By3 operator +(Matrix3By3 left, Matrix3By3 right)
-        {
-            return left.Add(right);
         }
 
         /// <summary>Subtracts one matrix from another.</summary>
         public static Matrix3By3 operator -(Matrix3By3 left, Matrix3By3 right)
         {
             return left.Subtract(right);
-        }
-
-        /// <summary>Negates a matrix.</summary>
-        public static Matrix3By3 operator -(Matrix3By3 matrix)
-        {
-            return matrix.Multiply(-1.0);
         }
 
         /// <summary>Tells whether two matrices are exactly equal.</summary>

@@ -56,16 +56,10 @@ namespace VALLELOR.Foundation.Coordinates
         public double M12 { get { return m_m21; } }
         /// <summary>Gets the element of row 1, column 3.</summary>
         public double M13 { get { return m_m31; } }
-        /// <summary>Gets the element of row 2, column 1.</summary>
-        public double M21 { get { return m_m21; } }
         /// <summary>Gets the element of row 2, column 2.</summary>
         public double M22 { get { return m_m22; } }
         /// <summary>Gets the element of row 2, column 3.</summary>
         public double M23 { get { return m_m32; } }
-        /// <summary>Gets the element of row 3, column 1.</summary>
-        public double M31 { get { return m_m31; } }
-        /// <summary>Gets the element of row 3, column 2.</summary>
-        public double M32 { get { return m_m32; } }
         /// <summary>Gets the element of row 3, column 3.</summary>
         public double M33 { get { return m_m33; } }
 

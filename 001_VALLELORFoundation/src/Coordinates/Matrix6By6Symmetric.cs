@@ -55,77 +55,16 @@ namespace VALLELOR.Foundation.Coordinates
 
         /// <summary>Gets the element of row 1, column 1.</summary>
         public double M11 { get { return this[0, 0]; } }
-        /// <summary>Gets the element of row 1, column 2.</summary>
-        public double M12 { get { return this[0, 1]; } }
-        /// <summary>Gets the element of row 1, column 3.</summary>
-        public double M13 { get { return this[0, 2]; } }
-        /// <summary>Gets the element of row 1, column 4.</summary>
-        public double M14 { get { return this[0, 3]; } }
-        /// <summary>Gets the element of row 1, column 5.</summary>
-        public double M15 { get { return this[0, 4]; } }
-        /// <summary>Gets the element of row 1, column 6.</summary>
-        public double M16 { get { return this[0, 5]; } }
         /// <summary>Gets the element of row 2, column 1.</summary>
         public double M21 { get { return this[1, 0]; } }
         /// <summary>Gets the element of row 2, column 2.</summary>
         public double M22 { get { return this[1, 1]; } }
-        /// <summary>Gets the element of row 2, column 3.</summary>
-        public double M23 { get { return this[1, 2]; } }
-        /// <summary>Gets the element of row 2, column 4.</summary>
-        public double M24 { get { return this[1, 3]; } }
-        /// <summary>Gets the element of row 2, column 5.</summary>
-        public double M25 { get { return this[1, 4]; } }
-        /// <summary>Gets the element of row 2, column 6.</summary>
-        public double M26 { get { return this[1, 5]; } }
         /// <summary>Gets the element of row 3, column 1.</summary>
         public double M31 { get { return this[2, 0]; } }
         /// <summary>Gets the element of row 3, column 2.</summary>
         public double M32 { get { return this[2, 1]; } }
         /// <summary>Gets the element of row 3, column 3.</summary>
         public double M33 { get { return this[2, 2]; } }
-        /// <summary>Gets the element of row 3, column 4.</summary>
-        public double M34 { get { return this[2, 3]; } }
-        /// <summary>Gets the element of row 3, column 5.</summary>
-        public double M35 { get { return this[2, 4]; } }
-        /// <summary>Gets the element of row 3, column 6.</summary>
-        public double M36 { get { return this[2, 5]; } }
-        /// <summary>Gets the element of row 4, column 1.</summary>
-        public double M41 { get { return this[3, 0]; } }
-        /// <summary>Gets the element of row 4, column 2.</summary>
-        public double M42 { get { return this[3, 1]; } }
-        /// <summary>Gets the element of row 4, column 3.</summary>
-        public double M43 { get { return this[3, 2]; } }
-        /// <summary>Gets the element of row 4, column 4.</summary>
-        public double M44 { get { return this[3, 3]; } }
-        /// <summary>Gets the element of row 4, column 5.</summary>
-        public double M45 { get { return this[3, 4]; } }
-        /// <summary>Gets the element of row 4, column 6.</summary>
-        public double M46 { get { return this[3, 5]; } }
-        /// <summary>Gets the element of row 5, column 1.</summary>
-        public double M51 { get { return this[4, 0]; } }
-        /// <summary>Gets the element of row 5, column 2.</summary>
-        public double M52 { get { return this[4, 1]; } }
-        /// <summary>Gets the element of row 5, column 3.</summary>
-        public double M53 { get { return this[4, 2]; } }
-        /// <summary>Gets the element of row 5, column 4.</summary>
-        public double M54 { get { return this[4, 3]; } }
-        /// <summary>Gets the element of row 5, column 5.</summary>
-        public double M55 { get { return this[4, 4]; } }
-        /// <summary>Gets the element of row 5, column 6.</summary>
-        public double M56 { get { return this[4, 5]; } }
-        /// <summary>Gets the element of row 6, column 1.</summary>
-        public double M61 { get { return this[5, 0]; } }
-        /// <summary>Gets the element of row 6, column 2.</summary>
-        public double M62 { get { return this[5, 1]; } }
-        /// <summary>Gets the element of row 6, column 3.</summary>
-        public double M63 { get { return this[5, 2]; } }
-        /// <summary>Gets the element of row 6, column 4.</summary>
-        public double M64 { get { return this[5, 3]; } }
-        /// <summary>Gets the element of row 6, column 5.</summary>
-        public double M65 { get { return this[5, 4]; } }
-        /// <summary>Gets the element of row 6, column 6.</summary>
-        public double M66 { get { return this[5, 5]; } }
-
         /// <summary>Multiplies each element by a scalar.</summary>
         public Matrix6By6Symmetric Multiply(double scalar)
         {

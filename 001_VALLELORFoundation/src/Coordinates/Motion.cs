@@ -67,33 +67,6 @@ namespace VALLELOR.Foundation
             m_values = (T[])valueAndDerivatives.Clone();
         }
 
-        /// <summary>
-        /// Initializes a motion from a value and an array of its derivatives in increasing order.
-        /// </summary>
-        public Motion(T value, T[] derivatives)
-        {
-            if (derivatives == null)
-            {
-                throw new ArgumentNullException("derivatives");
-            }
-            m_values = new T[derivatives.Length + 1];
-            m_values[0] = value;
-            Array.Copy(derivatives, 0, m_values, 1, derivatives.Length);
-        }
-
-        /// <summary>
-        /// Initializes a motion from the first <paramref name="order"/> + 1 entries of another one.
-        /// </summary>
-        public Motion(Motion<T> motion, int order)
-        {
-            if (order < 0 || order > motion.Order)
-            {
-                throw new ArgumentOutOfRangeException("order");
-            }
-            m_values = new T[order + 1];
-            Array.Copy(motion.Values, m_values, order + 1);
-        }
-
         /// <summary>Gets the value.</summary>
         public T Value
         {
@@ -112,13 +85,6 @@ namespace VALLELOR.Foundation
         public T SecondDerivative
         {
             get { return this[2]; }
-        }
-
-        /// <summary>Gets the third derivative.</summary>
-        /// <exception cref="ArgumentOutOfRangeException">The motion has no third derivative.</exception>
-        public T ThirdDerivative
-        {
-            get { return this[3]; }
         }
 
         /// <summary>Gets the highest order of derivative held; 0 for a value alone.</summary>
@@ -145,12 +111,6 @@ namespace VALLELOR.Foundation
         private T[] Values
         {
             get { return m_values ?? new T[1]; }
-        }
-
-        /// <summary>Copies the value and derivatives into a new array, value first.</summary>
-        public T[] ToArray()
-        {
-            return (T[])Values.Clone();
         }
 
         /// <inheritdoc/>
@@ -282,12 +242,6 @@ namespace VALLELOR.Foundation
             get { return this[2]; }
         }
 
-        /// <summary>Gets the third derivative.</summary>
-        public TDerivative ThirdDerivative
-        {
-            get { return this[3]; }
-        }
-
         /// <summary>Gets the highest order of derivative held; 0 for a value alone.</summary>
         public int Order
         {
@@ -311,12 +265,6 @@ namespace VALLELOR.Foundation
                 }
                 return m_derivatives[order - 1];
             }
-        }
-
-        /// <summary>Copies the derivatives into a new array, first derivative first.</summary>
-        public TDerivative[] GetDerivatives()
-        {
-            return m_derivatives == null ? new TDerivative[0] : (TDerivative[])m_derivatives.Clone();
         }
 
         /// <inheritdoc/>

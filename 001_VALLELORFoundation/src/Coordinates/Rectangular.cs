@@ -22,13 +22,6 @@ namespace VALLELOR.Foundation.Coordinates
             m_y = y;
         }
 
-        /// <summary>Initializes rectangular coordinates from polar ones.</summary>
-        public Rectangular(Polar coordinates)
-        {
-            m_x = coordinates.Radial * Math.Cos(coordinates.Clock);
-            m_y = coordinates.Radial * Math.Sin(coordinates.Clock);
-        }
-
         /// <summary>Gets the coordinates (0, 0).</summary>
         public static Rectangular Zero
         {
@@ -65,12 +58,6 @@ namespace VALLELOR.Foundation.Coordinates
             return new Rectangular(m_x * scalar, m_y * scalar);
         }
 
-        /// <summary>Divides by a scalar.</summary>
-        public Rectangular Divide(double scalar)
-        {
-            return new Rectangular(m_x / scalar, m_y / scalar);
-        }
-
         /// <summary>Adds another vector.</summary>
         public Rectangular Add(Rectangular other)
         {
@@ -81,48 +68,6 @@ namespace VALLELOR.Foundation.Coordinates
         public Rectangular Subtract(Rectangular other)
         {
             return new Rectangular(m_x - other.m_x, m_y - other.m_y);
-        }
-
-        /// <summary>Forms the dot product with another vector.</summary>
-        public double Dot(Rectangular other)
-        {
-            return m_x * other.m_x + m_y * other.m_y;
-        }
-
-        /// <summary>Adds two vectors.</summary>
-        public static Rectangular operator +(Rectangular left, Rectangular right)
-        {
-            return left.Add(right);
-        }
-
-        /// <summary>Subtracts one vector from another.</summary>
-        public static Rectangular operator -(Rectangular left, Rectangular right)
-        {
-            return left.Subtract(right);
-        }
-
-        /// <summary>Negates a vector.</summary>
-        public static Rectangular operator -(Rectangular coordinates)
-        {
-            return new Rectangular(-coordinates.m_x, -coordinates.m_y);
-        }
-
-        /// <summary>Multiplies a vector by a scalar.</summary>
-        public static Rectangular operator *(Rectangular left, double right)
-        {
-            return left.Multiply(right);
-        }
-
-        /// <summary>Multiplies a vector by a scalar.</summary>
-        public static Rectangular operator *(double left, Rectangular right)
-        {
-            return right.Multiply(left);
-        }
-
-        /// <summary>Divides a vector by a scalar.</summary>
-        public static Rectangular operator /(Rectangular left, double right)
-        {
-            return left.Divide(right);
         }
 
         /// <summary>Converts a unit vector to a vector of length one.</summary>

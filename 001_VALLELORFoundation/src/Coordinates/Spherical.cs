@@ -15,14 +15,6 @@ namespace VALLELOR.Foundation.Coordinates
         private readonly double m_cone;
         private readonly double m_magnitude;
 
-        /// <summary>Initializes spherical coordinates from a clock angle, a cone angle and a magnitude.</summary>
-        public Spherical(double clock, double cone, double magnitude)
-        {
-            m_clock = clock;
-            m_cone = cone;
-            m_magnitude = magnitude;
-        }
-
         /// <summary>Initializes spherical coordinates from the position given by Cartesian coordinates.</summary>
         public Spherical(Cartesian coordinates)
         {
@@ -60,14 +52,6 @@ namespace VALLELOR.Foundation.Coordinates
             m_clock = coordinates.Azimuth;
             m_cone = Constants.HalfPi + coordinates.Elevation;
             m_magnitude = coordinates.Range;
-        }
-
-        /// <summary>Initializes spherical coordinates of unit magnitude from unit spherical ones.</summary>
-        public Spherical(UnitSpherical coordinates)
-        {
-            m_clock = coordinates.Clock;
-            m_cone = coordinates.Cone;
-            m_magnitude = 1.0;
         }
 
         /// <summary>Gets the clock angle, in radians.</summary>

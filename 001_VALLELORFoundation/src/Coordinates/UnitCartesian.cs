@@ -83,22 +83,6 @@ namespace VALLELOR.Foundation.Coordinates
             m_z = Math.Cos(cone);
         }
 
-        /// <summary>
-        /// Initializes a unit vector in the direction of three elements of an array, starting at <paramref name="startIndex"/>.
-        /// </summary>
-        public UnitCartesian(double[] elements, int startIndex)
-            : this(new Cartesian(elements, startIndex))
-        {
-        }
-
-        /// <summary>
-        /// Initializes a unit vector in the direction of the first three elements of an array.
-        /// </summary>
-        public UnitCartesian(double[] elements)
-            : this(elements, 0)
-        {
-        }
-
         private UnitCartesian(double x, double y, double z, Normalization normalization)
         {
             if (normalization == Normalization.Unnormalized)
@@ -153,47 +137,10 @@ namespace VALLELOR.Foundation.Coordinates
             get { return m_z; }
         }
 
-        /// <summary>Gets the number of elements, always 3.</summary>
-        public int Length
-        {
-            get { return 3; }
-        }
-
-        /// <summary>Gets the element at <paramref name="index"/>: 0 for X, 1 for Y, 2 for Z.</summary>
-        public double this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0:
-                        return m_x;
-                    case 1:
-                        return m_y;
-                    case 2:
-                        return m_z;
-                    default:
-                        throw new ArgumentOutOfRangeException("index");
-                }
-            }
-        }
-
-        /// <summary>Gets a value indicating whether any of the coordinates is <see cref="Double.NaN"/>.</summary>
-        public bool IsUndefined
-        {
-            get { return Double.IsNaN(m_x) || Double.IsNaN(m_y) || Double.IsNaN(m_z); }
-        }
-
         /// <summary>Gets the axis most orthogonal to this direction: the one of its smallest component.</summary>
         public UnitCartesian MostOrthogonalAxis
         {
             get { return new Cartesian(m_x, m_y, m_z).MostOrthogonalAxis; }
-        }
-
-        /// <summary>Gets the axis most parallel to this direction: the one of its largest component.</summary>
-        public UnitCartesian MostParallelAxis
-        {
-            get { return new Cartesian(m_x, m_y, m_z).MostParallelAxis; }
         }
 
         /// <summary>Inverts (negates) this direction.</summary>
@@ -206,12 +153,6 @@ namespace VALLELOR.Foundation.Coordinates
         public Cartesian Multiply(double scalar)
         {
             return new Cartesian(m_x * scalar, m_y * scalar, m_z * scalar);
-        }
-
-        /// <summary>Divides this direction by a scalar.</summary>
-        public Cartesian Divide(double scalar)
-        {
-            return new Cartesian(m_x / scalar, m_y / scalar, m_z / scalar);
         }
 
         /// <summary>Adds a vector to this direction.</summary>
@@ -248,12 +189,6 @@ namespace VALLELOR.Foundation.Coordinates
         public Cartesian Cross(UnitCartesian other)
         {
             return new Cartesian(m_x, m_y, m_z).Cross(new Cartesian(other));
-        }
-
-        /// <summary>Gives the angle in radians, in [0, π], between this direction and a vector.</summary>
-        public double AngleBetween(Cartesian other)
-        {
-            return new Cartesian(m_x, m_y, m_z).AngleBetween(other);
         }
 
         /// <summary>Gives the angle in radians, in [0, π], between this direction and another.</summary>
@@ -393,12 +328,6 @@ namespace VALLELOR.Foundation.Coordinates
         public static Cartesian operator *(double left, UnitCartesian right)
         {
             return right.Multiply(left);
-        }
-
-        /// <summary>Divides a direction by a scalar.</summary>
-        public static Cartesian operator /(UnitCartesian left, double right)
-        {
-            return left.Divide(right);
         }
 
         /// <summary>Adds two directions.</summary>

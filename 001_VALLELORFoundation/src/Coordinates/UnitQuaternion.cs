@@ -35,18 +35,6 @@ namespace VALLELOR.Foundation.Coordinates
         }
 
         /// <summary>
-        /// Initializes a unit quaternion from the given components, normalizing them, and gives their magnitude.
-        /// </summary>
-        public UnitQuaternion(double w, double x, double y, double z, out double magnitude)
-        {
-            Normalize(ref w, ref x, ref y, ref z, out magnitude);
-            m_w = w;
-            m_x = x;
-            m_y = y;
-            m_z = z;
-        }
-
-        /// <summary>
         /// Initializes a unit quaternion from a rotation matrix (see <see cref="Matrix3By3(UnitQuaternion)"/>).
         /// The scalar part of the result is never negative.
         /// </summary>
@@ -128,12 +116,6 @@ namespace VALLELOR.Foundation.Coordinates
         {
         }
 
-        /// <summary>Initializes a unit quaternion from a yaw-pitch-roll sequence.</summary>
-        public UnitQuaternion(YawPitchRoll sequence)
-            : this(new Matrix3By3(sequence))
-        {
-        }
-
         private UnitQuaternion(double w, double x, double y, double z, Normalization normalization)
         {
             if (normalization == Normalization.Unnormalized)
@@ -195,12 +177,6 @@ namespace VALLELOR.Foundation.Coordinates
             return new UnitQuaternion(m_w, -m_x, -m_y, -m_z, Normalization.Normalized);
         }
 
-        /// <summary>Gets the inverse rotation; the same as <see cref="Conjugate"/>.</summary>
-        public UnitQuaternion Invert()
-        {
-            return Conjugate();
-        }
-
         /// <summary>
         /// Composes two rotations: the matrix of the result is the matrix of this instance times
         /// the matrix of <paramref name="other"/>, so <paramref name="other"/> is applied first.
@@ -220,12 +196,6 @@ namespace VALLELOR.Foundation.Coordinates
         public UnitQuaternion Multiply(ElementaryRotation rotation)
         {
             return Multiply(new UnitQuaternion(rotation));
-        }
-
-        /// <summary>Forms the four-dimensional dot product of two quaternions.</summary>
-        public double Dot(UnitQuaternion other)
-        {
-            return m_w * other.m_w + m_x * other.m_x + m_y * other.m_y + m_z * other.m_z;
         }
 
         /// <summary>Negates each component; the result stands for the same rotation.</summary>

@@ -50,18 +50,6 @@ namespace VALLELOR.Foundation.Coordinates
             get { return m_northing; }
         }
 
-        /// <summary>
-        /// Gets a value indicating whether the coordinates are in neither polar region or have a NaN easting or northing.
-        /// </summary>
-        public bool IsUndefined
-        {
-            get
-            {
-                return !((m_hemisphere == PoleIndicator.North || m_hemisphere == PoleIndicator.South)
-                         && !Double.IsNaN(m_easting) && !Double.IsNaN(m_northing));
-            }
-        }
-
         /// <summary>Tells whether the regions match and the easting and northing are each within <paramref name="epsilon"/>.</summary>
         public bool EqualsEpsilon(UniversalPolarStereographic other, double epsilon)
         {

@@ -13,15 +13,13 @@ namespace VALLELOR.Foundation.Geometry
         private Axes m_referenceAxes;
         private UnitQuaternion m_fixedOffset;
 
-        /// <summary>Initializes axes with no reference axes and the identity rotation.</summary>
-        public AxesFixedOffset()
-        {
-            m_fixedOffset = UnitQuaternion.Identity;
-        }
-
         /// <summary>Initializes axes at the given rotation from the reference axes.</summary>
         public AxesFixedOffset(Axes referenceAxes, UnitQuaternion fixedOffset)
         {
+            if (referenceAxes == null)
+            {
+                throw new ArgumentNullException("referenceAxes");
+            }
             m_referenceAxes = referenceAxes;
             m_fixedOffset = fixedOffset;
         }
@@ -32,28 +30,6 @@ namespace VALLELOR.Foundation.Geometry
         {
             m_referenceAxes = context.UpdateReference(existingInstance.m_referenceAxes);
             m_fixedOffset = existingInstance.m_fixedOffset;
-        }
-
-        /// <summary>Gets or sets the axes the rotation starts from.</summary>
-        public Axes ReferenceAxes
-        {
-            get { return m_referenceAxes; }
-            set
-            {
-                ThrowIfFrozen();
-                m_referenceAxes = value;
-            }
-        }
-
-        /// <summary>Gets or sets the rotation from the reference axes to these axes.</summary>
-        public UnitQuaternion FixedOffset
-        {
-            get { return m_fixedOffset; }
-            set
-            {
-                ThrowIfFrozen();
-                m_fixedOffset = value;
-            }
         }
 
         /// <inheritdoc/>
@@ -95,10 +71,6 @@ namespace VALLELOR.Foundation.Geometry
 
         private AxesEvaluator CreateEvaluator(EvaluatorGroup group)
         {
-            if (m_referenceAxes == null)
-            {
-                throw new PropertyInvalidException("ReferenceAxes", PropertyInvalidException.PropertyCannotBeNull);
-            }
             return new Evaluator(m_referenceAxes, m_fixedOffset);
         }
 

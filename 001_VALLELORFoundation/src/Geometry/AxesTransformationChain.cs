@@ -13,13 +13,6 @@ namespace VALLELOR.Foundation.Geometry
         /// <summary>The axes of the second chain, from its start up to the shared axes (left out).</summary>
         public List<Axes> Backward;
 
-        /// <summary>Copies another chain.</summary>
-        public AxesTransformationChain(AxesTransformationChain existingInstance)
-        {
-            Forward = new List<Axes>(existingInstance.Forward);
-            Backward = new List<Axes>(existingInstance.Backward);
-        }
-
         /// <summary>
         /// Forms the chain of two chains that end at the same axes; that last axes is dropped from both.
         /// </summary>

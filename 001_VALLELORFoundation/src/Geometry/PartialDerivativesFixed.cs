@@ -39,12 +39,6 @@ namespace VALLELOR.Foundation.NumericalMethods.Advanced
             return new PartialDerivativesFixed(subject);
         }
 
-        /// <summary>Gets the object whose partial derivatives these are.</summary>
-        public IPartialDifferentiable Subject
-        {
-            get { return m_subject; }
-        }
-
         /// <summary>Gets the dimension of the subject.</summary>
         public int Dimension
         {

@@ -14,14 +14,17 @@ namespace VALLELOR.Foundation.Geometry
         private Vector m_vector;
         private Point m_point;
 
-        /// <summary>Initializes a point with no vector or base point; set both before evaluating.</summary>
-        public PointVectorToPoint()
-        {
-        }
-
         /// <summary>Initializes the point reached by laying <paramref name="vector"/> off from <paramref name="point"/>.</summary>
         public PointVectorToPoint(Vector vector, Point point)
         {
+            if (vector == null)
+            {
+                throw new ArgumentNullException("vector");
+            }
+            if (point == null)
+            {
+                throw new ArgumentNullException("point");
+            }
             m_vector = vector;
             m_point = point;
         }
@@ -32,28 +35,6 @@ namespace VALLELOR.Foundation.Geometry
         {
             m_vector = context.UpdateReference(existingInstance.m_vector);
             m_point = context.UpdateReference(existingInstance.m_point);
-        }
-
-        /// <summary>Gets or sets the vector laid off from the point.</summary>
-        public Vector Vector
-        {
-            get { return m_vector; }
-            set
-            {
-                ThrowIfFrozen();
-                m_vector = value;
-            }
-        }
-
-        /// <summary>Gets or sets the point the vector starts from.</summary>
-        public Point Point
-        {
-            get { return m_point; }
-            set
-            {
-                ThrowIfFrozen();
-                m_point = value;
-            }
         }
 
         /// <inheritdoc/>
@@ -97,14 +78,6 @@ namespace VALLELOR.Foundation.Geometry
 
         private PointEvaluator CreateEvaluator(EvaluatorGroup group)
         {
-            if (m_vector == null)
-            {
-                throw new PropertyInvalidException("Vector", PropertyInvalidException.PropertyCannotBeNull);
-            }
-            if (m_point == null)
-            {
-                throw new PropertyInvalidException("Point", PropertyInvalidException.PropertyCannotBeNull);
-            }
             // The vector is observed in the axes of the point's frame, so the two add directly.
             PointEvaluator point = m_point.GetEvaluator(group);
             VectorEvaluator vector = GeometryTransformer.Advanced.ObserveVectorInPointsAxes(m_vector, m_point, group);

@@ -13,14 +13,17 @@ namespace VALLELOR.Foundation.Geometry
         private Vector m_first;
         private Vector m_second;
 
-        /// <summary>Initializes a cross product with no vectors; set both before evaluating.</summary>
-        public VectorCrossProduct()
-        {
-        }
-
         /// <summary>Initializes the cross product first × second.</summary>
         public VectorCrossProduct(Vector first, Vector second)
         {
+            if (first == null)
+            {
+                throw new ArgumentNullException("first");
+            }
+            if (second == null)
+            {
+                throw new ArgumentNullException("second");
+            }
             m_first = first;
             m_second = second;
         }
@@ -31,28 +34,6 @@ namespace VALLELOR.Foundation.Geometry
         {
             m_first = context.UpdateReference(existingInstance.m_first);
             m_second = context.UpdateReference(existingInstance.m_second);
-        }
-
-        /// <summary>Gets or sets the first (left) vector.</summary>
-        public Vector First
-        {
-            get { return m_first; }
-            set
-            {
-                ThrowIfFrozen();
-                m_first = value;
-            }
-        }
-
-        /// <summary>Gets or sets the second (right) vector.</summary>
-        public Vector Second
-        {
-            get { return m_second; }
-            set
-            {
-                ThrowIfFrozen();
-                m_second = value;
-            }
         }
 
         /// <inheritdoc/>
@@ -98,14 +79,6 @@ namespace VALLELOR.Foundation.Geometry
 
         private VectorEvaluator CreateEvaluator(EvaluatorGroup group)
         {
-            if (m_first == null)
-            {
-                throw new PropertyInvalidException("First", PropertyInvalidException.PropertyCannotBeNull);
-            }
-            if (m_second == null)
-            {
-                throw new PropertyInvalidException("Second", PropertyInvalidException.PropertyCannotBeNull);
-            }
             VectorEvaluator first = m_first.GetEvaluator(group);
             // Both vectors must have components in the same axes: the second is observed in the first's.
             VectorEvaluator second = GeometryTransformer.Advanced.ObserveVectorInOtherVectorsAxes(m_second, m_first);

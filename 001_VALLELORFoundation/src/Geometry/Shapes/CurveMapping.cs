@@ -11,9 +11,6 @@ namespace VALLELOR.Foundation.Geometry.Shapes
         /// <summary>Maps a position on the surface to the plane.</summary>
         Rectangular ConvertToMap(Cartographic point);
 
-        /// <summary>Maps a point of the plane back to the surface.</summary>
-        Cartographic ConvertFromMap(Rectangular point);
-
         /// <summary>Maps a surface curve to a curve in the plane.</summary>
         EllipsoidMappedCurve ConvertSurfaceCurve(EllipsoidSurfaceCurve curve);
 

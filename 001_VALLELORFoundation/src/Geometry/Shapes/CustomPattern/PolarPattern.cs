@@ -7,12 +7,6 @@ namespace VALLELOR.Foundation.Geometry.Shapes.CustomPattern
     /// </summary>
     internal enum ContourWindingType
     {
-        /// <summary>Clockwise.</summary>
-        Clockwise,
-
-        /// <summary>Counterclockwise.</summary>
-        CounterClockwise,
-
         /// <summary>Clockwise, with the points given in reverse order.</summary>
         ClockwiseReverse,
     }
