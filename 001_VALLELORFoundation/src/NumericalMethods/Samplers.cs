@@ -1,6 +1,4 @@
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using VALLELOR.Foundation.Infrastructure;
 using VALLELOR.Foundation.NumericalMethods.Advanced;
 using VALLELOR.Foundation.Time;
@@ -82,55 +80,6 @@ namespace VALLELOR.Foundation.NumericalMethods
         public JulianDateFunctionThresholdCrossingFound Finding
         {
             get { return m_finding; }
-        }
-    }
-
-    /// <summary>
-    /// A list that keeps its storage when cleared. Its enumerator reads the count afresh at each
-    /// step, so items added while it is enumerated are visited too.
-    /// </summary>
-    internal sealed class DynamicallyGrowingList<T> : IEnumerable<T>
-    {
-        private T[] m_items = new T[8];
-        private int m_count;
-
-        public int Count
-        {
-            get { return m_count; }
-        }
-
-        public T this[int index]
-        {
-            get
-            {
-                if (index < 0 || index >= m_count)
-                    throw new ArgumentOutOfRangeException("index");
-                return m_items[index];
-            }
-        }
-
-        public void Add(T item)
-        {
-            if (m_count == m_items.Length)
-                Array.Resize(ref m_items, m_items.Length * 2);
-            m_items[m_count++] = item;
-        }
-
-        public void Clear()
-        {
-            Array.Clear(m_items, 0, m_count);
-            m_count = 0;
-        }
-
-        public IEnumerator<T> GetEnumerator()
-        {
-            for (int i = 0; i < m_count; ++i)
-                yield return m_items[i];
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 }
