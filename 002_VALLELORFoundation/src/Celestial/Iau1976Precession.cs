@@ -1,5 +1,4 @@
 using System;
-using VALLELOR.Foundation.Celestial.Bodies;
 using VALLELOR.Foundation.Coordinates;
 using VALLELOR.Foundation.Infrastructure;
 using VALLELOR.Foundation.Time;

@@ -6,7 +6,6 @@ using System.Globalization;
 using VALLELOR.Foundation.Coordinates;
 using VALLELOR.Foundation.Geometry;
 using VALLELOR.Foundation.Infrastructure;
-using VALLELOR.Foundation.Math;
 using VALLELOR.Foundation.NumericalMethods;
 using VALLELOR.Foundation.NumericalMethods.Advanced;
 using VALLELOR.Foundation.Propagators.Advanced;

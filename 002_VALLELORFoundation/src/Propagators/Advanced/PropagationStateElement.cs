@@ -150,7 +150,7 @@ namespace VALLELOR.Foundation.Propagators.Advanced
         /// <returns>An <see cref="IUpdatePriorToStep"/> number-crunching object that will run prior to each propagation step to recompute values needed during the step,
         /// or <c>null</c> if no number crunching needs to be done once per step.</returns>
         /// <param name="group">The <see cref="VALLELOR.Foundation.EvaluatorGroup"/> to use to include the evaluators needed for this <see cref="PropagationStateElement"/>.</param>
-        public virtual VALLELOR.Foundation.IUpdatePriorToStep GetStateUpdater(EvaluatorGroup group)
+        public virtual IUpdatePriorToStep GetStateUpdater(EvaluatorGroup group)
         {
             // Default means no per-step recomputation. Overrides return an updater only when
             // something must run once per step.
