@@ -4,7 +4,6 @@ using VALLELOR.Foundation;
 using VALLELOR.Foundation.Coordinates;
 using VALLELOR.Foundation.Geometry;
 using VALLELOR.Foundation.Infrastructure;
-using VALLELOR.Foundation.Numerics;
 using VALLELOR.Foundation.Time;
 
 namespace VALLELOR.Foundation.Celestial
