@@ -118,7 +118,7 @@ namespace VALLELOR.Foundation.Stk
             // maximum of 20, an entry at 20 matches and one at 20.5 does not.
             return
                 (m_cityName == null || m_cityName.IsMatch(entry.CityName)) &&
-                ((m_cityType == CityType.None) || (m_cityType == entry.TypeOfCity)) &&
+                ((m_cityType == CityType.Unspecified) || (m_cityType == entry.TypeOfCity)) &&
                 (m_provinceName == null || m_provinceName.IsMatch(entry.ProvinceName)) &&
                 (m_countryName == null || m_countryName.IsMatch(entry.CountryName)) &&
                 (m_minimumLatitude == null || entry.Latitude >= m_minimumLatitude) &&

@@ -101,7 +101,7 @@ namespace VALLELOR.Foundation.Stk
         /// <param name="handler">The handler.</param>
         /// <remarks>The handler also becomes the default handler, which is used until it is replaced by another
         /// call to <see cref="AddHandler(string, Handler)" />.</remarks>
-        public void AddHandler(string blockName, Handler handler)
+        public StkFileReader AddHandler(string blockName, Handler handler)
         {
             // Dictionary.Add throws on a duplicate block name, compared case-insensitively, so
             // each block can be registered only once.
@@ -109,6 +109,7 @@ namespace VALLELOR.Foundation.Stk
             // The last handler added becomes the fallback for ReadFile, including the outermost
             // block when it has no handler of its own.
             m_defaultHandler = handler;
+            return this;
         }
 
         /// <summary>
