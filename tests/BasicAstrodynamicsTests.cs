@@ -54,6 +54,32 @@ namespace VALLELOR.Tests
             }
         }
 
+        // Kepler elements in J2000 → TLE lines → SGP4 at the epoch → the same state in TEME.
+        [Fact]
+        public void KeplerJ2000ElementsGiveTleLinesThatReproduceTheState()
+        {
+            const double deg = Math.PI / 180;
+            double mjd = 60000.25;
+            double[] kep = { mjd, 6778137.0, 0.001, 51.6, 100.0, 30.0, 0, 45.0 };
+            string l1 = "", l2 = "";
+            TLE_Computer.Kepler_J20002TLE(kep, ref l1, ref l2);
+
+            TLE_Orbit tle = new TLE_Orbit("TEST", l1, l2);
+            Assert.Equal(mjd, tle.Epoch_UTCG.Mjd, 6);
+            Assert.InRange(tle.Inclination_Degree, 51.3, 51.9);
+
+            double[] rv = new double[7];
+            Orbit_Computer.Kepler2RV(new double[] { mjd, kep[1], kep[2], kep[3] * deg, kep[4] * deg, kep[5] * deg, 0, kep[7] * deg }, ref rv);
+            Matrix teme = new Matrix(3, 1);
+            ICRS.J2000_2_TEMEofDate(new Matrix(new double[] { rv[1], rv[2], rv[3] }), Time.UTC2TT_Mjd(mjd), ref teme);
+            Earth_Centered_Inertial p = tle.getPosition(0);
+            double d = 0;
+            for (int i = 0; i < 3; i++) d += (p.Position[i] - teme[i, 0]) * (p.Position[i] - teme[i, 0]);
+            Assert.InRange(Math.Sqrt(d), 0, 50);
+            // A period under 225 minutes takes the near-earth theory.
+            Assert.True(tle.Period_Sec_NGPP < 225 * 60);
+        }
+
         [Fact]
         public void WeightedRegressionRecoversAnExactLinearLaw()
         {
