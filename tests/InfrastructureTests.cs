@@ -1,6 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using VALLELOR.Foundation;
+using VALLELOR.Foundation.Infrastructure;
 using VALLELOR.Foundation.Infrastructure.Threading;
+using VALLELOR.Foundation.Time;
 using Xunit;
 
 namespace VALLELOR.Tests
@@ -78,6 +83,118 @@ namespace VALLELOR.Tests
             Assert.True(removed.TryGetValue(new Key(4, 0x21), out value));
             Assert.Equal(new[] { 1, 3, 4 }, removed.Select(p => p.Key.Id).OrderBy(i => i));
             Assert.Same(removed, removed.Remove(new Key(9, 7)));
+        }
+            /// <summary>Sums its terms and counts its evaluations.</summary>
+        private sealed class SumEvaluator : Evaluator<double>
+        {
+            private readonly IEvaluator<double>[] m_terms;
+            public int Calls;
+
+            public SumEvaluator(params IEvaluator<double>[] terms) { m_terms = terms; }
+
+            private SumEvaluator(SumEvaluator existing, CopyContext context) : base(existing, context)
+            {
+                m_terms = (IEvaluator<double>[])existing.m_terms.Clone();
+                UpdateEvaluatorReferences(context);
+            }
+
+            public override bool IsThreadSafe { get { return false; } }
+            public override bool IsTimeVarying { get { return true; } }
+            public override double Evaluate(JulianDate date)
+            {
+                ++Calls;
+                return m_terms.Sum(t => t.Evaluate(date));
+            }
+            public override void UpdateEvaluatorReferences(CopyContext context)
+            {
+                for (int i = 0; i < m_terms.Length; ++i) m_terms[i] = context.UpdateReference(m_terms[i]);
+            }
+            public override bool IsAvailable(JulianDate date) { return true; }
+            public override TimeIntervalCollection GetAvailabilityIntervals(TimeIntervalCollection consideredIntervals) { return TimeIntervalCollection.Infinite; }
+            public override object Clone(CopyContext context) { return new SumEvaluator(this, context); }
+            protected override void Dispose(bool disposing) { }
+        }
+
+        private sealed class Parameter : IEvaluatorParameter<double>
+        {
+            public ParameterEvaluator<double> GetEvaluator(EvaluatorGroup group)
+            {
+                return group.CreateEvaluator<ParameterEvaluator<double>, Parameter>(Create, this);
+            }
+            private static ParameterEvaluator<double> Create(EvaluatorGroup group, Parameter parameter)
+            {
+                return new ParameterEvaluator<double>();
+            }
+        }
+
+        private static SumEvaluator Leaf(EvaluatorGroup group)
+        {
+            return new SumEvaluator(new ConstantEvaluator<double>(2.0));
+        }
+
+        [Fact]
+        public void EvaluatorGroupCachesSharedEvaluatorsAndParameterizesThree()
+        {
+            JulianDate date = new JulianDate(2451545.0);
+            EvaluatorGroup group = new EvaluatorGroup();
+            SumEvaluator leaf = group.CreateEvaluator<SumEvaluator>(Leaf);
+            SumEvaluator top = group.CreateEvaluator<SumEvaluator>(g => new SumEvaluator(
+                g.CreateEvaluator<SumEvaluator>(g2 => new SumEvaluator(g2.CreateEvaluator<SumEvaluator>(Leaf))),
+                g.CreateEvaluator<SumEvaluator>(g2 => new SumEvaluator(g2.CreateEvaluator<SumEvaluator>(Leaf)))));
+            top = group.UpdateReference(top);
+            Assert.Equal(4.0, top.Evaluate(date));
+            Assert.Equal(1, leaf.Calls);
+            Assert.Equal(4.0, top.Evaluate(date.AddSeconds(1.0)));
+            Assert.Equal(2, leaf.Calls);
+
+            Parameter a = new Parameter(), b = new Parameter(), c = new Parameter();
+            EvaluatorGroup parameterGroup = new EvaluatorGroup();
+            SumEvaluator sum = parameterGroup.CreateEvaluator<SumEvaluator>(
+                g => new SumEvaluator(a.GetEvaluator(g), b.GetEvaluator(g), c.GetEvaluator(g)));
+            Assert.Throws<ArgumentException>(() => parameterGroup.Parameterize(sum, a, b));
+            Assert.Throws<InvalidOperationException>(() => parameterGroup.Parameterize(sum, a, b, a));
+            parameterGroup.Parameterize(sum, a, b, ParameterAction.AllowMissingParameters);
+            var parameterized = parameterGroup.Parameterize(sum, a, b, c);
+            Assert.Equal(6.0, parameterized.Evaluate(date, 1.0, 2.0, 3.0));
+            Assert.Equal(60.0, parameterized.Evaluate(date, 10.0, 20.0, 30.0));
+        }
+
+        /// <summary>A parameter that is not thread safe, so each worker thread gets its own copy.</summary>
+        private sealed class Worker : IThreadAware, ICloneWithContext, IDisposable
+        {
+            public readonly Worker Original;
+            public int DisposedCopies;
+            public Worker() { }
+            private Worker(Worker original) { Original = original; }
+            public bool IsThreadSafe { get { return false; } }
+            public object Clone(CopyContext context) { return new Worker(this); }
+            public void Dispose() { if (Original != null) Interlocked.Increment(ref Original.DisposedCopies); }
+        }
+
+        [Fact]
+        public void ParallelForVisitsEachIndexOnceWithACopyPerThread()
+        {
+            int savedThreads = ThreadingPolicy.NumberOfThreads;
+            ThreadingPolicy.NumberOfThreads = 4;
+            try
+            {
+                Worker worker = new Worker();
+                object shared = new object();
+                int[] visits = new int[1000];
+                bool allCopies = true;
+                ThreadedCalculation.For(0, visits.Length, worker, shared, null, (w, s, i) =>
+                {
+                    if (w.Original != worker || s != shared) allCopies = false;
+                    Interlocked.Increment(ref visits[i]);
+                });
+                Assert.All(visits, v => Assert.Equal(1, v));
+                Assert.True(allCopies);
+                Assert.Equal(4, worker.DisposedCopies);
+            }
+            finally
+            {
+                ThreadingPolicy.NumberOfThreads = savedThreads;
+            }
         }
     }
 }
