@@ -16,6 +16,9 @@ namespace VALLELOR.Foundation.Infrastructure
         AllowSurplusParameters = 1,
 
         /// <summary>Allow parameters without default value that are not supplied.</summary>
-        AllowMissingParameters = 2
+        AllowMissingParameters = 2,
+
+        /// <summary>Allow both: the supplied parameters may be any range of those the evaluator uses, and more.</summary>
+        Range = AllowSurplusParameters | AllowMissingParameters
     }
 }
