@@ -1,6 +1,9 @@
 using System;
 using VALLELOR.Foundation;
 using VALLELOR.Foundation.Coordinates;
+using VALLELOR.Foundation.Geometry;
+using VALLELOR.Foundation.Geometry.Shapes;
+using VALLELOR.Foundation.Time;
 using Xunit;
 
 namespace VALLELOR.Tests
@@ -170,6 +173,72 @@ namespace VALLELOR.Tests
             Assert.True(converted.Value.EqualsEpsilon(new Cartesian(llr(t0)), 1e-9));
             Assert.True(converted.FirstDerivative.EqualsEpsilon((new Cartesian(llr(t0 + h)) - new Cartesian(llr(t0 - h))) / (2.0 * h), 1e-5));
             Assert.True(converted.SecondDerivative.EqualsEpsilon((ahead - behind) / (2.0 * h), 1e-5));
+        }
+
+        [Fact]
+        public void CartographicAndCartesianRoundTripOnEllipsoid()
+        {
+            const double a = 6378137.0;
+            const double b = 6356752.314245;
+            var earth = new Ellipsoid(a, b, AxisIndicator.Third);
+            var position = new Cartographic(0.5, 0.7, 1234.0);
+
+            // The textbook geodetic formula: N is the prime vertical radius of curvature.
+            double e2 = 1.0 - b * b / (a * a);
+            double n = a / Math.Sqrt(1.0 - e2 * Math.Sin(0.7) * Math.Sin(0.7));
+            var expected = new Cartesian((n + 1234.0) * Math.Cos(0.7) * Math.Cos(0.5), (n + 1234.0) * Math.Cos(0.7) * Math.Sin(0.5), (n * (1.0 - e2) + 1234.0) * Math.Sin(0.7));
+            Cartesian cartesian = earth.CartographicToCartesian(position);
+            Assert.True(cartesian.EqualsEpsilon(expected, 1e-6));
+            Assert.True(earth.CartesianToCartographic(cartesian).EqualsEpsilon(position, 1e-6));
+
+            var rates = new Cartographic(1e-5, -2e-5, 3.0);
+            Motion<Cartographic> back = earth.CartesianToCartographic(earth.CartographicToCartesian(new Motion<Cartographic>(position, rates), 1), 1);
+            Assert.True(back.FirstDerivative.EqualsEpsilon(rates, 1e-9));
+        }
+
+        [Fact]
+        public void AxesInOtherAxesComposeAlongTheirChains()
+        {
+            var first = new UnitQuaternion(new ElementaryRotation(AxisIndicator.Third, 0.3));
+            var second = new UnitQuaternion(new ElementaryRotation(AxisIndicator.First, 0.4));
+            var other = new UnitQuaternion(new ElementaryRotation(AxisIndicator.Second, -0.2));
+            var a = new AxesFixedOffset(Axes.Root, first);
+            var b = new AxesFixedOffset(a, second);
+            var c = new AxesFixedOffset(Axes.Root, other);
+
+            // b seen from c: up b's chain to the root, then down c's.
+            UnitQuaternion q = GeometryTransformer.GetAxesTransformation(c, b).Evaluate(new JulianDate(2451545.0));
+            Assert.True(new Matrix3By3(q).EqualsEpsilon(new Matrix3By3(second * first * other.Conjugate()), 1e-12));
+        }
+
+        [Fact]
+        public void PlaneThroughExteriorPointMeetsVisibleSurfaceBetweenTangents()
+        {
+            var sphere = new Ellipsoid(1.0, 1.0, 1.0);
+            var origin = new Cartesian(3.0, 0.0, 0.0);
+            var visible = new EllipsoidVisibleSurface(new EllipsoidSurface(sphere), origin);
+
+            var arc = visible.Intersect(new HalfSpaceSurface(null), origin, UnitQuaternion.Identity);
+            // The tangent lines from (3, 0, 0) touch the unit circle at (1/3, ±√8/3); the arc runs the short way in
+            // increasing clock angle, across the point nearest the origin.
+            Assert.True(arc.InitialPoint.EqualsEpsilon(new Cartesian(1.0 / 3.0, Math.Sqrt(8.0) / 3.0, 0.0), 1e-12));
+            Assert.True(arc.FinalPoint.EqualsEpsilon(new Cartesian(1.0 / 3.0, -Math.Sqrt(8.0) / 3.0, 0.0), 1e-12));
+            Assert.True(arc.InterpolateUsingFraction(0.5).EqualsEpsilon(new Cartesian(1.0, 0.0, 0.0), 1e-9));
+            Assert.Null(visible.Intersect(new HalfSpaceSurface(null), new Cartesian(3.0, 0.0, 2.0), UnitQuaternion.Identity));
+        }
+
+        [Fact]
+        public void WideConicSensorProjectsOntoSurfaceAndLimb()
+        {
+            var sphere = new Ellipsoid(1.0, 1.0, 1.0);
+            // Sensor at (3, 0, 0) looking at the center: its z-axis is the ellipsoid's -x.
+            var toSensor = new UnitQuaternion(new Matrix3By3(0.0, 0.0, 1.0, 0.0, 1.0, 0.0, -1.0, 0.0, 0.0));
+            var transformation = new KinematicTransformation(new Motion<Cartesian>(new Cartesian(3.0, 0.0, 0.0)), new Motion<UnitQuaternion, Cartesian>(toSensor, new Cartesian[0]));
+
+            // A half angle of 0.5 rad exceeds the limb's asin(1/3), so the cone's rim misses the sphere.
+            SensorProjection projection = new ComplexConic(0.0, 0.5, 0.0, Constants.TwoPi).GetProjection(sphere, transformation);
+            Cartesian point = projection.SurfaceBoundaries[0].BoundaryCurve.InterpolateUsingFraction(0.3);
+            Assert.Equal(1.0, point.Magnitude, 9);
         }
     }
 }
