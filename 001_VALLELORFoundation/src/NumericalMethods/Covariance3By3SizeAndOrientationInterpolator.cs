@@ -202,7 +202,7 @@ namespace VALLELOR.Foundation.NumericalMethods
         /// Initializes a new instance of the <see cref="Covariance3By3SizeAndOrientationInterpolator"/> class.
         /// </summary>
         public Covariance3By3SizeAndOrientationInterpolator()
-            : this(new LinearApproximation(), 1, new LagrangePolynomialApproximation(), 1, null, null)
+            : this(new LinearApproximation(), 1, new LagrangePolynomialApproximation(), 1, (DateMotionCollection<Covariance3By3SizeAndOrientation, Covariance3By3Derivative>)null, null)
         {
         }
 

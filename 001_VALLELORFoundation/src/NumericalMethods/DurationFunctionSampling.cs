@@ -444,7 +444,7 @@ namespace VALLELOR.Foundation.NumericalMethods
                         if (lastSample.EqualsEpsilon(firstPoint, 1e-10))
                         {
                             double sec = (lastPoint - firstPoint).TotalSeconds;
-                            preLastPoint = firstPoint.AddSeconds(sec / 2.0);
+                            preLastPoint = firstPoint + Duration.FromSeconds(sec / 2.0);
                             if (preLastPoint > lastSample)
                             {
                                 next = preLastPoint;

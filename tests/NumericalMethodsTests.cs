@@ -1,0 +1,160 @@
+using System;
+using VALLELOR.Foundation.Coordinates;
+using VALLELOR.Foundation.Infrastructure;
+using VALLELOR.Foundation.NumericalMethods;
+using VALLELOR.Foundation.NumericalMethods.Advanced;
+using Xunit;
+
+namespace VALLELOR.Tests
+{
+    public class NumericalMethodsTests
+    {
+        [Fact]
+        public void BrentFindsRootWithinVariableTolerance()
+        {
+            var finder = new BrentFindRoot(x => Math.Cos(x) - x, 1e-12, 0.0,
+                BrentSolutionType.AboveOrBelowZero, ConvergenceCriteria.Variable);
+            finder.SetInitialBracketingPoints(0.0, 1.0);
+            Assert.True(finder.FindRoot(100));
+            Assert.Equal(0.7390851332151607, finder.Root, 11);
+        }
+
+        [Theory]
+        [InlineData(BrentSolutionType.OnOrAboveZero)]
+        [InlineData(BrentSolutionType.OnOrBelowZero)]
+        public void BrentOneSidedRootLiesOnTheRequestedSide(BrentSolutionType type)
+        {
+            var finder = new BrentFindRoot(x => x * x - 2.0, 1e-6, 0.0, type, ConvergenceCriteria.Variable);
+            finder.SetInitialBracketingPoints(0.0, 2.0);
+            Assert.True(finder.FindRoot(100));
+            Assert.Equal(Math.Sqrt(2.0), finder.Root, 5);
+            if (type == BrentSolutionType.OnOrAboveZero)
+                Assert.True(finder.Value >= 0.0);
+            else
+                Assert.True(finder.Value <= 0.0);
+        }
+
+        [Fact]
+        public void BrentFunctionCriterionStopsOnFunctionValue()
+        {
+            var finder = new BrentFindRoot(x => x - 0.3, 1.0, 1e-3,
+                BrentSolutionType.AboveOrBelowZero, ConvergenceCriteria.Function);
+            finder.SetInitialBracketingPoints(0.0, 1.0);
+            Assert.True(finder.FindRoot(100));
+            Assert.True(Math.Abs(finder.Value) <= 1e-3);
+        }
+
+        [Fact]
+        public void BrentRejectsPointsThatDoNotBracket()
+        {
+            var finder = new BrentFindRoot(x => x * x + 1.0, 1e-6, 0.0,
+                BrentSolutionType.AboveOrBelowZero, ConvergenceCriteria.Variable);
+            Assert.False(finder.CheckInitialBracketingPoints(-1.0, 1.0));
+            Assert.Throws<ArithmeticException>(() => finder.SetInitialBracketingPoints(-1.0, 1.0));
+        }
+
+        [Fact]
+        public void BrentFindsMinimum()
+        {
+            var finder = new BrentFindExtremum(x => (x - 2.0) * (x - 2.0) + 1.0, 1e-8, 0.0, ConvergenceCriteria.Variable);
+            finder.SetInitialBracketingPoints(0.0, 1.0, 5.0);
+            Assert.True(finder.FindExtremum(100));
+            Assert.Equal(ExtremumKind.Minimum, finder.ExtremumKind);
+            Assert.Equal(2.0, finder.Extremum, 6);
+            Assert.Equal(1.0, finder.Value, 10);
+        }
+
+        private sealed class Oscillator : DependentVariableDerivatives
+        {
+            public Oscillator() : base(new[] { 1, 1 }) { }
+            public override bool IsThreadSafe { get { return true; } }
+            public override object Clone(CopyContext context) { return new Oscillator(); }
+            public override void AddDerivatives(double x, double[] y, DerivativeMode mode, double[] derivatives)
+            {
+                derivatives[0] += y[1];
+                derivatives[1] -= y[0];
+            }
+        }
+
+        [Fact]
+        public void Rkf78IntegratesOscillatorToTolerance()
+        {
+            var integrator = new RungeKuttaFehlberg78Integrator(new Oscillator(), 0.5) { Tolerance = 1e-12 };
+            integrator.Initialize(0.0, new[] { 1.0, 0.0 });
+            while (integrator.FinalIndependentVariableValue < 20.0)
+                integrator.Integrate(Math.Min(integrator.CurrentStepSize, 20.0 - integrator.FinalIndependentVariableValue));
+
+            Assert.Equal(20.0, integrator.FinalIndependentVariableValue, 12);
+            Assert.Equal(Math.Cos(20.0), integrator.FinalDependentVariableValues[0], 9);
+            Assert.Equal(-Math.Sin(20.0), integrator.FinalDependentVariableValues[1], 9);
+        }
+
+        [Fact]
+        public void Rkf78FixedStepErrorFallsWithTheEighthPowerOfStep()
+        {
+            double ErrorWithStep(double h)
+            {
+                var integrator = new RungeKuttaFehlberg78Integrator(new Oscillator(), h) { StepSizeBehavior = KindOfStepSize.Fixed };
+                integrator.Initialize(0.0, new[] { 1.0, 0.0 });
+                for (int i = 0; i < (int)Math.Round(4.0 / h); ++i)
+                    integrator.Integrate(h);
+                return Math.Abs(integrator.FinalDependentVariableValues[0] - Math.Cos(4.0));
+            }
+
+            double ratio = ErrorWithStep(0.4) / ErrorWithStep(0.2);
+            Assert.InRange(ratio, 100.0, 400.0);
+        }
+
+        [Fact]
+        public void LuAndQrSolveSquareSystem()
+        {
+            var a = new DenseMatrix(new[] { new[] { 2.0, 1.0, 1.0 }, new[] { 1.0, 3.0, 2.0 }, new[] { 1.0, 0.0, 0.0 } });
+            double[] b = { 4.0, 5.0, 6.0 };
+            double[] expected = { 6.0, 15.0, -23.0 };
+            double[] lu = new LUDecomposition(a).Solve(b);
+            double[] qr = new QRDecomposition(a).Solve(b);
+            for (int i = 0; i < 3; ++i)
+            {
+                Assert.Equal(expected[i], lu[i], 10);
+                Assert.Equal(expected[i], qr[i], 10);
+            }
+        }
+
+        [Fact]
+        public void QrSolvesLeastSquaresAndLeastNorm()
+        {
+            var tall = new DenseMatrix(new[] { new[] { 1.0, 0.0 }, new[] { 1.0, 1.0 }, new[] { 1.0, 2.0 }, new[] { 1.0, 3.0 } });
+            double[] line = new QRDecomposition(tall).Solve(new[] { 1.0, 3.0, 5.0, 7.2 });
+            Assert.Equal(0.96, line[0], 10);
+            Assert.Equal(2.06, line[1], 10);
+
+            var wide = new DenseMatrix(new[] { new[] { 3.0, 4.0 } });
+            double[] x = new QRDecomposition(wide).Solve(new[] { 25.0 });
+            Assert.Equal(3.0, x[0], 10);
+            Assert.Equal(4.0, x[1], 10);
+        }
+
+        [Fact]
+        public void LuRejectsSingularMatrix()
+        {
+            var a = new DenseMatrix(new[] { new[] { 1.0, 2.0 }, new[] { 2.0, 4.0 } });
+            Assert.Throws<InvalidOperationException>(() => new LUDecomposition(a).Solve(new[] { 1.0, 2.0 }));
+        }
+
+        [Fact]
+        public void QuarticRootsAreRealAndAscending()
+        {
+            Assert.Equal(new[] { 1.0, 2.0, 3.0, 4.0 }, QuarticRealPolynomial.RealRoots(1, -10, 35, -50, 24), new ToleranceComparer(1e-9));
+            Assert.Equal(new[] { -2.0, -1.0, 1.0, 2.0 }, QuarticRealPolynomial.RealRoots(2, 0, -10, 0, 8), new ToleranceComparer(1e-9));
+            Assert.Empty(QuarticRealPolynomial.RealRoots(1, 0, 0, 0, 1));
+        }
+
+        private sealed class ToleranceComparer : System.Collections.Generic.IEqualityComparer<double>
+        {
+            private readonly double m_tolerance;
+            public ToleranceComparer(double tolerance) { m_tolerance = tolerance; }
+            public bool Equals(double x, double y) { return Math.Abs(x - y) <= m_tolerance; }
+            public int GetHashCode(double obj) { return 0; }
+        }
+    }
+}
