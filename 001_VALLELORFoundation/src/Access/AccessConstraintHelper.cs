@@ -13,7 +13,7 @@ namespace VALLELOR.Foundation.Access
         /// </summary>
         /// <param name="constraint">ILinkConstraint instance to check for the constrained link end.</param>
         /// <returns>The link end specified by the given ILinkConstraint.</returns>
-        public static IServiceProvider GetConstrainedLinkEnd(ILinkConstraint constraint)
+        public static IServiceProvider GetConstrainedLinkEnd(this ILinkConstraint constraint)
         {
             // Both the constraint and its ConstrainedLink must be non-null. The link must also
             // provide ILinkService.
@@ -39,7 +39,7 @@ namespace VALLELOR.Foundation.Access
         /// </summary>
         /// <param name="constraint">ILinkConstraint instance to check for the constrained link end.</param>
         /// <returns>The <see cref="VectorDisplacement"/> from the link's constrained link end to its opposite.</returns>
-        public static VectorDisplacement GetDisplacementVectorForLinkConstraint(ILinkConstraint constraint)
+        public static VectorDisplacement GetDisplacementVectorForLinkConstraint(this ILinkConstraint constraint)
         {
             ILinkService ls = LinkHelper.GetLinkService(constraint.ConstrainedLink);
             // This holds the displacement from the constrained end to the opposite end. For a

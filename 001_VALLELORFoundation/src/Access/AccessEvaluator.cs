@@ -28,15 +28,6 @@ namespace VALLELOR.Foundation.Access
         public abstract AccessQueryResult Evaluate(TimeIntervalCollection consideredIntervals, ITrackCalculationProgress tracker);
 
         /// <summary>
-        /// Finds, within <paramref name="consideredIntervals"/>, the intervals over which access
-        /// exists and those over which it cannot be determined.
-        /// </summary>
-        public AccessQueryResult Evaluate(TimeIntervalCollection consideredIntervals)
-        {
-            return Evaluate(consideredIntervals, null);
-        }
-
-        /// <summary>
         /// Evaluates access at <paramref name="date"/> as if every object involved had data there.
         /// </summary>
         public abstract AccessClassification EvaluateIgnoringAvailability(JulianDate date);

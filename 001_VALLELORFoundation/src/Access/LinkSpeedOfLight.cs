@@ -14,21 +14,9 @@ namespace VALLELOR.Foundation.Access
         private IServiceProvider m_transmitter;
         private IServiceProvider m_receiver;
         private ReferenceFrame m_inertialFrame;
-        private double m_lightTravelTimeConvergenceTolerance = VectorApparentDisplacement.DefaultLightTimeConvergenceTolerance;
+        private double m_lightTravelTimeConvergenceTolerance;
         private VectorVelocity m_transmitterVelocityForAberration;
         private VectorVelocity m_receiverVelocityForAberration;
-        private string m_name;
-
-        /// <summary>Initializes a new instance.</summary>
-        public LinkSpeedOfLight()
-        {
-        }
-
-        /// <summary>Initializes a link between two objects, light time computed in <paramref name="inertialFrame"/>.</summary>
-        public LinkSpeedOfLight(IServiceProvider transmitter, IServiceProvider receiver, ReferenceFrame inertialFrame)
-            : this(transmitter, receiver, inertialFrame, VectorApparentDisplacement.DefaultLightTimeConvergenceTolerance)
-        {
-        }
 
         /// <summary>Initializes a link with the tolerance, in seconds, of the light time iteration.</summary>
         public LinkSpeedOfLight(IServiceProvider transmitter, IServiceProvider receiver, ReferenceFrame inertialFrame,
@@ -60,56 +48,30 @@ namespace VALLELOR.Foundation.Access
             m_lightTravelTimeConvergenceTolerance = existingInstance.m_lightTravelTimeConvergenceTolerance;
             m_transmitterVelocityForAberration = context.UpdateReference(existingInstance.m_transmitterVelocityForAberration);
             m_receiverVelocityForAberration = context.UpdateReference(existingInstance.m_receiverVelocityForAberration);
-            m_name = existingInstance.m_name;
         }
 
-        /// <summary>Gets or sets the name of the link.</summary>
-        public string Name
-        {
-            get { return m_name; }
-            set { ThrowIfFrozen(); m_name = value; }
-        }
-
-        /// <summary>Gets or sets the transmitting end.</summary>
+        /// <summary>Gets the transmitting end.</summary>
         public IServiceProvider Transmitter
         {
             get { return m_transmitter; }
-            set { ThrowIfFrozen(); m_transmitter = value; }
         }
 
-        /// <summary>Gets or sets the receiving end.</summary>
+        /// <summary>Gets the receiving end.</summary>
         public IServiceProvider Receiver
         {
             get { return m_receiver; }
-            set { ThrowIfFrozen(); m_receiver = value; }
         }
 
-        /// <summary>Gets or sets the inertial frame in which light travels in straight lines.</summary>
+        /// <summary>Gets the inertial frame in which light travels in straight lines.</summary>
         public ReferenceFrame InertialFrame
         {
             get { return m_inertialFrame; }
-            set { ThrowIfFrozen(); m_inertialFrame = value; }
         }
 
-        /// <summary>Gets or sets the tolerance, in seconds, of the light travel time iteration.</summary>
+        /// <summary>Gets the tolerance, in seconds, of the light travel time iteration.</summary>
         public double LightTravelTimeConvergenceTolerance
         {
             get { return m_lightTravelTimeConvergenceTolerance; }
-            set { ThrowIfFrozen(); m_lightTravelTimeConvergenceTolerance = value; }
-        }
-
-        /// <summary>Gets or sets the velocity of the transmitter used for aberration, or null for none.</summary>
-        public VectorVelocity TransmitterVelocityForAberration
-        {
-            get { return m_transmitterVelocityForAberration; }
-            set { ThrowIfFrozen(); m_transmitterVelocityForAberration = value; }
-        }
-
-        /// <summary>Gets or sets the velocity of the receiver used for aberration, or null for none.</summary>
-        public VectorVelocity ReceiverVelocityForAberration
-        {
-            get { return m_receiverVelocityForAberration; }
-            set { ThrowIfFrozen(); m_receiverVelocityForAberration = value; }
         }
 
         /// <inheritdoc />
@@ -136,30 +98,12 @@ namespace VALLELOR.Foundation.Access
             return CreateDisplacement(false, m_transmitterVelocityForAberration);
         }
 
-        /// <summary>Gets the offset from a time of reception to the time of transmission.</summary>
-        public LinkDelayEvaluator GetOffsetToTransmissionTimeEvaluator()
-        {
-            using (var group = new ScopedEvaluatorGroup())
-            {
-                return GetOffsetToTransmissionTimeEvaluator(group);
-            }
-        }
-
         /// <summary>Gets the offset from a time of reception to the time of transmission, which is negative.</summary>
         public LinkDelayEvaluator GetOffsetToTransmissionTimeEvaluator(EvaluatorGroup group)
         {
             if (group == null)
                 throw new ArgumentNullException("group");
             return CreateDisplacement(true, null).GetLightTravelTimeEvaluator(group);
-        }
-
-        /// <summary>Gets the offset from a time of transmission to the time of reception.</summary>
-        public LinkDelayEvaluator GetOffsetToReceptionTimeEvaluator()
-        {
-            using (var group = new ScopedEvaluatorGroup())
-            {
-                return GetOffsetToReceptionTimeEvaluator(group);
-            }
         }
 
         /// <summary>Gets the offset from a time of transmission to the time of reception, which is positive.</summary>
@@ -202,7 +146,6 @@ namespace VALLELOR.Foundation.Access
             var o = other as LinkSpeedOfLight;
             return o != null &&
                    o.GetType() == GetType() &&
-                   m_name == o.m_name &&
                    m_lightTravelTimeConvergenceTolerance == o.m_lightTravelTimeConvergenceTolerance &&
                    DefinitionalObject.AreSameDefinition(m_transmitter, o.m_transmitter) &&
                    DefinitionalObject.AreSameDefinition(m_receiver, o.m_receiver) &&
@@ -216,7 +159,6 @@ namespace VALLELOR.Foundation.Access
         {
             return HashCode.Combine(
                 0x2F6C11A7,
-                HashCode.GetHashCode(m_name),
                 m_lightTravelTimeConvergenceTolerance.GetHashCode(),
                 DefinitionalObject.GetDefinitionHashCode(m_transmitter),
                 DefinitionalObject.GetDefinitionHashCode(m_receiver),

@@ -20,9 +20,6 @@ namespace VALLELOR.Foundation.NumericalMethods
     /// <summary>Chooses the samples of a function of a double.</summary>
     public interface IDoubleFunctionSampler : IThreadAware
     {
-        /// <summary>Gets whether the function's own sample suggestions are used.</summary>
-        bool UsesFunctionSuggestion { get; }
-
         /// <summary>Gets the sample after <paramref name="lastSample"/> within the interval.</summary>
         double GetNextSample(double intervalStart, double intervalStop, double lastSample);
     }
@@ -30,9 +27,6 @@ namespace VALLELOR.Foundation.NumericalMethods
     /// <summary>Chooses the samples of a function of a <see cref="Duration"/>.</summary>
     public interface IDurationFunctionSampler : IThreadAware
     {
-        /// <summary>Gets whether the function's own sample suggestions are used.</summary>
-        bool UsesFunctionSuggestion { get; }
-
         /// <summary>Gets the sample after <paramref name="lastSample"/> within the interval.</summary>
         Duration GetNextSample(Duration intervalStart, Duration intervalStop, Duration lastSample);
     }
@@ -40,9 +34,6 @@ namespace VALLELOR.Foundation.NumericalMethods
     /// <summary>Chooses the samples of a function of a <see cref="JulianDate"/>.</summary>
     public interface IJulianDateFunctionSampler : IThreadAware
     {
-        /// <summary>Gets whether the function's own sample suggestions are used.</summary>
-        bool UsesFunctionSuggestion { get; }
-
         /// <summary>Gets the sample after <paramref name="lastSample"/> within the interval.</summary>
         JulianDate GetNextSample(JulianDate intervalStart, JulianDate intervalStop, JulianDate lastSample);
     }
