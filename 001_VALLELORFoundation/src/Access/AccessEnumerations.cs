@@ -74,6 +74,12 @@ namespace VALLELOR.Foundation.Access
         Transmitter = 0,
         /// <summary>The end that receives the signal.</summary>
         Receiver = 1,
+        /// <summary>The source of the signal; same as <see cref="Transmitter"/>.</summary>
+        Source = Transmitter,
+        /// <summary>The start of the link; same as <see cref="Transmitter"/>.</summary>
+        Start = Transmitter,
+        /// <summary>The start point, which comes first in the link; same as <see cref="Transmitter"/>.</summary>
+        StartPointFirst = Transmitter,
     }
 
     /// <summary>
