@@ -1,6 +1,7 @@
 using System;
 using Basic_Astrodynamics;
 using Mytest;
+using VALLELOR.Foundation.Time;
 using Xunit;
 
 namespace VALLELOR.Tests
@@ -98,6 +99,48 @@ namespace VALLELOR.Tests
             Assert.Equal(0, L.StandardDeviation, 10);
             // Two unknowns need more than two observations.
             Assert.False(new Linear_Regression().Regress(new double[] { 1, 2 }, new double[,] { { 1, 0 }, { 1, 1 } }, new double[] { 1, 1 }));
+        }
+
+        const string IssLine1 = "1 25544U 98067A   08264.51782528 -.00002182  00000-0 -11606-4 0  2927";
+        const string IssLine2 = "2 25544  51.6416 247.4627 0006703 130.5360 325.0288 15.72125391563537";
+
+        // One day of a low orbit over a mid-latitude site: a few passes, every sample inside the limits.
+        [Fact]
+        public void ForecastFindsThePassesOfALowOrbitInsideTheLimits()
+        {
+            const double deg = Math.PI / 180;
+            Facility site = new Facility(40 * deg, 116 * deg, 50);
+            TLE tle = new TLE("ISS", IssLine1, IssLine2);
+            JulianDate start = new JulianDate(new DateTime(2008, 9, 20, 12, 0, 0));
+            JulianDate stop = new JulianDate(new DateTime(2008, 9, 21, 12, 0, 0));
+            double[] range = { 0, 360, 10, 90, 0, 2.5e6 };
+            Forecast_VALLELOR f = new Forecast_VALLELOR(site, tle, range, start, stop, new Duration(0, 20));
+            f.Forecast_VALLELOR_Aer();
+
+            Assert.InRange(f.Count_TIC, 2, 8);
+            Assert.Equal(f.Count_TIC, f.Detail_Dot.Count);
+            for (int k = 0; k < f.Count_TIC; k++)
+            {
+                Aer_List_Facility_Arc arc = f.Detail_Dot[k];
+                Assert.Equal(25544, arc.Satellite_Catalog_Number);
+                for (int j = 0; j < arc.Count; j++)
+                {
+                    Assert.InRange(arc.Aer_List[j].Elevation_Rad, 10 * deg, 90 * deg);
+                    Assert.InRange(arc.Aer_List[j].Range_Metre, 0, 2.5e6);
+                    if (j > 0) Assert.Equal(20.0 / 86400, arc.Aer_List[j].Mjd_UTCG - arc.Aer_List[j - 1].Mjd_UTCG, 6);
+                }
+                // Passes are maximal runs: the next one starts more than one step later.
+                if (k > 0) Assert.True(arc.Start_Mjd_UTCG - f.Detail_Dot[k - 1].Stop_Mjd_UTCG > 30.0 / 86400);
+            }
+
+            // An azimuth window from 300° to 60° passes through north.
+            range = new double[] { 300, 60, 0, 90, 0, 1e8 };
+            f = new Forecast_VALLELOR(site, tle, range, start, stop, new Duration(0, 20));
+            f.Forecast_VALLELOR_Aer();
+            Assert.True(f.Count_TIC > 0);
+            foreach (Aer_List_Facility_Arc arc in f.Detail_Dot)
+                foreach (AzimuthElevationRange_CGI a in arc.Aer_List)
+                    Assert.True(a.Azimuth_Rad >= 300 * deg || a.Azimuth_Rad <= 60 * deg);
         }
 
         [Fact]
