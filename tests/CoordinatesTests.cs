@@ -97,6 +97,19 @@ namespace VALLELOR.Tests
         {
             Assert.Equal(Constants.HalfPi, UnitCartesian.DihedralAngle(UnitCartesian.UnitX, UnitCartesian.UnitY, UnitCartesian.UnitZ), 12);
             Assert.Equal(-Constants.HalfPi, UnitCartesian.DihedralAngle(UnitCartesian.UnitX, UnitCartesian.UnitY, -UnitCartesian.UnitZ), 12);
+
+            // Its rates agree with finite differences of the angle.
+            Func<double, Motion<UnitCartesian, Cartesian>[]> at = t => new[]
+            {
+                UnitCartesian.ConvertMotion(new Motion<Cartesian>(new Cartesian(Math.Cos(t), Math.Sin(t), 0.3 * t), new Cartesian(-Math.Sin(t), Math.Cos(t), 0.3), new Cartesian(-Math.Cos(t), -Math.Sin(t), 0.0)), 2),
+                UnitCartesian.ConvertMotion(new Motion<Cartesian>(new Cartesian(t * t, 1.0, 0.5), new Cartesian(2.0 * t, 0.0, 0.0), new Cartesian(2.0, 0.0, 0.0)), 2),
+                UnitCartesian.ConvertMotion(new Motion<Cartesian>(new Cartesian(0.1 * t, 0.2, 1.0), new Cartesian(0.1, 0.0, 0.0), Cartesian.Zero), 2),
+            };
+            Func<double, Motion<double>> angle = t => { var m = at(t); return UnitCartesian.DihedralAngle(m[0], m[1], m[2], 2); };
+            const double t0 = 0.4;
+            const double h = 1e-5;
+            Assert.Equal((angle(t0 + h).Value - angle(t0 - h).Value) / (2.0 * h), angle(t0).FirstDerivative, 6);
+            Assert.Equal((angle(t0 + h).FirstDerivative - angle(t0 - h).FirstDerivative) / (2.0 * h), angle(t0).SecondDerivative, 5);
         }
 
         [Fact]
@@ -111,6 +124,52 @@ namespace VALLELOR.Tests
             Assert.True(union.IsInsideExtent(Math.PI, 0.0));
             Assert.False(union.IsInsideExtent(0.0, 0.0));
             Assert.False(union.IsInsideExtent(2.7, 0.25));
+        }
+
+        [Fact]
+        public void KinematicTransformationInverseUndoesTransform()
+        {
+            var translation = new Motion<Cartesian>(new Cartesian(1.0, -2.0, 3.0), new Cartesian(0.1, 0.2, -0.3), new Cartesian(0.01, 0.0, 0.02));
+            var rotation = new Motion<UnitQuaternion, Cartesian>(
+                new UnitQuaternion(new AngleAxisRotation(0.7, new UnitCartesian(1.0, 1.0, 0.0))),
+                new Cartesian(0.0, 0.0, 0.5), new Cartesian(0.05, 0.0, 0.0));
+            var transformation = new KinematicTransformation(translation, rotation);
+            var point = new Motion<Cartesian>(new Cartesian(4.0, 5.0, 6.0), new Cartesian(-1.0, 0.0, 2.0), new Cartesian(0.3, 0.3, 0.3));
+
+            Motion<Cartesian> back = transformation.Invert().Transform(transformation.Transform(point, 2), 2);
+            for (int i = 0; i <= 2; i++)
+            {
+                Assert.True(back[i].EqualsEpsilon(point[i], 1e-12));
+            }
+        }
+
+        [Fact]
+        public void FixedPointSeenFromSpinningAxesMovesBackward()
+        {
+            // Axes spinning at 1 rad/s about z: a point fixed on the x-axis appears to move toward -y.
+            var transformation = new KinematicTransformation(
+                new Motion<Cartesian>(Cartesian.Zero, Cartesian.Zero),
+                new Motion<UnitQuaternion, Cartesian>(UnitQuaternion.Identity, new Cartesian(0.0, 0.0, 1.0)));
+            Motion<Cartesian> seen = transformation.Transform(new Motion<Cartesian>(new Cartesian(2.0, 0.0, 0.0), Cartesian.Zero));
+            Assert.True(seen.FirstDerivative.EqualsEpsilon(new Cartesian(0.0, -2.0, 0.0), Tolerance));
+        }
+
+        [Fact]
+        public void LongitudeLatitudeRadiusMotionMatchesFiniteDifference()
+        {
+            Func<double, LongitudeLatitudeRadius> llr = t => new LongitudeLatitudeRadius(0.3 + 0.2 * t, -0.4 + 0.1 * t * t, 7000.0 + 5.0 * t);
+            Func<double, Motion<LongitudeLatitudeRadius>> motion = t => new Motion<LongitudeLatitudeRadius>(
+                llr(t), new LongitudeLatitudeRadius(0.2, 0.2 * t, 5.0), new LongitudeLatitudeRadius(0.0, 0.2, 0.0));
+            const double t0 = 0.7;
+            const double h = 1e-4;
+
+            Motion<Cartesian> converted = Cartesian.ConvertMotion(motion(t0), 2);
+            Cartesian ahead = Cartesian.ConvertMotion(motion(t0 + h), 1).FirstDerivative;
+            Cartesian behind = Cartesian.ConvertMotion(motion(t0 - h), 1).FirstDerivative;
+
+            Assert.True(converted.Value.EqualsEpsilon(new Cartesian(llr(t0)), 1e-9));
+            Assert.True(converted.FirstDerivative.EqualsEpsilon((new Cartesian(llr(t0 + h)) - new Cartesian(llr(t0 - h))) / (2.0 * h), 1e-5));
+            Assert.True(converted.SecondDerivative.EqualsEpsilon((ahead - behind) / (2.0 * h), 1e-5));
         }
     }
 }
