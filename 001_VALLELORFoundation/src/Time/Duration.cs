@@ -37,12 +37,6 @@ namespace VALLELOR.Foundation.Time
             get { return new Duration(int.MaxValue, 0.0); }
         }
 
-        /// <summary>Gets the smallest (most negative) representable duration.</summary>
-        public static Duration MinValue
-        {
-            get { return new Duration(int.MinValue, 0.0); }
-        }
-
         /// <summary>Gets the whole days of this duration.</summary>
         public int Days
         {
@@ -187,22 +181,10 @@ namespace VALLELOR.Foundation.Time
             return left.Subtract(right);
         }
 
-        /// <summary>Negates a duration.</summary>
-        public static Duration operator -(Duration value)
-        {
-            return value.Negate();
-        }
-
         /// <summary>Multiplies a duration by a factor.</summary>
         public static Duration operator *(Duration left, double right)
         {
             return left.Multiply(right);
-        }
-
-        /// <summary>Multiplies a duration by a factor.</summary>
-        public static Duration operator *(double left, Duration right)
-        {
-            return right.Multiply(left);
         }
 
         /// <summary>Divides a duration by a divisor.</summary>

@@ -41,14 +41,6 @@ namespace VALLELOR.Foundation.Time
         }
 
         /// <summary>
-        /// Initializes a new instance from a day number and seconds of day in <see cref="TimeStandard.InternationalAtomicTime"/>.
-        /// </summary>
-        public JulianDate(int day, double secondsOfDay)
-            : this(day, secondsOfDay, TimeStandard.InternationalAtomicTime)
-        {
-        }
-
-        /// <summary>
         /// Initializes a new instance from a day number and seconds of day (which may lie outside one day)
         /// in the given time standard.
         /// </summary>
