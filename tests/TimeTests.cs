@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using VALLELOR.Foundation;
 using VALLELOR.Foundation.Time;
 using Xunit;
 
@@ -109,6 +110,27 @@ namespace VALLELOR.Tests
             Assert.Equal(20.0, start.SecondsDifference(dates[2]), 9);
             Assert.Equal(25.0, start.SecondsDifference(dates[3]), 9);
             Assert.Throws<ArgumentOutOfRangeException>(() => TimeGenerator.FromInterval(new TimeInterval(start, start), Duration.Zero));
+        }
+
+        [Fact]
+        public void DateMotionCollectionViewsKeepTheirSnapshot()
+        {
+            JulianDate start = new JulianDate(2451545.0);
+            var collection = new DateMotionCollection<string, double>();
+            collection.Add(start, "a", 1.0);
+            collection.Add(start.AddSeconds(1.0), "b", 2.0);
+            Assert.Throws<InvalidOperationException>(() => collection.Add(start.AddSeconds(2.0), "c"));
+
+            var view = collection.CreateImmutableView();
+            collection.Add(start.AddSeconds(2.0), new Motion<string, double>("c", 3.0, 30.0));
+            collection.SetItem(0, start, new Motion<string, double>("z", 9.0));
+            Assert.Equal(2, view.Count);
+            Assert.Equal("a", view.Values[0]);
+            Assert.Equal(1.0, view.FirstDerivatives[0]);
+            Assert.Equal(3, collection.Count);
+            Assert.Equal("z", collection.Motions[0].Value);
+            Assert.Equal(3.0, collection.Motions[2].FirstDerivative);
+            Assert.Equal(1, collection.Motions[2].Order);
         }
     }
 }
