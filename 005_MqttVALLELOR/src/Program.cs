@@ -57,6 +57,7 @@ namespace Mqtt_VALLELOR
         //客户端订阅的topic收到消息
         static void client_MqttMsgPublishReceived(object sender, MqttMsgPublishEventArgs e)
         {
+            if (e.Topic == "xyz_topic_parameter") { calc_xyz(Encoding.Default.GetString(e.Message).Split(';')); return; }
             TDSCmd t = TDSCmd.Parser.ParseFrom(e.Message); 
             Console.WriteLine("收到消息 反序列化:" + t + "\r\n");
             string[] str;
@@ -186,6 +187,8 @@ namespace Mqtt_VALLELOR
             Line1 = Line1.Insert(2, NameUID);
             Line2 = Line2.Remove(2, 5);
             Line2 = Line2.Insert(2, NameUID);
+            Line1 = Line1.Remove(68) + Line1.Take(68).Sum(c => char.IsDigit(c) ? c - '0' : c == '-' ? 1 : 0) % 10; //校验和
+            Line2 = Line2.Remove(68) + Line2.Take(68).Sum(c => char.IsDigit(c) ? c - '0' : c == '-' ? 1 : 0) % 10;
             CalcTleRet msg = new CalcTleRet();
             msg.Line0 = NameText;
             msg.Line1 = Line1;
