@@ -1160,7 +1160,7 @@ namespace VALLELOR.Foundation.Stk
             }
 
             ephemeris.CoordinateSystem = frames[0].Data;
-            ephemeris.EphemerisData = evaluator.Evaluate(start, stop, step, order);
+            ephemeris.EphemerisData = evaluator.Evaluate(start, stop, step, order, null);
 
             Data = ephemeris;
         }
@@ -1496,7 +1496,7 @@ namespace VALLELOR.Foundation.Stk
             {
                 string leftover;
                 // Ignore skips the covariance values entirely, and CovarianceData stays null.
-                if (readOptions.CovarianceOptions == CovarianceReadOptions.Ignore)
+                if (readOptions.CovarianceOptions == CovarianceReadOptions.DoNotReadCovariance)
                 {
                     leftover = new DataReaderIgnore().Read(reader);
                 }
@@ -1510,7 +1510,7 @@ namespace VALLELOR.Foundation.Stk
             ephemerisReader.AddPropertyHandler(CovarianceTimePosVelName, (line, tdp) =>
             {
                 string leftover;
-                if (readOptions.CovarianceOptions == CovarianceReadOptions.Ignore)
+                if (readOptions.CovarianceOptions == CovarianceReadOptions.DoNotReadCovariance)
                 {
                     leftover = new DataReaderIgnore().Read(reader);
                 }

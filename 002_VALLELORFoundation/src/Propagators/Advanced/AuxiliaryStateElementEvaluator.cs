@@ -9,7 +9,7 @@ namespace VALLELOR.Foundation.Propagators.Advanced
     /// Computes the state of an <see cref="AuxiliaryStateElement"/> at times requested using
     /// methods specified by the given implementation.
     /// </summary>
-    public abstract class AuxiliaryStateElementEvaluator : IEvaluator
+    public abstract class AuxiliaryStateElementEvaluator : IEvaluator, IIsTimeVarying
     {
         /// <summary>
         /// Gets whether this instance is thread safe.

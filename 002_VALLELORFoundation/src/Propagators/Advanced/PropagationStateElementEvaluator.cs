@@ -8,7 +8,7 @@ namespace VALLELOR.Foundation.Propagators.Advanced
     /// <summary>
     /// The number-crunching counterpart to a <see cref="PropagationStateElement"/> that computes its derivatives.
     /// </summary>
-    public abstract class PropagationStateElementEvaluator : IEvaluator
+    public abstract class PropagationStateElementEvaluator : IEvaluator, IIsTimeVarying
     {
         #region Properties
         /// <summary>
