@@ -268,6 +268,9 @@ namespace VALLELOR.Foundation.Time
         /// </summary>
         public static JulianDate GetCenterOfWindow(JulianDate epoch, double windowSeconds, JulianDate date)
         {
+            // A window of no length (caching disabled) leaves the date as it is.
+            if (windowSeconds <= 0.0)
+                return date;
             double windows = Math.Floor(epoch.SecondsDifference(date) / windowSeconds);
             return epoch.Add(Duration.FromSeconds(windowSeconds).Multiply(windows + 0.5));
         }
