@@ -118,6 +118,11 @@ namespace VALLELOR.Tests
                 Assert.Equal(expected[i], lu[i], 10);
                 Assert.Equal(expected[i], qr[i], 10);
             }
+
+            Matrix product = Matrix.Multiply(a, a.Solve(DenseMatrix.Identity(3, 3)));
+            for (int i = 0; i < 3; ++i)
+                for (int j = 0; j < 3; ++j)
+                    Assert.Equal(i == j ? 1.0 : 0.0, product[i, j], 10);
         }
 
         [Fact]

@@ -99,29 +99,27 @@ namespace VALLELOR.Foundation.Coordinates
         /// <summary>Solves A X = B, column by column.</summary>
         public DenseMatrix Solve(DenseMatrix matrixB)
         {
-            return SolveColumns(matrixB, m_n, Solve);
+            return SolveColumns(matrixB, m_n, m_n, Solve);
         }
 
-        internal static DenseMatrix SolveColumns(DenseMatrix matrixB, int rows, Func<double[], double[]> solve)
+        internal static DenseMatrix SolveColumns(DenseMatrix matrixB, int rows, int unknowns, Func<double[], double[]> solve)
         {
             if (matrixB == null)
                 throw new ArgumentNullException("matrixB");
             if (matrixB.RowDimension != rows)
                 throw new ArgumentException("The row dimensions must agree.", "matrixB");
 
-            DenseMatrix result = null;
+            var result = new DenseMatrix(unknowns, matrixB.ColumnDimension);
             var column = new double[rows];
             for (int j = 0; j < matrixB.ColumnDimension; ++j)
             {
                 for (int i = 0; i < rows; ++i)
                     column[i] = matrixB[i, j];
                 double[] x = solve(column);
-                if (result == null)
-                    result = new DenseMatrix(x.Length, matrixB.ColumnDimension);
-                for (int i = 0; i < x.Length; ++i)
+                for (int i = 0; i < unknowns; ++i)
                     result[i, j] = x[i];
             }
-            return result ?? new DenseMatrix(0, 0);
+            return result;
         }
     }
 
@@ -243,7 +241,9 @@ namespace VALLELOR.Foundation.Coordinates
         /// <summary>Solves A X = B, column by column.</summary>
         public DenseMatrix Solve(DenseMatrix matrixB)
         {
-            return LUDecomposition.SolveColumns(matrixB, m_transposed ? m_columns : m_rows, Solve);
+            return m_transposed
+                ? LUDecomposition.SolveColumns(matrixB, m_columns, m_rows, Solve)
+                : LUDecomposition.SolveColumns(matrixB, m_rows, m_columns, Solve);
         }
 
         private void ApplyQTranspose(double[] v)
