@@ -3,6 +3,7 @@ using VALLELOR.Foundation.Coordinates;
 using VALLELOR.Foundation.Infrastructure;
 using VALLELOR.Foundation.NumericalMethods;
 using VALLELOR.Foundation.NumericalMethods.Advanced;
+using VALLELOR.Foundation.Time;
 using Xunit;
 
 namespace VALLELOR.Tests
@@ -62,6 +63,24 @@ namespace VALLELOR.Tests
             Assert.Equal(ExtremumKind.Minimum, finder.ExtremumKind);
             Assert.Equal(2.0, finder.Extremum, 6);
             Assert.Equal(1.0, finder.Value, 10);
+        }
+
+        [Fact]
+        public void DurationExplorerFindsThresholdCrossingsPrecisely()
+        {
+            var explorer = new DurationFunctionExplorer();
+            explorer.Functions.Add(d => Math.Sin(d.TotalSeconds), 0.5);
+            explorer.SampleSuggestionCallback = (start, stop, last) => last + Duration.FromSeconds(0.7);
+            explorer.FindAllCrossingsPrecisely = true;
+            explorer.CrossingDurationTolerance = Duration.FromSeconds(1e-8);
+            var crossings = new System.Collections.Generic.List<double>();
+            explorer.ThresholdCrossingFound += (sender, e) => crossings.Add(e.Finding.CrossingDuration.TotalSeconds);
+            explorer.Explore(Duration.FromSeconds(0.0), Duration.FromSeconds(7.0));
+
+            double[] expected = { Math.PI / 6, 5 * Math.PI / 6, 2 * Math.PI + Math.PI / 6 };
+            Assert.Equal(expected.Length, crossings.Count);
+            for (int i = 0; i < expected.Length; ++i)
+                Assert.Equal(expected[i], crossings[i], 7);
         }
 
         private sealed class Oscillator : DependentVariableDerivatives
