@@ -173,6 +173,17 @@ namespace VALLELOR.Tests
             Assert.Empty(QuarticRealPolynomial.RealRoots(1, 0, 0, 0, 1));
         }
 
+        [Fact]
+        public void NextAfterStepsOneDoubleTowardTheTarget()
+        {
+            Assert.Equal(1.0 + Math.Pow(2, -52), FloatingPoint.NextAfter(1.0, 2.0));
+            Assert.Equal(1.0 - Math.Pow(2, -53), FloatingPoint.NextAfter(1.0, 0.0));
+            Assert.Equal(-1.0 + Math.Pow(2, -53), FloatingPoint.NextAfter(-1.0, 0.0));
+            Assert.Equal(-double.Epsilon, FloatingPoint.NextAfter(0.0, -1.0));
+            Assert.Equal(3.0, FloatingPoint.NextAfter(3.0, 3.0));
+            Assert.True(double.IsNaN(FloatingPoint.NextAfter(double.NaN, 1.0)));
+        }
+
         private sealed class ToleranceComparer : System.Collections.Generic.IEqualityComparer<double>
         {
             private readonly double m_tolerance;
