@@ -21,12 +21,6 @@ namespace VALLELOR.Foundation
         {
         }
 
-        /// <summary>Initializes a new instance with a message and the exception that caused it.</summary>
-        public DataUnavailableException(string message, Exception innerException)
-            : base(message, innerException)
-        {
-        }
-
         /// <summary>Initializes a new instance from serialized data.</summary>
         protected DataUnavailableException(SerializationInfo info, StreamingContext context)
             : base(info, context)
