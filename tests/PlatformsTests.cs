@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using VALLELOR.Foundation;
+using VALLELOR.Foundation.Access;
+using VALLELOR.Foundation.Access.Constraints;
+using VALLELOR.Foundation.Celestial;
+using VALLELOR.Foundation.Coordinates;
+using VALLELOR.Foundation.Geometry;
+using VALLELOR.Foundation.Platforms;
+using VALLELOR.Foundation.Propagators;
+using VALLELOR.Foundation.Time;
+using Xunit;
+
+namespace VALLELOR.Tests
+{
+    public class PlatformsTests
+    {
+        private const double Span = 12 * 3600.0;
+        private readonly EarthCentralBody m_earth = CentralBodiesFacet.GetFromContext().Earth;
+        private readonly JulianDate m_start = new JulianDate(new GregorianDate(2024, 3, 1));
+        private readonly Cartographic m_site = new Cartographic(-75.0 * Constants.RadiansPerDegree, 40.0 * Constants.RadiansPerDegree, 0.0);
+
+        private Platform Ground()
+        {
+            return new Platform("ground", new PointCartographic(m_earth, m_site), Axes.Root);
+        }
+
+        // An eccentric orbit (perigee 500 km, apogee 4000 km), so that an elevation limit bounds the
+        // low passes over the site and a range limit the high ones.
+        private Platform Satellite()
+        {
+            double rp = 6878137.0, ra = 10378137.0;
+            var elements = new KeplerianElements((rp + ra) / 2, (ra - rp) / (ra + rp), 60.0 * Constants.RadiansPerDegree,
+                0.0, 0.0, 0.0, WorldGeodeticSystem1984.GravitationalParameter);
+            return new Platform("satellite", new TwoBodyPropagator(m_start, m_earth.InertialFrame, elements).CreatePoint(), Axes.Root);
+        }
+
+        private TimeIntervalCollection Access(Platform ground, Platform satellite, params AccessConstraint[] groundConstraints)
+        {
+            var computation = new AccessComputation { Transmitter = ground, Receiver = satellite };
+            foreach (AccessConstraint constraint in groundConstraints)
+                computation.TransmitterConstraints.Add(constraint);
+            return computation.ComputeIntervals(m_start, m_start.AddSeconds(Span)).OverallSatisfactionIntervals;
+        }
+
+        [Fact]
+        public void AccessWithElevationAndRangeConstraintsMatchesSampledGeometry()
+        {
+            Platform satellite = Satellite();
+            double minimumElevation = 10.0 * Constants.RadiansPerDegree;
+            double maximumRange = 5000e3;
+            TimeIntervalCollection computed = Access(Ground(), satellite,
+                new ElevationAngleConstraint(m_earth, minimumElevation), new RangeConstraint(0.0, maximumRange));
+
+            // The same geometry sampled every 10 s, with the elevation taken from the geodetic normal.
+            Cartesian groundPosition = m_earth.Shape.CartographicToCartesian(m_site);
+            Cartesian up = new Cartesian(Math.Cos(m_site.Latitude) * Math.Cos(m_site.Longitude),
+                Math.Cos(m_site.Latitude) * Math.Sin(m_site.Longitude), Math.Sin(m_site.Latitude));
+            PointEvaluator satelliteInFixed = GeometryTransformer.ObservePoint(satellite.LocationPoint, m_earth.FixedFrame);
+            Func<JulianDate, double[]> geometry = date =>
+            {
+                Cartesian toSatellite = satelliteInFixed.Evaluate(date) - groundPosition;
+                return new[] { Math.Asin(toSatellite.Dot(up) / toSatellite.Magnitude), toSatellite.Magnitude };
+            };
+
+            const double step = 10.0;
+            var sampled = new List<double>();
+            bool wasVisible = false;
+            for (double t = 0; t <= Span; t += step)
+            {
+                double[] g = geometry(m_start.AddSeconds(t));
+                bool visible = g[0] >= minimumElevation && g[1] <= maximumRange;
+                if (visible != wasVisible)
+                    sampled.Add(t);
+                wasVisible = visible;
+            }
+            if (wasVisible)
+                sampled.Add(Span);
+
+            Assert.Equal(sampled.Count / 2, computed.Count);
+            Assert.True(computed.Count >= 2);
+            bool elevationBounds = false, rangeBounds = false;
+            for (int i = 0; i < computed.Count; ++i)
+            {
+                JulianDate[] ends = { computed[i].Start, computed[i].Stop };
+                for (int j = 0; j < 2; ++j)
+                {
+                    double t = m_start.SecondsDifference(ends[j]);
+                    Assert.InRange(t - sampled[2 * i + j], -step, step);
+                    if (t <= 0.0 || t >= Span)
+                        continue;
+                    double[] g = geometry(ends[j]);
+                    elevationBounds |= Math.Abs(g[0] - minimumElevation) < 1e-4 && g[1] <= maximumRange;
+                    rangeBounds |= Math.Abs(g[1] - maximumRange) < 10.0 && g[0] >= minimumElevation;
+                }
+            }
+            Assert.True(elevationBounds && rangeBounds);
+        }
+
+        [Fact]
+        public void ConstraintsOfAParentPlatformApplyToItsChildren()
+        {
+            Platform satellite = Satellite();
+            var constraint = new ElevationAngleConstraint(m_earth, 20.0 * Constants.RadiansPerDegree);
+            TimeIntervalCollection direct = Access(Ground(), satellite, constraint);
+
+            // Inherited constraints are evaluated at the platform that carries them, here a site at
+            // the same place as its child.
+            Platform site = Ground();
+            site.Extensions.Add(new AccessConstraintsExtension(constraint));
+            Platform ground = Ground();
+            site.Children.Add(ground);
+            Assert.Same(site, ground.Parent);
+            TimeIntervalCollection inherited = Access(ground, satellite);
+
+            Assert.True(direct.Count >= 2);
+            Assert.Equal(direct, inherited);
+            // Without the parent the same platform has no constraints at all.
+            Assert.Throws<InvalidOperationException>(() => Access(Ground(), satellite));
+        }
+    }
+}
