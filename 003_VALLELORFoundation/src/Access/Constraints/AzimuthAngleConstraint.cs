@@ -86,7 +86,7 @@ namespace VALLELOR.Foundation.Access.Constraints {
         /// Initializes a new instance of the <see cref="AzimuthAngleConstraint"/> class.
         /// </summary>
         public AzimuthAngleConstraint()
-            : this(null, LinkRole.Transmitter, CentralBodiesFacet.GetFromContext().Earth, null, null) {
+            : this(null, LinkRole.Source, CentralBodiesFacet.GetFromContext().Earth, null, null) {
         }
     
         /// <summary>
@@ -99,7 +99,7 @@ namespace VALLELOR.Foundation.Access.Constraints {
         /// <param name="startAngle">The lower bound of the angular region, in radians.</param>
         /// <param name="stopAngle">The upper bound of the angular region, in radians.</param>
         public AzimuthAngleConstraint(CentralBody centralBody, double startAngle, double stopAngle) :
-            this(null, LinkRole.Transmitter, centralBody, startAngle, stopAngle) {
+            this(null, LinkRole.Source, centralBody, startAngle, stopAngle) {
         }
 
         /// <summary>
@@ -123,7 +123,7 @@ namespace VALLELOR.Foundation.Access.Constraints {
         /// <param name="startAngle">The lower bound of the angular region, in radians.</param>
         /// <param name="stopAngle">The upper bound of the angular region, in radians.</param>
         public AzimuthAngleConstraint(double startAngle, double stopAngle) :
-            this(null, LinkRole.Transmitter, CentralBodiesFacet.GetFromContext().Earth, startAngle, stopAngle) {
+            this(null, LinkRole.Source, CentralBodiesFacet.GetFromContext().Earth, startAngle, stopAngle) {
         }
 
         /// <summary>

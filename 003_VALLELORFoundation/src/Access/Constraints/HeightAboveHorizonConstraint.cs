@@ -58,7 +58,7 @@ namespace VALLELOR.Foundation.Access.Constraints
         /// <see cref="MinimumMaximumAccessConstraint.MinimumValue"/> and <see cref="MinimumMaximumAccessConstraint.MaximumValue"/> are initialized to 0 and infinity, respectively. Thus, the min constraint is disabled.
         /// </summary>
         public HeightAboveHorizonConstraint()
-            : this(null, LinkRole.Transmitter, (VALLELOR.Foundation.Celestial.CentralBodiesFacet.GetFromContext().Earth), null, null)
+            : this(null, LinkRole.Start, (VALLELOR.Foundation.Celestial.CentralBodiesFacet.GetFromContext().Earth), null, null)
         {
         }
 
@@ -69,7 +69,7 @@ namespace VALLELOR.Foundation.Access.Constraints
         /// <param name="centralBody">The central body to use in this constraint.</param>
         /// <param name="minimumValue">The minimum value for the constraint constructed.</param>
         public HeightAboveHorizonConstraint(VALLELOR.Foundation.Celestial.CentralBody centralBody, double minimumValue)
-            : this(null, LinkRole.Transmitter, centralBody, minimumValue, null)
+            : this(null, LinkRole.Start, centralBody, minimumValue, null)
         {
         }
 
@@ -92,7 +92,7 @@ namespace VALLELOR.Foundation.Access.Constraints
         /// </summary>
         /// <param name="minimumValue">The minimum value for the constraint constructed.</param>
 		public HeightAboveHorizonConstraint(double minimumValue)
-            : this(null, LinkRole.Transmitter, (VALLELOR.Foundation.Celestial.CentralBodiesFacet.GetFromContext().Earth), minimumValue, null)
+            : this(null, LinkRole.Start, (VALLELOR.Foundation.Celestial.CentralBodiesFacet.GetFromContext().Earth), minimumValue, null)
 		{
 		}
 
@@ -115,7 +115,7 @@ namespace VALLELOR.Foundation.Access.Constraints
         /// <param name="minimumValue">The minimum value for the constraint constructed.</param>
         /// <param name="maximumValue">The maximum value for the constraint constructed.</param>
         public HeightAboveHorizonConstraint(VALLELOR.Foundation.Celestial.CentralBody centralBody, double minimumValue, double maximumValue)
-            : this(null, LinkRole.Transmitter, centralBody, minimumValue, maximumValue)
+            : this(null, LinkRole.Start, centralBody, minimumValue, maximumValue)
         {
         }
 
@@ -139,7 +139,7 @@ namespace VALLELOR.Foundation.Access.Constraints
         /// <param name="minimumValue">The minimum value for the constraint constructed.</param>
         /// <param name="maximumValue">The maximum value for the constraint constructed.</param>
         public HeightAboveHorizonConstraint(double minimumValue, double maximumValue)
-            : this(null, LinkRole.Transmitter, (VALLELOR.Foundation.Celestial.CentralBodiesFacet.GetFromContext().Earth), minimumValue, maximumValue)
+            : this(null, LinkRole.Start, (VALLELOR.Foundation.Celestial.CentralBodiesFacet.GetFromContext().Earth), minimumValue, maximumValue)
         {
         }
 

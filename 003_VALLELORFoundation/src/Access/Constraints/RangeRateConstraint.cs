@@ -45,7 +45,7 @@ namespace VALLELOR.Foundation.Access.Constraints
         /// Creates a new instance of the <see cref="RangeRateConstraint"/> class. 
         /// </summary>
         public RangeRateConstraint()
-            : this(null, null, null, LinkRole.Transmitter)
+            : this(null, null, null, LinkRole.Start)
         {
         }
 
@@ -54,7 +54,7 @@ namespace VALLELOR.Foundation.Access.Constraints
         /// </summary>
         /// <param name="maximumValue">The maximum range rate value for the constraint constructed.</param>
         public RangeRateConstraint(double maximumValue)
-            : this(null, null, maximumValue, LinkRole.Transmitter)
+            : this(null, null, maximumValue, LinkRole.Start)
         {
         }
 
@@ -64,7 +64,7 @@ namespace VALLELOR.Foundation.Access.Constraints
         /// <param name="constrainedLink">Constrained link to use.</param>
         /// <param name="maximumValue">The maximum range rate value for the constraint constructed.</param>
         public RangeRateConstraint(IServiceProvider constrainedLink, double maximumValue)
-            : this(constrainedLink, null, maximumValue, LinkRole.Transmitter)
+            : this(constrainedLink, null, maximumValue, LinkRole.Start)
         {
         }
 
@@ -74,7 +74,7 @@ namespace VALLELOR.Foundation.Access.Constraints
         /// <param name="minimumValue">The minimum range rate value for the constraint constructed.</param>
         /// <param name="maximumValue">The maximum range rate value for the constraint constructed.</param>
         public RangeRateConstraint(double minimumValue, double maximumValue)
-            : this(null, minimumValue, maximumValue, LinkRole.Transmitter)
+            : this(null, minimumValue, maximumValue, LinkRole.Start)
         {
         }
 
@@ -85,7 +85,7 @@ namespace VALLELOR.Foundation.Access.Constraints
         /// <param name="minimumValue">The minimum range rate value for the constraint constructed.</param>
         /// <param name="maximumValue">The maximum range rate value for the constraint constructed.</param>
         public RangeRateConstraint(IServiceProvider constrainedLink, double minimumValue, double maximumValue)
-            : this(constrainedLink, minimumValue, maximumValue, LinkRole.Transmitter)
+            : this(constrainedLink, minimumValue, maximumValue, LinkRole.Start)
         {
         }
 

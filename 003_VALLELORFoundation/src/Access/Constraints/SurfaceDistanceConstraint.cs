@@ -81,7 +81,7 @@ namespace VALLELOR.Foundation.Access.Constraints
         /// a minimum value of zero and a maximum value of <see cref="double.PositiveInfinity "/>.
         /// </summary>
         public SurfaceDistanceConstraint()
-            : this(null, LinkRole.Transmitter,
+            : this(null, LinkRole.StartPointFirst,
                 CentralBodiesFacet.GetFromContext().Earth, default(double?), default(double?))
         {
         }
@@ -94,7 +94,7 @@ namespace VALLELOR.Foundation.Access.Constraints
         /// <param name="minimumValue">The minimum distance.</param>
         /// <param name="maximumValue">The maximum distance.</param>
         public SurfaceDistanceConstraint(CentralBody centralBody, double minimumValue, double maximumValue)
-            : this(null, LinkRole.Transmitter, centralBody, minimumValue, maximumValue)
+            : this(null, LinkRole.StartPointFirst, centralBody, minimumValue, maximumValue)
         {
         }
 
@@ -105,7 +105,7 @@ namespace VALLELOR.Foundation.Access.Constraints
         /// <param name="minimumValue">The minimum distance.</param>
         /// <param name="maximumValue">The maximum distance.</param>
         public SurfaceDistanceConstraint(double minimumValue, double maximumValue)
-            : this(null, LinkRole.Transmitter, CentralBodiesFacet.GetFromContext().Earth,
+            : this(null, LinkRole.StartPointFirst, CentralBodiesFacet.GetFromContext().Earth,
                 minimumValue, maximumValue)
         {
         }
