@@ -118,5 +118,12 @@ namespace VALLELOR.Tests
             // Without the parent the same platform has no constraints at all.
             Assert.Throws<InvalidOperationException>(() => Access(Ground(), satellite));
         }
+
+        [Fact]
+        public void AnInvalidConstraintIsReportedWithItsPropertyName()
+        {
+            var ex = Assert.Throws<PropertyInvalidException>(() => Access(Ground(), Satellite(), new RangeConstraint(2000.0, 1000.0)));
+            Assert.Contains("MaximumValue", ex.Message);
+        }
     }
 }

@@ -329,7 +329,7 @@ namespace VALLELOR.Foundation
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0}.{1}.
+        ///   Looks up a localized string similar to Property name: {0}..
         /// </summary>
         internal static string PropertyName {
             get {
