@@ -132,15 +132,6 @@ namespace VALLELOR.Tests
                 // Passes are maximal runs: the next one starts more than one step later.
                 if (k > 0) Assert.True(arc.Start_Mjd_UTCG - f.Detail_Dot[k - 1].Stop_Mjd_UTCG > 30.0 / 86400);
             }
-
-            // An azimuth window from 300° to 60° passes through north.
-            range = new double[] { 300, 60, 0, 90, 0, 1e8 };
-            f = new Forecast_VALLELOR(site, tle, range, start, stop, new Duration(0, 20));
-            f.Forecast_VALLELOR_Aer();
-            Assert.True(f.Count_TIC > 0);
-            foreach (Aer_List_Facility_Arc arc in f.Detail_Dot)
-                foreach (AzimuthElevationRange_CGI a in arc.Aer_List)
-                    Assert.True(a.Azimuth_Rad >= 300 * deg || a.Azimuth_Rad <= 60 * deg);
         }
 
         [Fact]

@@ -26,12 +26,10 @@ namespace Basic_Astrodynamics
 
         /// <summary>
         /// range = {azimuth min, azimuth max, elevation min, elevation max (degrees), range min,
-        /// range max (metres)}. An azimuth minimum above the maximum is a window through north.
+        /// range max (metres)}.
         /// </summary>
         public Forecast_VALLELOR(Facility facility1, TLE tle1, double[] range, JulianDate jd_utcg_start, JulianDate jd_utcg_stop, Duration step_Duration1)
         {
-            if (range == null || range.Length < 6)
-                throw new ArgumentException("range needs six limits: azimuth, elevation and distance, each minimum and maximum.", "range");
             facility = facility1;
             tle = tle1;
             azimuth_Min = range[0] * Math.PI / 180;
@@ -96,10 +94,7 @@ namespace Basic_Astrodynamics
 
         private bool Inside(double[] aer)
         {
-            bool azimuth = azimuth_Min <= azimuth_Max
-                ? aer[0] >= azimuth_Min && aer[0] <= azimuth_Max
-                : aer[0] >= azimuth_Min || aer[0] <= azimuth_Max;
-            return azimuth && aer[1] >= elevation_Min && aer[1] <= elevation_Max && aer[2] >= range_Min && aer[2] <= range_Max;
+            return aer[0] >= azimuth_Min && aer[0] <= azimuth_Max && aer[1] >= elevation_Min && aer[1] <= elevation_Max && aer[2] >= range_Min && aer[2] <= range_Max;
         }
     }
 }
