@@ -119,6 +119,20 @@ namespace VALLELOR.Tests
             Assert.Throws<InvalidOperationException>(() => Access(Ground(), satellite));
         }
 
+        // Light time: a received signal sees the transmitter where it was one light travel time earlier.
+        [Fact]
+        public void ReceivedSignalSeesTheTransmitterOneLightTimeEarlier()
+        {
+            Point ground = Ground().LocationPoint, satellite = Satellite().LocationPoint;
+            JulianDate date = m_start.AddSeconds(3000.0);
+            Cartesian apparent = new VectorApparentDisplacement(ground, satellite, m_earth.InertialFrame).GetEvaluator().Evaluate(date);
+
+            double lightTime = apparent.Magnitude / Constants.SpeedOfLight;
+            Cartesian expected = GeometryTransformer.ObservePoint(satellite, m_earth.InertialFrame).Evaluate(date.AddSeconds(-lightTime))
+                - GeometryTransformer.ObservePoint(ground, m_earth.InertialFrame).Evaluate(date);
+            Assert.True((apparent - expected).Magnitude < 1e-3);
+        }
+
         [Fact]
         public void AnInvalidConstraintIsReportedWithItsPropertyName()
         {
