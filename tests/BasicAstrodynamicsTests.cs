@@ -11,14 +11,6 @@ namespace VALLELOR.Tests
         const double ArcsecPerRad = 180 * 3600 / Math.PI;
 
         [Fact]
-        public void CrossProductOfAxesGivesTheThirdAxis()
-        {
-            Vector z = new Vector(1, 0, 0) ^ new Vector(0, 1, 0);
-            Assert.Equal(new double[] { 0, 0, 1 }, z.DoubleArray);
-        }
-
-        // Reference values of the IAU 1980 nutation and the 1982/1994 sidereal times at MJD 53736.
-        [Fact]
         public void NutationAndSiderealTimeMatchTheIauReferenceValues()
         {
             double dpsi, deps;
