@@ -1,4 +1,3 @@
-using System;
 using VALLELOR.Foundation.Coordinates;
 using VALLELOR.Foundation.Infrastructure;
 using VALLELOR.Foundation.Time;
@@ -22,9 +21,6 @@ namespace VALLELOR.Foundation.Propagators
             /// <param name="elements">The elements; angles in degrees, mean motion in revolutions per day.</param>
             public PeltanixOnePointEvaluator(Sgp4Elements elements)
             {
-                if (elements == null)
-                    throw new ArgumentNullException("elements");
-
                 m_epoch = elements.Epoch;
                 JulianDate utc = m_epoch.ToTimeStandard(TimeStandard.CoordinatedUniversalTime);
                 m_theory = new PeltanixSgp4Propagator(utc.Day + utc.SecondsOfDay / 86400.0, elements.BStar,

@@ -155,14 +155,6 @@ namespace VALLELOR.Foundation.Propagators
         }
 
         /// <summary>
-        /// Gets whether the deep-space (SDP4) branch of the theory is used (orbital period of 225 minutes or more).
-        /// </summary>
-        public bool IsDeepSpace
-        {
-            get { return m_deepSpace; }
-        }
-
-        /// <summary>
         /// Propagates the elements.
         /// </summary>
         /// <param name="minutesSinceEpoch">The time past the epoch, in minutes.</param>
