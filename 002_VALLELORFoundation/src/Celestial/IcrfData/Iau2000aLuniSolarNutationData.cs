@@ -8,9 +8,6 @@ namespace VALLELOR.Foundation.Celestial.IcrfData
         // The IAU 2000B series keeps the first (largest) 77 terms.
         private const int Iau2000bTermCount = 77;
 
-        // Rates of l, l', F, D and Omega, in arcseconds per Julian century, for the periods of the terms.
-        private static readonly double[] s_rates = { 1717915923.2178, 129596581.0481, 1739527262.8478, 1602961601.2090, -6962890.5431 };
-
         private static readonly IcrfFundArgsLuniSolar[] s_arguments;
         private static readonly IcrfPsiEps[] s_coefficients;
 
@@ -27,9 +24,8 @@ namespace VALLELOR.Foundation.Celestial.IcrfData
                 int k = i * stride;
                 int l = (int)s_table[k], lp = (int)s_table[k + 1], f = (int)s_table[k + 2], d = (int)s_table[k + 3], om = (int)s_table[k + 4];
                 s_arguments[i] = new IcrfFundArgsLuniSolar(l, lp, f, d, om);
-                double rate = l * s_rates[0] + lp * s_rates[1] + f * s_rates[2] + d * s_rates[3] + om * s_rates[4];
-                double period = 1296000.0 * 36525.0 / System.Math.Abs(rate);
-                s_coefficients[i] = new IcrfPsiEps(period,
+                // IcrfPsiEps does not keep the period.
+                s_coefficients[i] = new IcrfPsiEps(0.0,
                     s_table[k + 5] * toMas, s_table[k + 6] * toMas, s_table[k + 8] * toMas, s_table[k + 9] * toMas,
                     s_table[k + 7] * toMas, 0.0, s_table[k + 10] * toMas, 0.0);
             }

@@ -5,14 +5,6 @@ namespace VALLELOR.Foundation.Celestial.IcrfData
     /// </summary>
     internal static class Iau2000aPlanetaryNutationData
     {
-        // Rates of l, F, D, Omega, L_Me, L_Ve, L_E, L_Ma, L_J, L_Sa, L_U, L_Ne and p_A, in radians per Julian century,
-        // for the periods of the terms.
-        private static readonly double[] s_rates =
-        {
-            8328.6914269554, 8433.466158131, 7771.3771468121, -33.757045, 2608.7903141574, 1021.3285546211,
-            628.3075849991, 334.06124267, 52.9690962641, 21.329910496, 7.4781598567, 3.8127774, 0.02438175
-        };
-
         private static readonly IcrfFundArgs[] s_arguments;
         private static readonly IcrfPlanetaryData[] s_coefficients;
 
@@ -30,13 +22,9 @@ namespace VALLELOR.Foundation.Celestial.IcrfData
                 s_arguments[i] = new IcrfFundArgs(s_table[k], 0, s_table[k + 1], s_table[k + 2], s_table[k + 3],
                     s_table[k + 4], s_table[k + 5], s_table[k + 6], s_table[k + 7], s_table[k + 8],
                     s_table[k + 9], s_table[k + 10], s_table[k + 11], s_table[k + 12]);
-                double rate = 0.0;
-                for (int j = 0; j < s_rates.Length; j++)
-                    rate += s_table[k + j] * s_rates[j];
-                double period = 2.0 * System.Math.PI * 36525.0 / System.Math.Abs(rate);
-                s_coefficients[i] = new IcrfPlanetaryData(period,
-                    s_table[k + 13] * toMas, s_table[k + 14] * toMas, s_table[k + 16] * toMas, s_table[k + 15] * toMas,
-                    s_table[k + 12]);
+                // IcrfPlanetaryData keeps neither the period nor the p amplitude.
+                s_coefficients[i] = new IcrfPlanetaryData(0.0,
+                    s_table[k + 13] * toMas, s_table[k + 14] * toMas, s_table[k + 16] * toMas, s_table[k + 15] * toMas, 0.0);
             }
         }
 
