@@ -1495,7 +1495,7 @@ namespace VALLELOR.Foundation.Stk
             ephemerisReader.AddPropertyHandler(CovarianceTimePosName, (line, tdp) =>
             {
                 string leftover;
-                // Ignore skips the covariance values entirely, and CovarianceData stays null.
+                // DoNotReadCovariance skips the covariance values entirely, and CovarianceData stays null.
                 if (readOptions.CovarianceOptions == CovarianceReadOptions.DoNotReadCovariance)
                 {
                     leftover = new DataReaderIgnore().Read(reader);

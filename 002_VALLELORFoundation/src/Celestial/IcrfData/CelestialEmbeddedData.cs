@@ -33,6 +33,7 @@ namespace VALLELOR.Foundation.Celestial.IcrfData
     {
         #region Declaration of Static Members and Access to Resource
 
+        // IAU2006_XYS.dat.gz: X, Y, s in arcseconds, daily (TT) 1900-2100, written once from IcrfXYSDataFromDeltaEpsilonPsi.ComputeXYS.
         public static Stream IAU2006_XYS
         {
             // The resource is stored gzip compressed. Callers read the decompressed stream and
