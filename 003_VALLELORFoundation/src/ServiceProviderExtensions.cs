@@ -1,4 +1,5 @@
 using System;
+using VALLELOR.Foundation.Infrastructure;
 
 namespace VALLELOR.Foundation
 {
@@ -13,7 +14,7 @@ namespace VALLELOR.Foundation
         /// <returns>The service, or <see langword="null"/> if the provider does not offer it.</returns>
         public static T GetService<T>(this IServiceProvider serviceProvider) where T : class
         {
-            return serviceProvider.GetService(typeof(T)) as T;
+            return ServiceHelper.GetService<T>(serviceProvider, false);
         }
     }
 }
