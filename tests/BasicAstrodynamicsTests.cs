@@ -13,11 +13,16 @@ namespace VALLELOR.Tests
         [Fact]
         public void NutationAndSiderealTimeMatchTheIauReferenceValues()
         {
-            double dpsi, deps;
-            TimeAngle.NutAngles(53736.0, out dpsi, out deps);
-            Assert.Equal(-0.9643658353226563966e-5, dpsi, 14);
-            Assert.Equal(0.4060051006879713322e-4, deps, 14);
-            Assert.Equal(0.4090751347643816218, TimeAngle.MeanObliquity(54388.0), 14);
+            double[,] expected =
+            {
+                { 0.9999999999534999268, 0.8847935789636432161e-5, 0.3835906502164019142e-5 },
+                { -0.8847780042583435924e-5, 0.9999999991366569963, -0.4060052702727130809e-4 },
+                { -0.3836265729708478796e-5, 0.4060049308612638555e-4, 0.9999999991684415129 },
+            };
+            Matrix N = TimeAngle.Nutation_Matrix_IAU1980(53736.0);
+            for (int i = 0; i < 3; i++)
+                for (int j = 0; j < 3; j++)
+                    Assert.Equal(expected[i, j], N[i, j], 14);
             Assert.Equal(1.754174981860675096, new Time(53736.0).GMST(), 12);
             Assert.Equal(1.754166136020645203, TimeAngle.iau_GST94(53736.0), 12);
             // GAST leaves out the two IAU 1994 terms in the Moon's node (at most 0.0027").

@@ -14,7 +14,7 @@ namespace Basic_Astrodynamics
         /// <summary>Equatorial radius (m).</summary>
         public const double r_earth = 6378137.0;
         /// <summary>Flattening.</summary>
-        public const double f_earth = 1.0 / 298.257223563;
+        private const double f_earth = 1.0 / 298.257223563;
         /// <summary>Polar radius (m).</summary>
         public const double r_earth_p = r_earth * (1.0 - f_earth);
         /// <summary>First eccentricity squared, e² = f(2 - f).</summary>
@@ -32,7 +32,7 @@ namespace Basic_Astrodynamics
     public static class EarthConstant
     {
         /// <summary>Gravitational parameter GM (m³/s²) used by the two-body formulas.</summary>
-        public const double GM = 3.986004356e14;
+        private const double GM = 3.986004356e14;
         /// <summary>Length unit: equatorial radius (m).</summary>
         public const double R = 6378137.0;
         /// <summary>Time unit (s): sqrt(R³/GM), about 806.8 s.</summary>
@@ -52,8 +52,6 @@ namespace Basic_Astrodynamics
         public const double Jan1_12h_1900 = 2415021.0;
         /// <summary>Julian date of J2000.0, 2000 Jan 1, 12h.</summary>
         public const double Jan1_12h_2000 = 2451545.0;
-        /// <summary>MJD of J2000.0.</summary>
-        public const double MJD_J2000 = 51544.5;
 
         /// <summary>
         /// TAI - UTC since 1972: year, month, day, MJD from which it holds, seconds.

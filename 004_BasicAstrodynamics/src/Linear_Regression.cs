@@ -31,7 +31,6 @@ namespace Mytest
         public bool Regress(double[] Y, double[,] X, double[] W)
         {
             int N = X.GetLength(0), M = X.GetLength(1);
-            if (Y.Length < N || W.Length < N) throw new ArgumentException("Y and W need one value per row of X.");
             if (N <= M) return false;
             double[,] A = new double[M, M];
             double[] b = new double[M];

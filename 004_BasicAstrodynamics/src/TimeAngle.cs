@@ -11,6 +11,8 @@ namespace Basic_Astrodynamics
     {
         private const double Arcs = 3600.0 * 180.0 / Math.PI;
         private const double Rev = 1296000.0;
+        /// <summary>MJD of J2000.0.</summary>
+        private const double MJD_J2000 = 51544.5;
 
         /// <summary>
         /// IAU 1980 nutation series: multipliers of l, l', F, D, Ω; Δψ and its rate; Δε and its
@@ -74,19 +76,19 @@ namespace Basic_Astrodynamics
         };
 
         /// <summary>Julian centuries of TT since J2000.0.</summary>
-        private static double Centuries(double Mjd) { return (Mjd - TimeConstant.MJD_J2000) / 36525.0; }
+        private static double Centuries(double Mjd) { return (Mjd - MJD_J2000) / 36525.0; }
 
         private static double Frac(double x) { return x - Math.Floor(x); }
 
         /// <summary>Mean obliquity of the ecliptic, IAU 1980 (rad).</summary>
-        public static double MeanObliquity(double Mjd_TT)
+        private static double MeanObliquity(double Mjd_TT)
         {
             double T = Centuries(Mjd_TT);
             return (84381.448 - (46.8150 + (0.00059 - 0.001813 * T) * T) * T) / Arcs;
         }
 
         /// <summary>Nutation in longitude and obliquity, IAU 1980 (rad).</summary>
-        public static void NutAngles(double Mjd_TT, out double dpsi, out double deps)
+        private static void NutAngles(double Mjd_TT, out double dpsi, out double deps)
         {
             double T = Centuries(Mjd_TT), T2 = T * T, T3 = T2 * T;
             // Fundamental arguments (arcseconds): Moon's and Sun's mean anomaly, Moon's argument
@@ -115,7 +117,7 @@ namespace Basic_Astrodynamics
         }
 
         /// <summary>Equation of the equinoxes Δψ·cos ε (rad).</summary>
-        public static double EqnEquinox(double Mjd_TT)
+        private static double EqnEquinox(double Mjd_TT)
         {
             double dpsi, deps;
             NutAngles(Mjd_TT, out dpsi, out deps);
