@@ -77,7 +77,6 @@ namespace VALLELOR.Tests
         private Process Start(string file, string arguments, bool readOutput)
         {
             var start = new ProcessStartInfo(file, arguments) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = readOutput, StandardOutputEncoding = readOutput ? Encoding.UTF8 : null };
-            start.EnvironmentVariables["MONO_IOMAP"] = "all";
             return Process.Start(start);
         }
 
