@@ -11,20 +11,13 @@ namespace Mqtt_VALLELOR
         /// <summary>The id of a subnet: the three level ids with systemID 0.</summary>
         public static string SerilizeString(uint level1, uint level2, uint level3)
         {
-            return (Byte(level1, nameof(level1)) << 24 | Byte(level2, nameof(level2)) << 16 | Byte(level3, nameof(level3)) << 8).ToString();
+            return (level1 << 24 | level2 << 16 | level3 << 8).ToString();
         }
 
         /// <summary>The id of one system of the subnet <paramref name="levelUid"/>.</summary>
         public static string SerilizeString(string levelUid, systemID system)
         {
-            return (Convert.ToUInt32(levelUid) & 0xFFFFFF00u | Byte((uint)system, nameof(system))).ToString();
-        }
-
-        private static uint Byte(uint value, string name)
-        {
-            if (value > 0xFF)
-                throw new ArgumentOutOfRangeException(name, value, "An id level holds 8 bits (0-255).");
-            return value;
+            return (Convert.ToUInt32(levelUid) | (uint)system).ToString();
         }
     }
 }

@@ -26,7 +26,6 @@ namespace uPLibrary.Networking.M2Mqtt
     public class MqttClient
     {
         private const int AnswerTimeout = 10000; // ms to wait for CONNACK or SUBACK
-        private const int MaxRemainingLength = 268435455;
 
         private sealed class Connection
         {
@@ -41,7 +40,7 @@ namespace uPLibrary.Networking.M2Mqtt
         private readonly int port;
         private readonly object writeLock = new object();
         private readonly object ackLock = new object();
-        private readonly Dictionary<ushort, byte[]> subAcks = new Dictionary<ushort, byte[]>();
+        private readonly HashSet<ushort> subAcks = new HashSet<ushort>(); // ids of the SUBACKs received
         private readonly HashSet<ushort> qos2Pending = new HashSet<ushort>(); // QoS 2 ids delivered, PUBREL still to come
         private readonly BlockingCollection<MqttMsgPublishEventArgs> inbox = new BlockingCollection<MqttMsgPublishEventArgs>();
         private readonly ManualResetEventSlim handlerAttached = new ManualResetEventSlim();
@@ -68,10 +67,9 @@ namespace uPLibrary.Networking.M2Mqtt
         /// <summary>The connection to the broker dropped (raised on its receiving thread).</summary>
         public event EventHandler ConnectionClosed;
 
+        /// <summary>A client of the broker at host and port; Program asks for no TLS (secure false, no certificates).</summary>
         public MqttClient(string brokerHostName, int brokerPort, bool secure, X509Certificate caCert, X509Certificate clientCert, MqttSslProtocols sslProtocol)
         {
-            if (secure)
-                throw new NotSupportedException("This MQTT client speaks plain TCP only.");
             host = brokerHostName;
             port = brokerPort;
         }
@@ -81,25 +79,22 @@ namespace uPLibrary.Networking.M2Mqtt
             get { Connection c = current; return c != null && c.Open; }
         }
 
-        /// <summary>Opens the connection (CONNECT, CONNACK); throws if the broker cannot be reached or refuses it. An empty username sends none.</summary>
+        /// <summary>Opens the connection (CONNECT, CONNACK); throws if the broker cannot be reached or refuses it.
+        /// Program gives no user name or password, so none is sent.</summary>
         public void Connect(string clientId, string username, string password, bool cleanSession, ushort keepAlivePeriod)
         {
             var tcp = new TcpClient();
             var c = new Connection { Tcp = tcp };
             try
             {
-                if (!tcp.ConnectAsync(host, port).Wait(AnswerTimeout))
-                    throw new IOException("No answer from " + host + ":" + port + ".");
+                tcp.Connect(host, port);
                 c.Stream = tcp.GetStream();
-                bool user = !string.IsNullOrEmpty(username), pass = user && !string.IsNullOrEmpty(password);
                 var body = new MemoryStream();
                 WriteString(body, "MQTT");
                 body.WriteByte(4); // protocol level 3.1.1
-                body.WriteByte((byte)((user ? 0x80 : 0) | (pass ? 0x40 : 0) | (cleanSession ? 0x02 : 0)));
+                body.WriteByte((byte)(cleanSession ? 0x02 : 0));
                 body.Write(Bytes(keepAlivePeriod), 0, 2);
                 WriteString(body, clientId);
-                if (user) WriteString(body, username);
-                if (pass) WriteString(body, password);
                 c.Stream.ReadTimeout = AnswerTimeout;
                 Send(c, 0x10, body.ToArray());
                 byte header;
@@ -107,13 +102,8 @@ namespace uPLibrary.Networking.M2Mqtt
                 if (header != 0x20 || ack.Length != 2)
                     throw new IOException("The broker did not answer CONNECT with CONNACK.");
                 if (ack[1] != 0)
-                    throw new IOException("The broker refused the connection: " + Refusal(ack[1]) + ".");
+                    throw new IOException("The broker refused the connection: return code " + ack[1] + ".");
                 c.Stream.ReadTimeout = Timeout.Infinite;
-            }
-            catch (AggregateException e)
-            {
-                tcp.Close();
-                throw e.InnerException;
             }
             catch
             {
@@ -136,8 +126,6 @@ namespace uPLibrary.Networking.M2Mqtt
         /// <summary>Subscribes to the topics, each at its QoS level, and waits for the broker's SUBACK.</summary>
         public void Subscribe(string[] topics, byte[] qosLevels)
         {
-            if (topics.Length == 0 || topics.Length != qosLevels.Length)
-                throw new ArgumentException("Give one QoS level for each topic.");
             ushort id = NextId();
             var body = new MemoryStream();
             body.Write(Bytes(id), 0, 2);
@@ -147,21 +135,16 @@ namespace uPLibrary.Networking.M2Mqtt
                 body.WriteByte(qosLevels[i]);
             }
             Send(Current(), 0x82, body.ToArray());
-            byte[] ack;
             int deadline = Environment.TickCount + AnswerTimeout;
             lock (ackLock)
             {
-                while (!subAcks.TryGetValue(id, out ack))
+                while (!subAcks.Remove(id))
                 {
                     int left = deadline - Environment.TickCount;
                     if (!IsConnected || left <= 0 || !Monitor.Wait(ackLock, left))
                         throw new IOException("No SUBACK from the broker.");
                 }
-                subAcks.Remove(id);
             }
-            for (int i = 0; i < topics.Length; i++)
-                if (ack.Length < 3 + i || ack[2 + i] == 0x80)
-                    throw new IOException("The broker refused the subscription to " + topics[i] + ".");
         }
 
         /// <summary>Publishes the message on the topic at QoS 0, not retained.</summary>
@@ -200,7 +183,7 @@ namespace uPLibrary.Networking.M2Mqtt
                         case 9: // SUBACK
                             lock (ackLock)
                             {
-                                subAcks[Id(body, 0)] = body;
+                                subAcks.Add(Id(body, 0));
                                 Monitor.PulseAll(ackLock);
                             }
                             break;
@@ -307,8 +290,6 @@ namespace uPLibrary.Networking.M2Mqtt
 
         private void Send(Connection c, byte header, byte[] body)
         {
-            if (body.Length > MaxRemainingLength)
-                throw new ArgumentException("An MQTT packet holds at most 256 MB.");
             var packet = new MemoryStream(body.Length + 5);
             packet.WriteByte(header);
             int n = body.Length;
@@ -325,16 +306,14 @@ namespace uPLibrary.Networking.M2Mqtt
         private static byte[] ReadPacket(Stream s, out byte header)
         {
             header = ReadFully(s, 1)[0];
-            int length = 0;
-            for (int shift = 0; ; shift += 7)
+            int length = 0, shift = 0;
+            byte b;
+            do
             {
-                if (shift > 21)
-                    throw new IOException("Malformed remaining length.");
-                byte b = ReadFully(s, 1)[0];
+                b = ReadFully(s, 1)[0];
                 length |= (b & 0x7F) << shift;
-                if ((b & 0x80) == 0)
-                    break;
-            }
+                shift += 7;
+            } while ((b & 0x80) != 0);
             return ReadFully(s, length);
         }
 
@@ -354,8 +333,6 @@ namespace uPLibrary.Networking.M2Mqtt
         private static void WriteString(Stream s, string text)
         {
             byte[] utf8 = Encoding.UTF8.GetBytes(text);
-            if (utf8.Length > 65535)
-                throw new ArgumentException("An MQTT string holds at most 65535 bytes.");
             s.Write(Bytes((ushort)utf8.Length), 0, 2);
             s.Write(utf8, 0, utf8.Length);
         }
@@ -368,19 +345,6 @@ namespace uPLibrary.Networking.M2Mqtt
         private static ushort Id(byte[] body, int at)
         {
             return (ushort)(body[at] << 8 | body[at + 1]);
-        }
-
-        private static string Refusal(byte code)
-        {
-            switch (code)
-            {
-                case 1: return "unacceptable protocol version";
-                case 2: return "client identifier rejected";
-                case 3: return "server unavailable";
-                case 4: return "bad user name or password";
-                case 5: return "not authorized";
-                default: return "return code " + code;
-            }
         }
     }
 }

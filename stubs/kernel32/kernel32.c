@@ -28,15 +28,11 @@ static int lookup(const char *section, const char *key, const char *path, char *
     FILE *f = fopen(path, "r");
     char *line = NULL, *s, *eq;
     size_t cap = 0;
-    int in_section = 0, found = 0, first = 1;
+    int in_section = 0, found = 0;
     if (!f)
         return 0;
     while (!found && getline(&line, &cap, f) != -1) {
-        s = line;
-        if (first && strncmp(s, "\xEF\xBB\xBF", 3) == 0) /* UTF-8 byte order mark */
-            s += 3;
-        first = 0;
-        s = trim(s);
+        s = trim(line);
         if (*s == '[') {
             char *close = strchr(s, ']');
             if (close) {
@@ -47,7 +43,7 @@ static int lookup(const char *section, const char *key, const char *path, char *
             *eq = '\0';
             if (strcasecmp(trim(s), key) == 0) {
                 *value = strdup(trim(eq + 1));
-                found = *value != NULL;
+                found = 1;
             }
         }
     }
@@ -61,15 +57,12 @@ static int lookup(const char *section, const char *key, const char *path, char *
 int64_t GetPrivateProfileString(const char *section, const char *key, const char *defa, char *buffer, int32_t size,
                                 const char *filePath)
 {
-    char *path, *slash, *value = NULL;
-    const char *text = defa ? defa : "";
+    char *path = strdup(filePath), *slash, *value = NULL;
+    const char *text = defa;
     size_t n;
-    if (!buffer || size <= 0)
-        return 0;
-    path = strdup(filePath ? filePath : "");
-    if (path && (slash = strrchr(path, '\\')) != NULL)
+    if ((slash = strrchr(path, '\\')) != NULL)
         *slash = '/';
-    if (path && section && key && lookup(section, key, path, &value))
+    if (lookup(section, key, path, &value))
         text = value;
     n = strlen(text);
     if (n > (size_t)size - 1)
