@@ -691,7 +691,7 @@ namespace Basic_Astrodynamics
         /// </summary>
         /// <param name="str">STR.</param>
         /// <returns>System.Int32 - the check sum value.</returns>
-        protected static int CheckSum( string str )
+        public static int CheckSum( string str )
         {
             // we only check the 68 digits of data that we are unsure of (the 69th 
             // should be our check sum digit).

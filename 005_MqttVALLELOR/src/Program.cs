@@ -187,8 +187,8 @@ namespace Mqtt_VALLELOR
             Line1 = Line1.Insert(2, NameUID);
             Line2 = Line2.Remove(2, 5);
             Line2 = Line2.Insert(2, NameUID);
-            Line1 = Line1.Remove(68) + Line1.Take(68).Sum(c => char.IsDigit(c) ? c - '0' : c == '-' ? 1 : 0) % 10; //校验和
-            Line2 = Line2.Remove(68) + Line2.Take(68).Sum(c => char.IsDigit(c) ? c - '0' : c == '-' ? 1 : 0) % 10;
+            Line1 = Line1.Remove(68) + TLE.CheckSum(Line1); //校验和
+            Line2 = Line2.Remove(68) + TLE.CheckSum(Line2);
             CalcTleRet msg = new CalcTleRet();
             msg.Line0 = NameText;
             msg.Line1 = Line1;
