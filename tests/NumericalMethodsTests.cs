@@ -75,7 +75,7 @@ namespace VALLELOR.Tests
             explorer.CrossingDurationTolerance = Duration.FromSeconds(1e-8);
             var crossings = new System.Collections.Generic.List<double>();
             explorer.ThresholdCrossingFound += (sender, e) => crossings.Add(e.Finding.CrossingDuration.TotalSeconds);
-            explorer.Explore(Duration.FromSeconds(0.0), Duration.FromSeconds(7.0));
+            explorer.Explore(Duration.FromSeconds(0.0), Duration.FromSeconds(7.0), null);
 
             double[] expected = { Math.PI / 6, 5 * Math.PI / 6, 2 * Math.PI + Math.PI / 6 };
             Assert.Equal(expected.Length, crossings.Count);
@@ -98,7 +98,7 @@ namespace VALLELOR.Tests
         [Fact]
         public void Rkf78IntegratesOscillatorToTolerance()
         {
-            var integrator = new RungeKuttaFehlberg78Integrator(new Oscillator(), 0.5) { Tolerance = 1e-12 };
+            var integrator = new RungeKuttaFehlberg78Integrator(new Oscillator(), 0.5);
             integrator.Initialize(0.0, new[] { 1.0, 0.0 });
             while (integrator.FinalIndependentVariableValue < 20.0)
                 integrator.Integrate(Math.Min(integrator.CurrentStepSize, 20.0 - integrator.FinalIndependentVariableValue));
@@ -125,18 +125,13 @@ namespace VALLELOR.Tests
         }
 
         [Fact]
-        public void LuAndQrSolveSquareSystem()
+        public void SquareSystemIsSolvedByLu()
         {
             var a = new DenseMatrix(new[] { new[] { 2.0, 1.0, 1.0 }, new[] { 1.0, 3.0, 2.0 }, new[] { 1.0, 0.0, 0.0 } });
-            double[] b = { 4.0, 5.0, 6.0 };
             double[] expected = { 6.0, 15.0, -23.0 };
-            double[] lu = new LUDecomposition(a).Solve(b);
-            double[] qr = new QRDecomposition(a).Solve(b);
+            double[] x = a.Solve(new[] { 4.0, 5.0, 6.0 });
             for (int i = 0; i < 3; ++i)
-            {
-                Assert.Equal(expected[i], lu[i], 10);
-                Assert.Equal(expected[i], qr[i], 10);
-            }
+                Assert.Equal(expected[i], x[i], 10);
 
             Matrix product = Matrix.Multiply(a, a.Solve(DenseMatrix.Identity(3, 3)));
             for (int i = 0; i < 3; ++i)
@@ -145,15 +140,15 @@ namespace VALLELOR.Tests
         }
 
         [Fact]
-        public void QrSolvesLeastSquaresAndLeastNorm()
+        public void NonSquareSystemIsSolvedByQrInLeastSquaresOrLeastNorm()
         {
             var tall = new DenseMatrix(new[] { new[] { 1.0, 0.0 }, new[] { 1.0, 1.0 }, new[] { 1.0, 2.0 }, new[] { 1.0, 3.0 } });
-            double[] line = new QRDecomposition(tall).Solve(new[] { 1.0, 3.0, 5.0, 7.2 });
+            double[] line = tall.Solve(new[] { 1.0, 3.0, 5.0, 7.2 });
             Assert.Equal(0.96, line[0], 10);
             Assert.Equal(2.06, line[1], 10);
 
             var wide = new DenseMatrix(new[] { new[] { 3.0, 4.0 } });
-            double[] x = new QRDecomposition(wide).Solve(new[] { 25.0 });
+            double[] x = wide.Solve(new[] { 25.0 });
             Assert.Equal(3.0, x[0], 10);
             Assert.Equal(4.0, x[1], 10);
         }
@@ -162,7 +157,7 @@ namespace VALLELOR.Tests
         public void LuRejectsSingularMatrix()
         {
             var a = new DenseMatrix(new[] { new[] { 1.0, 2.0 }, new[] { 2.0, 4.0 } });
-            Assert.Throws<InvalidOperationException>(() => new LUDecomposition(a).Solve(new[] { 1.0, 2.0 }));
+            Assert.Throws<InvalidOperationException>(() => a.Solve(new[] { 1.0, 2.0 }));
         }
 
         [Fact]

@@ -101,16 +101,12 @@ namespace VALLELOR.Foundation.Access
         /// <summary>Gets the offset from a time of reception to the time of transmission, which is negative.</summary>
         public LinkDelayEvaluator GetOffsetToTransmissionTimeEvaluator(EvaluatorGroup group)
         {
-            if (group == null)
-                throw new ArgumentNullException("group");
             return CreateDisplacement(true, null).GetLightTravelTimeEvaluator(group);
         }
 
         /// <summary>Gets the offset from a time of transmission to the time of reception, which is positive.</summary>
         public LinkDelayEvaluator GetOffsetToReceptionTimeEvaluator(EvaluatorGroup group)
         {
-            if (group == null)
-                throw new ArgumentNullException("group");
             return CreateDisplacement(false, null).GetLightTravelTimeEvaluator(group);
         }
 
@@ -120,8 +116,6 @@ namespace VALLELOR.Foundation.Access
                 throw new PropertyInvalidException("Receiver", PropertyInvalidException.PropertyCannotBeNull);
             if (m_transmitter == null)
                 throw new PropertyInvalidException("Transmitter", PropertyInvalidException.PropertyCannotBeNull);
-            if (m_inertialFrame == null)
-                throw new PropertyInvalidException("InertialFrame", PropertyInvalidException.PropertyCannotBeNull);
 
             Point receiver = GetLocationPoint(m_receiver, "Receiver");
             Point transmitter = GetLocationPoint(m_transmitter, "Transmitter");

@@ -43,24 +43,14 @@ namespace VALLELOR.Foundation.NumericalMethods
         public double MinimumStepSize
         {
             get { return m_minimumStepSize; }
-            set
-            {
-                if (value <= 0.0)
-                    throw new ArgumentOutOfRangeException("value", PropertyInvalidException.PropertyMustBePositive);
-                m_minimumStepSize = value;
-            }
+            set { m_minimumStepSize = value; }
         }
 
         /// <summary>Gets or sets the largest step size the integrator adapts to.</summary>
         public double MaximumStepSize
         {
             get { return m_maximumStepSize; }
-            set
-            {
-                if (value <= 0.0)
-                    throw new ArgumentOutOfRangeException("value", PropertyInvalidException.PropertyMustBePositive);
-                m_maximumStepSize = value;
-            }
+            set { m_maximumStepSize = value; }
         }
 
         /// <summary>Gets or sets whether the step size adapts or stays as given.</summary>

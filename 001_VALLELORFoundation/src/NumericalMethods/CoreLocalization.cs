@@ -57,18 +57,6 @@ namespace VALLELOR.Foundation.NumericalMethods {
             }
         }
         
-        internal static string DiffEqNotSecondOrder {
-            get {
-                return ResourceManager.GetString("DiffEqNotSecondOrder", resourceCulture);
-            }
-        }
-        
-        internal static string IntegratorDerivativesWrongDimension {
-            get {
-                return ResourceManager.GetString("IntegratorDerivativesWrongDimension", resourceCulture);
-            }
-        }
-        
         internal static string MustExplorerAtLeastOneFunction {
             get {
                 return ResourceManager.GetString("MustExplorerAtLeastOneFunction", resourceCulture);

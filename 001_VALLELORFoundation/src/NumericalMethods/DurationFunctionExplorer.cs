@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using VALLELOR.Foundation.Infrastructure;
 using VALLELOR.Foundation.NumericalMethods.Advanced;
 using VALLELOR.Foundation.Time;
@@ -20,11 +19,8 @@ namespace VALLELOR.Foundation.NumericalMethods
         private bool m_reportExtremaAtEndpoints = true;
         private Duration m_extremumDurationTolerance = Duration.FromSeconds(0.005);
         private Duration m_crossingDurationTolerance = Duration.FromSeconds(0.005);
-        private bool m_currentIsValid;
         private Duration m_currentDuration;
-        private bool m_previousIsValid;
         private Duration m_previousDuration;
-        private bool m_previousPreviousIsValid;
         private Duration m_previousPreviousDuration;
         private readonly DynamicallyGrowingList<DurationFunctionFinding> m_currentStepFindings = new DynamicallyGrowingList<DurationFunctionFinding>();
 
@@ -55,7 +51,7 @@ namespace VALLELOR.Foundation.NumericalMethods
             get { return m_functions; }
         }
 
-        /// <summary>Gets or sets the callback that chooses the next sample in <see cref="Explore(Duration, Duration)"/>.</summary>
+        /// <summary>Gets or sets the callback that chooses the next sample in <see cref="Explore"/>.</summary>
         public DurationSampleSuggestionCallback SampleSuggestionCallback
         {
             get { return m_sampleSuggestionCallback; }
@@ -110,34 +106,16 @@ namespace VALLELOR.Foundation.NumericalMethods
             get { return m_currentDuration; }
         }
 
-        /// <summary>Gets whether <see cref="CurrentDuration"/> holds a sample.</summary>
-        public bool CurrentDurationIsValid
-        {
-            get { return m_currentIsValid; }
-        }
-
         /// <summary>Gets the sample before the latest.</summary>
         public Duration PreviousDuration
         {
             get { return m_previousDuration; }
         }
 
-        /// <summary>Gets whether <see cref="PreviousDuration"/> holds a sample.</summary>
-        public bool PreviousDurationIsValid
-        {
-            get { return m_previousIsValid; }
-        }
-
         /// <summary>Gets the sample two before the latest.</summary>
         public Duration PreviousPreviousDuration
         {
             get { return m_previousPreviousDuration; }
-        }
-
-        /// <summary>Gets whether <see cref="PreviousPreviousDuration"/> holds a sample.</summary>
-        public bool PreviousPreviousDurationIsValid
-        {
-            get { return m_previousPreviousIsValid; }
         }
 
         internal DynamicallyGrowingList<DurationFunctionFinding> Findings
@@ -178,12 +156,6 @@ namespace VALLELOR.Foundation.NumericalMethods
             var handler = FunctionSampled;
             if (handler != null)
                 handler(this, new DurationFunctionSampledEventArgs(function, x, y));
-        }
-
-        /// <summary>Explores the functions from <paramref name="start"/> to <paramref name="stop"/>.</summary>
-        public void Explore(Duration start, Duration stop)
-        {
-            Explore(start, stop, null);
         }
 
         /// <summary>
@@ -246,32 +218,20 @@ namespace VALLELOR.Foundation.NumericalMethods
         /// <summary>Samples every function at <paramref name="next"/> and raises the events of this step.</summary>
         public void Step(Duration next)
         {
-            foreach (DurationFunctionFinding finding in StepInteractively(next))
-                finding.Raise();
-        }
-
-        /// <summary>Samples every function at <paramref name="next"/> and returns the findings without raising them.</summary>
-        public IEnumerable<DurationFunctionFinding> StepInteractively(Duration next)
-        {
             m_previousPreviousDuration = m_previousDuration;
-            m_previousPreviousIsValid = m_previousIsValid;
             m_previousDuration = m_currentDuration;
-            m_previousIsValid = m_currentIsValid;
             m_currentDuration = next;
-            m_currentIsValid = true;
 
             m_currentStepFindings.Clear();
             foreach (DurationFunctionDetails function in Functions)
                 function.Step(next);
-            return m_currentStepFindings;
+            foreach (DurationFunctionFinding finding in m_currentStepFindings)
+                finding.Raise();
         }
 
         /// <summary>Forgets all samples, so the next step starts a new exploration.</summary>
         public void Reset()
         {
-            m_currentIsValid = false;
-            m_previousIsValid = false;
-            m_previousPreviousIsValid = false;
             foreach (DurationFunctionDetails function in Functions)
                 function.Reset();
         }

@@ -263,7 +263,7 @@ namespace VALLELOR.Foundation.NumericalMethods
                 }
                 else
                 {
-                    throw new InvalidOperationException(CoreLocalization.DiffEqNotSecondOrder);
+                    throw new InvalidOperationException(Foundation.CoreLocalization.DiffEqNotSecondOrder);
                 }
             }
             m_firstOrderDependentIndices = firstOrderDepIndices.ToArray();

@@ -15,11 +15,6 @@ namespace VALLELOR.Foundation.Coordinates
         /// <summary>Decomposes the square matrix <paramref name="matrix"/>.</summary>
         public LUDecomposition(DenseMatrix matrix)
         {
-            if (matrix == null)
-                throw new ArgumentNullException("matrix");
-            if (matrix.RowDimension != matrix.ColumnDimension)
-                throw new ArgumentException("The matrix must be square.", "matrix");
-
             m_n = matrix.RowDimension;
             m_lu = new double[m_n][];
             m_pivot = new int[m_n];
@@ -72,10 +67,6 @@ namespace VALLELOR.Foundation.Coordinates
         /// <summary>Solves A x = b.</summary>
         public double[] Solve(double[] vectorB)
         {
-            if (vectorB == null)
-                throw new ArgumentNullException("vectorB");
-            if (vectorB.Length != m_n)
-                throw new ArgumentException("The vector length must equal the matrix dimension.", "vectorB");
             if (IsSingular)
                 throw new InvalidOperationException("The matrix is singular.");
 
@@ -104,11 +95,6 @@ namespace VALLELOR.Foundation.Coordinates
 
         internal static DenseMatrix SolveColumns(DenseMatrix matrixB, int rows, int unknowns, Func<double[], double[]> solve)
         {
-            if (matrixB == null)
-                throw new ArgumentNullException("matrixB");
-            if (matrixB.RowDimension != rows)
-                throw new ArgumentException("The row dimensions must agree.", "matrixB");
-
             var result = new DenseMatrix(unknowns, matrixB.ColumnDimension);
             var column = new double[rows];
             for (int j = 0; j < matrixB.ColumnDimension; ++j)
@@ -139,9 +125,6 @@ namespace VALLELOR.Foundation.Coordinates
         /// <summary>Decomposes <paramref name="matrix"/>, or its transpose when it is wider than tall.</summary>
         public QRDecomposition(DenseMatrix matrix)
         {
-            if (matrix == null)
-                throw new ArgumentNullException("matrix");
-
             m_transposed = matrix.RowDimension < matrix.ColumnDimension;
             m_rows = m_transposed ? matrix.ColumnDimension : matrix.RowDimension;
             m_columns = m_transposed ? matrix.RowDimension : matrix.ColumnDimension;
@@ -200,10 +183,6 @@ namespace VALLELOR.Foundation.Coordinates
         /// </summary>
         public double[] Solve(double[] vectorB)
         {
-            if (vectorB == null)
-                throw new ArgumentNullException("vectorB");
-            if (vectorB.Length != (m_transposed ? m_columns : m_rows))
-                throw new ArgumentException("The vector length must equal the row dimension.", "vectorB");
             if (!IsFullRank)
                 throw new InvalidOperationException("The matrix is rank deficient.");
 

@@ -220,7 +220,7 @@ namespace VALLELOR.Foundation.NumericalMethods
 
             // y must match the system's dimension exactly.
             if (y.Length != SystemOfEquations.Dimension)
-                throw new PropertyInvalidException("SystemOfEquations", CoreLocalization.IntegratorDerivativesWrongDimension);
+                throw new PropertyInvalidException("SystemOfEquations", Foundation.CoreLocalization.IntegratorDerivativesWrongDimension);
 
             // Existing arrays are kept when large enough, so they can be longer than Dimension.
             // Loops and copies use Dimension, not Length.

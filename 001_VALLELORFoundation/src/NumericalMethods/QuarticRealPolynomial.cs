@@ -1,26 +1,13 @@
 using System;
 using System.Collections.Generic;
-using VALLELOR.Foundation.NumericalMethods.Advanced;
 
 namespace VALLELOR.Foundation.NumericalMethods
 {
     /// <summary>
     /// A quartic polynomial a x^4 + b x^3 + c x^2 + d x + e.
     /// </summary>
-    public class QuarticRealPolynomial : RealPolynomial
+    public static class QuarticRealPolynomial
     {
-        /// <summary>Initializes a quartic from its coefficients, highest power first.</summary>
-        public QuarticRealPolynomial(double a, double b, double c, double d, double e)
-            : base(new[] { a, b, c, d, e })
-        {
-        }
-
-        /// <summary>Gets the real roots of this quartic in ascending order.</summary>
-        public double[] RealRoots()
-        {
-            return RealRoots(this[4], this[3], this[2], this[1], this[0]);
-        }
-
         /// <summary>
         /// Gets the real roots of a x^4 + b x^3 + c x^2 + d x + e in ascending order, a repeated
         /// root once for each multiplicity found. With a zero the cubic's roots are returned.

@@ -2,7 +2,7 @@ namespace VALLELOR.Foundation.NumericalMethods.Advanced
 {
     /// <summary>
     /// A threshold crossing of a function of a double, found precisely between the two samples of
-    /// its <see cref="Indication"/>.
+    /// the crossing indicated.
     /// </summary>
     public class DoubleFunctionThresholdCrossingFound : DoubleFunctionFinding
     {
@@ -25,18 +25,6 @@ namespace VALLELOR.Foundation.NumericalMethods.Advanced
             get { return m_indication.Explorer; }
         }
 
-        /// <summary>Gets the function that crosses the threshold.</summary>
-        public DoubleFunctionDetails Function
-        {
-            get { return m_indication.Function; }
-        }
-
-        /// <summary>Gets the threshold crossed.</summary>
-        public DoubleFunctionThresholdDetails Threshold
-        {
-            get { return m_indication.Threshold; }
-        }
-
         /// <summary>Gets the variable at the crossing.</summary>
         public double CrossingVariable
         {
@@ -47,18 +35,6 @@ namespace VALLELOR.Foundation.NumericalMethods.Advanced
         public double CrossingValue
         {
             get { return m_crossingValue; }
-        }
-
-        /// <summary>Gets the slope of the function through the crossing.</summary>
-        public FunctionSegmentSlope Slope
-        {
-            get { return m_indication.Slope; }
-        }
-
-        /// <summary>Gets the indication this crossing was found from.</summary>
-        public DoubleFunctionThresholdCrossingIndicated Indication
-        {
-            get { return m_indication; }
         }
 
         internal override void Raise()

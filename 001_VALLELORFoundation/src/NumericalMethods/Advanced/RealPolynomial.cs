@@ -1,5 +1,3 @@
-using System;
-
 namespace VALLELOR.Foundation.NumericalMethods.Advanced
 {
     /// <summary>
@@ -15,8 +13,6 @@ namespace VALLELOR.Foundation.NumericalMethods.Advanced
         /// </summary>
         public RealPolynomial(double[] coefficients)
         {
-            if (coefficients == null)
-                throw new ArgumentNullException("coefficients");
             m_coefficients = new double[coefficients.Length];
             for (int i = 0; i < coefficients.Length; ++i)
                 m_coefficients[i] = coefficients[coefficients.Length - 1 - i];
