@@ -8,7 +8,7 @@ namespace VALLELOR.Foundation
     /// Base class for evaluators that compute a value of type <typeparamref name="T"/> at a date.
     /// </summary>
     /// <typeparam name="T">The type of the value.</typeparam>
-    public abstract class Evaluator<T> : IEvaluator<T>, IIsTimeVarying
+    public abstract class Evaluator<T> : IEvaluator<T>
     {
         /// <summary>
         /// Initializes a new instance.

@@ -21,7 +21,7 @@ namespace VALLELOR.Foundation
     /// </typeparam>
     /// <typeparam name="TDerivative">The type of the derivative of the <typeparamref name="T"/>.</typeparam>
     [CSToJavaExcludeBase("IEvaluator<Motion<T,TDerivative>>")]
-    public abstract class MotionEvaluator<T, TDerivative> : Function<JulianDate, T, TDerivative>, IEvaluator<T>, IEvaluator<Motion<T, TDerivative>>, IIsTimeVarying
+    public abstract class MotionEvaluator<T, TDerivative> : Function<JulianDate, T, TDerivative>, IEvaluator<T>, IEvaluator<Motion<T, TDerivative>>
     {
         #region IEvaluator Members
 

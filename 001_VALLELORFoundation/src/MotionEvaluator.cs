@@ -9,7 +9,7 @@ namespace VALLELOR.Foundation
 {
     /// <exclude />
     [CSToJavaExcludeBase("IEvaluator<Motion<T>>")]
-    public abstract class MotionEvaluator<T> : Function<JulianDate, T>, IEvaluator<T>, IEvaluator<Motion<T>>, IIsTimeVarying
+    public abstract class MotionEvaluator<T> : Function<JulianDate, T>, IEvaluator<T>, IEvaluator<Motion<T>>
     {
         #region Constructors
 
