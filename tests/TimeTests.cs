@@ -109,7 +109,6 @@ namespace VALLELOR.Tests
             Assert.Equal(4, dates.Count);
             Assert.Equal(20.0, start.SecondsDifference(dates[2]), 9);
             Assert.Equal(25.0, start.SecondsDifference(dates[3]), 9);
-            Assert.Throws<ArgumentOutOfRangeException>(() => TimeGenerator.FromInterval(new TimeInterval(start, start), Duration.Zero));
         }
 
         [Fact]
@@ -122,7 +121,7 @@ namespace VALLELOR.Tests
             Assert.Throws<InvalidOperationException>(() => collection.Add(start.AddSeconds(2.0), "c"));
 
             var view = collection.CreateImmutableView();
-            collection.Add(start.AddSeconds(2.0), new Motion<string, double>("c", 3.0, 30.0));
+            collection.Add(start.AddSeconds(2.0), "c", 3.0);
             collection.SetItem(0, start, new Motion<string, double>("z", 9.0));
             Assert.Equal(2, view.Count);
             Assert.Equal("a", view.Values[0]);

@@ -10,14 +10,6 @@ namespace VALLELOR.Foundation
     public class ArgumentTypeInvalidException : ArgumentException
     {
         /// <summary>
-        /// Initializes a new instance with the default message.
-        /// </summary>
-        public ArgumentTypeInvalidException()
-            : base(CoreLocalization.ArgumentTypeInvalid)
-        {
-        }
-
-        /// <summary>
         /// Initializes a new instance with the default message and the name of the argument.
         /// </summary>
         /// <param name="parameterName">The name of the argument.</param>
@@ -33,16 +25,6 @@ namespace VALLELOR.Foundation
         /// <param name="parameterName">The name of the argument.</param>
         public ArgumentTypeInvalidException(string message, string parameterName)
             : base(message, parameterName)
-        {
-        }
-
-        /// <summary>
-        /// Initializes a new instance with a message and the exception that caused it.
-        /// </summary>
-        /// <param name="message">The message.</param>
-        /// <param name="innerException">The cause.</param>
-        public ArgumentTypeInvalidException(string message, Exception innerException)
-            : base(message, innerException)
         {
         }
 

@@ -70,28 +70,10 @@ namespace VALLELOR.Foundation
             get { return new DateMotionCollectionMotionAdapter<T, TDerivative>(m_motions); }
         }
 
-        /// <summary>Gets the derivatives of the given order (1 or more) for all dates in <see cref="Dates"/>.</summary>
-        public IList<TDerivative> this[int index]
-        {
-            get { return new ReadOnlyCollection<TDerivative>(m_motions[index]); }
-        }
-
         /// <summary>Gets the values that correspond to the dates in <see cref="Dates"/>.</summary>
         public IList<T> Values
         {
             get { return new ReadOnlyCollection<T>(m_motions.Value); }
-        }
-
-        /// <summary>Gets the first derivatives that correspond to the dates in <see cref="Dates"/>.</summary>
-        public IList<TDerivative> FirstDerivatives
-        {
-            get { return new ReadOnlyCollection<TDerivative>(m_motions[1]); }
-        }
-
-        /// <summary>Gets the second derivatives that correspond to the dates in <see cref="Dates"/>.</summary>
-        public IList<TDerivative> SecondDerivatives
-        {
-            get { return new ReadOnlyCollection<TDerivative>(m_motions[2]); }
         }
 
         /// <summary>Adds a date and value; <see cref="Order"/> must be 0 unless the collection is empty.</summary>
@@ -111,31 +93,6 @@ namespace VALLELOR.Foundation
             m_motions[1].Add(firstDerivative);
         }
 
-        /// <summary>Adds a date, value and first and second derivatives; <see cref="Order"/> must be 2 unless the collection is empty.</summary>
-        public void Add(JulianDate date, T value, TDerivative firstDerivative, TDerivative secondDerivative)
-        {
-            EnsureMotionOrder(2, false);
-            m_dates.Add(date);
-            m_motions.Value.Add(value);
-            m_motions[1].Add(firstDerivative);
-            m_motions[2].Add(secondDerivative);
-        }
-
-        /// <summary>
-        /// Adds a date and motion. A motion of higher order than <see cref="Order"/> is accepted and its extra
-        /// derivatives are dropped.
-        /// </summary>
-        public void Add(JulianDate date, Motion<T, TDerivative> motion)
-        {
-            EnsureMotionOrder(motion.Order, true);
-            m_dates.Add(date);
-            m_motions.Value.Add(motion.Value);
-            for (int i = 1; i <= m_motions.Order; ++i)
-            {
-                m_motions[i].Add(motion[i]);
-            }
-        }
-
         /// <summary>Replaces the entry at <paramref name="index"/> with a date and motion.</summary>
         public void SetItem(int index, JulianDate date, Motion<T, TDerivative> motion)
         {
@@ -146,24 +103,6 @@ namespace VALLELOR.Foundation
             for (int i = 1; i <= m_motions.Order; ++i)
             {
                 m_motions[i][index] = motion[i];
-            }
-        }
-
-        /// <summary>
-        /// Adds the contents of another collection, whose order must be at least <see cref="Order"/>, to the end of this one.
-        /// </summary>
-        public void AddRange(DateMotionCollection<T, TDerivative> collection)
-        {
-            if (collection.Order < Order)
-            {
-                throw new ArgumentException(CoreLocalization.AddRangeCollectionOrderTooLow, "collection");
-            }
-            EnsureMotionOrder(collection.Order, true);
-            m_dates.AddRange(collection.m_dates);
-            m_motions.Value.AddRange(collection.m_motions.Value);
-            for (int i = 1; i <= Order; ++i)
-            {
-                m_motions[i].AddRange(collection.m_motions[i]);
             }
         }
 

@@ -11,18 +11,6 @@ namespace VALLELOR.Foundation
     {
         private readonly List<T> m_items = new List<T>();
 
-        /// <summary>Gets the number of items.</summary>
-        public int Count
-        {
-            get { return m_items.Count; }
-        }
-
-        /// <summary>Gets the item at an index.</summary>
-        public T this[int index]
-        {
-            get { return m_items[index]; }
-        }
-
         /// <summary>Adds an item at the end.</summary>
         public void Add(T item)
         {

@@ -19,10 +19,6 @@ namespace VALLELOR.Foundation.Infrastructure
         /// </summary>
         public ReadOnlyListSubset(IList<T> list, int count)
         {
-            if (list == null)
-                throw new ArgumentNullException("list");
-            if (count < 0 || count > list.Count)
-                throw new ArgumentOutOfRangeException("count");
             m_list = list;
             m_count = count;
         }

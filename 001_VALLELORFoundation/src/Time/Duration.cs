@@ -25,12 +25,6 @@ namespace VALLELOR.Foundation.Time
             m_seconds = seconds;
         }
 
-        /// <summary>Gets a zero-length duration.</summary>
-        public static Duration Zero
-        {
-            get { return new Duration(); }
-        }
-
         /// <summary>Gets the largest representable duration.</summary>
         public static Duration MaxValue
         {

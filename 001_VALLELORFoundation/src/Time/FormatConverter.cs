@@ -54,12 +54,6 @@ namespace VALLELOR.Foundation.Infrastructure
         public void RegisterConversion(TFormat from, TFormat to, FormatConversionCallback<TValue, TFormat> conversion,
                                        TryFormatConversionCallback<TValue, TFormat> tryConversion)
         {
-            if (from == null)
-                throw new ArgumentNullException("from");
-            if (to == null)
-                throw new ArgumentNullException("to");
-            if (conversion == null)
-                throw new ArgumentNullException("conversion");
             if (from.Index == to.Index)
                 throw new ArgumentException(CoreLocalization.RegisterConversionBetweenSameType);
 

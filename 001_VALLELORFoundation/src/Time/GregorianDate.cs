@@ -10,7 +10,7 @@ namespace VALLELOR.Foundation.Time
     /// it holds more precision than <see cref="DateTime"/>. It names no time standard by itself.
     /// </summary>
     [CSToJavaImmutableValueType]
-    public struct GregorianDate : IEquatable<GregorianDate>
+    public struct GregorianDate
     {
         private readonly int m_year;
         private readonly int m_month;
@@ -31,11 +31,6 @@ namespace VALLELOR.Foundation.Time
         /// <summary>Initializes a new instance from its calendar fields.</summary>
         private GregorianDate(int year, int month, int day, int hour, int minute, double second)
         {
-            if (month < 1 || month > 12 || day < 1 || day > DateTime.DaysInMonth(year, month) ||
-                hour < 0 || hour > 23 || minute < 0 || minute > 59 || second < 0.0 || second >= 61.0)
-            {
-                throw new ArgumentOutOfRangeException();
-            }
             m_year = year;
             m_month = month;
             m_day = day;
@@ -71,16 +66,6 @@ namespace VALLELOR.Foundation.Time
                 return FromJulianDayNumber(julianDay + 1, secondsOfJulianDay - TimeConstants.SecondsPerDay / 2.0);
             }
             return FromJulianDayNumber(julianDay, secondsOfJulianDay + TimeConstants.SecondsPerDay / 2.0);
-        }
-
-        private GregorianDate(int year, int month, int day, int hour, int minute, double second, bool trusted)
-        {
-            m_year = year;
-            m_month = month;
-            m_day = day;
-            m_hour = hour;
-            m_minute = minute;
-            m_second = second;
         }
 
         /// <summary>Gets the earliest date: January 1 of year 1.</summary>
@@ -227,25 +212,6 @@ namespace VALLELOR.Foundation.Time
             return ToString("yyyy'-'MM'-'dd HH':'mm':'ss.FFFFFFFFFFFFFFF", CultureInfo.CurrentCulture);
         }
 
-        /// <inheritdoc />
-        public bool Equals(GregorianDate other)
-        {
-            return m_year == other.m_year && m_month == other.m_month && m_day == other.m_day &&
-                   m_hour == other.m_hour && m_minute == other.m_minute && m_second == other.m_second;
-        }
-
-        /// <inheritdoc />
-        public override bool Equals(object obj)
-        {
-            return obj is GregorianDate && Equals((GregorianDate)obj);
-        }
-
-        /// <inheritdoc />
-        public override int GetHashCode()
-        {
-            return JulianDayNumber.GetHashCode() ^ SecondsOfDay.GetHashCode();
-        }
-
         private static GregorianDate FromDateTime(DateTime dateTime)
         {
             double seconds = dateTime.Second + (dateTime.Ticks % TimeSpan.TicksPerSecond) / (double)TimeSpan.TicksPerSecond;
@@ -285,7 +251,7 @@ namespace VALLELOR.Foundation.Time
                 minute = 59;
                 second = rest - minute * TimeConstants.SecondsPerMinute;
             }
-            return new GregorianDate(year, month, day, hour, minute, second, true);
+            return new GregorianDate(year, month, day, hour, minute, second);
         }
 
         /// <summary>

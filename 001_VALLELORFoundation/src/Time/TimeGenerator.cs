@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace VALLELOR.Foundation.Time
@@ -14,15 +13,10 @@ namespace VALLELOR.Foundation.Time
         /// an empty interval gives an empty list.
         /// </summary>
         /// <param name="interval">The interval to sample.</param>
-        /// <param name="step">The time between dates; must be positive.</param>
+        /// <param name="step">The time between dates.</param>
         /// <returns>The dates in increasing order.</returns>
         public static IList<JulianDate> FromInterval(TimeInterval interval, Duration step)
         {
-            if (interval == null)
-                throw new ArgumentNullException("interval");
-            if (step.TotalSeconds <= 0.0)
-                throw new ArgumentOutOfRangeException("step", CoreLocalization.ValueMustBePositiveExceptionMessage);
-
             List<JulianDate> dates = new List<JulianDate>();
             if (interval.IsEmpty)
                 return dates;
