@@ -4,7 +4,7 @@ using System;
 /// Gives the Java name of a generated method: of a property's setter, or, on a class, of the
 /// constructor overload with the given parameters.
 /// </summary>
-[AttributeUsage(AttributeTargets.Class | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Constructor, AllowMultiple = true)]
+[AttributeUsage(AttributeTargets.Class | AttributeTargets.Property, AllowMultiple = true)]
 [CoverageExclude]
 [CSToJavaExclude]
 internal sealed class CSToJavaMethodNameOverrideAttribute : Attribute

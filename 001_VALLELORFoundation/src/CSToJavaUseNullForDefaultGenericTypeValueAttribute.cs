@@ -4,7 +4,7 @@ using System;
 /// Tells the C#-to-Java code generator to write null where the member uses default(T) of the
 /// named type parameter.
 /// </summary>
-[AttributeUsage(AttributeTargets.Method | AttributeTargets.Constructor | AttributeTargets.Property, AllowMultiple = true)]
+[AttributeUsage(AttributeTargets.Method | AttributeTargets.Constructor)]
 [CoverageExclude]
 [CSToJavaExclude]
 internal sealed class CSToJavaUseNullForDefaultGenericTypeValueAttribute : Attribute

@@ -10,7 +10,7 @@ internal enum CloneFailCondition
 /// <summary>
 /// Names an exception that the Clone method of the marked type may throw, and when.
 /// </summary>
-[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Interface, AllowMultiple = true)]
+[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 [CoverageExclude]
 [CSToJavaExclude]
 internal sealed class CloneExceptionAttribute : Attribute

@@ -10,7 +10,7 @@ internal enum CloneResultType
 /// <summary>
 /// Describes what the Clone method of the marked type returns.
 /// </summary>
-[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Interface)]
+[AttributeUsage(AttributeTargets.Class)]
 [CoverageExclude]
 [CSToJavaExclude]
 internal sealed class CloneMethodAttribute : Attribute

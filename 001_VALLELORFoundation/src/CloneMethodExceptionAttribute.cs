@@ -10,7 +10,7 @@ internal enum CloneMethodExceptionType
 /// <summary>
 /// Notes how the Clone method of the marked type departs from the usual rule.
 /// </summary>
-[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Interface, AllowMultiple = true)]
+[AttributeUsage(AttributeTargets.Class)]
 [CoverageExclude]
 [CSToJavaExclude]
 internal sealed class CloneMethodExceptionAttribute : Attribute

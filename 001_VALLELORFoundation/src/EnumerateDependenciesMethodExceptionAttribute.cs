@@ -13,7 +13,7 @@ internal enum EnumerateDependenciesMethodExceptionType
 /// <summary>
 /// Notes how the EnumerateDependencies method of the marked type departs from the usual rule.
 /// </summary>
-[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Interface, AllowMultiple = true)]
+[AttributeUsage(AttributeTargets.Class)]
 [CoverageExclude]
 [CSToJavaExclude]
 internal sealed class EnumerateDependenciesMethodExceptionAttribute : Attribute

@@ -10,7 +10,7 @@ internal enum FreezeMethodType
 /// <summary>
 /// Describes what the Freeze method of the marked type freezes.
 /// </summary>
-[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Interface)]
+[AttributeUsage(AttributeTargets.Class)]
 [CoverageExclude]
 [CSToJavaExclude]
 internal sealed class FreezeMethodAttribute : Attribute

@@ -13,7 +13,7 @@ internal enum FreezeMethodEnumeratesDependenciesExceptionType
 /// <summary>
 /// Notes how the Freeze method of the marked type departs from freezing what it enumerates.
 /// </summary>
-[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Interface, AllowMultiple = true)]
+[AttributeUsage(AttributeTargets.Class)]
 [CoverageExclude]
 [CSToJavaExclude]
 internal sealed class FreezeMethodEnumeratesDependenciesExceptionAttribute : Attribute

@@ -10,7 +10,7 @@ internal enum FreezeMethodTouchesOnlyPropertiesExceptionType
 /// <summary>
 /// Notes that the Freeze method of the marked type touches more than its properties.
 /// </summary>
-[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Interface, AllowMultiple = true)]
+[AttributeUsage(AttributeTargets.Class)]
 [CoverageExclude]
 [CSToJavaExclude]
 internal sealed class FreezeMethodTouchesOnlyPropertiesExceptionAttribute : Attribute

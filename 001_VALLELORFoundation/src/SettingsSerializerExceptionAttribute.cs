@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// Notes a type whose settings the settings serializer treats specially; the text says why.
 /// </summary>
-[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Property | AttributeTargets.Method, AllowMultiple = true)]
+[AttributeUsage(AttributeTargets.Class)]
 [CoverageExclude]
 [CSToJavaExclude]
 internal sealed class SettingsSerializerExceptionAttribute : Attribute
