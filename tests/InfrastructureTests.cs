@@ -84,7 +84,8 @@ namespace VALLELOR.Tests
             Assert.Equal(new[] { 1, 3, 4 }, removed.Select(p => p.Key.Id).OrderBy(i => i));
             Assert.Same(removed, removed.Remove(new Key(9, 7)));
         }
-            /// <summary>Sums its terms and counts its evaluations.</summary>
+
+        /// <summary>Sums its terms and counts its evaluations.</summary>
         private sealed class SumEvaluator : Evaluator<double>
         {
             private readonly IEvaluator<double>[] m_terms;
