@@ -420,12 +420,12 @@ namespace VALLELOR.Foundation.NumericalMethods
         /// <param name="stepSize">The new step size.</param>
         private void ReintegrateSingleStep(double stepSize)
         {
-            // The direction is copied because StartIntegrator leaves the starter pointing the
-            // opposite way.
-            m_singleStepIntegrator.Direction = Direction;
             // The starter restarts from this step's start point, so its result does not depend on
             // where it was left.
             m_singleStepIntegrator.Initialize(InitialIndependentVariableValue, InitialDependentVariableValues);
+            // The direction is copied because StartIntegrator leaves the starter pointing the
+            // opposite way.
+            m_singleStepIntegrator.Direction = Direction;
             m_singleStepIntegrator.Reintegrate(stepSize);
 
             FinalIndependentVariableValue = m_singleStepIntegrator.FinalIndependentVariableValue;
