@@ -12,6 +12,31 @@ namespace VALLELOR.Tests
     {
         private const double Tolerance = 1e-12;
 
+        private static bool Near(Matrix3By3 a, Matrix3By3 b, double epsilon)
+        {
+            for (int i = 0; i < 3; i++)
+            {
+                for (int j = 0; j < 3; j++)
+                {
+                    if (!(Math.Abs(a[i, j] - b[i, j]) < epsilon))
+                    {
+                        return false;
+                    }
+                }
+            }
+            return true;
+        }
+
+        private static bool Near(UnitQuaternion a, UnitQuaternion b, double epsilon)
+        {
+            return Math.Abs(a.W - b.W) < epsilon && Math.Abs(a.X - b.X) < epsilon && Math.Abs(a.Y - b.Y) < epsilon && Math.Abs(a.Z - b.Z) < epsilon;
+        }
+
+        private static Cartesian ToCartesian(LongitudeLatitudeRadius p)
+        {
+            return new Cartesian(p.Radius * Math.Cos(p.Latitude) * Math.Cos(p.Longitude), p.Radius * Math.Cos(p.Latitude) * Math.Sin(p.Longitude), p.Radius * Math.Sin(p.Latitude));
+        }
+
         [Fact]
         public void QuaternionMatrixAndElementaryRotationAgree()
         {
@@ -21,8 +46,8 @@ namespace VALLELOR.Tests
 
             // Rotating the axes by +90 degrees about z puts the old x-axis at -y of the new axes.
             Assert.True(UnitCartesian.UnitX.Rotate(quaternion).EqualsEpsilon(new UnitCartesian(0.0, -1.0, 0.0), Tolerance));
-            Assert.True(new Matrix3By3(quaternion).EqualsEpsilon(matrix, Tolerance));
-            Assert.True(new UnitQuaternion(matrix).EqualsEpsilon(quaternion, Tolerance));
+            Assert.True(Near(new Matrix3By3(quaternion), matrix, Tolerance));
+            Assert.True(Near(new UnitQuaternion(matrix), quaternion, Tolerance));
         }
 
         [Fact]
@@ -32,9 +57,9 @@ namespace VALLELOR.Tests
             var second = new UnitQuaternion(new AngleAxisRotation(-1.1, new UnitCartesian(-2.0, 0.5, 1.0)));
             var product = new Matrix3By3(first) * new Matrix3By3(second);
 
-            Assert.True(new Matrix3By3(first * second).EqualsEpsilon(product, Tolerance));
+            Assert.True(Near(new Matrix3By3(first * second), product, Tolerance));
             var elementary = new ElementaryRotation(AxisIndicator.Second, 0.7);
-            Assert.True((elementary * second).EqualsEpsilon(new UnitQuaternion(elementary) * second, Tolerance));
+            Assert.True(Near(elementary * second, new UnitQuaternion(elementary) * second, Tolerance));
 
             var v = new Cartesian(1.0, -2.0, 0.5);
             Assert.True(v.Rotate(first * second).EqualsEpsilon(v.Rotate(second).Rotate(first), Tolerance));
@@ -53,7 +78,7 @@ namespace VALLELOR.Tests
         public void MatrixInverseAndCrossProductMatrix()
         {
             var m = new Matrix3By3(2.0, 1.0, 0.0, -1.0, 3.0, 4.0, 0.5, 0.0, 1.0);
-            Assert.True((m * m.Invert()).EqualsEpsilon(Matrix3By3.Identity, Tolerance));
+            Assert.True(Near(m * m.Invert(), Matrix3By3.DiagonalMatrix(1.0, 1.0, 1.0), Tolerance));
 
             var a = new Cartesian(1.0, 2.0, 3.0);
             var b = new Cartesian(-4.0, 0.5, 2.0);
@@ -67,9 +92,9 @@ namespace VALLELOR.Tests
             var decomposition = symmetric.EigenDecomposition();
             var vectors = decomposition.Vectors;
 
-            Assert.True((vectors * decomposition.Values * vectors.Transpose()).EqualsEpsilon(new Matrix3By3(symmetric), 1e-10));
+            Assert.True(Near(vectors * decomposition.Values * vectors.Transpose(), new Matrix3By3(symmetric), 1e-10));
             Assert.True(decomposition.Values.M11 <= decomposition.Values.M22 && decomposition.Values.M22 <= decomposition.Values.M33);
-            Assert.Equal(1.0, vectors.Determinant, 10);
+            Assert.Equal(1.0, new Cartesian(vectors.M11, vectors.M12, vectors.M13).Dot(new Cartesian(vectors.M21, vectors.M22, vectors.M23).Cross(new Cartesian(vectors.M31, vectors.M32, vectors.M33))), 10);
         }
 
         [Fact]
@@ -91,7 +116,7 @@ namespace VALLELOR.Tests
             Cartesian ahead = UnitCartesian.ConvertMotion(new Motion<Cartesian>(position(t0 + h), velocity(t0 + h)), 1).FirstDerivative;
             Cartesian behind = UnitCartesian.ConvertMotion(new Motion<Cartesian>(position(t0 - h), velocity(t0 - h)), 1).FirstDerivative;
 
-            Assert.True(motion.FirstDerivative.EqualsEpsilon((position(t0 + h).Normalize() - position(t0 - h).Normalize()) / (2.0 * h), 1e-8));
+            Assert.True(motion.FirstDerivative.EqualsEpsilon((new Cartesian(position(t0 + h).Normalize()) - position(t0 - h).Normalize()) / (2.0 * h), 1e-8));
             Assert.True(motion.SecondDerivative.EqualsEpsilon((ahead - behind) / (2.0 * h), 1e-7));
         }
 
@@ -99,7 +124,7 @@ namespace VALLELOR.Tests
         public void DihedralAngleIsSignedAboutAxis()
         {
             Assert.Equal(Constants.HalfPi, UnitCartesian.DihedralAngle(UnitCartesian.UnitX, UnitCartesian.UnitY, UnitCartesian.UnitZ), 12);
-            Assert.Equal(-Constants.HalfPi, UnitCartesian.DihedralAngle(UnitCartesian.UnitX, UnitCartesian.UnitY, -UnitCartesian.UnitZ), 12);
+            Assert.Equal(-Constants.HalfPi, UnitCartesian.DihedralAngle(UnitCartesian.UnitX, UnitCartesian.UnitY, new UnitCartesian(0.0, 0.0, -1.0)), 12);
 
             // Its rates agree with finite differences of the angle.
             Func<double, Motion<UnitCartesian, Cartesian>[]> at = t => new[]
@@ -170,8 +195,8 @@ namespace VALLELOR.Tests
             Cartesian ahead = Cartesian.ConvertMotion(motion(t0 + h), 1).FirstDerivative;
             Cartesian behind = Cartesian.ConvertMotion(motion(t0 - h), 1).FirstDerivative;
 
-            Assert.True(converted.Value.EqualsEpsilon(new Cartesian(llr(t0)), 1e-9));
-            Assert.True(converted.FirstDerivative.EqualsEpsilon((new Cartesian(llr(t0 + h)) - new Cartesian(llr(t0 - h))) / (2.0 * h), 1e-5));
+            Assert.True(converted.Value.EqualsEpsilon(ToCartesian(llr(t0)), 1e-9));
+            Assert.True(converted.FirstDerivative.EqualsEpsilon((ToCartesian(llr(t0 + h)) - ToCartesian(llr(t0 - h))) / (2.0 * h), 1e-5));
             Assert.True(converted.SecondDerivative.EqualsEpsilon((ahead - behind) / (2.0 * h), 1e-5));
         }
 
@@ -208,7 +233,7 @@ namespace VALLELOR.Tests
 
             // b seen from c: up b's chain to the root, then down c's.
             UnitQuaternion q = GeometryTransformer.GetAxesTransformation(c, b).Evaluate(new JulianDate(2451545.0));
-            Assert.True(new Matrix3By3(q).EqualsEpsilon(new Matrix3By3(second * first * other.Conjugate()), 1e-12));
+            Assert.True(Near(new Matrix3By3(q), new Matrix3By3(second * first * other.Conjugate()), 1e-12));
         }
 
         [Fact]

@@ -51,26 +51,6 @@ namespace VALLELOR.Foundation.Coordinates
         }
 
         /// <summary>
-        /// Initializes a set of <see cref="Cartesian"/> coordinates from spherical coordinates.
-        /// </summary>
-        public Cartesian(Spherical coordinates)
-        {
-            // Clock is measured in the x-y plane from +X, cone from +Z.
-            double sinCone = Math.Sin(coordinates.Cone);
-            m_x = coordinates.Magnitude * sinCone * Math.Cos(coordinates.Clock);
-            m_y = coordinates.Magnitude * sinCone * Math.Sin(coordinates.Clock);
-            m_z = coordinates.Magnitude * Math.Cos(coordinates.Cone);
-        }
-
-        /// <summary>
-        /// Initializes a set of <see cref="Cartesian"/> coordinates from longitude, latitude and radius.
-        /// </summary>
-        public Cartesian(LongitudeLatitudeRadius coordinates)
-            : this(new Spherical(coordinates))
-        {
-        }
-
-        /// <summary>
         /// Initializes a set of <see cref="Cartesian"/> coordinates from a unit vector.
         /// </summary>
         public Cartesian(UnitCartesian coordinates)

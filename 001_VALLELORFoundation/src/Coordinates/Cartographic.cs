@@ -16,7 +16,6 @@ namespace VALLELOR.Foundation.Coordinates
         private readonly double m_height;
 
         private static readonly Cartographic s_zero = new Cartographic(0.0, 0.0, 0.0);
-        private static readonly Cartographic s_undefined = new Cartographic(Double.NaN, Double.NaN, Double.NaN);
 
         /// <summary>Initializes a position from its longitude, latitude (radians) and height.</summary>
         public Cartographic(double longitude, double latitude, double height)

@@ -133,18 +133,6 @@ namespace VALLELOR.Foundation.Coordinates
             return m_west.GetHashCode() ^ (m_south.GetHashCode() * 397) ^ (m_east.GetHashCode() * 7919) ^ (m_north.GetHashCode() * 104729);
         }
 
-        /// <summary>Tells whether two extents are exactly equal.</summary>
-        public static bool operator ==(CartographicExtent left, CartographicExtent right)
-        {
-            return left.Equals(right);
-        }
-
-        /// <summary>Tells whether two extents differ.</summary>
-        public static bool operator !=(CartographicExtent left, CartographicExtent right)
-        {
-            return !left.Equals(right);
-        }
-
         /// <summary>Returns the bounds as "west, south, east, north".</summary>
         public override string ToString()
         {

@@ -116,11 +116,5 @@ namespace VALLELOR.Foundation.Coordinates
         Parabolic,
         /// <summary>Eccentricity greater than one.</summary>
         Hyperbolic,
-        /// <summary>A degenerate (straight line) ellipse: zero angular momentum with negative energy.</summary>
-        RectilinearElliptical,
-        /// <summary>A degenerate (straight line) parabola: zero angular momentum with zero energy.</summary>
-        RectilinearParabolic,
-        /// <summary>A degenerate (straight line) hyperbola: zero angular momentum with positive energy.</summary>
-        RectilinearHyperbolic,
     }
 }

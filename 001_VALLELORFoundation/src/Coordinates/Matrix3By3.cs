@@ -18,10 +18,6 @@ namespace VALLELOR.Foundation.Coordinates
         private readonly double m_m21, m_m22, m_m23;
         private readonly double m_m31, m_m32, m_m33;
 
-        private static readonly Matrix3By3 s_identity = new Matrix3By3(1.0, 0.0, 0.0, 0.0, 1.0, 0.0, 0.0, 0.0, 1.0);
-        private static readonly Matrix3By3 s_zero = new Matrix3By3(0.0, 0.0, 0.0, 0.0, 0.0, 0.0, 0.0, 0.0, 0.0);
-        private static readonly Matrix3By3 s_undefined = new Matrix3By3(Double.NaN, Double.NaN, Double.NaN, Double.NaN, Double.NaN, Double.NaN, Double.NaN, Double.NaN, Double.NaN);
-
         /// <summary>Initializes a matrix from its elements, row by row.</summary>
         public Matrix3By3(double m11, double m12, double m13,
                           double m21, double m22, double m23,
@@ -103,12 +99,6 @@ namespace VALLELOR.Foundation.Coordinates
             this = matrix;
         }
 
-        /// <summary>Gets the identity matrix.</summary>
-        public static Matrix3By3 Identity
-        {
-            get { return s_identity; }
-        }
-
         /// <summary>Gets the element of row 1, column 1.</summary>
         public double M11 { get { return m_m11; } }
         /// <summary>Gets the element of row 1, column 2.</summary>
@@ -146,17 +136,6 @@ namespace VALLELOR.Foundation.Coordinates
                     case 8: return m_m33;
                 }
                 throw new ArgumentOutOfRangeException(row < 0 || row > 2 ? "row" : "column");
-            }
-        }
-
-        /// <summary>Gets the determinant.</summary>
-        public double Determinant
-        {
-            get
-            {
-                return m_m11 * (m_m22 * m_m33 - m_m23 * m_m32)
-                     - m_m12 * (m_m21 * m_m33 - m_m23 * m_m31)
-                     + m_m13 * (m_m21 * m_m32 - m_m22 * m_m31);
             }
         }
 
@@ -288,22 +267,6 @@ namespace VALLELOR.Foundation.Coordinates
         public static bool operator !=(Matrix3By3 left, Matrix3By3 right)
         {
             return !left.Equals(right);
-        }
-
-        /// <summary>Tells whether each element is within <paramref name="epsilon"/> of the other's.</summary>
-        public bool EqualsEpsilon(Matrix3By3 other, double epsilon)
-        {
-            for (int i = 0; i < 3; i++)
-            {
-                for (int j = 0; j < 3; j++)
-                {
-                    if (!(Math.Abs(this[i, j] - other[i, j]) < epsilon))
-                    {
-                        return false;
-                    }
-                }
-            }
-            return true;
         }
 
         /// <inheritdoc/>

@@ -166,18 +166,6 @@ namespace VALLELOR.Foundation.Coordinates
             return right.Multiply(left);
         }
 
-        /// <summary>Tells whether two matrices are exactly equal.</summary>
-        public static bool operator ==(Matrix3By3Symmetric left, Matrix3By3Symmetric right)
-        {
-            return left.Equals(right);
-        }
-
-        /// <summary>Tells whether two matrices differ.</summary>
-        public static bool operator !=(Matrix3By3Symmetric left, Matrix3By3Symmetric right)
-        {
-            return !left.Equals(right);
-        }
-
         /// <inheritdoc/>
         public bool Equals(Matrix3By3Symmetric other)
         {

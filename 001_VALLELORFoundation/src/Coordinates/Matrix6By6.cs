@@ -180,18 +180,6 @@ namespace VALLELOR.Foundation.Coordinates
             return left.Multiply(right);
         }
 
-        /// <summary>Tells whether two matrices are exactly equal.</summary>
-        public static bool operator ==(Matrix6By6 left, Matrix6By6 right)
-        {
-            return left.Equals(right);
-        }
-
-        /// <summary>Tells whether two matrices differ.</summary>
-        public static bool operator !=(Matrix6By6 left, Matrix6By6 right)
-        {
-            return !left.Equals(right);
-        }
-
         /// <inheritdoc/>
         public bool Equals(Matrix6By6 other)
         {

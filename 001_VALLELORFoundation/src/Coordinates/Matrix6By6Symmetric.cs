@@ -88,18 +88,6 @@ namespace VALLELOR.Foundation.Coordinates
             return right.Multiply(left);
         }
 
-        /// <summary>Tells whether two matrices are exactly equal.</summary>
-        public static bool operator ==(Matrix6By6Symmetric left, Matrix6By6Symmetric right)
-        {
-            return left.Equals(right);
-        }
-
-        /// <summary>Tells whether two matrices differ.</summary>
-        public static bool operator !=(Matrix6By6Symmetric left, Matrix6By6Symmetric right)
-        {
-            return !left.Equals(right);
-        }
-
         /// <inheritdoc/>
         public bool Equals(Matrix6By6Symmetric other)
         {

@@ -56,14 +56,6 @@ namespace VALLELOR.Foundation
         /// </summary>
         public Motion(T[] valueAndDerivatives)
         {
-            if (valueAndDerivatives == null)
-            {
-                throw new ArgumentNullException("valueAndDerivatives");
-            }
-            if (valueAndDerivatives.Length == 0)
-            {
-                throw new ArgumentException(Coordinates.CoreLocalization.MotionDoesNotContainRequestedInformation, "valueAndDerivatives");
-            }
             m_values = (T[])valueAndDerivatives.Clone();
         }
 
@@ -216,10 +208,6 @@ namespace VALLELOR.Foundation
         /// </summary>
         public Motion(T value, TDerivative[] derivatives)
         {
-            if (derivatives == null)
-            {
-                throw new ArgumentNullException("derivatives");
-            }
             m_value = value;
             m_derivatives = (TDerivative[])derivatives.Clone();
         }
@@ -299,18 +287,6 @@ namespace VALLELOR.Foundation
                 hash = hash * 31 + (m_derivatives[i] == null ? 0 : m_derivatives[i].GetHashCode());
             }
             return hash;
-        }
-
-        /// <summary>Tells whether two motions hold equal values and derivatives.</summary>
-        public static bool operator ==(Motion<T, TDerivative> left, Motion<T, TDerivative> right)
-        {
-            return left.Equals(right);
-        }
-
-        /// <summary>Tells whether two motions differ.</summary>
-        public static bool operator !=(Motion<T, TDerivative> left, Motion<T, TDerivative> right)
-        {
-            return !left.Equals(right);
         }
 
         /// <summary>Returns the value and derivatives, separated by "; ".</summary>

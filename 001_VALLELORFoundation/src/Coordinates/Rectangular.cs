@@ -76,18 +76,6 @@ namespace VALLELOR.Foundation.Coordinates
             return new Rectangular(coordinates.X, coordinates.Y);
         }
 
-        /// <summary>Tells whether two vectors are exactly equal.</summary>
-        public static bool operator ==(Rectangular left, Rectangular right)
-        {
-            return left.Equals(right);
-        }
-
-        /// <summary>Tells whether two vectors differ.</summary>
-        public static bool operator !=(Rectangular left, Rectangular right)
-        {
-            return !left.Equals(right);
-        }
-
         /// <summary>Tells whether each coordinate is within <paramref name="epsilon"/> of the other's.</summary>
         public bool EqualsEpsilon(Rectangular other, double epsilon)
         {

@@ -72,14 +72,6 @@ namespace VALLELOR.Foundation.Coordinates
             get { return m_magnitude; }
         }
 
-        /// <summary>Tells whether each coordinate is within <paramref name="epsilon"/> of the other's.</summary>
-        public bool EqualsEpsilon(Spherical other, double epsilon)
-        {
-            return Math.Abs(m_clock - other.m_clock) < epsilon &&
-                   Math.Abs(m_cone - other.m_cone) < epsilon &&
-                   Math.Abs(m_magnitude - other.m_magnitude) < epsilon;
-        }
-
         /// <inheritdoc/>
         public bool Equals(Spherical other)
         {
@@ -96,18 +88,6 @@ namespace VALLELOR.Foundation.Coordinates
         public override int GetHashCode()
         {
             return m_clock.GetHashCode() ^ (m_cone.GetHashCode() * 397) ^ (m_magnitude.GetHashCode() * 7919);
-        }
-
-        /// <summary>Tells whether two sets of coordinates are exactly equal.</summary>
-        public static bool operator ==(Spherical left, Spherical right)
-        {
-            return left.Equals(right);
-        }
-
-        /// <summary>Tells whether two sets of coordinates differ.</summary>
-        public static bool operator !=(Spherical left, Spherical right)
-        {
-            return !left.Equals(right);
         }
 
         /// <summary>Returns the coordinates as "clock, cone, magnitude".</summary>

@@ -161,12 +161,6 @@ namespace VALLELOR.Foundation.Coordinates
             return new Cartesian(m_x + other.X, m_y + other.Y, m_z + other.Z);
         }
 
-        /// <summary>Subtracts a vector from this direction.</summary>
-        public Cartesian Subtract(Cartesian other)
-        {
-            return new Cartesian(m_x - other.X, m_y - other.Y, m_z - other.Z);
-        }
-
         /// <summary>Forms the dot product with a vector.</summary>
         public double Dot(Cartesian other)
         {
@@ -312,12 +306,6 @@ namespace VALLELOR.Foundation.Coordinates
             return new Motion<UnitCartesian, Cartesian>(u, new[] { u1, u2 });
         }
 
-        /// <summary>Negates a direction.</summary>
-        public static UnitCartesian operator -(UnitCartesian coordinates)
-        {
-            return coordinates.Invert();
-        }
-
         /// <summary>Multiplies a direction by a scalar.</summary>
         public static Cartesian operator *(UnitCartesian left, double right)
         {
@@ -334,12 +322,6 @@ namespace VALLELOR.Foundation.Coordinates
         public static Cartesian operator +(UnitCartesian left, UnitCartesian right)
         {
             return left.Add(right);
-        }
-
-        /// <summary>Subtracts one direction from another.</summary>
-        public static Cartesian operator -(UnitCartesian left, UnitCartesian right)
-        {
-            return left.Subtract(right);
         }
 
         /// <summary>Tells whether two directions are exactly equal.</summary>

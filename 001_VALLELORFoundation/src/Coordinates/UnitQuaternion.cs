@@ -228,15 +228,6 @@ namespace VALLELOR.Foundation.Coordinates
             return !left.Equals(right);
         }
 
-        /// <summary>Tells whether each component is within <paramref name="epsilon"/> of the other's.</summary>
-        public bool EqualsEpsilon(UnitQuaternion other, double epsilon)
-        {
-            return Math.Abs(m_w - other.m_w) < epsilon &&
-                   Math.Abs(m_x - other.m_x) < epsilon &&
-                   Math.Abs(m_y - other.m_y) < epsilon &&
-                   Math.Abs(m_z - other.m_z) < epsilon;
-        }
-
         /// <inheritdoc/>
         public bool Equals(UnitQuaternion other)
         {

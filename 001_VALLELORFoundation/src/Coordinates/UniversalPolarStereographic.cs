@@ -50,14 +50,6 @@ namespace VALLELOR.Foundation.Coordinates
             get { return m_northing; }
         }
 
-        /// <summary>Tells whether the regions match and the easting and northing are each within <paramref name="epsilon"/>.</summary>
-        public bool EqualsEpsilon(UniversalPolarStereographic other, double epsilon)
-        {
-            return m_hemisphere == other.m_hemisphere &&
-                   Math.Abs(m_easting - other.m_easting) < epsilon &&
-                   Math.Abs(m_northing - other.m_northing) < epsilon;
-        }
-
         /// <inheritdoc/>
         public bool Equals(UniversalPolarStereographic other)
         {
@@ -74,18 +66,6 @@ namespace VALLELOR.Foundation.Coordinates
         public override int GetHashCode()
         {
             return HashCode.Combine(m_hemisphere.GetHashCode(), m_easting.GetHashCode(), m_northing.GetHashCode());
-        }
-
-        /// <summary>Tells whether two sets of coordinates are exactly equal.</summary>
-        public static bool operator ==(UniversalPolarStereographic left, UniversalPolarStereographic right)
-        {
-            return left.Equals(right);
-        }
-
-        /// <summary>Tells whether two sets of coordinates differ.</summary>
-        public static bool operator !=(UniversalPolarStereographic left, UniversalPolarStereographic right)
-        {
-            return !left.Equals(right);
         }
 
         /// <summary>Returns the coordinates as "hemisphere, easting, northing".</summary>

@@ -16,10 +16,6 @@ namespace VALLELOR.Foundation.Geometry
         /// <summary>Initializes axes at the given rotation from the reference axes.</summary>
         public AxesFixedOffset(Axes referenceAxes, UnitQuaternion fixedOffset)
         {
-            if (referenceAxes == null)
-            {
-                throw new ArgumentNullException("referenceAxes");
-            }
             m_referenceAxes = referenceAxes;
             m_fixedOffset = fixedOffset;
         }

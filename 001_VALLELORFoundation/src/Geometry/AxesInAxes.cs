@@ -244,12 +244,12 @@ namespace VALLELOR.Foundation.Geometry
 
             public override bool IsThreadSafe
             {
-                get { return EvaluatorHelper.EvaluatorCollectionIsThreadSafe(m_evaluators); }
+                get { return m_evaluators.EvaluatorCollectionIsThreadSafe(); }
             }
 
             public override bool IsTimeVarying
             {
-                get { return EvaluatorHelper.TimeIntervalCollectionIsTimeVarying(m_evaluators); }
+                get { return m_evaluators.TimeIntervalCollectionIsTimeVarying(); }
             }
             
             public Evaluator(EvaluatorGroup group, Axes definedIn, TimeIntervalCollection<AxesTransformationChain> chains)
@@ -390,7 +390,7 @@ namespace VALLELOR.Foundation.Geometry
             /// which takes a time as a parameter.</remarks>
             public override bool IsTimeVarying
             {
-                get { return EvaluatorHelper.EvaluatorCollectionIsTimeVarying(m_forward) || EvaluatorHelper.EvaluatorCollectionIsTimeVarying(m_backward); }
+                get { return m_forward.EvaluatorCollectionIsTimeVarying() || m_backward.EvaluatorCollectionIsTimeVarying(); }
             }
 
             /// <inheritdoc />
@@ -398,7 +398,7 @@ namespace VALLELOR.Foundation.Geometry
 
 	        public override bool IsThreadSafe
             {
-                get { return EvaluatorHelper.EvaluatorCollectionIsThreadSafe(m_forward) && EvaluatorHelper.EvaluatorCollectionIsThreadSafe(m_backward); }
+                get { return m_forward.EvaluatorCollectionIsThreadSafe() && m_backward.EvaluatorCollectionIsThreadSafe(); }
             }
 
             public SimpleEvaluator(EvaluatorGroup group, Axes definedIn, AxesTransformationChain chain)
@@ -431,8 +431,8 @@ namespace VALLELOR.Foundation.Geometry
 
             public override void UpdateEvaluatorReferences(CopyContext context)
             {
-                EvaluatorHelper.UpdateCollectionReferences(m_forward, context);
-                EvaluatorHelper.UpdateCollectionReferences(m_backward, context);
+                m_forward.UpdateCollectionReferences(context);
+                m_backward.UpdateCollectionReferences(context);
             }
 
             /// <summary>

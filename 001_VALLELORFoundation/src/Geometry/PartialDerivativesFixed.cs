@@ -32,10 +32,6 @@ namespace VALLELOR.Foundation.NumericalMethods.Advanced
         /// </summary>
         public static PartialDerivativesFixed CreatePartialDerivativesWithRespectToNothing(IPartialDifferentiable subject)
         {
-            if (subject == null)
-            {
-                throw new ArgumentNullException("subject");
-            }
             return new PartialDerivativesFixed(subject);
         }
 

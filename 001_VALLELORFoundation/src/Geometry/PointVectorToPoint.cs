@@ -17,14 +17,6 @@ namespace VALLELOR.Foundation.Geometry
         /// <summary>Initializes the point reached by laying <paramref name="vector"/> off from <paramref name="point"/>.</summary>
         public PointVectorToPoint(Vector vector, Point point)
         {
-            if (vector == null)
-            {
-                throw new ArgumentNullException("vector");
-            }
-            if (point == null)
-            {
-                throw new ArgumentNullException("point");
-            }
             m_vector = vector;
             m_point = point;
         }

@@ -16,14 +16,6 @@ namespace VALLELOR.Foundation.Geometry
         /// <summary>Initializes the cross product first × second.</summary>
         public VectorCrossProduct(Vector first, Vector second)
         {
-            if (first == null)
-            {
-                throw new ArgumentNullException("first");
-            }
-            if (second == null)
-            {
-                throw new ArgumentNullException("second");
-            }
             m_first = first;
             m_second = second;
         }

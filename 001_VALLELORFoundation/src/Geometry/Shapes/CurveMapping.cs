@@ -16,9 +16,6 @@ namespace VALLELOR.Foundation.Geometry.Shapes
 
         /// <summary>Suggests the direction of a ray from <paramref name="point"/> with which to count crossings of a mapped boundary.</summary>
         UnitRectangular SuggestRayForBoundaryIntersection(Rectangular point);
-
-        /// <summary>Tells whether another mapping maps the same way.</summary>
-        bool Equals(ICurveMappingStrategy mapping);
     }
 
     /// <summary>
