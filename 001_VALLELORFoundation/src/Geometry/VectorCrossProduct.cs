@@ -73,7 +73,7 @@ namespace VALLELOR.Foundation.Geometry
         {
             VectorEvaluator first = m_first.GetEvaluator(group);
             // Both vectors must have components in the same axes: the second is observed in the first's.
-            VectorEvaluator second = GeometryTransformer.Advanced.ObserveVectorInOtherVectorsAxes(m_second, m_first);
+            VectorEvaluator second = GeometryTransformer.Advanced.ObserveVectorInOtherVectorsAxes(m_second, m_first, group);
             return new Evaluator(first, second);
         }
 
