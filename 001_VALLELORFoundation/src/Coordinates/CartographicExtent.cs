@@ -62,7 +62,7 @@ namespace VALLELOR.Foundation.Coordinates
                 return false;
             }
             double span = Span(m_west, m_east);
-            return span >= Constants.TwoPi || Wrap(longitude - m_west) <= span;
+            return span >= Constants.TwoPi || Trig.ZeroToTwoPi(longitude - m_west) <= span;
         }
 
         /// <summary>
@@ -81,8 +81,8 @@ namespace VALLELOR.Foundation.Coordinates
             }
 
             // Start at either west edge and go east far enough to cover the other span.
-            double fromThis = Math.Max(spanThis, Wrap(other.m_west - m_west) + spanOther);
-            double fromOther = Math.Max(spanOther, Wrap(m_west - other.m_west) + spanThis);
+            double fromThis = Math.Max(spanThis, Trig.ZeroToTwoPi(other.m_west - m_west) + spanOther);
+            double fromOther = Math.Max(spanOther, Trig.ZeroToTwoPi(m_west - other.m_west) + spanThis);
             double start = fromThis <= fromOther ? m_west : other.m_west;
             double span = Math.Min(fromThis, fromOther);
             if (span >= Constants.TwoPi)
@@ -105,14 +105,7 @@ namespace VALLELOR.Foundation.Coordinates
             {
                 return Constants.TwoPi;
             }
-            return Wrap(span);
-        }
-
-        // Wraps an angle into [0, 2π).
-        private static double Wrap(double angle)
-        {
-            double wrapped = angle % Constants.TwoPi;
-            return wrapped < 0.0 ? wrapped + Constants.TwoPi : wrapped;
+            return Trig.ZeroToTwoPi(span);
         }
 
         /// <inheritdoc/>
