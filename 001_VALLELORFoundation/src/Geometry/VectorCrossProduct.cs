@@ -16,14 +16,6 @@ namespace VALLELOR.Foundation.Geometry
         /// <summary>Initializes the cross product first × second.</summary>
         public VectorCrossProduct(Vector first, Vector second)
         {
-            if (first == null)
-            {
-                throw new ArgumentNullException("first");
-            }
-            if (second == null)
-            {
-                throw new ArgumentNullException("second");
-            }
             m_first = first;
             m_second = second;
         }
@@ -81,7 +73,7 @@ namespace VALLELOR.Foundation.Geometry
         {
             VectorEvaluator first = m_first.GetEvaluator(group);
             // Both vectors must have components in the same axes: the second is observed in the first's.
-            VectorEvaluator second = GeometryTransformer.Advanced.ObserveVectorInOtherVectorsAxes(m_second, m_first);
+            VectorEvaluator second = GeometryTransformer.Advanced.ObserveVectorInOtherVectorsAxes(m_second, m_first, group);
             return new Evaluator(first, second);
         }
 
