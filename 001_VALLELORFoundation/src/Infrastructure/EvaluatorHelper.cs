@@ -49,7 +49,7 @@ namespace VALLELOR.Foundation.Infrastructure
         /// <summary>
         /// Determines whether all evaluators in a an Iterable are thread safe.
         /// </summary>
-        public static bool EvaluatorCollectionIsThreadSafe<T>(IList<T> collection) where T : IThreadAware
+        public static bool EvaluatorCollectionIsThreadSafe<T>(this IList<T> collection) where T : IThreadAware
         {
             // A null collection counts as thread safe.
             if (collection != null)
@@ -71,7 +71,7 @@ namespace VALLELOR.Foundation.Infrastructure
         /// <summary>
         /// Determines whether an any evaluators in a collection are time-varying.
         /// </summary>
-        public static bool EvaluatorCollectionIsTimeVarying<T>(IList<T> collection) where T : IIsTimeVarying
+        public static bool EvaluatorCollectionIsTimeVarying<T>(this IList<T> collection) where T : IIsTimeVarying
         {
             // A null or empty collection counts as not time varying. Null entries are ignored.
             if (collection != null)
@@ -91,7 +91,7 @@ namespace VALLELOR.Foundation.Infrastructure
         /// <summary>
         /// Determines whether an any evaluators in a collection are time-varying.
         /// </summary>
-        public static bool TimeIntervalCollectionIsTimeVarying<T>(TimeIntervalCollection<T> collection) where T : IIsTimeVarying
+        public static bool TimeIntervalCollectionIsTimeVarying<T>(this TimeIntervalCollection<T> collection) where T : IIsTimeVarying
         {
             bool isTimeVarying = false;
             if (collection != null)
@@ -122,7 +122,7 @@ namespace VALLELOR.Foundation.Infrastructure
         /// <summary>
         /// Determines whether all evaluators in a an Iterable are thread safe.
         /// </summary>
-        public static bool EvaluatorCollectionIsThreadSafe<T>(TimeIntervalCollection<T> collection) where T : IThreadAware
+        public static bool EvaluatorCollectionIsThreadSafe<T>(this TimeIntervalCollection<T> collection) where T : IThreadAware
         {
             if (collection != null)
             {
@@ -147,7 +147,7 @@ namespace VALLELOR.Foundation.Infrastructure
         /// <typeparam name="T">The type of the elements in the collection.</typeparam>
         /// <param name="collection">The collection whose references to update.</param>
         /// <param name="context">The context object used for the copy operation.</param>
-        public static void UpdateCollectionReferences<T>(IList<T> collection, CopyContext context) where T : class
+        public static void UpdateCollectionReferences<T>(this IList<T> collection, CopyContext context) where T : class
         {
             if (collection != null)
             {
