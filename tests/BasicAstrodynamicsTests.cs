@@ -149,5 +149,13 @@ namespace VALLELOR.Tests
             for (int i = 0; i < 2; i++) Assert.Equal(expected[i], got[i], 9);
             Assert.Equal(expected[2], got[2], 4);
         }
+
+        [Fact]
+        public void Interp1InterpolatesLinearlyBetweenTheBracketingPoints()
+        {
+            double[] X = { 0, 1, 3 }, Y = { 0, 10, 40 };
+            Assert.Equal(25, Mathematical.interp1(X, Y, 2, "linear"), 12);
+            Assert.Equal(40, Mathematical.interp1(X, Y, 3, "linear"), 12);
+        }
     }
 }

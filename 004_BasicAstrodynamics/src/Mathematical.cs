@@ -331,9 +331,12 @@ namespace Basic_Astrodynamics
         }
         public static double interp1(double[] X, double[] Y, double xi, string method)
         {
-            double YI = 0;
-
-            return YI;
+            int i = 0;
+            for (int ii = 0; ii < X.Length - 1; ii++)
+            {
+                if (X[ii] <= xi) i = ii;
+            }
+            return inter_linear(X[i], Y[i], X[i + 1], Y[i + 1], xi);
         }
         public static double inter_linear(double x0, double v0, double x1, double v1, double x)
         {
