@@ -157,5 +157,16 @@ namespace VALLELOR.Tests
             Assert.Equal(25, Mathematical.interp1(X, Y, 2, "linear"), 12);
             Assert.Equal(40, Mathematical.interp1(X, Y, 3, "linear"), 12);
         }
+
+        [Fact]
+        public void Interp2ServesTheLastGridValueFromTheLastCell()
+        {
+            double[] X = { 0, 1, 2 }, Y = { 0, 10, 20 };
+            double[,] V = new double[3, 3];
+            for (int i = 0; i < 3; i++)
+                for (int j = 0; j < 3; j++) V[i, j] = X[i] + Y[j];
+            Assert.Equal(17, Mathematical.interp2(X, Y, V, 2, 15), 12);
+            Assert.Equal(21.5, Mathematical.interp2(X, Y, V, 1.5, 20), 12);
+        }
     }
 }

@@ -349,19 +349,18 @@ namespace Basic_Astrodynamics
         }
         /// <summary>
         /// Bilinear lookup. It picks the last grid index at or below each query value, so the grids
-        /// must be ascending. A query at or above the final grid value indexes i+1 or j+1 beyond
-        /// the end of the array.
+        /// must be ascending; the last cell serves its upper edge.
         /// </summary>
         public static double interp2(double[] X, double[] Y, double[,] V, double XI, double YI)
         {
             double ZI = 0;
             int i = 0, j = 0;
             double X0, Y0, X1, Y1, v0, v1;
-            for (int ii = 0; ii < X.Length; ii++)
+            for (int ii = 0; ii < X.Length - 1; ii++)
             {
                 if (X[ii] <= XI) i = ii;
             }
-            for (int ii = 0; ii < Y.Length; ii++)
+            for (int ii = 0; ii < Y.Length - 1; ii++)
             {
                 if (Y[ii] <= YI) j = ii;
             }
