@@ -168,5 +168,14 @@ namespace VALLELOR.Tests
             Assert.Equal(17, Mathematical.interp2(X, Y, V, 2, 15), 12);
             Assert.Equal(21.5, Mathematical.interp2(X, Y, V, 1.5, 20), 12);
         }
+
+        // y = 3 + 2x is fitted exactly: the rejection pass must keep every point.
+        [Fact]
+        public void PolyfitWithRejectionKeepsAnExactFit()
+        {
+            double[] a = new double[3];
+            Mathematical.Polyfit(new double[] { -2, -1, 0, 1, 2 }, new double[] { -1, 1, 3, 5, 7 }, 5, a, 3, true);
+            Assert.Equal(new double[] { 3, 2, 0 }, a);
+        }
     }
 }

@@ -99,9 +99,8 @@ namespace Basic_Astrodynamics
         }
 
         /// <summary>
-        /// When the flag is set, fits once, drops every point whose residual is 3·RMS or more, and
-        /// refits on the survivors. If every point is dropped, nn is 0 and the refit has no data to
-        /// work with.
+        /// When the flag is set, fits once, drops every point whose residual is more than 3·RMS, and
+        /// refits on the survivors.
         /// </summary>
         public static void Polyfit(double[] x, double[] y, int n, double[] a, int m, bool yezhi)
         {
@@ -119,7 +118,7 @@ namespace Basic_Astrodynamics
                 for (int i = 0; i < n; i++)
                 {
                     double yy = Polyval(a, m, x[i]);
-                    if (Math.Abs(y[i] - yy) < 3 * test)
+                    if (Math.Abs(y[i] - yy) <= 3 * test)
                     {
                         x1[Num] = x[i];
                         y1[Num] = y[i];
