@@ -177,5 +177,19 @@ namespace VALLELOR.Tests
             Mathematical.Polyfit(new double[] { -2, -1, 0, 1, 2 }, new double[] { -1, 1, 3, 5, 7 }, 5, a, 3, true);
             Assert.Equal(new double[] { 3, 2, 0 }, a);
         }
+
+        static readonly double[,] P0 = { { 100, 0, 0 }, { 0, 1, 0 }, { 0, 0, 0.01 } };
+
+        // One second on: the predicted position variance is 100 + 1 + 0.01/4.
+        [Fact]
+        public void KalmanFilterKeepsThePredictedCovarianceForARejectedObservation()
+        {
+            double[,] P2 = null;
+            double[] X2 = null;
+            double t2 = 0;
+            Mathematical.Kalman_Filter(0, 100, 1e6, 1.0 / 86400, P0, new double[3], 0, ref P2, ref X2, ref t2);
+            Assert.Equal(0, X2[0]);
+            Assert.Equal(101.0025, P2[0, 0], 9);
+        }
     }
 }

@@ -440,10 +440,11 @@ namespace Basic_Astrodynamics
             K= P_*Matrix.Tran(H_)/( (H_*P_*Matrix.Tran(H_))[0,0]+SigmaX);
             X2 = new Matrix(3, 1);
             // A residual larger than 100·σ of the predicted position is rejected: the prediction
-            // is kept, but the covariance is still updated with the gain.
+            // and its covariance are kept.
             if (Math.Abs(X - (H_ * X_)[0, 0]) > 100 * Math.Sqrt(P_[0, 0]))
             {
                 X2 = X_;
+                K = new Matrix(3, 1);
             }
             else
             {
