@@ -191,5 +191,18 @@ namespace VALLELOR.Tests
             Assert.Equal(0, X2[0]);
             Assert.Equal(101.0025, P2[0, 0], 9);
         }
+
+        // Seen straight up from the pole at range 0 only the range sigma counts, and along Z.
+        [Fact]
+        public void KalmanFromAFacilityUsesTheCallersSigma()
+        {
+            Matrix Sigma = new Matrix(new double[] { 1e-5, 1e-5, 1 });
+            Matrix P0m = new Matrix(P0), P21 = null, P22 = null, P23 = null, X2 = null;
+            double t2 = 0;
+            Mathematical.Kalman(new Facility(Math.PI / 2, 0, 0), new Matrix(3, 1), Sigma, new Matrix(3, 1), new Matrix(new double[] { 0, Math.PI / 2, 0 }),
+                1.0 / 86400, P0m, P0m, P0m, new Matrix(9, 1), 0, ref P21, ref P22, ref P23, ref X2, ref t2);
+            Assert.Equal(1, Sigma[2, 0]);
+            Assert.Equal(101.0025 / 102.0025, P23[0, 0], 9);
+        }
     }
 }

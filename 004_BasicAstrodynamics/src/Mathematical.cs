@@ -526,11 +526,6 @@ namespace Basic_Astrodynamics
         }
         public static void Kalman(Facility facility, Matrix Q, Matrix Sigma, Matrix X, Matrix Aer, double time, Matrix P11, Matrix P12, Matrix P13, Matrix X1, double time1, ref Matrix P21, ref Matrix P22, ref Matrix P23, ref Matrix X2, ref double time2)
         {
-            // Overwrites the caller's Sigma with fixed values: 0.1° in azimuth, 0.15° in elevation
-            // (in radians), and 20 m in range.
-            Sigma[0, 0] = 0.0017453292519943296;
-            Sigma[1, 0] = 0.002617993877991494;
-            Sigma[2, 0] = 20;
             double UT1;
             // Subtracting 1/3 day (8 h) treats the incoming time as a local time 8 hours ahead of
             // UT1.
