@@ -6,6 +6,7 @@ using VALLELOR.Foundation.Access.Constraints;
 using VALLELOR.Foundation.Celestial;
 using VALLELOR.Foundation.Coordinates;
 using VALLELOR.Foundation.Geometry;
+using VALLELOR.Foundation.Geometry.Shapes;
 using VALLELOR.Foundation.Platforms;
 using VALLELOR.Foundation.Propagators;
 using VALLELOR.Foundation.Time;
@@ -138,6 +139,26 @@ namespace VALLELOR.Tests
         {
             var ex = Assert.Throws<PropertyInvalidException>(() => Access(Ground(), Satellite(), new RangeConstraint(2000.0, 1000.0)));
             Assert.Contains("MaximumValue", ex.Message);
+        }
+
+        // Only the satellite is uncertain: the separation is the distance from the site to its
+        // covariance ellipsoid, whose axes here are the Earth-fixed ones.
+        [Fact]
+        public void CovarianceSeparationToOneUncertainEndIsMeasuredInThatEndsAxes()
+        {
+            Platform satellite = Satellite();
+            var sigmas = new Cartesian(10e3, 20e3, 100e3);
+            satellite.Extensions.Add(new LocationPointCovarianceExtension(new ConstantCovariance3By3(sigmas, m_earth.FixedFrame.Axes)));
+            const double maximum = 4000e3;
+            TimeIntervalCollection computed = Access(Ground(), satellite, new CovarianceSeparationConstraint { MaximumValue = maximum });
+
+            var ellipsoid = new Ellipsoid(sigmas * 2.7954832077026364);
+            PointEvaluator satelliteInFixed = GeometryTransformer.ObservePoint(satellite.LocationPoint, m_earth.FixedFrame);
+            Cartesian site = m_earth.Shape.CartographicToCartesian(m_site);
+            Assert.True(computed.Count >= 2);
+            foreach (TimeInterval interval in computed)
+                foreach (JulianDate end in new[] { interval.Start, interval.Stop })
+                    Assert.Equal(maximum, ellipsoid.PointSeparationDistance(satelliteInFixed.Evaluate(end) - site), 25.0);
         }
     }
 }

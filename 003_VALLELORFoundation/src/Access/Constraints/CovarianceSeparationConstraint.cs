@@ -1203,7 +1203,7 @@ namespace VALLELOR.Foundation.Access.Constraints
                         Matrix3By3 rot = new Matrix3By3(m_oneToTwoOrientation.Evaluate(date));
 
                         // The displacement is rotated from the axes of body one to the axes of body two.
-                        Cartesian oneToTwoRot = rot.Transpose() * oneToTwo;
+                        Cartesian oneToTwoRot = rot * oneToTwo;
                         
                         return ellip.PointSeparationDistance(oneToTwoRot);
                     }
