@@ -160,5 +160,22 @@ namespace VALLELOR.Tests
                 foreach (JulianDate end in new[] { interval.Start, interval.Stop })
                     Assert.Equal(maximum, ellipsoid.PointSeparationDistance(satelliteInFixed.Evaluate(end) - site), 25.0);
         }
+
+        // Near the nadir the in-plane angle turns far faster than the line of sight. The interval
+        // is the one the issue found by sampling and bisection (python sgp4).
+        [Fact]
+        public void AngleInPlaneFindsAnIntervalWhereTheLineOfSightTurnsSlowly()
+        {
+            var iss = new Platform("iss", new Sgp4Propagator(new TwoLineElementSet(
+                "1 25544U 98067A   24061.00000000  .00016717  00000-0  30375-3 0  9996\n" +
+                "2 25544  51.6416 247.4627 0006703 130.5360 325.0288 15.49815823441239")).CreatePoint(), Axes.Root);
+            var point = new PointCartographic(m_earth, new Cartographic(5.0 * Constants.RadiansPerDegree, 52.0 * Constants.RadiansPerDegree, 0.0));
+            var constraint = new AngleInPlaneConstraint { Plane = PlaneIndicator.XY };
+            constraint.SetAngularRegion(0.0, Constants.HalfPi);
+            TimeIntervalCollection computed = Access(new Platform("site", point, new AxesEastNorthUp(m_earth, point)), iss, constraint);
+
+            Assert.Contains(computed, i => Math.Abs(m_start.SecondsDifference(i.Start) - 41449.8) < 1.0
+                && Math.Abs(m_start.SecondsDifference(i.Stop) - 41731.2) < 1.0);
+        }
     }
 }

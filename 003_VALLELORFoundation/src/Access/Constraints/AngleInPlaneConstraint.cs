@@ -275,8 +275,8 @@ namespace VALLELOR.Foundation.Access.Constraints
                 m_plane = constraint.Plane;
                 m_invert = constraint.Invert;
 
-                // Sampling steps come from the relative motion of the link ends, not from the rate
-                // of this angle.
+                // Sampling steps come from the relative motion of the link ends; the suggestion
+                // below shortens them for the faster turning of the in-plane angle.
                 m_sampling = AccessConstraintSampling.GetNextStepFromRelativeMotionEvaluator(constraint, AccessConstraintSampling.StandardMaximumMotionPerSample, group);
             }
 
@@ -324,7 +324,14 @@ namespace VALLELOR.Foundation.Access.Constraints
             {
                 // When sampling is unavailable the same date is returned, leaving the step to the
                 // sampler.
-                return m_sampling.IsAvailable(date) ? m_sampling.Evaluate(date) : date;
+                if (!m_sampling.IsAvailable(date))
+                    return date;
+                // The in-plane angle turns faster than the line of sight by 1/cos of the
+                // out-of-plane angle, so the step is shortened by that cosine.
+                JulianDate next = m_sampling.Evaluate(date);
+                UnitCartesian vector = m_evaluator.Evaluate(date).Normalize();
+                double normal = m_plane == PlaneIndicator.XY ? vector.Z : m_plane == PlaneIndicator.XZ ? vector.Y : vector.X;
+                return next == JulianDate.MaxValue ? next : date.AddSeconds(date.SecondsDifference(next) * Math.Sqrt(1.0 - normal * normal));
             }
 
             public override bool IsAvailable(JulianDate date)
