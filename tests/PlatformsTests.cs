@@ -177,5 +177,17 @@ namespace VALLELOR.Tests
             Assert.Contains(computed, i => Math.Abs(m_start.SecondsDifference(i.Start) - 41449.8) < 1.0
                 && Math.Abs(m_start.SecondsDifference(i.Stop) - 41731.2) < 1.0);
         }
+
+        [Fact]
+        public void RangeConstraintRateIsTheDerivativeOfItsValue()
+        {
+            var builder = new ConstraintQueryBuilder();
+            new RangeConstraint(new LinkInstantaneous(Ground(), Satellite()), 1000e3, 5000e3).BuildQueryEvaluator(builder, new EvaluatorGroup());
+            JulianDate date = m_start.AddSeconds(3000.0);
+            Assert.Equal(2, builder.Evaluators.Count);
+            foreach (AccessConstraintEvaluator evaluator in builder.Evaluators)
+                Assert.Equal(evaluator.Evaluate(date.AddSeconds(0.5)) - evaluator.Evaluate(date.AddSeconds(-0.5)),
+                    evaluator.Evaluate(date, 1).FirstDerivative, 1e-3);
+        }
     }
 }

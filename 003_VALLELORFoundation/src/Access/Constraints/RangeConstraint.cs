@@ -348,6 +348,7 @@ namespace VALLELOR.Foundation.Access.Constraints
         {
             private VectorEvaluator m_evaluator;
             private Evaluator<JulianDate> m_sampling;
+            private double m_rateSign;
 
             public override bool IsThreadSafe
             {
@@ -368,6 +369,7 @@ namespace VALLELOR.Foundation.Access.Constraints
             {
                 m_evaluator = vectorEval;
                 m_sampling = timeSampler;
+                m_rateSign = isMinimum ? 1.0 : -1.0;
             }
 
             private Evaluator(Evaluator existingInstance,
@@ -376,6 +378,7 @@ namespace VALLELOR.Foundation.Access.Constraints
             {
                 m_evaluator = existingInstance.m_evaluator;
                 m_sampling = existingInstance.m_sampling;
+                m_rateSign = existingInstance.m_rateSign;
                 // Clones both child evaluators through the context so a copy never shares
                 // evaluators with the original.
                 UpdateEvaluatorReferences(context);
@@ -391,18 +394,13 @@ namespace VALLELOR.Foundation.Access.Constraints
             {
                 Motion<Cartesian> cart = m_evaluator.Evaluate(x, order);
                 // The vector source may return fewer derivatives than requested, so the output
-                // array is sized to what is actually available.
-                order = Math.Min(order, cart.Order);
+                // array is sized to what is actually available, at most the value and its rate.
+                order = Math.Min(Math.Min(order, cart.Order), 1);
                 double[] constraintValues = new double[order + 1];
-                // Only the value goes through the threshold conversion; higher entries are the
-                // plain magnitudes of the vector's derivatives.
                 constraintValues[0] = GetConstraintValueFromFunctionValue(cart.Value.Magnitude);
-                for (int i = 1; i <= order; ++i)
-                {
-                    // This is the magnitude of the i-th vector derivative, not the time derivative
-                    // of the range; it can differ from d|r|/dt when the direction changes.
-                    constraintValues[i] = cart[i].Magnitude;
-                }
+                // The rate of the range is r.v/|r|, with the sign the threshold gives the value.
+                if (order == 1)
+                    constraintValues[1] = m_rateSign * cart.Value.Dot(cart[1]) / cart.Value.Magnitude;
                 return new Motion<double>(constraintValues);
             }
 
