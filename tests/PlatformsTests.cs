@@ -6,6 +6,7 @@ using VALLELOR.Foundation.Access.Constraints;
 using VALLELOR.Foundation.Celestial;
 using VALLELOR.Foundation.Coordinates;
 using VALLELOR.Foundation.Geometry;
+using VALLELOR.Foundation.Geometry.Shapes;
 using VALLELOR.Foundation.Platforms;
 using VALLELOR.Foundation.Propagators;
 using VALLELOR.Foundation.Time;
@@ -138,6 +139,55 @@ namespace VALLELOR.Tests
         {
             var ex = Assert.Throws<PropertyInvalidException>(() => Access(Ground(), Satellite(), new RangeConstraint(2000.0, 1000.0)));
             Assert.Contains("MaximumValue", ex.Message);
+        }
+
+        // Only the satellite is uncertain: the separation is the distance from the site to its
+        // covariance ellipsoid, whose axes here are the Earth-fixed ones.
+        [Fact]
+        public void CovarianceSeparationToOneUncertainEndIsMeasuredInThatEndsAxes()
+        {
+            Platform satellite = Satellite();
+            var sigmas = new Cartesian(10e3, 20e3, 100e3);
+            satellite.Extensions.Add(new LocationPointCovarianceExtension(new ConstantCovariance3By3(sigmas, m_earth.FixedFrame.Axes)));
+            const double maximum = 4000e3;
+            TimeIntervalCollection computed = Access(Ground(), satellite, new CovarianceSeparationConstraint { MaximumValue = maximum });
+
+            var ellipsoid = new Ellipsoid(sigmas * 2.7954832077026364);
+            PointEvaluator satelliteInFixed = GeometryTransformer.ObservePoint(satellite.LocationPoint, m_earth.FixedFrame);
+            Cartesian site = m_earth.Shape.CartographicToCartesian(m_site);
+            Assert.True(computed.Count >= 2);
+            foreach (TimeInterval interval in computed)
+                foreach (JulianDate end in new[] { interval.Start, interval.Stop })
+                    Assert.Equal(maximum, ellipsoid.PointSeparationDistance(satelliteInFixed.Evaluate(end) - site), 25.0);
+        }
+
+        // Near the nadir the in-plane angle turns far faster than the line of sight. The interval
+        // is the one the issue found by sampling and bisection (python sgp4).
+        [Fact]
+        public void AngleInPlaneFindsAnIntervalWhereTheLineOfSightTurnsSlowly()
+        {
+            var iss = new Platform("iss", new Sgp4Propagator(new TwoLineElementSet(
+                "1 25544U 98067A   24061.00000000  .00016717  00000-0  30375-3 0  9996\n" +
+                "2 25544  51.6416 247.4627 0006703 130.5360 325.0288 15.49815823441239")).CreatePoint(), Axes.Root);
+            var point = new PointCartographic(m_earth, new Cartographic(5.0 * Constants.RadiansPerDegree, 52.0 * Constants.RadiansPerDegree, 0.0));
+            var constraint = new AngleInPlaneConstraint { Plane = PlaneIndicator.XY };
+            constraint.SetAngularRegion(0.0, Constants.HalfPi);
+            TimeIntervalCollection computed = Access(new Platform("site", point, new AxesEastNorthUp(m_earth, point)), iss, constraint);
+
+            Assert.Contains(computed, i => Math.Abs(m_start.SecondsDifference(i.Start) - 41449.8) < 1.0
+                && Math.Abs(m_start.SecondsDifference(i.Stop) - 41731.2) < 1.0);
+        }
+
+        [Fact]
+        public void RangeConstraintRateIsTheDerivativeOfItsValue()
+        {
+            var builder = new ConstraintQueryBuilder();
+            new RangeConstraint(new LinkInstantaneous(Ground(), Satellite()), 1000e3, 5000e3).BuildQueryEvaluator(builder, new EvaluatorGroup());
+            JulianDate date = m_start.AddSeconds(3000.0);
+            Assert.Equal(2, builder.Evaluators.Count);
+            foreach (AccessConstraintEvaluator evaluator in builder.Evaluators)
+                Assert.Equal(evaluator.Evaluate(date.AddSeconds(0.5)) - evaluator.Evaluate(date.AddSeconds(-0.5)),
+                    evaluator.Evaluate(date, 1).FirstDerivative, 1e-3);
         }
     }
 }
