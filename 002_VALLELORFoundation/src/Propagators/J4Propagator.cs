@@ -601,7 +601,7 @@ namespace VALLELOR.Foundation.Propagators
 
                     // compute some time-invariant values before moving to the next step. These values are invariant w.r.t. time and will not change,
                     // so they will save lots of time in the computation
-                    m_derRAAN = -k4 * cosInc * (1.0 + 1.5 * m_j2ZonalHarmonicCoefficient / a1 * (1.5 + m_initialConditions.ComputeEccentricity() * m_initialConditions.ComputeEccentricity() / 6.0 - 2.0 * sqrtOneMinusEccSquared - (1.6666666666666667 - 0.20833333333333334 * m_initialConditions.ComputeEccentricity() * m_initialConditions.ComputeEccentricity() - 3 * sqrtOneMinusEccSquared) * k1)) - 4.375 * m_j4ZonalHarmonicCoefficient * n0 / k3 * (1.0 + 1.5 * m_initialConditions.ComputeEccentricity() * m_initialConditions.ComputeEccentricity()) * ((12.0 - 21.0 * k1) / 14.0) * cosInc;
+                    m_derRAAN = -k4 * cosInc * (1.0 + 1.5 * m_j2ZonalHarmonicCoefficient / a1 * (1.5 + m_initialConditions.ComputeEccentricity() * m_initialConditions.ComputeEccentricity() / 6.0 - 2.0 * sqrtOneMinusEccSquared - (1.6666666666666667 - 0.20833333333333334 * m_initialConditions.ComputeEccentricity() * m_initialConditions.ComputeEccentricity() - 3 * sqrtOneMinusEccSquared) * k1)) + 4.375 * m_j4ZonalHarmonicCoefficient * n0 / k3 * (1.0 + 1.5 * m_initialConditions.ComputeEccentricity() * m_initialConditions.ComputeEccentricity()) * ((12.0 - 21.0 * k1) / 14.0) * cosInc;
 
 		    	// Secular apsidal rate in rad/s. At first order the factor (2 - 2.5 sin^2 i) is
 		    	// zero near the critical inclination of about 63.4 degrees.
