@@ -152,11 +152,11 @@ namespace VALLELOR.Foundation.Celestial
                         0.0044 * Math.Sin(E13)) * Constants.RadiansPerDegree;
 
             // W_dot is the time derivative of W term by term: d(sin E)/dt = cos E times the rate
-            // of E, and the quadratic term gives 2 * 1.4e-12 * d. The sign of each term must match
+            // of E in radians, and the quadratic term gives 2 * 1.4e-12 * d. The sign of each term must match
             // W, so changing a term in W requires the same change here.
             double W_dot = (13.17635815 -
                             1.4e-12 * (2.0 * d.TotalDays) +
-                            3.5610 * Math.Cos(E1) * e1 +
+                            (3.5610 * Math.Cos(E1) * e1 +
                             0.1208 * Math.Cos(E2) * e2 -
                             0.0642 * Math.Cos(E3) * e3 +
                             0.0158 * Math.Cos(E4) * e4 +
@@ -168,7 +168,7 @@ namespace VALLELOR.Foundation.Celestial
                             0.0052 * Math.Cos(E10) * e10 +
                             0.0040 * Math.Cos(E11) * e11 +
                             0.0019 * Math.Cos(E12) * e12 -
-                            0.0044 * Math.Cos(E13) * e13) / TimeConstants.SecondsPerDay * Constants.RadiansPerDegree;
+                            0.0044 * Math.Cos(E13) * e13) * Constants.RadiansPerDegree) / TimeConstants.SecondsPerDay * Constants.RadiansPerDegree;
 
             return new IauOrientationParameters(alpha0, delta0, W, W_dot);
         }
@@ -263,8 +263,8 @@ namespace VALLELOR.Foundation.Celestial
             double delta0 = (43.46 - 0.51 * Math.Cos(N)) * Constants.RadiansPerDegree;
             double W = (253.18 + 536.3128492 * d.TotalDays - 0.48 * Math.Sin(N)) * Constants.RadiansPerDegree;
             // W_dot is the derivative of W: the linear rate per second, minus the derivative of
-            // 0.48 sin N, which is 0.48 cos N times N's rate in degrees per second.
-            double W_dot = (536.3128492 / TimeConstants.SecondsPerDay - 0.48 * Math.Cos(N) * 52.316 / (TimeConstants.SecondsPerDay * TimeConstants.DaysPerJulianCentury)) *
+            // 0.48 sin N, which is 0.48 cos N times N's rate in radians per second.
+            double W_dot = (536.3128492 / TimeConstants.SecondsPerDay - 0.48 * Math.Cos(N) * 52.316 * Constants.RadiansPerDegree / (TimeConstants.SecondsPerDay * TimeConstants.DaysPerJulianCentury)) *
                            Constants.RadiansPerDegree;
 
             return new IauOrientationParameters(alpha0, delta0, W, W_dot);
