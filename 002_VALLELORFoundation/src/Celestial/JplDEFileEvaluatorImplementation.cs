@@ -234,8 +234,8 @@ namespace VALLELOR.Foundation.Celestial
          int numberOfCoefficientSets = m_numberOfCoefficientSets;
          double subIntervalLength = m_daysPerBlock / numberOfCoefficientSets;
          // Each block is split into equal sub-intervals, each with its own coefficient set; with
-         // 32 days and 4 sets, day 17.5 falls in sub-interval 2.
-         int subIntervalIndex = (int)(daysIntoBlock / subIntervalLength);
+         // 32 days and 4 sets, day 17.5 falls in sub-interval 2, and day 32 in the last one.
+         int subIntervalIndex = Math.Min((int)(daysIntoBlock / subIntervalLength), numberOfCoefficientSets - 1);
 
 
          // Skips earlier sub-intervals, each holding coefficients-per-coordinate times coordinates
