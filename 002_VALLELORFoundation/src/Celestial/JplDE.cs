@@ -872,12 +872,12 @@ namespace VALLELOR.Foundation.Celestial
 
                 for (int i = 1; i <= motion.Order; ++i)
                 {
-                    // Every derivative order is divided by seconds per day once, which turns a
-                    // first derivative per day into one per second. Second and higher derivatives
-                    // are also divided only once.
-                    result[i] = new EulerSequence( motion[i][0] / TimeConstants.SecondsPerDay,
-                                                    motion[i][1] / TimeConstants.SecondsPerDay,
-                                                    motion[i][2] / TimeConstants.SecondsPerDay,
+                    // Derivative order i is per day^i, so it is divided by seconds per day i times
+                    // to make it per second^i.
+                    double secondsPerDayToOrder = Math.Pow(TimeConstants.SecondsPerDay, i);
+                    result[i] = new EulerSequence( motion[i][0] / secondsPerDayToOrder,
+                                                    motion[i][1] / secondsPerDayToOrder,
+                                                    motion[i][2] / secondsPerDayToOrder,
                                                     EulerSequenceIndicator.ZXZ);
                 }
 
