@@ -672,17 +672,21 @@ namespace VALLELOR.Foundation.Celestial
                 if (order > 0)
                 {
                     // This is the first time derivative, in arcseconds per Julian century: c1 +
-                    // 2*c2*t + 3*c3*t^2 + 4*c4*t^3. It stays in per-century units, unlike the
-                    // per-day file rates alongside it.
+                    // 2*c2*t + 3*c3*t^2 + 4*c4*t^3. It and the per-day file rates alongside it
+                    // are turned into rates per second.
+                    double secondsPerCentury = TimeConstants.SecondsPerDay * TimeConstants.DaysPerJulianCentury;
                     omega = s_omega[1] + t * (2.0 * s_omega[2] + t * (3.0 * s_omega[3] + t * 4.0 * s_omega[4]));
-                    result[1] = new Nutation(motion[1][0], motion[1][1], omega * Constants.RadiansPerArcSecond);
+                    result[1] = new Nutation(motion[1][0] / TimeConstants.SecondsPerDay, motion[1][1] / TimeConstants.SecondsPerDay,
+                        omega * Constants.RadiansPerArcSecond / secondsPerCentury);
 
                     if (order > 1)
                     {
                         // This is the second time derivative: 2*c2 + 6*c3*t + 12*c4*t^2, in
-                        // arcseconds per century squared.
+                        // arcseconds per century squared; all are turned into per second squared.
                         omega = 2.0 * s_omega[2] + t * (6.0 * s_omega[3] + t * 12.0 * s_omega[4]);
-                        result[2] = new Nutation(motion[2][0], motion[2][1], omega * Constants.RadiansPerArcSecond);
+                        result[2] = new Nutation(motion[2][0] / (TimeConstants.SecondsPerDay * TimeConstants.SecondsPerDay),
+                            motion[2][1] / (TimeConstants.SecondsPerDay * TimeConstants.SecondsPerDay),
+                            omega * Constants.RadiansPerArcSecond / (secondsPerCentury * secondsPerCentury));
                     }
                 }
 
