@@ -316,22 +316,8 @@ namespace VALLELOR.Foundation.Celestial
                 // The array holds one entry per requested derivative order, so order 1 gives a
                 // single angular-velocity entry.
                 Cartesian[] motion = new Cartesian[order];
-                if (m_computeICRF)
-                {
-                    // Only the ICRF direction fills in angular velocity, and only in the first
-                    // derivative slot.
-                    double correction = m_eop.ComputeLengthOfDayCorrection(date);
-                    // Nominal Earth rotation rate in radians per second, scaled by the fraction of
-                    // a day lost to the length-of-day excess. A correction of 0.001 s gives
-                    // 7.29211514670698e-05 * (1 - 0.001 / 86400). The correction is divided by
-                    // 86400, so it is expected in seconds.
-                    Cartesian vec = new Cartesian(0.0, 0.0, 
-                        7.29211514670698e-05 * (1.0 - correction / 86400.0));
-                    motion[0] = vec;
-                    return new Motion<UnitQuaternion, Cartesian>(rotation, motion);
-                }
-                // In the fixed direction, and in every slot past index 0, the entries stay at the
-                // default zero Cartesian.
+                // Polar motion is taken as still: the entries stay at the default zero Cartesian.
+                // The Earth's rate belongs to the pseudo-fixed axes these are defined in.
                 return new Motion<UnitQuaternion, Cartesian>(rotation, motion);
             }
 
