@@ -149,5 +149,19 @@ namespace VALLELOR.Tests
             for (int i = 0; i < 2; i++) Assert.Equal(expected[i], got[i], 9);
             Assert.Equal(expected[2], got[2], 4);
         }
+
+        // The ISS 100 min after its epoch: right ascension 29.5475° less GMST 1982 (211.2506°).
+        [Fact]
+        public void ToGeoGivesTheGeodeticPointOfTheStateAtItsDate()
+        {
+            Earth_Centered_Inertial p = new TLE_Orbit("ISS", IssLine1, IssLine2).getPosition(100);
+            Cartesian_LLA g = p.toGeo();
+            Assert.Equal(178.2969, g.Longitude_Rad * 180 / Math.PI, 3);
+            Assert.Equal(p.Date.Mjd, g.Mjd_UTCG);
+            // Back to Cartesian: the same height above the equator and distance from the axis.
+            double[] f = Earth.Geodetic2Cartesian(new[] { g.Latitude_Rad, g.Longitude_Rad, g.Altitude_Metre });
+            Assert.InRange(f[2] - p.Position[2], -1, 1);
+            Assert.InRange(Math.Sqrt(f[0] * f[0] + f[1] * f[1]) - Math.Sqrt(p.Position[0] * p.Position[0] + p.Position[1] * p.Position[1]), -1, 1);
+        }
     }
 }

@@ -121,12 +121,13 @@ namespace Basic_Astrodynamics
             {
                 latnew = lat;
                 C = 1 / Math.Sqrt(1 - ConstantsCollection.E_earth * Math.Sin(latnew) * Math.Sin(latnew));
-                lat = Math.Atan2(m_Position[2] + ConstantsCollection.Earth_radius_km * C * ConstantsCollection.E_earth * Math.Sin(latnew), r);
+                lat = Math.Atan2(m_Position[2] + ConstantsCollection.r_earth * C * ConstantsCollection.E_earth * Math.Sin(latnew), r);
             } while (Math.Abs(lat - latnew) > 0.0000001);
 
-            double alt = (r / Math.Cos(lat)) - ConstantsCollection.Earth_radius_km * C;
+            double alt = (r / Math.Cos(lat)) - ConstantsCollection.r_earth * C;
 
-            return new Cartesian_LLA(0, m_Position[0], m_Position[1], m_Position[2]);
+            // The Earth-fixed position at the date, with the geodetic values found above.
+            return new Cartesian_LLA(m_Date.Mjd, r * Math.Cos(lon), r * Math.Sin(lon), m_Position[2]) { Latitude_Rad = lat, Longitude_Rad = lon, Altitude_Metre = alt };
         }
     }
 }
