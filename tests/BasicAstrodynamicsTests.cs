@@ -163,5 +163,20 @@ namespace VALLELOR.Tests
             Assert.InRange(f[2] - p.Position[2], -1, 1);
             Assert.InRange(Math.Sqrt(f[0] * f[0] + f[1] * f[1]) - Math.Sqrt(p.Position[0] * p.Position[0] + p.Position[1] * p.Position[1]), -1, 1);
         }
+
+        // An equatorial orbit (a = 7000 km, e = 0.1, M = 0 at MJD 60000) that dips under the equator's radius.
+        [Fact]
+        public void AnalyticForecastFindsTheSurfaceCrossingsAndTheApogee()
+        {
+            double a = 7e6, e = 0.1, n = Math.Sqrt(3.986004356e14 / (a * a * a)) * 86400;
+            double[] r0 = null, r1 = null, par = null;
+            Trajectory.Analytic_YuBao(new double[] { 60000, a, e, 0, 0, 0, 0 }, ref r0, ref r1, ref par);
+            double E = Math.Acos((1 - ConstantsCollection.r_earth / a) / e);
+            Assert.Equal(60000 + (E - e * Math.Sin(E)) / n, r0[0], 9);
+            Assert.Equal(60000 + (2 * Math.PI - E + e * Math.Sin(E)) / n, r1[0], 9);
+            Assert.InRange(Math.Sqrt(r0[1] * r0[1] + r0[2] * r0[2] + r0[3] * r0[3]) - ConstantsCollection.r_earth, -1, 1);
+            Assert.Equal(60000 + Math.PI / n, par[2], 9);
+            Assert.InRange(par[3] - (a * (1 + e) - ConstantsCollection.r_earth), -1, 1);
+        }
     }
 }

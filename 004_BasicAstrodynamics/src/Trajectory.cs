@@ -278,7 +278,7 @@ Distance(R2_0, R2_1, ref ArcAz);
          // Kepler's equation gives the mean anomaly; the difference from the epoch M divided by
          // mean motion is seconds, and dividing by 86400 converts it to days.
          R[0] = Kepler_Time_T0 + (distance - Kepler_M) / miu / 86400;
-         double[] Kepler_RV0 = new double[7];
+         double[] Kepler_RV0 = new double[8];
          double[] Kepler_RV1 = new double[7];
          Kepler_RV0[0] = R[0];
          Kepler_RV0[1] = Ele_Kepler[1];
@@ -286,7 +286,7 @@ Distance(R2_0, R2_1, ref ArcAz);
          Kepler_RV0[3] = Ele_Kepler[3];
          Kepler_RV0[4] = Ele_Kepler[4];
          Kepler_RV0[5] = Ele_Kepler[5];
-         Kepler_RV0[6] = distance;
+         Kepler_RV0[7] = distance;
          Orbit_Computer.Kepler2RV(Kepler_RV0, ref Kepler_RV1);
          //  轨道坐标转换为地球固定坐标
          Matrix R0 = new Matrix(new double[] { Kepler_RV1[1], Kepler_RV1[2], Kepler_RV1[3] });
@@ -329,7 +329,7 @@ Distance(R2_0, R2_1, ref ArcAz);
      H = new double[2];
      // The peak is taken at mean anomaly π, where mean and eccentric anomaly are both π (apogee).
      H[0] = Kepler_Time_T0 + (Math.PI - Ele_Kepler[6]) / miu / 86400;
-     double[] RV0 = new double[7];
+     double[] RV0 = new double[8];
      double[] RV1 = new double[7];
      RV0[0] = H[0];
      RV0[1] = Ele_Kepler[1];
@@ -337,7 +337,7 @@ Distance(R2_0, R2_1, ref ArcAz);
      RV0[3] = Ele_Kepler[3];
      RV0[4] = Ele_Kepler[4];
      RV0[5] = Ele_Kepler[5];
-     RV0[6] = Math.PI;
+     RV0[7] = Math.PI;
      Orbit_Computer.Kepler2RV(RV0, ref RV1);
      Matrix R0 = new Matrix(new double[] { RV1[1], RV1[2], RV1[3] });
      Matrix R1 = new Matrix(3, 1);
