@@ -178,5 +178,18 @@ namespace VALLELOR.Tests
             Assert.Equal(60000 + Math.PI / n, par[2], 9);
             Assert.InRange(par[3] - (a * (1 + e) - ConstantsCollection.r_earth), -1, 1);
         }
+
+        [Fact]
+        public void SatelliteElementsScaleOnlyTheLengthsToEarthRadii()
+        {
+            double Re = 6378137.0, a = 7e6, e = 0.1;
+            double[] rv = new double[7], ele = null;
+            Orbit_Computer.Kepler2RV(new double[] { 60000, a, e, 0.9, 0.5, 0.3, 0, 1 }, ref rv);
+            for (int i = 1; i < 7; i++) rv[i] /= i < 4 ? Re : Re / EarthConstant.T;
+            Orbit_Computer.GetEle_Kepler_Sat(60000, new[] { rv[1], rv[2], rv[3], rv[4], rv[5], rv[6] }, ref ele);
+            Assert.Equal(1, ele[7], 9);
+            Assert.Equal(a * (1 - e) / Re, ele[8], 9);
+            Assert.Equal(a * (1 + e) / Re, ele[9], 9);
+        }
     }
 }

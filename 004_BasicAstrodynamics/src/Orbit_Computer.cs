@@ -643,13 +643,14 @@ namespace Basic_Astrodynamics
         public static void GetEle_Kepler_Sat(double Mjd_UTCG, double[] RV, ref double[] Kepler_Double)
         {
             // RV is in Earth radii, and in Earth radii per EarthConstant.T. It is scaled to metres
-            // and m/s before conversion, and slot 1 (a) is scaled back to Earth radii below.
+            // and m/s before conversion, and the lengths in slots 1, 8 and 9 are scaled back to
+            // Earth radii below.
             Matrix R = new Matrix(new double[] { RV[0] * 6378137.0, RV[1] * 6378137.0, RV[2] * 6378137.0 });
             Matrix V = new Matrix(new double[] { RV[3] * 6378137.0 / EarthConstant.T, RV[4] * 6378137.0 / EarthConstant.T, RV[5] * 6378137.0 / EarthConstant.T });
             RV2Kepler(Mjd_UTCG, R, V, ref Kepler_Double);
             Kepler_Double[1] = Kepler_Double[1] / 6378137.0;
-            Kepler_Double[7] = Kepler_Double[7] / 6378137.0;
             Kepler_Double[8] = Kepler_Double[8] / 6378137.0;
+            Kepler_Double[9] = Kepler_Double[9] / 6378137.0;
         }
 
         /// <summary>
