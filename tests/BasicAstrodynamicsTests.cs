@@ -191,5 +191,28 @@ namespace VALLELOR.Tests
             Assert.Equal(a * (1 - e) / Re, ele[8], 9);
             Assert.Equal(a * (1 + e) / Re, ele[9], 9);
         }
+
+        // Two-body pass of a LEO (a = 7000 km, e = 0.02, M = 1.2 at the middle) over a site below it: 31 AER, 16 s apart.
+        [Fact]
+        public void OrbitDeterminationAveragesFromTheMeanAnomaly()
+        {
+            double a = 7e6, n = Math.Sqrt(3.986004356e14 / (a * a * a)), t0 = 60000.5;
+            double[] rv = new double[7], ecef = new double[3], lla = new double[3], aer = new double[3];
+            double[,] obs = new double[31, 4];
+            for (int k = -1; k < 31; k++)
+            {
+                double dt = k < 0 ? 0 : (k - 15) * 16;
+                Orbit_Computer.Kepler2RV(new double[] { t0, a, 0.02, 1.0, 0.5, 0.3, 0, 1.2 + n * dt }, ref rv);
+                ICRS.TrueOfDate2ECEF_PolarWandering(new[] { rv[1], rv[2], rv[3] }, t0 + dt / 86400, ref ecef);
+                if (k < 0) { Earth.Cartesian2Geodetic(ecef, ref lla); lla[2] = 0; continue; }
+                ITRS.ECEF2Aer_Facility(ecef, lla, ref aer);
+                obs[k, 0] = t0 + dt / 86400;
+                for (int j = 0; j < 2; j++) obs[k, j + 1] = aer[j] * 180 / Math.PI;
+                obs[k, 3] = aer[2] / 1000;
+            }
+            double[] got = new Initial_Orbit_Determination_UVM(obs, 31, lla).ELEM;
+            double[] mean = Orbit_Computer.Ins2MeanKeplerEle(new[] { a / EarthConstant.R, 0.02, 1.0, 0.5, 0.3, 1.2 });
+            for (int j = 0; j < 6; j++) Assert.Equal(mean[j], got[j + 1], 6);
+        }
     }
 }

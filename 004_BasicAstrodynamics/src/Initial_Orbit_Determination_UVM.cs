@@ -271,6 +271,8 @@ namespace Basic_Astrodynamics
             elek[4] = ele[3];
             elek[5] = ele[4];
             elek[6] = ele[5];
+            // GetEle_Kepler_Sat ends with the true anomaly; the averaging reads the mean anomaly.
+            ele[5] = Orbit_Computer.True_Anomaly2Mean_Anomaly(ele[1], ele[5]);
             double[] new_ele_c = Orbit_Computer.Ins2MeanKeplerEle(ele);
             elem = new double[7];
             elem[0] = m_Mjd_UTCG_Ave;
