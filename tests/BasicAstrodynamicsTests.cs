@@ -214,5 +214,20 @@ namespace VALLELOR.Tests
             double[] mean = Orbit_Computer.Ins2MeanKeplerEle(new[] { a / EarthConstant.R, 0.02, 1.0, 0.5, 0.3, 1.2 });
             for (int j = 0; j < 6; j++) Assert.Equal(mean[j], got[j + 1], 6);
         }
+
+        [Fact]
+        public void SettingOneFormOfTimeKeepsTheOthersInStep()
+        {
+            Time t = new Time(58849.5);
+            t.Mjd = 58850.25;
+            Assert.Equal(2458850.75, t.JD);
+            Assert.Equal(new DateTime(2020, 1, 2, 6, 0, 0), t.DateTime);
+            t.DateTime = new DateTime(2020, 1, 3, 18, 0, 0);
+            Assert.Equal(58851.75, t.Mjd);
+            t.JD = 2458849.0;
+            Assert.Equal(new DateTime(2019, 12, 31, 12, 0, 0), t.DateTime);
+            t.DateTime_Time64 = 200102060000000000;
+            Assert.Equal(58850.25, t.Mjd);
+        }
     }
 }

@@ -24,8 +24,8 @@ namespace Basic_Astrodynamics
         #region Fields
 
         /// <summary>
-        /// The four fields hold one instant in four forms. Each constructor fills all four, but
-        /// each property setter changes only its own field and leaves the other three as they were.
+        /// The four fields hold one instant in four forms. Each constructor and each property
+        /// setter fills all four.
         /// </summary>
         private DateTime _dateTime;
         private double   _mjd;
@@ -73,25 +73,49 @@ namespace Basic_Astrodynamics
         public DateTime   DateTime   
         {
             get { return _dateTime; }
-            set { _dateTime = value; }
+            set
+            {
+                _dateTime = value;
+                _jd = DateTime2JulianDate( value );
+                _mjd = _jd - TimeConstant.JD_MJD_TimeParameter;
+                _dataTime_Int64 = JulianDate2DateTime_Int64( _jd );
+            }
         }
         
         public double Mjd         
         {
             get { return _mjd; }
-            set { _mjd = value; }
+            set
+            {
+                _mjd = value;
+                _jd = _mjd + TimeConstant.JD_MJD_TimeParameter;
+                _dateTime = JulianDate2DateTime( _jd );
+                _dataTime_Int64 = JulianDate2DateTime_Int64( _jd );
+            }
         }
         
         public double JD
         {
             get { return _jd; }
-            set { _jd = value; }
+            set
+            {
+                _jd = value;
+                _mjd = _jd - TimeConstant.JD_MJD_TimeParameter;
+                _dateTime = JulianDate2DateTime( _jd );
+                _dataTime_Int64 = JulianDate2DateTime_Int64( _jd );
+            }
         }
 
         public long DateTime_Time64
         {
             get { return _dataTime_Int64; }
-            set { _dataTime_Int64 = value; }
+            set
+            {
+                _dataTime_Int64 = value;
+                _jd = DateTime_Int642JulianDate( value );
+                _mjd = _jd - TimeConstant.JD_MJD_TimeParameter;
+                _dateTime = JulianDate2DateTime( _jd );
+            }
 
         }
 
