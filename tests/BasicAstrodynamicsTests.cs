@@ -229,5 +229,13 @@ namespace VALLELOR.Tests
             t.DateTime_Time64 = 200102060000000000;
             Assert.Equal(58850.25, t.Mjd);
         }
+
+        [Fact]
+        public void TleEpochRoundingUpToMidnightCarriesIntoTheNextDay()
+        {
+            TLE tle = new TLE(new double[] { 58849.999999996, 0, 0, 0, 50, 100, 0.001, 30, 40, 15 });
+            Assert.Equal("20002.00000000", tle.Line1.Substring(18, 14));
+            Assert.Equal(58850.0, tle.Epoch_UTCG.Mjd, 9);
+        }
     }
 }

@@ -145,7 +145,9 @@ namespace Basic_Astrodynamics
             String field_23 = "000000";
 
             //***********JD[0]************
-            double JD_t0 = Kepler_TLE[0];
+            // Rounded to the eight decimals printed, so a fraction that rounds up carries into
+            // the next day.
+            double JD_t0 = Math.Round(Kepler_TLE[0], 8);
             // Time(double) takes an MJD. An MJD day starts at midnight, so its fractional part is
             // the time of day and becomes the fraction after the day of year.
             Time t0 = new Time(JD_t0);
@@ -156,8 +158,7 @@ namespace Basic_Astrodynamics
             int Year2Two = t0.DateTime.Year - 2000;
             int dayofyear = t0.DateTime.DayOfYear;
             // The fraction is printed without a leading zero, so 0.94042972 becomes ".94042972"
-            // and the field is 2 + 3 + 9 = 14 characters. A fraction of 0.999999995 or more prints
-            // as "1.00000000" and widens the field.
+            // and the field is 2 + 3 + 9 = 14 characters.
             string JD = 
                 string.Format("{0:D2}", Year2Two)       + 
                 string.Format("{0:D3}", dayofyear)      +
