@@ -237,5 +237,13 @@ namespace VALLELOR.Tests
             Assert.Equal("20002.00000000", tle.Line1.Substring(18, 14));
             Assert.Equal(58850.0, tle.Epoch_UTCG.Mjd, 9);
         }
+
+        [Fact]
+        public void TleExponentFieldsKeepAllMantissaDigits()
+        {
+            TLE tle = new TLE("ISS", IssLine1.Replace(" 00000-0 -11606-4", " 12345-8  28098-9"), IssLine2);
+            Assert.Equal(1.2345, tle.MeanMotionDt2 * 1e9, 12);
+            Assert.Equal(2.8098, tle.BStarDragTerm * 1e10, 12);
+        }
     }
 }

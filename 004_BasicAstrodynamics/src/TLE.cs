@@ -665,7 +665,7 @@ namespace Basic_Astrodynamics
         {
             // Expects 8 characters: [0] a sign or blank, [1..5] five mantissa digits behind an
             // assumed decimal point, [6..7] a signed exponent digit. Example: "-11606-4" becomes
-            // "-0.11606e-4", is parsed as -0.000011606 and is returned as "-0.0000116060".
+            // "-0.11606e-4", is parsed as -0.000011606 and is returned as "-0.00001160600000".
             int mantissa_start = 0;
             int mantissa_length = 1;
 
@@ -680,9 +680,9 @@ namespace Basic_Astrodynamics
 
             String exponent = str.Substring(exponentSign_start, exponentSign_length);
 
-            // double.Parse accepts the leading blank of an unsigned field. The "f10" output keeps
-            // ten decimals, so magnitudes below 5e-11 become zero.
-            return (double.Parse(mantissa + "0." + power + "e" + exponent, CultureInfo.InvariantCulture)).ToString("f10");
+            // double.Parse accepts the leading blank of an unsigned field. The "f14" output keeps
+            // every mantissa digit down to the exponent -9.
+            return (double.Parse(mantissa + "0." + power + "e" + exponent, CultureInfo.InvariantCulture)).ToString("f14");
         }
 
         /// <summary>
