@@ -204,5 +204,101 @@ namespace VALLELOR.Tests
             Assert.Equal(1, Sigma[2, 0]);
             Assert.Equal(101.0025 / 102.0025, P23[0, 0], 9);
         }
+
+        // The ISS 100 min after its epoch: right ascension 29.5475° less GMST 1982 (211.2506°).
+        [Fact]
+        public void ToGeoGivesTheGeodeticPointOfTheStateAtItsDate()
+        {
+            Earth_Centered_Inertial p = new TLE_Orbit("ISS", IssLine1, IssLine2).getPosition(100);
+            Cartesian_LLA g = p.toGeo();
+            Assert.Equal(178.2969, g.Longitude_Rad * 180 / Math.PI, 3);
+            Assert.Equal(p.Date.Mjd, g.Mjd_UTCG);
+            // Back to Cartesian: the same height above the equator and distance from the axis.
+            double[] f = Earth.Geodetic2Cartesian(new[] { g.Latitude_Rad, g.Longitude_Rad, g.Altitude_Metre });
+            Assert.InRange(f[2] - p.Position[2], -1, 1);
+            Assert.InRange(Math.Sqrt(f[0] * f[0] + f[1] * f[1]) - Math.Sqrt(p.Position[0] * p.Position[0] + p.Position[1] * p.Position[1]), -1, 1);
+        }
+
+        // An equatorial orbit (a = 7000 km, e = 0.1, M = 0 at MJD 60000) that dips under the equator's radius.
+        [Fact]
+        public void AnalyticForecastFindsTheSurfaceCrossingsAndTheApogee()
+        {
+            double a = 7e6, e = 0.1, n = Math.Sqrt(3.986004356e14 / (a * a * a)) * 86400;
+            double[] r0 = null, r1 = null, par = null;
+            Trajectory.Analytic_YuBao(new double[] { 60000, a, e, 0, 0, 0, 0 }, ref r0, ref r1, ref par);
+            double E = Math.Acos((1 - ConstantsCollection.r_earth / a) / e);
+            Assert.Equal(60000 + (E - e * Math.Sin(E)) / n, r0[0], 9);
+            Assert.Equal(60000 + (2 * Math.PI - E + e * Math.Sin(E)) / n, r1[0], 9);
+            Assert.InRange(Math.Sqrt(r0[1] * r0[1] + r0[2] * r0[2] + r0[3] * r0[3]) - ConstantsCollection.r_earth, -1, 1);
+            Assert.Equal(60000 + Math.PI / n, par[2], 9);
+            Assert.InRange(par[3] - (a * (1 + e) - ConstantsCollection.r_earth), -1, 1);
+        }
+
+        [Fact]
+        public void SatelliteElementsScaleOnlyTheLengthsToEarthRadii()
+        {
+            double Re = 6378137.0, a = 7e6, e = 0.1;
+            double[] rv = new double[7], ele = null;
+            Orbit_Computer.Kepler2RV(new double[] { 60000, a, e, 0.9, 0.5, 0.3, 0, 1 }, ref rv);
+            for (int i = 1; i < 7; i++) rv[i] /= i < 4 ? Re : Re / EarthConstant.T;
+            Orbit_Computer.GetEle_Kepler_Sat(60000, new[] { rv[1], rv[2], rv[3], rv[4], rv[5], rv[6] }, ref ele);
+            Assert.Equal(1, ele[7], 9);
+            Assert.Equal(a * (1 - e) / Re, ele[8], 9);
+            Assert.Equal(a * (1 + e) / Re, ele[9], 9);
+        }
+
+        // Two-body pass of a LEO (a = 7000 km, e = 0.02, M = 1.2 at the middle) over a site below it: 31 AER, 16 s apart.
+        [Fact]
+        public void OrbitDeterminationAveragesFromTheMeanAnomaly()
+        {
+            double a = 7e6, n = Math.Sqrt(3.986004356e14 / (a * a * a)), t0 = 60000.5;
+            double[] rv = new double[7], ecef = new double[3], lla = new double[3], aer = new double[3];
+            double[,] obs = new double[31, 4];
+            for (int k = -1; k < 31; k++)
+            {
+                double dt = k < 0 ? 0 : (k - 15) * 16;
+                Orbit_Computer.Kepler2RV(new double[] { t0, a, 0.02, 1.0, 0.5, 0.3, 0, 1.2 + n * dt }, ref rv);
+                ICRS.TrueOfDate2ECEF_PolarWandering(new[] { rv[1], rv[2], rv[3] }, t0 + dt / 86400, ref ecef);
+                if (k < 0) { Earth.Cartesian2Geodetic(ecef, ref lla); lla[2] = 0; continue; }
+                ITRS.ECEF2Aer_Facility(ecef, lla, ref aer);
+                obs[k, 0] = t0 + dt / 86400;
+                for (int j = 0; j < 2; j++) obs[k, j + 1] = aer[j] * 180 / Math.PI;
+                obs[k, 3] = aer[2] / 1000;
+            }
+            double[] got = new Initial_Orbit_Determination_UVM(obs, 31, lla).ELEM;
+            double[] mean = Orbit_Computer.Ins2MeanKeplerEle(new[] { a / EarthConstant.R, 0.02, 1.0, 0.5, 0.3, 1.2 });
+            for (int j = 0; j < 6; j++) Assert.Equal(mean[j], got[j + 1], 6);
+        }
+
+        [Fact]
+        public void SettingOneFormOfTimeKeepsTheOthersInStep()
+        {
+            Time t = new Time(58849.5);
+            t.Mjd = 58850.25;
+            Assert.Equal(2458850.75, t.JD);
+            Assert.Equal(new DateTime(2020, 1, 2, 6, 0, 0), t.DateTime);
+            t.DateTime = new DateTime(2020, 1, 3, 18, 0, 0);
+            Assert.Equal(58851.75, t.Mjd);
+            t.JD = 2458849.0;
+            Assert.Equal(new DateTime(2019, 12, 31, 12, 0, 0), t.DateTime);
+            t.DateTime_Time64 = 200102060000000000;
+            Assert.Equal(58850.25, t.Mjd);
+        }
+
+        [Fact]
+        public void TleEpochRoundingUpToMidnightCarriesIntoTheNextDay()
+        {
+            TLE tle = new TLE(new double[] { 58849.999999996, 0, 0, 0, 50, 100, 0.001, 30, 40, 15 });
+            Assert.Equal("20002.00000000", tle.Line1.Substring(18, 14));
+            Assert.Equal(58850.0, tle.Epoch_UTCG.Mjd, 9);
+        }
+
+        [Fact]
+        public void TleExponentFieldsKeepAllMantissaDigits()
+        {
+            TLE tle = new TLE("ISS", IssLine1.Replace(" 00000-0 -11606-4", " 12345-8  28098-9"), IssLine2);
+            Assert.Equal(1.2345, tle.MeanMotionDt2 * 1e9, 12);
+            Assert.Equal(2.8098, tle.BStarDragTerm * 1e10, 12);
+        }
     }
 }

@@ -145,7 +145,9 @@ namespace Basic_Astrodynamics
             String field_23 = "000000";
 
             //***********JD[0]************
-            double JD_t0 = Kepler_TLE[0];
+            // Rounded to the eight decimals printed, so a fraction that rounds up carries into
+            // the next day.
+            double JD_t0 = Math.Round(Kepler_TLE[0], 8);
             // Time(double) takes an MJD. An MJD day starts at midnight, so its fractional part is
             // the time of day and becomes the fraction after the day of year.
             Time t0 = new Time(JD_t0);
@@ -156,8 +158,7 @@ namespace Basic_Astrodynamics
             int Year2Two = t0.DateTime.Year - 2000;
             int dayofyear = t0.DateTime.DayOfYear;
             // The fraction is printed without a leading zero, so 0.94042972 becomes ".94042972"
-            // and the field is 2 + 3 + 9 = 14 characters. A fraction of 0.999999995 or more prints
-            // as "1.00000000" and widens the field.
+            // and the field is 2 + 3 + 9 = 14 characters.
             string JD = 
                 string.Format("{0:D2}", Year2Two)       + 
                 string.Format("{0:D3}", dayofyear)      +
@@ -664,7 +665,7 @@ namespace Basic_Astrodynamics
         {
             // Expects 8 characters: [0] a sign or blank, [1..5] five mantissa digits behind an
             // assumed decimal point, [6..7] a signed exponent digit. Example: "-11606-4" becomes
-            // "-0.11606e-4", is parsed as -0.000011606 and is returned as "-0.0000116060".
+            // "-0.11606e-4", is parsed as -0.000011606 and is returned as "-0.00001160600000".
             int mantissa_start = 0;
             int mantissa_length = 1;
 
@@ -679,9 +680,9 @@ namespace Basic_Astrodynamics
 
             String exponent = str.Substring(exponentSign_start, exponentSign_length);
 
-            // double.Parse accepts the leading blank of an unsigned field. The "f10" output keeps
-            // ten decimals, so magnitudes below 5e-11 become zero.
-            return (double.Parse(mantissa + "0." + power + "e" + exponent, CultureInfo.InvariantCulture)).ToString("f10");
+            // double.Parse accepts the leading blank of an unsigned field. The "f14" output keeps
+            // every mantissa digit down to the exponent -9.
+            return (double.Parse(mantissa + "0." + power + "e" + exponent, CultureInfo.InvariantCulture)).ToString("f14");
         }
 
         /// <summary>
