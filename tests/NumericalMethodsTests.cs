@@ -169,6 +169,12 @@ namespace VALLELOR.Tests
         }
 
         [Fact]
+        public void CubicWithOnlyCubeAndConstantHasOneRealRoot()
+        {
+            Assert.Equal(new[] { 2.0 }, CubicRealPolynomial.RealRoots(1, 0, 0, -8), new ToleranceComparer(1e-12));
+        }
+
+        [Fact]
         public void NextAfterStepsOneDoubleTowardTheTarget()
         {
             Assert.Equal(1.0 + Math.Pow(2, -52), FloatingPoint.NextAfter(1.0, 2.0));

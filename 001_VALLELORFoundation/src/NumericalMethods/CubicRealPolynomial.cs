@@ -149,7 +149,7 @@ namespace VALLELOR.Foundation.NumericalMethods
                     // Form is equivalent to: x = CubeRoot(-d / a).
                     double y = -d / a;
                     double root = FloatingPointComparison.CubeRoot(y);
-                    return new[] { root, root, root };
+                    return new[] { root };
                 }
 
                 // b is zero but c and d are not, so there is no zero root to factor out and the
