@@ -154,6 +154,14 @@ namespace VALLELOR.Tests
         }
 
         [Fact]
+        public void SetMatrixFromItselfReadsTheOldRows()
+        {
+            var m = new DenseMatrix(new[] { new[] { 1.0, 2.0 }, new[] { 3.0, 4.0 } });
+            m.SetMatrix(new[] { 0, 1 }, new[] { 0, 1 }, m, new[] { 1, 0 }, new[] { 0, 1 });
+            Assert.Equal(new[] { 3.0, 4.0, 1.0, 2.0 }, new[] { m[0, 0], m[0, 1], m[1, 0], m[1, 1] });
+        }
+
+        [Fact]
         public void LuRejectsSingularMatrix()
         {
             var a = new DenseMatrix(new[] { new[] { 1.0, 2.0 }, new[] { 2.0, 4.0 } });

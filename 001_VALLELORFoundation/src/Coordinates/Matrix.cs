@@ -1557,6 +1557,13 @@ namespace VALLELOR.Foundation.Coordinates
                 }
             }
 
+            // When origin is this matrix, reads come from a copy, so a later read never sees an
+            // earlier write, as MultiplyAssign does for an aliased product.
+            if (ReferenceEquals(origin, this))
+            {
+                origin = new DenseMatrix(origin);
+            }
+
             // Row indices are validated row by row, just before that row is written. A bad entry
             // in either row array therefore throws after the earlier rows have already been
             // changed.
@@ -1598,11 +1605,7 @@ namespace VALLELOR.Foundation.Coordinates
                     // origin[originRowArray[r], originColumnArray[c]]. The shape of origin is
                     // independent of this matrix; only each index must fit its own matrix. For
                     // example, destinationRowArray {0}, destinationColumnArray {2}, originRowArray
-                    // {5} and originColumnArray {1} copy origin[5, 1] into this[0, 2]. When origin
-                    // is this matrix, reads and writes happen in the same pass, so a later read
-                    // can see an earlier write. With destinationRowArray {0, 1} and originRowArray
-                    // {1, 0}, row 0 first takes old row 1. Row 1 then reads row 0, which now holds
-                    // old row 1, so both rows end up as old row 1.
+                    // {5} and originColumnArray {1} copy origin[5, 1] into this[0, 2].
                     if (this[destinationRowArray[r], destinationColumnArray[c]]
                         != origin[originRowArray[r], originColumnArray[c]])
                     {
