@@ -102,6 +102,19 @@ namespace VALLELOR.Tests
         }
 
         [Fact]
+        public void ComplementHoldsTheEndDateExactlyWhenNoIntervalDoes()
+        {
+            JulianDate t0 = new JulianDate(2451545.0), t2 = t0.AddSeconds(2.0), t5 = t0.AddSeconds(5.0), t10 = t0.AddSeconds(10.0);
+            // {[5, 10)} within [0, 5] is [0, 5); {[2, 10)} within [0, 10] is [0, 2) and [10, 10].
+            Assert.False(new TimeIntervalCollection(new TimeInterval(t5, t10, true, false)).Complement(t0, t5).Contains(t5));
+            Assert.False(new TimeIntervalCollection<int>(new TimeInterval<int>(t5, t10, 1, true, false)).Complement(t0, t5).Contains(t5));
+            TimeIntervalCollection plain = new TimeIntervalCollection(new TimeInterval(t2, t10, true, false)).Complement(t0, t10);
+            TimeIntervalCollection<int> generic = new TimeIntervalCollection<int>(new TimeInterval<int>(t2, t10, 1, true, false)).Complement(t0, t10);
+            Assert.True(plain.Count == 2 && plain.Contains(t10));
+            Assert.True(generic.Count == 2 && generic.Contains(t10));
+        }
+
+        [Fact]
         public void TimeGeneratorStepsThroughAnIntervalAndEndsOnItsStop()
         {
             JulianDate start = new JulianDate(2451545.0);

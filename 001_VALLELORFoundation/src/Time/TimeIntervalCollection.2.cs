@@ -1067,7 +1067,7 @@ namespace VALLELOR.Foundation.Time
                     temp = interval.Start;
                     if (temp >= endDate)
                     {
-                        hasFinished = !(temp.Equals(endDate) && interval.IsStopIncluded);
+                        hasFinished = !(temp.Equals(endDate) && interval.IsStartIncluded);
                         break;
                     }
 
@@ -1082,7 +1082,7 @@ namespace VALLELOR.Foundation.Time
                 startInclusive = !m_intervals[index].IsStopIncluded;
 
                 //if this interval ended after the desired ending interval, quit
-                if (previous > endDate || (startInclusive && previous.Equals(endDate)))
+                if (previous > endDate || (!startInclusive && previous.Equals(endDate)))
                 {
                     // Once an interval covers endDate, nothing of the span remains beyond it.
                     return complement;

@@ -1230,7 +1230,7 @@ namespace VALLELOR.Foundation.Time
                     // last one; it is added after the loop.
                     if (nextStart >= endDate)
                     {
-                        stopIncluded = !nextStart.Equals(endDate) || !interval.IsStopIncluded;
+                        stopIncluded = !nextStart.Equals(endDate) || !interval.IsStartIncluded;
                         break;
                     }
 
@@ -1243,7 +1243,7 @@ namespace VALLELOR.Foundation.Time
                 first = true;
                 lastStopIncluded = !m_intervals[start].IsStopIncluded;
                 // An interval running past endDate leaves nothing more to add.
-                if (lastStop > endDate || (lastStopIncluded && lastStop.Equals(endDate)))
+                if (lastStop > endDate || (!lastStopIncluded && lastStop.Equals(endDate)))
                 {
                     return complement;
                 }
