@@ -115,6 +115,17 @@ namespace VALLELOR.Tests
         }
 
         [Fact]
+        public void JoiningIntervalsWithTheSameStopKeepsTheStopEitherIncludes()
+        {
+            JulianDate t1 = new JulianDate(2451545.0), t3 = t1.AddSeconds(2.0), t5 = t1.AddSeconds(4.0);
+            // [3, 5] then [1, 5) is [1, 5].
+            var plain = new TimeIntervalCollection { new TimeInterval(t3, t5), new TimeInterval(t1, t5, true, false) };
+            var generic = new TimeIntervalCollection<int> { new TimeInterval<int>(t3, t5, 1), new TimeInterval<int>(t1, t5, 1, true, false) };
+            Assert.True(plain.Count == 1 && plain.Contains(t1) && plain.Contains(t5));
+            Assert.True(generic.Count == 1 && generic.Contains(t1) && generic.Contains(t5));
+        }
+
+        [Fact]
         public void TimeGeneratorStepsThroughAnIntervalAndEndsOnItsStop()
         {
             JulianDate start = new JulianDate(2451545.0);

@@ -490,7 +490,7 @@ namespace VALLELOR.Foundation.Time
                             break;
                         }
 
-                        item = new TimeInterval(item.Start, m_intervals[pos].Stop > item.Stop ? m_intervals[pos].Stop : item.Stop, item.IsStartIncluded, m_intervals[pos].Stop > item.Stop ? m_intervals[pos].IsStopIncluded : item.IsStopIncluded);
+                        item = new TimeInterval(item.Start, m_intervals[pos].Stop > item.Stop ? m_intervals[pos].Stop : item.Stop, item.IsStartIncluded, m_intervals[pos].Stop > item.Stop ? m_intervals[pos].IsStopIncluded : item.IsStopIncluded || (m_intervals[pos].Stop.Equals(item.Stop) && m_intervals[pos].IsStopIncluded));
                         m_intervals.RemoveAt(pos);
                     }
 

@@ -429,13 +429,14 @@ namespace VALLELOR.Foundation.Time
                         if (comparison > 0 || (comparison == 0 && (item.IsStopIncluded || m_intervals[index].IsStartIncluded)))
                         {
                             // Equal data: the existing interval is absorbed. The joined item takes
-                            // the later of the two stops together with that stop's inclusion flag.
+                            // the later of the two stops together with that stop's inclusion flag;
+                            // equal stops are included when either interval includes them.
                             // After the removal the next interval shifts down to index, so the
                             // loop continues without advancing.
                             if (dataComparer.Equals(m_intervals[index].Data, item.Data))
                             {
                                 // Join with exiting interval with same data.
-                                item = new TimeInterval<T>(item.Start, m_intervals[index].Stop > item.Stop ? m_intervals[index].Stop : item.Stop, item.Data, item.IsStartIncluded, m_intervals[index].Stop > item.Stop ? m_intervals[index].IsStopIncluded : item.IsStopIncluded);
+                                item = new TimeInterval<T>(item.Start, m_intervals[index].Stop > item.Stop ? m_intervals[index].Stop : item.Stop, item.Data, item.IsStartIncluded, m_intervals[index].Stop > item.Stop ? m_intervals[index].IsStopIncluded : item.IsStopIncluded || (m_intervals[index].Stop.Equals(item.Stop) && m_intervals[index].IsStopIncluded));
                                 m_intervals.RemoveAt(index);
                                 continue;
                             }
