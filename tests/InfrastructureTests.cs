@@ -197,5 +197,13 @@ namespace VALLELOR.Tests
                 ThreadingPolicy.NumberOfThreads = savedThreads;
             }
         }
+
+        [Fact]
+        public void RefusalsThrowTheirOwnExceptionsWithTheirMessages()
+        {
+            var frozen = Assert.Throws<ObjectFrozenException>(() => TimeIntervalCollection.Empty.Add(new TimeInterval(JulianDate.MinValue, JulianDate.MaxValue)));
+            Assert.Contains("frozen", frozen.Message);
+            Assert.Contains(typeof(IDisposable).ToString(), new ServiceNotAvailableException(typeof(IDisposable), null).Message);
+        }
     }
 }

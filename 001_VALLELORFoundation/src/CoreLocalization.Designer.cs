@@ -293,7 +293,7 @@ namespace VALLELOR.Foundation
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} cannot be changed because it is {1}..
+        ///   Looks up a localized string similar to {0} cannot be changed because it is frozen..
         /// </summary>
         internal static string ObjectFrozenExceptionMessage {
             get {
@@ -347,7 +347,7 @@ namespace VALLELOR.Foundation
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The requested service was not created by any link.{0}Target Type: {1}{0}Observer: {2}{0}.
+        ///   Looks up a localized string similar to The requested service was not created by any link. Target Type: {0}.
         /// </summary>
         internal static string RequiredServiceNotAvailableDetails {
             get {
