@@ -51,6 +51,17 @@ namespace VALLELOR.Tests
         }
 
         [Fact]
+        public void LeapSecondInCalendarFormConvertsToAndFromTai()
+        {
+            // As SOFA's dtf2d + utctai give: 2012-06-30 23:59:60.5 UTC is 2012-07-01 00:00:34.5 TAI.
+            JulianDate tai = new JulianDate(new DateTime(2012, 7, 1, 0, 0, 34, 500), TimeStandard.InternationalAtomicTime);
+            GregorianDate utc;
+            Assert.True(GregorianDate.TryParse("30 Jun 2012 23:59:60.5", out utc));
+            Assert.True(new JulianDate(utc).ToTimeStandard(TimeStandard.InternationalAtomicTime).IsIdentical(tai));
+            Assert.Equal("30 Jun 2012 23:59:60.5", tai.ToGregorianDate().ToString("d MMM yyyy HH:mm:ss.F", CultureInfo.InvariantCulture));
+        }
+
+        [Fact]
         public void JulianDateAndDurationArithmeticAndComparison()
         {
             JulianDate date = new JulianDate(2451545, 90000.0, TimeStandard.InternationalAtomicTime);

@@ -68,6 +68,12 @@ namespace VALLELOR.Foundation.Time
             return FromJulianDayNumber(julianDay, secondsOfJulianDay + TimeConstants.SecondsPerDay / 2.0);
         }
 
+        /// <summary>Gets this date one second later within the same minute, as an instant inside a leap second reads.</summary>
+        internal GregorianDate AddLeapSecond()
+        {
+            return new GregorianDate(m_year, m_month, m_day, m_hour, m_minute, m_second + 1.0);
+        }
+
         /// <summary>Gets the earliest date: January 1 of year 1.</summary>
         public static GregorianDate MinValue
         {

@@ -91,6 +91,12 @@ namespace VALLELOR.Foundation.Time
             m_secondsOfDay = date.SecondsOfDay - TimeConstants.SecondsPerDay / 2.0;
             m_standard = standard;
             Normalize(ref m_day, ref m_secondsOfDay);
+            // Second 60 of a day's last minute is a leap second, which UTC cannot hold: it is
+            // counted on from the second before it, in the arithmetic-safe standard, as Add does.
+            if (date.SecondsOfDay >= TimeConstants.SecondsPerDay && Standard.ArithmeticSafeStandard != null)
+            {
+                this = new JulianDate(m_day, m_secondsOfDay - 1.0, standard).AddSeconds(1.0);
+            }
         }
 
         #endregion
@@ -179,7 +185,14 @@ namespace VALLELOR.Foundation.Time
         /// <summary>Converts this date to a calendar date in UTC.</summary>
         public GregorianDate ToGregorianDate()
         {
-            JulianDate date = ToTimeStandard(TimeStandard.CoordinatedUniversalTime);
+            JulianDate date;
+            if (!TryConvertTimeStandard(TimeStandard.CoordinatedUniversalTime, out date))
+            {
+                // Inside a leap second, which UTC cannot hold: it is second 60 of the minute
+                // that holds the second before it.
+                date = SubtractSeconds(1.0).ToTimeStandard(TimeStandard.CoordinatedUniversalTime);
+                return GregorianDate.FromJulianDay(date.m_day, date.m_secondsOfDay).AddLeapSecond();
+            }
             return GregorianDate.FromJulianDay(date.m_day, date.m_secondsOfDay);
         }
 
