@@ -51,6 +51,17 @@ namespace VALLELOR.Tests
         }
 
         [Fact]
+        public void LeapSecondInCalendarFormConvertsToAndFromTai()
+        {
+            // As SOFA's dtf2d + utctai give: 2012-06-30 23:59:60.5 UTC is 2012-07-01 00:00:34.5 TAI.
+            JulianDate tai = new JulianDate(new DateTime(2012, 7, 1, 0, 0, 34, 500), TimeStandard.InternationalAtomicTime);
+            GregorianDate utc;
+            Assert.True(GregorianDate.TryParse("30 Jun 2012 23:59:60.5", out utc));
+            Assert.True(new JulianDate(utc).ToTimeStandard(TimeStandard.InternationalAtomicTime).IsIdentical(tai));
+            Assert.Equal("30 Jun 2012 23:59:60.5", tai.ToGregorianDate().ToString("d MMM yyyy HH:mm:ss.F", CultureInfo.InvariantCulture));
+        }
+
+        [Fact]
         public void JulianDateAndDurationArithmeticAndComparison()
         {
             JulianDate date = new JulianDate(2451545, 90000.0, TimeStandard.InternationalAtomicTime);
@@ -99,6 +110,30 @@ namespace VALLELOR.Tests
             Assert.Equal(2005, epoch.Year);
             Assert.Equal(141, epoch.DayOfYear);
             Assert.Equal(21600.0, epoch.SecondsOfDay, 6);
+        }
+
+        [Fact]
+        public void ComplementHoldsTheEndDateExactlyWhenNoIntervalDoes()
+        {
+            JulianDate t0 = new JulianDate(2451545.0), t2 = t0.AddSeconds(2.0), t5 = t0.AddSeconds(5.0), t10 = t0.AddSeconds(10.0);
+            // {[5, 10)} within [0, 5] is [0, 5); {[2, 10)} within [0, 10] is [0, 2) and [10, 10].
+            Assert.False(new TimeIntervalCollection(new TimeInterval(t5, t10, true, false)).Complement(t0, t5).Contains(t5));
+            Assert.False(new TimeIntervalCollection<int>(new TimeInterval<int>(t5, t10, 1, true, false)).Complement(t0, t5).Contains(t5));
+            TimeIntervalCollection plain = new TimeIntervalCollection(new TimeInterval(t2, t10, true, false)).Complement(t0, t10);
+            TimeIntervalCollection<int> generic = new TimeIntervalCollection<int>(new TimeInterval<int>(t2, t10, 1, true, false)).Complement(t0, t10);
+            Assert.True(plain.Count == 2 && plain.Contains(t10));
+            Assert.True(generic.Count == 2 && generic.Contains(t10));
+        }
+
+        [Fact]
+        public void JoiningIntervalsWithTheSameStopKeepsTheStopEitherIncludes()
+        {
+            JulianDate t1 = new JulianDate(2451545.0), t3 = t1.AddSeconds(2.0), t5 = t1.AddSeconds(4.0);
+            // [3, 5] then [1, 5) is [1, 5].
+            var plain = new TimeIntervalCollection { new TimeInterval(t3, t5), new TimeInterval(t1, t5, true, false) };
+            var generic = new TimeIntervalCollection<int> { new TimeInterval<int>(t3, t5, 1), new TimeInterval<int>(t1, t5, 1, true, false) };
+            Assert.True(plain.Count == 1 && plain.Contains(t1) && plain.Contains(t5));
+            Assert.True(generic.Count == 1 && generic.Contains(t1) && generic.Contains(t5));
         }
 
         [Fact]
