@@ -265,5 +265,16 @@ namespace VALLELOR.Tests
             Cartesian point = projection.SurfaceBoundaries[0].BoundaryCurve.InterpolateUsingFraction(0.3);
             Assert.Equal(1.0, point.Magnitude, 9);
         }
+
+        [Fact]
+        public void AngleBetweenVectorsSecondDerivativeMatchesFiniteDifference()
+        {
+            var epoch = new JulianDate(2451545.0);
+            var turning = new AxesLinearRate(Axes.Root, epoch, UnitQuaternion.Identity, new UnitCartesian(1.0, 0.0, 2.0), 0.01, 0.0);
+            ScalarEvaluator angle = new ScalarAngleBetweenVectors(new VectorFixed(Axes.Root, new Cartesian(0.0, 0.0, 1.0)),
+                new VectorFixed(turning, new Cartesian(1.0, 2.0, 0.5))).GetEvaluator();
+            Func<double, Motion<double>> at = t => angle.Evaluate(epoch.AddSeconds(t), 2);
+            Assert.Equal((at(100.1).FirstDerivative - at(99.9).FirstDerivative) / 0.2, at(100.0).SecondDerivative, 10);
+        }
     }
 }

@@ -393,8 +393,14 @@ namespace VALLELOR.Foundation.Geometry
 
                         // For a unit vector, the rate of u × u' is u × u'', because u' × u' is
                         // zero. Projected on the same axis, this gives the second derivative with
-                        // that axis held fixed.
+                        // that axis held fixed; the turning of that axis adds n'·(ω₂ − ω₁).
                         derivatives[2] = crossSecDeriv - crossFirstDeriv;
+                        Cartesian normal = unitVecOne.Cross(unitVecTwo);
+                        if (normal.MagnitudeSquared > 1e-15)
+                        {
+                            Cartesian normalRate = firstVectorDeriv.Cross(unitVecTwo) + unitVecOne.Cross(secondVectorDeriv);
+                            derivatives[2] += UnitCartesian.ConvertMotion(new Motion<Cartesian>(normal, normalRate), 1).FirstDerivative.Dot(crossSec - crossFirst);
+                        }
                     }
                 }
 
