@@ -276,5 +276,17 @@ namespace VALLELOR.Tests
             Func<double, Motion<double>> at = t => angle.Evaluate(epoch.AddSeconds(t), 2);
             Assert.Equal((at(100.1).FirstDerivative - at(99.9).FirstDerivative) / 0.2, at(100.0).SecondDerivative, 10);
         }
+
+        [Fact]
+        public void CovarianceSizeRateIncludesTheFactorRate()
+        {
+            var epoch = new JulianDate(2451545.0);
+            var turning = new AxesLinearRate(Axes.Root, epoch, UnitQuaternion.Identity, UnitCartesian.UnitZ, 0.01, 0.0);
+            // The x-axis of axes turning at 0.01 rad/s, dotted with the fixed x-axis: a factor cos(0.01 t).
+            var factor = new ScalarDotProduct(new VectorFixed(Axes.Root, new Cartesian(1.0, 0.0, 0.0)), new VectorFixed(turning, new Cartesian(1.0, 0.0, 0.0)));
+            var sigmas = new Cartesian(1.0, 2.0, 3.0);
+            Motion<Cartesian> size = new ConstantCovariance3By3(sigmas, Axes.Root).GetEllipsoidSizeEvaluator(factor).Evaluate(epoch.AddSeconds(100.0), 1);
+            Assert.True(size.FirstDerivative.EqualsEpsilon(sigmas * (-0.01 * Math.Sin(1.0)), 1e-12));
+        }
     }
 }

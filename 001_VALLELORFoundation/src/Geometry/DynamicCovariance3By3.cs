@@ -1,3 +1,4 @@
+using System;
 using VALLELOR.Foundation.Coordinates;
 using VALLELOR.Foundation.Infrastructure;
 using VALLELOR.Foundation.Time;
@@ -274,15 +275,20 @@ namespace VALLELOR.Foundation.Geometry
                 int realOrder = 1;
                 while (realOrder <= baseCovariance.Order && !baseCovariance[realOrder].SigmaDerivatives.IsUndefined)
                     ++realOrder;
-                // The factor is evaluated only at this time. Its own rate of change never enters
-                // the derivatives below, which are scaled by this single value.
-                double factor = m_factor.Evaluate(time);
+                // The factor's own derivatives enter by the product rule, so the result holds no
+                // more orders than the factor gives.
+                Motion<double> factor = m_factor.Evaluate(time, realOrder - 1);
+                realOrder = Math.Min(realOrder, factor.Order + 1);
 
                 Cartesian[] result = new Cartesian[realOrder];
                 // Example: sigmas (2, 3, 4) with a factor of 3 give (6, 9, 12).
-                result[0] = baseCovariance.Value.Sigmas * factor;
-                for (int i = 1; i < realOrder; ++i)
-                    result[i] = baseCovariance[i].SigmaDerivatives*factor;
+                for (int i = 0; i < realOrder; ++i)
+                {
+                    result[i] = Cartesian.Zero;
+                    for (int j = 0; j <= i; ++j)
+                        result[i] += NumericalMethods.Advanced.Binomial.BinomialCoefficient(i, j) * factor[j] *
+                                     (j == i ? baseCovariance.Value.Sigmas : baseCovariance[i - j].SigmaDerivatives);
+                }
 
                 return new Motion<Cartesian>(result);
             }
