@@ -288,5 +288,19 @@ namespace VALLELOR.Tests
             Motion<Cartesian> size = new ConstantCovariance3By3(sigmas, Axes.Root).GetEllipsoidSizeEvaluator(factor).Evaluate(epoch.AddSeconds(100.0), 1);
             Assert.True(size.FirstDerivative.EqualsEpsilon(sigmas * (-0.01 * Math.Sin(1.0)), 1e-12));
         }
+
+        [Fact]
+        public void GeodesicHeadingRateFollowsClairaut()
+        {
+            const double r = 6378137.0, v = 200.0;
+            // At the vertex of a sphere's great circle heading east from 30° N, the heading turns at v·tan β / R.
+            var sphere = new EllipsoidGeodesic(new Ellipsoid(r), new Cartographic(0.0, Math.PI / 6.0, 0.0), Constants.HalfPi, 1e6);
+            Assert.Equal(v * Math.Tan(Math.PI / 6.0) / r, sphere.HeadingMotion(sphere.InitialPoint, v).FirstDerivative, 12);
+
+            // Elsewhere, on an oblate ellipsoid: central differences of the heading along the path.
+            var oblate = new EllipsoidGeodesic(new Ellipsoid(r, 6356752.314245, AxisIndicator.Third), new Cartographic(0.3, 0.5, 0.0), 0.7, 2e6);
+            Func<double, double> heading = s => oblate.Heading(oblate.InterpolateUsingSurfaceDistance(s));
+            Assert.Equal(v * (heading(5e5 + 10.0) - heading(5e5 - 10.0)) / 20.0, oblate.HeadingMotion(oblate.InterpolateUsingSurfaceDistance(5e5), v).FirstDerivative, 11);
+        }
     }
 }

@@ -561,14 +561,6 @@ namespace VALLELOR.Foundation.Geometry.Shapes
         public Motion<double> HeadingMotion(Cartographic location, double groundSpeed)
         {
             double heading = Heading(location);
-            // Where cos(heading) is about 0, the tangent below diverges. The rate is left at the
-            // array's default of zero.
-            if (Math.Abs(Math.Cos(heading)) < 1.0e-15)
-            {
-                double[] motionValues = new double[2];
-                motionValues[0] = heading;
-                return new Motion<double>(motionValues);
-            }
 
             var semimajorAxis = Ellipsoid.SemimajorAxisLength;
             var semiminorAxis = Ellipsoid.SemiminorAxisLength;
@@ -580,17 +572,11 @@ namespace VALLELOR.Foundation.Geometry.Shapes
             var cosLat = Math.Cos(angle);
             var cosLatSquared = cosLat * cosLat;
 
-            // This is the latitude change per unit of path length. Its sign follows cos(heading),
-            // so it is positive while moving north.
-            var latDerivative = Math.Sign(Math.Cos(heading))*
-                                Math.Sqrt((m_sineAlpha * m_sineAlpha + cosLatSquared)/
-                                          (1.0 - eccentricitySquared * cosLatSquared))/
-                                (semimajorAxis * cosLat);
-
-            var latitudeRate = latDerivative * groundSpeed;
-            // This is Clairaut's constant differentiated: the heading rate is tan(heading)·tan β
-            // times the latitude rate.
-            var headingRate = Math.Tan(heading) * tanLat * latitudeRate;
+            // Clairaut's cos β·sin(heading) = const differentiated gives a heading rate of
+            // tan(heading)·tan β times the reduced latitude rate, which is
+            // cos(heading)·v / (a·√(1 − e²·cos²β)). Their product stays finite at the vertex.
+            var headingRate = Math.Sin(heading) * tanLat * groundSpeed /
+                              (semimajorAxis * Math.Sqrt(1.0 - eccentricitySquared * cosLatSquared));
             return new Motion<double>(new[] { heading, headingRate });
         }
 
