@@ -302,5 +302,18 @@ namespace VALLELOR.Tests
             Func<double, double> heading = s => oblate.Heading(oblate.InterpolateUsingSurfaceDistance(s));
             Assert.Equal(v * (heading(5e5 + 10.0) - heading(5e5 - 10.0)) / 20.0, oblate.HeadingMotion(oblate.InterpolateUsingSurfaceDistance(5e5), v).FirstDerivative, 11);
         }
+
+        [Fact]
+        public void ApparentAngularSizeAlongALineOfSymmetry()
+        {
+            double[] sphere = new Ellipsoid(1.0).ApparentAngularSize(new Cartesian(2.0, 0.0, 0.0));
+            Assert.Equal(Math.PI / 6.0, sphere[0], 12);
+            Assert.Equal(Math.PI / 6.0, sphere[1], 12);
+
+            // From (0, 0, 4) the horizon of a (3, 2, 1) ellipsoid lies at (±3√15/4, 0, 1/4) and (0, ±2√15/4, 1/4).
+            double[] ellipsoid = new Ellipsoid(3.0, 2.0, 1.0).ApparentAngularSize(new Cartesian(0.0, 0.0, 4.0));
+            Assert.Equal(Math.Atan(2.0 / Math.Sqrt(15.0)), ellipsoid[0], 12);
+            Assert.Equal(Math.Atan(3.0 / Math.Sqrt(15.0)), ellipsoid[1], 12);
+        }
     }
 }

@@ -40,6 +40,8 @@ namespace VALLELOR.Foundation.NumericalMethods
                     }
                     else if (z >= -1e-14 * scale)
                     {
+                        // y = 0 is a double root of y^2 = z.
+                        roots.Add(-shift);
                         roots.Add(-shift);
                     }
                 }

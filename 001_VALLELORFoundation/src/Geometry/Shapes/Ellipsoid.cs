@@ -3128,8 +3128,9 @@ namespace VALLELOR.Foundation.Geometry.Shapes
 			// two vectors, one per sine sign, so two or four vectors come back.
 			if (e == 0.0 && g == 0.0)
 			{
-				// Without the cross terms this reduces to a quadratic.
-				double[] roots = QuadraticRealPolynomial.RealRoots(a, b1, c1);
+				// Without the cross terms this reduces to a quadratic. When that vanishes too, every
+				// cosine is a solution, as seen along a line of symmetry, and cosine 1 stands for all.
+				double[] roots = a == 0.0 && b1 == 0.0 && c1 == 0.0 ? new[] { 1.0 } : QuadraticRealPolynomial.RealRoots(a, b1, c1);
 
 				if (roots.Length == 0)
 				{
