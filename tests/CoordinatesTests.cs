@@ -315,5 +315,17 @@ namespace VALLELOR.Tests
             Assert.Equal(Math.Atan(2.0 / Math.Sqrt(15.0)), ellipsoid[0], 12);
             Assert.Equal(Math.Atan(3.0 / Math.Sqrt(15.0)), ellipsoid[1], 12);
         }
+
+        [Fact]
+        public void PointInAFrameTurningAboutTheRootIsSeenInTheRootFrame()
+        {
+            var epoch = new JulianDate(2451545.0);
+            var turning = new ReferenceFrame(Point.Root, new AxesLinearRate(Axes.Root, epoch, UnitQuaternion.Identity, UnitCartesian.UnitZ, 0.1, 0.0));
+            var point = new PointFixedOffset(turning, new Cartesian(2.0, 0.0, 0.0));
+            Motion<Cartesian> seen = GeometryTransformer.ObservePoint(point, new ReferenceFrame(Point.Root, Axes.Root)).Evaluate(epoch.AddSeconds(5.0), 1);
+            // Turned by 0.5 rad about z, moving at 0.2 m/s.
+            Assert.True(seen.Value.EqualsEpsilon(new Cartesian(2.0 * Math.Cos(0.5), 2.0 * Math.Sin(0.5), 0.0), 1e-12));
+            Assert.True(seen.FirstDerivative.EqualsEpsilon(new Cartesian(-0.2 * Math.Sin(0.5), 0.2 * Math.Cos(0.5), 0.0), 1e-12));
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using VALLELOR.Foundation.Coordinates;
 using VALLELOR.Foundation.Infrastructure;
 
 namespace VALLELOR.Foundation.Geometry
@@ -210,15 +211,21 @@ namespace VALLELOR.Foundation.Geometry
                 throw new PropertyInvalidException("Origin", PropertyInvalidException.PropertyCannotBeNull);
             }
 
+            // Chains stop at the root frame, on the root point with the root axes. Any other frame
+            // on the root point is defined in the root frame, with its origin at zero there at all
+            // times.
+            Point origin = m_origin is PointRoot && !m_axes.IsSameDefinition(Axes.Root)
+                ? new PointFixedOffset(new ReferenceFrame(m_origin, Axes.Root), Cartesian.Zero) : m_origin;
+
             // The origin evaluator is always built.
-            PointEvaluator originEvaluator = m_origin.GetEvaluator(group);
+            PointEvaluator originEvaluator = origin.GetEvaluator(group);
             
             AxesEvaluator axesEvaluator = null;
-            // No axes transformation is built for a PointRoot origin, and null is passed on in its
-            // place.
-            if (!(m_origin is PointRoot))
+            // No axes transformation is built for the root frame, which ends every chain and is
+            // never evaluated, and null is passed on in its place.
+            if (!(origin is PointRoot))
             {
-                axesEvaluator = GeometryTransformer.Advanced.GetTransformationFromPointsAxes(m_origin, m_axes, group);
+                axesEvaluator = GeometryTransformer.Advanced.GetTransformationFromPointsAxes(origin, m_axes, group);
             }
 
             ReferenceFrameEvaluator result = new ReferenceFrameEvaluator(originEvaluator, axesEvaluator);
