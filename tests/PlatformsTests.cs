@@ -139,5 +139,18 @@ namespace VALLELOR.Tests
             var ex = Assert.Throws<PropertyInvalidException>(() => Access(Ground(), Satellite(), new RangeConstraint(2000.0, 1000.0)));
             Assert.Contains("MaximumValue", ex.Message);
         }
+
+        // An azimuth region given across north, or a whole turn up, is the same region as its plain form.
+        [Fact]
+        public void AzimuthRegionAcrossNorthOrATurnUpMatchesItsPlainForm()
+        {
+            Platform satellite = Satellite();
+            Func<double, double, TimeIntervalCollection> azimuth = (start, stop) =>
+                Access(Ground(), satellite, new AzimuthAngleConstraint(m_earth, start, stop));
+            TimeIntervalCollection west = azimuth(Math.PI, Constants.TwoPi), east = azimuth(0.0, Math.PI);
+            Assert.True(west.Count >= 2 && east.Count >= 2);
+            Assert.Equal(west, azimuth(Math.PI, 0.0));
+            Assert.Equal(east, azimuth(Constants.TwoPi, 3.0 * Math.PI));
+        }
     }
 }

@@ -252,9 +252,9 @@ namespace VALLELOR.Foundation.Access
             // Save the start and stop angles used for interpreted
             // endpoints of the constraint.
             m_startAngle = startAngle;
-            // The start is stored after shifting, the stop exactly as passed; only the midpoint
-            // and half span describe the shifted range as a pair.
-            m_stopAngle = stopAngle;
+            // The stop is stored shifted with the start, so the pair bounds the same range as the
+            // midpoint and half span, which the evaluator tests against.
+            m_stopAngle = startAngle + angularSpan;
 
             // Save the normalized version of the angular limits
             m_halfSpan = angularSpan / 2.0;
