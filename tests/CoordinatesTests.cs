@@ -265,5 +265,67 @@ namespace VALLELOR.Tests
             Cartesian point = projection.SurfaceBoundaries[0].BoundaryCurve.InterpolateUsingFraction(0.3);
             Assert.Equal(1.0, point.Magnitude, 9);
         }
+
+        [Fact]
+        public void AngleBetweenVectorsSecondDerivativeMatchesFiniteDifference()
+        {
+            var epoch = new JulianDate(2451545.0);
+            var turning = new AxesLinearRate(Axes.Root, epoch, UnitQuaternion.Identity, new UnitCartesian(1.0, 0.0, 2.0), 0.01, 0.0);
+            ScalarEvaluator angle = new ScalarAngleBetweenVectors(new VectorFixed(Axes.Root, new Cartesian(0.0, 0.0, 1.0)),
+                new VectorFixed(turning, new Cartesian(1.0, 2.0, 0.5))).GetEvaluator();
+            Func<double, Motion<double>> at = t => angle.Evaluate(epoch.AddSeconds(t), 2);
+            Assert.Equal((at(100.1).FirstDerivative - at(99.9).FirstDerivative) / 0.2, at(100.0).SecondDerivative, 10);
+        }
+
+        [Fact]
+        public void CovarianceSizeRateIncludesTheFactorRate()
+        {
+            var epoch = new JulianDate(2451545.0);
+            var turning = new AxesLinearRate(Axes.Root, epoch, UnitQuaternion.Identity, UnitCartesian.UnitZ, 0.01, 0.0);
+            // The x-axis of axes turning at 0.01 rad/s, dotted with the fixed x-axis: a factor cos(0.01 t).
+            var factor = new ScalarDotProduct(new VectorFixed(Axes.Root, new Cartesian(1.0, 0.0, 0.0)), new VectorFixed(turning, new Cartesian(1.0, 0.0, 0.0)));
+            var sigmas = new Cartesian(1.0, 2.0, 3.0);
+            Motion<Cartesian> size = new ConstantCovariance3By3(sigmas, Axes.Root).GetEllipsoidSizeEvaluator(factor).Evaluate(epoch.AddSeconds(100.0), 1);
+            Assert.True(size.FirstDerivative.EqualsEpsilon(sigmas * (-0.01 * Math.Sin(1.0)), 1e-12));
+        }
+
+        [Fact]
+        public void GeodesicHeadingRateFollowsClairaut()
+        {
+            const double r = 6378137.0, v = 200.0;
+            // At the vertex of a sphere's great circle heading east from 30° N, the heading turns at v·tan β / R.
+            var sphere = new EllipsoidGeodesic(new Ellipsoid(r), new Cartographic(0.0, Math.PI / 6.0, 0.0), Constants.HalfPi, 1e6);
+            Assert.Equal(v * Math.Tan(Math.PI / 6.0) / r, sphere.HeadingMotion(sphere.InitialPoint, v).FirstDerivative, 12);
+
+            // Elsewhere, on an oblate ellipsoid: central differences of the heading along the path.
+            var oblate = new EllipsoidGeodesic(new Ellipsoid(r, 6356752.314245, AxisIndicator.Third), new Cartographic(0.3, 0.5, 0.0), 0.7, 2e6);
+            Func<double, double> heading = s => oblate.Heading(oblate.InterpolateUsingSurfaceDistance(s));
+            Assert.Equal(v * (heading(5e5 + 10.0) - heading(5e5 - 10.0)) / 20.0, oblate.HeadingMotion(oblate.InterpolateUsingSurfaceDistance(5e5), v).FirstDerivative, 11);
+        }
+
+        [Fact]
+        public void ApparentAngularSizeAlongALineOfSymmetry()
+        {
+            double[] sphere = new Ellipsoid(1.0).ApparentAngularSize(new Cartesian(2.0, 0.0, 0.0));
+            Assert.Equal(Math.PI / 6.0, sphere[0], 12);
+            Assert.Equal(Math.PI / 6.0, sphere[1], 12);
+
+            // From (0, 0, 4) the horizon of a (3, 2, 1) ellipsoid lies at (±3√15/4, 0, 1/4) and (0, ±2√15/4, 1/4).
+            double[] ellipsoid = new Ellipsoid(3.0, 2.0, 1.0).ApparentAngularSize(new Cartesian(0.0, 0.0, 4.0));
+            Assert.Equal(Math.Atan(2.0 / Math.Sqrt(15.0)), ellipsoid[0], 12);
+            Assert.Equal(Math.Atan(3.0 / Math.Sqrt(15.0)), ellipsoid[1], 12);
+        }
+
+        [Fact]
+        public void PointInAFrameTurningAboutTheRootIsSeenInTheRootFrame()
+        {
+            var epoch = new JulianDate(2451545.0);
+            var turning = new ReferenceFrame(Point.Root, new AxesLinearRate(Axes.Root, epoch, UnitQuaternion.Identity, UnitCartesian.UnitZ, 0.1, 0.0));
+            var point = new PointFixedOffset(turning, new Cartesian(2.0, 0.0, 0.0));
+            Motion<Cartesian> seen = GeometryTransformer.ObservePoint(point, new ReferenceFrame(Point.Root, Axes.Root)).Evaluate(epoch.AddSeconds(5.0), 1);
+            // Turned by 0.5 rad about z, moving at 0.2 m/s.
+            Assert.True(seen.Value.EqualsEpsilon(new Cartesian(2.0 * Math.Cos(0.5), 2.0 * Math.Sin(0.5), 0.0), 1e-12));
+            Assert.True(seen.FirstDerivative.EqualsEpsilon(new Cartesian(-0.2 * Math.Sin(0.5), 0.2 * Math.Cos(0.5), 0.0), 1e-12));
+        }
     }
 }
