@@ -85,7 +85,7 @@ namespace VALLELOR.Tests
 
         private sealed class Oscillator : DependentVariableDerivatives
         {
-            public Oscillator() : base(new[] { 1, 1 }) { }
+            public Oscillator() : base(new[] { 2, 1 }) { }
             public override bool IsThreadSafe { get { return true; } }
             public override object Clone(CopyContext context) { return new Oscillator(); }
             public override void AddDerivatives(double x, double[] y, DerivativeMode mode, double[] derivatives)
@@ -122,6 +122,20 @@ namespace VALLELOR.Tests
 
             double ratio = ErrorWithStep(0.4) / ErrorWithStep(0.2);
             Assert.InRange(ratio, 100.0, 400.0);
+        }
+
+        [Fact]
+        public void GaussJacksonIntegratesBackwardLikeForward()
+        {
+            var integrator = new GaussJacksonIntegrator { SystemOfEquations = new Oscillator(), InitialStepSize = 0.1 };
+            integrator.Initialize(0.0, new[] { 0.0, 1.0 });
+            integrator.Direction = IntegrationSense.Decreasing;
+            for (int i = 0; i < 20; ++i)
+                integrator.Integrate(0.1);
+
+            Assert.Equal(-2.0, integrator.FinalIndependentVariableValue, 12);
+            Assert.Equal(-Math.Sin(2.0), integrator.FinalDependentVariableValues[0], 12);
+            Assert.Equal(Math.Cos(2.0), integrator.FinalDependentVariableValues[1], 12);
         }
 
         [Fact]

@@ -170,6 +170,7 @@ namespace VALLELOR.Foundation.NumericalMethods
                 m_tolerances = (double[])existingInstance.m_tolerances.Clone();
             }
             m_stepsize = existingInstance.m_stepsize;
+            m_historyDirection = existingInstance.m_historyDirection;
         }
 
         /// <inheritdoc />
@@ -389,13 +390,14 @@ namespace VALLELOR.Foundation.NumericalMethods
             // single-step integrator.
             if (stepSize == CurrentStepSize)
             {
-                if (m_requireRestart)
+                // History and sums are built for the direction they were started in, so a change
+                // of direction rebuilds them, shifted as the first Integrate after Initialize does.
+                if (m_requireRestart || m_historyDirection != Direction)
                 {
                     StartIntegrator();
+                    StartNextStep();
                 }
 
-                // History and sums are built for unsigned step sizes, so the direction is applied
-                // only here.
                 double step = (Direction == IntegrationSense.Increasing) ? stepSize : -stepSize;
                 TakeStep(step);
 
@@ -698,6 +700,7 @@ namespace VALLELOR.Foundation.NumericalMethods
             }
 
             InitSums(step);
+            m_historyDirection = Direction;
 
             // m_hasRun is cleared so the first StartNextStep after a restart does not push
             // m_curDeriv into the fresh history.
@@ -843,6 +846,7 @@ namespace VALLELOR.Foundation.NumericalMethods
         int m_numCoef = 10;
         bool m_requireRestart;
         bool m_hasRun;
+        IntegrationSense m_historyDirection;
         RungeKuttaFehlberg78Integrator m_singleStepIntegrator;
 
         /// <summary>
