@@ -121,6 +121,19 @@ namespace VALLELOR.Tests
         }
 
         [Fact]
+        public void AlignedConstrainedAngularAccelerationMatchesFiniteDifference()
+        {
+            Func<double, int, Motion<UnitQuaternion, Cartesian>> axes = (t, order) => AlignedConstrained.GetMotion(
+                new Motion<Cartesian>(new Cartesian(Math.Cos(t), Math.Sin(t), 0.5 * t), new Cartesian(-Math.Sin(t), Math.Cos(t), 0.5), new Cartesian(-Math.Cos(t), -Math.Sin(t), 0.0)),
+                new Motion<Cartesian>(new Cartesian(t, 1.0, t * t), new Cartesian(1.0, 0.0, 2.0 * t), new Cartesian(0.0, 0.0, 2.0)), order);
+            const double t0 = 0.4;
+            const double h = 1e-5;
+
+            Cartesian rate = (axes(t0 + h, 1).FirstDerivative - axes(t0 - h, 1).FirstDerivative) / (2.0 * h);
+            Assert.True(axes(t0, 2).SecondDerivative.EqualsEpsilon(rate, 1e-7));
+        }
+
+        [Fact]
         public void DihedralAngleIsSignedAboutAxis()
         {
             Assert.Equal(Constants.HalfPi, UnitCartesian.DihedralAngle(UnitCartesian.UnitX, UnitCartesian.UnitY, UnitCartesian.UnitZ), 12);

@@ -112,7 +112,7 @@ namespace VALLELOR.Foundation.Coordinates
                 double outTerm1XYZ = (sUU.Dot(tUnitV) + sU.Dot(tU)) + (omegaY * sU + omegaZ * tU).Dot(pUnitV);
                 double outTerm2XYZ = (tUU.Dot(pUnitV) + tU.Dot(pU)) + (omegaX * pU + omegaZ * tU).Dot(sUnitV);
                 double outTerm3XYZ = (pUU.Dot(sUnitV) + pU.Dot(sU)) + (omegaX * pU + omegaY * sU).Dot(tUnitV);
-                angularAcceleration = new Cartesian(outTerm1XYZ, outTerm2XYZ, outTerm3XYZ);
+                angularAcceleration = new Cartesian(outTerm1XYZ, outTerm2XYZ, outTerm3XYZ).Rotate(qInverse);
                 return new Motion<UnitQuaternion, Cartesian>(qMotionV, new Cartesian[] { angularVelocity, angularAcceleration });
             }
             return new Motion<UnitQuaternion, Cartesian>(qMotionV, new Cartesian[] { angularVelocity });
