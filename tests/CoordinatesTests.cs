@@ -134,6 +134,18 @@ namespace VALLELOR.Tests
         }
 
         [Fact]
+        public void ComposingWithConstantRotationCarriesTheRates()
+        {
+            var axis = new UnitCartesian(1.0, 2.0, 3.0);
+            var a = new Motion<UnitQuaternion, Cartesian>(new UnitQuaternion(new AngleAxisRotation(0.3, axis)), 0.5 * axis);
+            // Central finite differences of A(t)·B, with B a constant 0.7 rad about y.
+            var expected = new Cartesian(0.3605, 0.2673, 0.2205);
+
+            Assert.True(RotationalTransformation.Compose(a, new ElementaryRotation(AxisIndicator.Second, 0.7), 1).FirstDerivative.EqualsEpsilon(expected, 1e-4));
+            Assert.True(RotationalTransformation.Compose(a, new AngleAxisRotation(0.7, UnitCartesian.UnitY), 1).FirstDerivative.EqualsEpsilon(expected, 1e-4));
+        }
+
+        [Fact]
         public void DihedralAngleIsSignedAboutAxis()
         {
             Assert.Equal(Constants.HalfPi, UnitCartesian.DihedralAngle(UnitCartesian.UnitX, UnitCartesian.UnitY, UnitCartesian.UnitZ), 12);

@@ -116,8 +116,8 @@ namespace VALLELOR.Foundation.Coordinates
             // skips the array branch entirely.
             order = Math.Min(first.Order, order);
 
-            // The elementary rotation carries no rates, so only the value is multiplied. The rates
-            // below are taken from first unchanged.
+            // The elementary rotation carries no rates, so first's rates are only re-expressed
+            // through its conjugate, as the general Compose does.
             UnitQuaternion composedValue = first.Value * second;
 
             if (order > 0)
@@ -132,7 +132,7 @@ namespace VALLELOR.Foundation.Coordinates
                 // values at [1, order].
                 for (int i = 0; i < order; ++i)
                 {
-                    values[i] = first[i + 1];
+                    values[i] = first[i + 1].Rotate(new UnitQuaternion(second).Conjugate());
                 }
 
                 return new Motion<UnitQuaternion, Cartesian>(composedValue, values);
@@ -207,7 +207,8 @@ namespace VALLELOR.Foundation.Coordinates
             order = System.Math.Min(first.Order, order);
 
             // The angle-axis rotation is converted to a quaternion once. It carries no rates, so
-            // only the value changes.
+            // first's rates are only re-expressed through its conjugate, as the general Compose
+            // does.
             UnitQuaternion composedValue = new UnitQuaternion(second);
             UnitQuaternion newValue = first.Value * composedValue;
 
@@ -221,7 +222,7 @@ namespace VALLELOR.Foundation.Coordinates
                 // values at [1, order].
                 for (int i = 0; i < order; ++i)
                 {
-                    values[i] = first[i + 1];
+                    values[i] = first[i + 1].Rotate(composedValue.Conjugate());
                 }
 
                 return new Motion<UnitQuaternion, Cartesian>(newValue, values);
