@@ -1,4 +1,5 @@
 using System;
+using VALLELOR.Foundation;
 using VALLELOR.Foundation.Coordinates;
 using VALLELOR.Foundation.Infrastructure;
 using VALLELOR.Foundation.NumericalMethods;
@@ -136,6 +137,24 @@ namespace VALLELOR.Tests
             Assert.Equal(-2.0, integrator.FinalIndependentVariableValue, 12);
             Assert.Equal(-Math.Sin(2.0), integrator.FinalDependentVariableValues[0], 12);
             Assert.Equal(Math.Cos(2.0), integrator.FinalDependentVariableValues[1], 12);
+        }
+
+        [Fact]
+        public void RotationalInterpolatorTurnsTheReferenceSampleRateLikeTheOthers()
+        {
+            // q(t) = Rz(0.002 (t - 360)) * c, whose angular rate is the z rate turned back through c.
+            // The sample at 360 s, the reference for 330 s, is exactly c.
+            var c = new UnitQuaternion(0.5, 0.5, 0.5, 0.5);
+            var rate = new Cartesian(0.0, 0.0, 0.002).Rotate(c.Conjugate());
+            var epoch = new JulianDate(2451545.0);
+            var data = new DateMotionCollection<UnitQuaternion, Cartesian>();
+            for (int t = 0; t <= 600; t += 60)
+                data.Add(epoch.AddSeconds(t), new UnitQuaternion(new ElementaryRotation(AxisIndicator.Third, 0.002 * (t - 360))) * c, rate);
+
+            var result = new RotationalMotionInterpolator(InterpolationAlgorithmType.Hermite, 5, data).GetEvaluator().Evaluate(epoch.AddSeconds(330.0), 1);
+            var expected = new UnitQuaternion(new ElementaryRotation(AxisIndicator.Third, -0.06)) * c;
+            Assert.True(Math.Abs(Math.Abs((result.Value * expected.Conjugate()).W) - 1.0) < 1e-12);
+            Assert.True(result.FirstDerivative.EqualsEpsilon(rate, 1e-10));
         }
 
         [Fact]

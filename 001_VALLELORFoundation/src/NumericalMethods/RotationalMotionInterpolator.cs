@@ -769,15 +769,15 @@ namespace VALLELOR.Foundation.NumericalMethods {
                                 angularRateQ12q = angularRate.Rotate(m_quaternion0);
                                 // The conversion in the else branch divides by mQ, the vector
                                 // length of the relative quaternion, which is zero when there is
-                                // no relative rotation. In this case the source rates are stored
-                                // without that conversion.
+                                // no relative rotation. In this case the rates, rotated like the
+                                // others, are stored without that conversion.
                                 if (axis == Cartesian.Zero) {
-                                    m_yTableDouble[index2] = angularRate.X;
-                                    m_yTableDouble[index2 + 1] = angularRate.Y;
-                                    m_yTableDouble[index2 + 2] = angularRate.Z;
+                                    m_yTableDouble[index2] = angularRateQ12q.X;
+                                    m_yTableDouble[index2 + 1] = angularRateQ12q.Y;
+                                    m_yTableDouble[index2 + 2] = angularRateQ12q.Z;
                                     if (m_inputOrder > 1) {
                                         index2 = index1 + 6;
-                                        var angularAccelerationQ12q = m_data.SecondDerivatives[startIndex + i];
+                                        var angularAccelerationQ12q = m_data.SecondDerivatives[startIndex + i].Rotate(m_quaternion0);
                                         m_yTableDouble[index2] = angularAccelerationQ12q.X;
                                         m_yTableDouble[index2 + 1] = angularAccelerationQ12q.Y;
                                         m_yTableDouble[index2 + 2] = angularAccelerationQ12q.Z;
