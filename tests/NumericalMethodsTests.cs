@@ -158,6 +158,16 @@ namespace VALLELOR.Tests
         }
 
         [Fact]
+        public void HermiteFitsEachComponentToItsOwnDegree()
+        {
+            // A constant 5 and x^3, sampled together at x = 0, 1, 2, 3.
+            double[] result = new HermitePolynomialApproximation().Interpolate(1.5, new[] { 0.0, 1.0, 2.0, 3.0 },
+                new[] { 5.0, 0.0, 5.0, 1.0, 5.0, 8.0, 5.0, 27.0 }, 2, 0, 0);
+            Assert.Equal(5.0, result[0], 12);
+            Assert.Equal(3.375, result[1], 12);
+        }
+
+        [Fact]
         public void SquareSystemIsSolvedByLu()
         {
             var a = new DenseMatrix(new[] { new[] { 2.0, 1.0, 1.0 }, new[] { 1.0, 3.0, 2.0 }, new[] { 1.0, 0.0, 0.0 } });

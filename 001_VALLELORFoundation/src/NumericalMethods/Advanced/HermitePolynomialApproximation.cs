@@ -201,11 +201,10 @@ namespace VALLELOR.Foundation.NumericalMethods.Advanced
             int lastIndex;
 
             //get max index
-            lastIndex = zIndices.Length - 1;
+            lastIndex = 0;
 
-            // lastIndex starts at n - 1 and is shared by all states; it is set to k - 1 whenever
-            // column k of any state holds only zeros, and the last such setting is the one
-            // returned.
+            // lastIndex is the highest column holding a nonzero entry in any state. A state's
+            // columns above its own highest nonzero one are zero, so summing them adds nothing.
             for (int state = 0; state < yStride; state++)
             {
                 //temporary value for calculations. the difference between the top of newton's traingle and the new value
@@ -285,11 +284,11 @@ namespace VALLELOR.Foundation.NumericalMethods.Advanced
                         valueCaptured = valueCaptured || (tempTerm != 0);
                     }
 
-                    // An all-zero column contributes nothing from this order on, so the returned
-                    // index ends the evaluation loop before it.
-                    if (!valueCaptured)
+                    // Only a column with a nonzero entry raises the index that ends the evaluation
+                    // loop.
+                    if (valueCaptured)
                     {
-                        lastIndex = loopIndex - 1;
+                        lastIndex = System.Math.Max(lastIndex, loopIndex);
                     }
                 }
             }
