@@ -121,6 +121,31 @@ namespace VALLELOR.Tests
         }
 
         [Fact]
+        public void AlignedConstrainedAngularAccelerationMatchesFiniteDifference()
+        {
+            Func<double, int, Motion<UnitQuaternion, Cartesian>> axes = (t, order) => AlignedConstrained.GetMotion(
+                new Motion<Cartesian>(new Cartesian(Math.Cos(t), Math.Sin(t), 0.5 * t), new Cartesian(-Math.Sin(t), Math.Cos(t), 0.5), new Cartesian(-Math.Cos(t), -Math.Sin(t), 0.0)),
+                new Motion<Cartesian>(new Cartesian(t, 1.0, t * t), new Cartesian(1.0, 0.0, 2.0 * t), new Cartesian(0.0, 0.0, 2.0)), order);
+            const double t0 = 0.4;
+            const double h = 1e-5;
+
+            Cartesian rate = (axes(t0 + h, 1).FirstDerivative - axes(t0 - h, 1).FirstDerivative) / (2.0 * h);
+            Assert.True(axes(t0, 2).SecondDerivative.EqualsEpsilon(rate, 1e-7));
+        }
+
+        [Fact]
+        public void ComposingWithConstantRotationCarriesTheRates()
+        {
+            var axis = new UnitCartesian(1.0, 2.0, 3.0);
+            var a = new Motion<UnitQuaternion, Cartesian>(new UnitQuaternion(new AngleAxisRotation(0.3, axis)), 0.5 * axis);
+            // Central finite differences of A(t)·B, with B a constant 0.7 rad about y.
+            var expected = new Cartesian(0.3605, 0.2673, 0.2205);
+
+            Assert.True(RotationalTransformation.Compose(a, new ElementaryRotation(AxisIndicator.Second, 0.7), 1).FirstDerivative.EqualsEpsilon(expected, 1e-4));
+            Assert.True(RotationalTransformation.Compose(a, new AngleAxisRotation(0.7, UnitCartesian.UnitY), 1).FirstDerivative.EqualsEpsilon(expected, 1e-4));
+        }
+
+        [Fact]
         public void DihedralAngleIsSignedAboutAxis()
         {
             Assert.Equal(Constants.HalfPi, UnitCartesian.DihedralAngle(UnitCartesian.UnitX, UnitCartesian.UnitY, UnitCartesian.UnitZ), 12);

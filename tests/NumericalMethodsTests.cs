@@ -1,4 +1,5 @@
 using System;
+using VALLELOR.Foundation;
 using VALLELOR.Foundation.Coordinates;
 using VALLELOR.Foundation.Infrastructure;
 using VALLELOR.Foundation.NumericalMethods;
@@ -85,7 +86,7 @@ namespace VALLELOR.Tests
 
         private sealed class Oscillator : DependentVariableDerivatives
         {
-            public Oscillator() : base(new[] { 1, 1 }) { }
+            public Oscillator() : base(new[] { 2, 1 }) { }
             public override bool IsThreadSafe { get { return true; } }
             public override object Clone(CopyContext context) { return new Oscillator(); }
             public override void AddDerivatives(double x, double[] y, DerivativeMode mode, double[] derivatives)
@@ -122,6 +123,48 @@ namespace VALLELOR.Tests
 
             double ratio = ErrorWithStep(0.4) / ErrorWithStep(0.2);
             Assert.InRange(ratio, 100.0, 400.0);
+        }
+
+        [Fact]
+        public void GaussJacksonIntegratesBackwardLikeForward()
+        {
+            var integrator = new GaussJacksonIntegrator { SystemOfEquations = new Oscillator(), InitialStepSize = 0.1 };
+            integrator.Initialize(0.0, new[] { 0.0, 1.0 });
+            integrator.Direction = IntegrationSense.Decreasing;
+            for (int i = 0; i < 20; ++i)
+                integrator.Integrate(0.1);
+
+            Assert.Equal(-2.0, integrator.FinalIndependentVariableValue, 12);
+            Assert.Equal(-Math.Sin(2.0), integrator.FinalDependentVariableValues[0], 12);
+            Assert.Equal(Math.Cos(2.0), integrator.FinalDependentVariableValues[1], 12);
+        }
+
+        [Fact]
+        public void RotationalInterpolatorTurnsTheReferenceSampleRateLikeTheOthers()
+        {
+            // q(t) = Rz(0.002 (t - 360)) * c, whose angular rate is the z rate turned back through c.
+            // The sample at 360 s, the reference for 330 s, is exactly c.
+            var c = new UnitQuaternion(0.5, 0.5, 0.5, 0.5);
+            var rate = new Cartesian(0.0, 0.0, 0.002).Rotate(c.Conjugate());
+            var epoch = new JulianDate(2451545.0);
+            var data = new DateMotionCollection<UnitQuaternion, Cartesian>();
+            for (int t = 0; t <= 600; t += 60)
+                data.Add(epoch.AddSeconds(t), new UnitQuaternion(new ElementaryRotation(AxisIndicator.Third, 0.002 * (t - 360))) * c, rate);
+
+            var result = new RotationalMotionInterpolator(InterpolationAlgorithmType.Hermite, 5, data).GetEvaluator().Evaluate(epoch.AddSeconds(330.0), 1);
+            var expected = new UnitQuaternion(new ElementaryRotation(AxisIndicator.Third, -0.06)) * c;
+            Assert.True(Math.Abs(Math.Abs((result.Value * expected.Conjugate()).W) - 1.0) < 1e-12);
+            Assert.True(result.FirstDerivative.EqualsEpsilon(rate, 1e-10));
+        }
+
+        [Fact]
+        public void HermiteFitsEachComponentToItsOwnDegree()
+        {
+            // A constant 5 and x^3, sampled together at x = 0, 1, 2, 3.
+            double[] result = new HermitePolynomialApproximation().Interpolate(1.5, new[] { 0.0, 1.0, 2.0, 3.0 },
+                new[] { 5.0, 0.0, 5.0, 1.0, 5.0, 8.0, 5.0, 27.0 }, 2, 0, 0);
+            Assert.Equal(5.0, result[0], 12);
+            Assert.Equal(3.375, result[1], 12);
         }
 
         [Fact]
