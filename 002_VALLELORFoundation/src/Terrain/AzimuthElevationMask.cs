@@ -236,12 +236,9 @@ namespace VALLELOR.Foundation.Terrain
         private static double GetMaskValue(ElevationMask mask, IComparer<ElevationRise> rangeComparer)
         {
             int index = CollectionAlgorithms.BinarySearch(mask, null, rangeComparer);
-            if (index < 0)
-            {
-                // After the complement, index points at the first rise farther than the distance,
-                // or at an exact match.
-                index = ~index;
-            }
+            // Afterwards index points at the first rise farther than the distance; a rise at
+            // exactly the distance already applies there.
+            index = index < 0 ? ~index : index + 1;
 
             double elevation;
             if (index == 0)
