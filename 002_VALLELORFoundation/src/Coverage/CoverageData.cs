@@ -147,15 +147,8 @@ namespace VALLELOR.Foundation.Coverage
             if (assetIndex >= 0)
             {
                 AccessQueryResult assetResult = m_assetResults[assetIndex];
-                TimeIntervalCollection intervals = new TimeIntervalCollection();
-                foreach (TimeInterval assetAccessInterval in assetResult.SatisfactionIntervals)
-                {
-                    // Only whole asset intervals contained in the overall satisfaction are kept;
-                    // partly overlapping ones are dropped, not clipped.
-                    if (SatisfactionIntervals.Contains(assetAccessInterval))
-                        intervals.Add(assetAccessInterval);
-                }
-                return intervals;
+                // The asset's access clipped to the overall satisfaction.
+                return assetResult.SatisfactionIntervals.Intersect(SatisfactionIntervals);
             }
 
             // Unknown assets throw rather than return an empty collection.
