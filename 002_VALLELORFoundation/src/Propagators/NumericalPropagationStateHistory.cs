@@ -164,13 +164,11 @@ namespace VALLELOR.Foundation.Propagators
 		/// <param name="info">Information to insert</param>
 		public void Insert(int index, JulianDate time, double[] state, NumericalIntegrationInformation info)
 		{
-			// The entries at the index are overwritten; the count does not change, so the index
-			// must already exist.
-			m_times[index] = time;
-			m_states[index] = state;
+			m_times.Insert(index, time);
+			m_states.Insert(index, state);
 			if (m_info != null)
 			{
-				m_info[index] = info;
+				m_info.Insert(index, info);
 			}
 		}
 
