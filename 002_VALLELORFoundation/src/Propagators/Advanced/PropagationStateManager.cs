@@ -305,14 +305,13 @@ namespace VALLELOR.Foundation.Propagators.Advanced
                     new PropagationStepInformation(previousTime, nextTime, prevArray, correctedState[i]), corrArray));
             }
 
-            // The second pass writes the corrections into postState through the index views.
-            // Correctors that share indices add their corrections together.
+            // The second pass writes the corrected states into postState through the index views.
             for (int i = 0; i < m_correctorEvals.Count; i++)
             {
                 for (int j = 0; j < corrections[i].Length; j++)
                 {
                     PropagationStateArray stateArray = correctedState[i];
-                    stateArray[j] += corrections[i][j];
+                    stateArray[j] = corrections[i][j];
                 }
             }
         }
