@@ -2981,7 +2981,8 @@ namespace VALLELOR.Foundation.Stk
                         if (evaluator != null)
                         {
                             KinematicTransformation transformation = evaluator.Evaluate(m_covariance.Times[i], order);
-                            cov = new Matrix3By3(transformation.Rotation) * cov;
+                            Matrix3By3 rotation = new Matrix3By3(transformation.Rotation);
+                            cov = rotation * cov * rotation.Transpose();
                         }
                         // This row order (M11, M21, M22, M31, M32, M33) is the lower triangle read
                         // row by row, matching the CovarianceFormat keyword.
