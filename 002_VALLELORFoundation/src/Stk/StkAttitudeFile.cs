@@ -475,9 +475,8 @@ namespace VALLELOR.Foundation.Stk
             private Axes m_coordinateAxes;
             private RotationalMotionInterpolator m_interpolator;
             /// <summary>
-            /// Two collections are kept. AttitudeData holds the values as written in the file, and
-            /// this one holds the values in the form the interpolator consumes. Readers fill both
-            /// with the same dates.
+            /// Two collections are kept, AttitudeData and this one the interpolator consumes.
+            /// Readers fill both with the same dates and values.
             /// </summary>
             internal DateMotionCollection<UnitQuaternion, Cartesian>
                 m_interpolatorData = new DateMotionCollection<UnitQuaternion, Cartesian>();
@@ -864,9 +863,6 @@ namespace VALLELOR.Foundation.Stk
                     // The angular rate starts at index 4, right after the four quaternion
                     // components.
                     Cartesian cart = new Cartesian(values, 4);
-                    // AttitudeData keeps the rates exactly as read, in degrees and in the file's
-                    // frame, so writing the file back reproduces them.
-                    m_rotations.AttitudeData.Add(date, value, cart);
 
                     // work around nonsense spec being calculated from the interpolator.
                     // The expected angular rate is in the parent frame at the current date, which is today for the interpolator.
@@ -877,9 +873,9 @@ namespace VALLELOR.Foundation.Stk
 
                     // Rotate it into the interpolator's child frame, i.e., the conjugate of the parent frame rotation
                     cart = new Cartesian(xRate, yRate, zRate).Rotate(value.Conjugate());
-                    // The interpolator collection receives radians rotated by the conjugate
-                    // quaternion. It therefore differs from AttitudeData whenever rates are
-                    // present.
+                    // Both collections receive radians rotated by the conjugate quaternion, the
+                    // form the writer turns back into the file's.
+                    m_rotations.AttitudeData.Add(date, value, cart);
                     m_rotations.m_interpolatorData.Add(date, value, cart);
                 }
             }
@@ -1030,9 +1026,9 @@ namespace VALLELOR.Foundation.Stk
                 AxesEvaluator evaluator = null;
                 if (m_targetAxes != null && m_rotations.CoordinateAxes != null)
                 {
-                    // The transformation maps the stored axes to the axes named in the header. It
-                    // is created only when the name lookup replaced them.
-                    evaluator = GeometryTransformer.GetAxesTransformation(m_rotations.CoordinateAxes, m_targetAxes);
+                    // The transformation maps the axes named in the header to the stored axes, so
+                    // composed with the data it gives the attitude relative to the named axes.
+                    evaluator = GeometryTransformer.GetAxesTransformation(m_targetAxes, m_rotations.CoordinateAxes);
                 }
 
                 for (int i = 0; i < m_rotations.AttitudeData.Count; ++i)
@@ -1069,14 +1065,16 @@ namespace VALLELOR.Foundation.Stk
                     }
 
                     // Rate columns follow the quaternion on the same line only for the rate
-                    // format.
+                    // format, in degrees per second and turned by the attitude, the reverse of
+                    // what the reader does with them.
                     if (m_order > 0)
                     {
+                        Cartesian rate = motion[1].Rotate(motion.Value);
                         writer.Write(
                             string.Format(CultureInfo.InvariantCulture, " {0} {1} {2}",
-                                          motion[1].X,
-                                          motion[1].Y,
-                                          motion[1].Z));
+                                          Trig.RadiansToDegrees(rate.X),
+                                          Trig.RadiansToDegrees(rate.Y),
+                                          Trig.RadiansToDegrees(rate.Z)));
                     }
 
                     writer.WriteLine();
