@@ -375,7 +375,11 @@ namespace VALLELOR.Foundation.Access
                 }
 
                 result = new AccessQueryResult(intersections, unavailableIntervals);
-                if (m_previouslyConsideredIntervals != null)
+                if (tracker != null && tracker.CancellationPending)
+                {
+                    result = null;
+                }
+                else if (m_previouslyConsideredIntervals != null)
                 {
                     // Cached satisfaction, clipped to this request, is merged with the newly found
                     // intervals. The cache then grows by the newly searched span.
@@ -664,7 +668,7 @@ namespace VALLELOR.Foundation.Access
                         // The result keeps the interval's own start inclusion.
                         if (start == stop)
                         {
-                            if (m_evaluator.IsSatisfied(start))
+                            if (((AccessConstraintEvaluator)function).IsSatisfied(start))
                             {
                                 current = new TimeIntervalCollection(new TimeInterval(start, start, firstInclusive, firstInclusive));
                             }
