@@ -64,7 +64,7 @@ namespace VALLELOR.Foundation.Access
                     transmitterNode = node;
                     transmitterNodeIndex = i;
                 }
-                else if (ReferenceEquals(node.NodeObject, receiver))
+                if (ReferenceEquals(node.NodeObject, receiver))
                 {
                     receiverNode = node;
                     receiverNodeIndex = i;
@@ -268,7 +268,7 @@ namespace VALLELOR.Foundation.Access
                 }
                 else if (direction == LinkGraphDirection.Receive)
                 {
-                    numEdgesToCheck = node.SourceNodes.Count;
+                    numEdgesToCheck = node.OutboundLinks.Count + node.SourceNodes.Count;
                 }
                 else
                 {
@@ -279,6 +279,10 @@ namespace VALLELOR.Foundation.Access
                 // value is one past the edge taken from that node. The path builder below
                 // subtracts 1 to recover it.
                 int stackedEdgeIndex = indexStack.Pop();
+                if (direction == LinkGraphDirection.Receive && stackedEdgeIndex < node.OutboundLinks.Count)
+                {
+                    stackedEdgeIndex = node.OutboundLinks.Count;
+                }
                 if (stackedEdgeIndex < numEdgesToCheck)
                 {
                     indexStack.Push(stackedEdgeIndex + 1);
