@@ -570,7 +570,9 @@ namespace VALLELOR.Foundation.Coordinates
                 };
                 // The search looks for F where ht crosses 0, with 1e-8 tolerance on both the value
                 // and the variable.
-                DoubleFunctionThresholdDetails thresholdDeets = new DoubleFunctionDetails(ht) { ExtremumValueTolerance = 1e-8 }.Thresholds.Add(0.0);
+                DoubleFunctionDetails htDetails = new DoubleFunctionDetails(ht) { ExtremumValueTolerance = 1e-8 };
+                findExtrema.Functions.Add(htDetails);
+                DoubleFunctionThresholdDetails thresholdDeets = htDetails.Thresholds.Add(0.0);
                 thresholdDeets.ValueTolerance = 1e-8;
 
                 // There are two extrema for ht over each 2 * PI time interval (when the cos and sin of the eccentric longitude is
