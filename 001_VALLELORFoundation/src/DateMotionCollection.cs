@@ -355,6 +355,7 @@ namespace VALLELOR.Foundation
                 }
                 
                 this.motions = new Motion<List<T>>(newMotion);
+                this.immutable = null;
                 return;
             }
 
