@@ -142,6 +142,41 @@ namespace VALLELOR.Foundation
                 seconds += 60.0;
             }
 
+            // A zero component between two others of opposite sign is not covered by the pairwise
+            // checks above. Align every component to the sign of the largest nonzero one, borrowing
+            // from the smallest unit up so that a borrow can pass through zero components.
+            int sign = revolutions != 0 ? Math.Sign(revolutions) : degrees != 0 ? Math.Sign(degrees) : Math.Sign(minutes);
+            if (sign > 0 && seconds < 0.0)
+            {
+                minutes -= 1;
+                seconds += 60.0;
+            }
+            if (sign < 0 && seconds > 0.0)
+            {
+                minutes += 1;
+                seconds -= 60.0;
+            }
+            if (sign > 0 && minutes < 0)
+            {
+                degrees -= 1;
+                minutes += 60;
+            }
+            if (sign < 0 && minutes > 0)
+            {
+                degrees += 1;
+                minutes -= 60;
+            }
+            if (sign > 0 && degrees < 0)
+            {
+                revolutions -= 1;
+                degrees += 360;
+            }
+            if (sign < 0 && degrees > 0)
+            {
+                revolutions += 1;
+                degrees -= 360;
+            }
+
             m_revolutions = revolutions;
             m_degrees = degrees;
             m_minutes = minutes;
