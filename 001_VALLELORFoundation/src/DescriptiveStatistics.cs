@@ -175,8 +175,8 @@ namespace VALLELOR.Foundation
             }
             else if (percentile == 1.0)
             {
-                // A percentile of exactly 1 maps to the first item.
-                listIndex = 0;
+                // A percentile of exactly 1 follows the same formula as other values.
+                listIndex = (int) Math.Floor(dataList.Count/100.0) - 1;
             }
             else
             {
