@@ -774,8 +774,12 @@ namespace VALLELOR.Foundation
                 throw new ArgumentException(CoreLocalization.EvaluatorNotFound, "evaluator");
             }
             // The added parent is a fresh node with no evaluator and no children.
-            // ActivateParameter skips it through its null check.
-            node.Parents.Add(new EvaluatorNode());
+            // ActivateParameter skips it through its null check. It hangs under the root so that
+            // OptimizeEvaluators reaches it and counts it as a use.
+            EvaluatorNode placeholder = new EvaluatorNode();
+            node.Parents.Add(placeholder);
+            m_rootNode.Children.Add(placeholder);
+            m_updates = null;
         }
 
         /// <summary>
