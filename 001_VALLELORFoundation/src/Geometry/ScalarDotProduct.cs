@@ -144,7 +144,7 @@ namespace VALLELOR.Foundation.Geometry
             VectorEvaluator one = m_vectorOne.GetEvaluator(group);
             // Vector two is expressed in vector one's axes so that both Cartesians have components
             // in the same axes before the dot product is taken.
-            VectorEvaluator two = GeometryTransformer.Advanced.ObserveVectorInOtherVectorsAxes(m_vectorTwo, m_vectorOne);
+            VectorEvaluator two = GeometryTransformer.Advanced.ObserveVectorInOtherVectorsAxes(m_vectorTwo, m_vectorOne, group);
             return new Evaluator(one, two);
         }
 
