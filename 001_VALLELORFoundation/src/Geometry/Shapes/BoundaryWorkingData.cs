@@ -165,6 +165,7 @@ namespace VALLELOR.Foundation.Geometry.Shapes
             else
             {
                 LastSegment = null;
+                FirstSegment = null;
             }
         }
 
