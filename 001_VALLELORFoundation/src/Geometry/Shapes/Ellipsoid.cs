@@ -389,7 +389,16 @@ namespace VALLELOR.Foundation.Geometry.Shapes
 		/// Returns a hash code for this object definition.
 		/// </summary>
 		/// <returns> The hash code </returns>
-		public int GetDefinitionHashCode() { return GetHashCode(); }
+		public int GetDefinitionHashCode()
+		{
+			unchecked
+			{
+				int hash = m_semiaxisLengths.GetHashCode();
+				hash = hash * 31 + m_centerTolerance.GetHashCode();
+				hash = hash * 31 + m_surfaceTolerance.GetHashCode();
+				return hash;
+			}
+		}
 
 		#region Public functions
 		/// <summary>
@@ -2736,7 +2745,7 @@ namespace VALLELOR.Foundation.Geometry.Shapes
 			Matrix3By3 transform = Matrix3By3.DiagonalMatrix(multiplier * lambda.X / (1.0 + multiplier * lambda.X),
 															 multiplier * lambda.Y / (1.0 + multiplier * lambda.Y),
 															 multiplier * lambda.Z / (1.0 + multiplier * lambda.Z));
-			transform = eigenvectors.Transpose() * transform;
+			transform = transform * eigenvectors.Transpose();
 			transform = eigenvectors * transform;
 
 			Cartesian scaledClosestPoint = scaledDisplacement * transform;
@@ -2765,15 +2774,15 @@ namespace VALLELOR.Foundation.Geometry.Shapes
 			Cartesian d = values.D;
 
 			double x = 1.0 + multiplier * lambda.X;
-			x *= x;
+			x = lambda.X / (x * x);
 			double y = 1.0 + multiplier * lambda.Y;
-			y *= y;
+			y = lambda.Y / (y * y);
 			double z = 1.0 + multiplier * lambda.Z;
-			z *= z;
+			z = lambda.Z / (z * z);
 
 			Matrix3By3 matrix = Matrix3By3.DiagonalMatrix(x, y, z);
 			matrix = unitary * matrix * unitary.Transpose();
-			return d.Dot(d * matrix);
+			return d.Dot(d * matrix) - 1.0;
 		}
 
 		/// <summary>
@@ -3207,7 +3216,7 @@ namespace VALLELOR.Foundation.Geometry.Shapes
 					{
 						num = AddWithCancellationCheck(a * rootj2 + b1 * thirdrootj, c1, 1.0e-12);
 					}
-					double denom = AddWithCancellationCheck(em3 * thirdrootj, g, 1.0e-15);
+					double denom = AddWithCancellationCheck(e * thirdrootj, g, 1.0e-15);
 					double numdenom = num * denom;
 					// Squaring loses the sign of the sine. The sign of num·denom picks which of
 					// ±sqrt(1 − c²) to keep, so each real root normally yields one vector.
