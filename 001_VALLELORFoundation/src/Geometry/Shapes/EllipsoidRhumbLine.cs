@@ -431,7 +431,7 @@ namespace VALLELOR.Foundation.Geometry.Shapes
                         + (693.0 * epsilon10 / 1310720.0 + 6237.0 * epsilon12 / 5242880.0) * sin10
                         + (1001.0 * epsilon12 / 8388608.0) * sin12);
                 default:
-                    return (m_semimajorAxis * Math.Log(Math.Tan(0.5 * (Constants.HalfPi + lat))));
+                    return (m_semimajorAxis * lat);
             }
         }
 
@@ -539,7 +539,7 @@ namespace VALLELOR.Foundation.Geometry.Shapes
                         - (8011.0 * epsilon10 / 2621440.0 + 8011.0 * epsilon12 / 1048576.0) * sin10cosPhi
                         + (293393.0 * epsilon12 / 251658240.0) * sin12cosPhi);
                 default:
-                    return 2.0 * (Math.Atan(Math.Exp(M))) - Constants.HalfPi;
+                    return M / semimajorAxis;
             }
         }
     }
