@@ -44,12 +44,12 @@ namespace VALLELOR.Foundation.Geometry.Shapes
             UnitCartesian halfSpaceAlignedAnotherIntersectionDirection = directionFromEllipsoidCenterToAnotherPointOnCurve.Rotate(ellipsoidToHalfSpaceRotation);
             double halfSpaceAnotherClockAngle = Math.Atan2(halfSpaceAlignedAnotherIntersectionDirection.Y, halfSpaceAlignedAnotherIntersectionDirection.X);
 
-            // Equal endpoints mean a closed loop. The clock angles computed above are then
-            // ignored, and the curve spans the full 0 to 2π.
+            // Equal endpoints mean a closed loop. The curve then starts at the initial clock
+            // angle and spans a full 2π.
             if (initialPoint == finalPoint)
             {
-                m_initialClockAngle = 0.0;
-                m_finalClockAngle = Constants.TwoPi;
+                m_initialClockAngle = halfSpaceInitialClockAngle;
+                m_finalClockAngle = halfSpaceInitialClockAngle + Constants.TwoPi;
                 m_angle = Constants.TwoPi;
                 m_isConnected = true;
             }
