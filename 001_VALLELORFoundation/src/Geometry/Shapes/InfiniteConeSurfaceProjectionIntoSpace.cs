@@ -116,12 +116,12 @@ namespace VALLELOR.Foundation.Geometry.Shapes
             m_finalClockAngle = finalClockAngle;
 
             m_angle = m_finalClockAngle - m_initialClockAngle;
-            // Equal start and end clock angles are treated as a full loop. The span becomes 0 to
-            // 2π and the curve is marked connected.
+            // Equal start and end clock angles are treated as a full loop. The span covers 2π
+            // from the initial clock angle and the curve is marked connected.
             if (m_finalClockAngle == m_initialClockAngle || m_angle == 0.0)
             {
-                m_initialClockAngle = 0.0;
-                m_finalClockAngle = Constants.TwoPi;
+                m_initialClockAngle = initialClockAngle;
+                m_finalClockAngle = initialClockAngle + Constants.TwoPi;
                 m_angle = Constants.TwoPi;
                 m_isConnected = true;
             }
