@@ -148,8 +148,8 @@ namespace VALLELOR.Foundation.Geometry.Shapes
             }
             else if (finalClockAngle < initialAngle)
             {
-                initialClockAngle -= Constants.TwoPi;
-                finalClockAngle -= Constants.TwoPi;
+                initialClockAngle += Constants.TwoPi;
+                finalClockAngle += Constants.TwoPi;
             }
 
             // do we have an intersection?
