@@ -121,6 +121,10 @@ namespace VALLELOR.Foundation.Geometry.Shapes
         public SensorProjectionBoundary(Curve boundary)
         {
             m_boundaryCurve = boundary;
+            if (boundary != null)
+            {
+                m_curveSegments.Add(boundary);
+            }
         }
 
         /// <summary>
@@ -132,6 +136,10 @@ namespace VALLELOR.Foundation.Geometry.Shapes
         public SensorProjectionBoundary(Curve boundary, params Curve[] holes)
         {
             m_boundaryCurve = boundary;
+            if (boundary != null)
+            {
+                m_curveSegments.Add(boundary);
+            }
             // A null holes array leaves Holes empty. The List overload also passes null on when
             // its list is null.
             if (holes != null)
