@@ -258,9 +258,9 @@ namespace VALLELOR.Foundation.Geometry.Shapes
          double aftInnerAngle = ComputeConeIntersectionDirections(InnerHalfAngle, AftHalfAngle);
          bool aftInnerIntersection = !double.IsNaN(aftInnerAngle);
 
-         // Both side cones reach the inner cone, so the projection is built as two separate closed
+         // Both side cones reach the inner and outer cones, so the projection is built as two separate closed
          // loops, fore and aft. Each loop has an outer, aft, inner and fore segment.
-         if (foreInnerIntersection && aftInnerIntersection)
+         if (foreInnerIntersection && aftInnerIntersection && foreOuterIntersection && aftOuterIntersection)
          {
             // Compute the points on the outer cone that intersect the fore and aft inner cones.
             UnitCartesian nearForeIntersection = new UnitCartesian(foreOuterAngle, this.OuterHalfAngle);
@@ -315,10 +315,79 @@ namespace VALLELOR.Foundation.Geometry.Shapes
             // The fore and aft loops share no segment, so they go in as two boundaries.
             return ConnectAndCloseCurves(workingData, new BoundaryWorkingData[] { fore, aft });
          }
-         else if (foreInnerIntersection)
+         else if (foreInnerIntersection && aftInnerIntersection)
          {
-            // Only the fore cone reaches the inner cone, so a single loop is built. The aft cone
-            // can at most notch the outer arc.
+            // Both side cones reach the inner cone but at least one misses the outer cone, so the
+            // outer arc passes around that side cone. Outer angles are used only where defined.
+            UnitCartesian innerAftIntersection = new UnitCartesian(foreInnerAngle, this.InnerHalfAngle);
+            UnitCartesian innerForeIntersection = new UnitCartesian(-foreInnerAngle, this.InnerHalfAngle);
+            UnitCartesian nearInnerQuadrantIntersection = new UnitCartesian(Math.PI - aftInnerAngle, this.InnerHalfAngle);
+            UnitCartesian farInnerQuadrantIntersection = new UnitCartesian(Math.PI + aftInnerAngle, this.InnerHalfAngle);
+
+            BoundaryWorkingData surface = new BoundaryWorkingData(workingData);
+            if (aftOuterIntersection)
+            {
+               // Chain: farAft → nearAft → nearInnerQuadrant → innerAft → innerFore →
+               // farInnerQuadrant → farAft.
+               UnitCartesian nearAftIntersection = new UnitCartesian(Math.PI - aftOuterAngle, this.OuterHalfAngle);
+               UnitCartesian farAftIntersection = new UnitCartesian(Math.PI + aftOuterAngle, this.OuterHalfAngle);
+
+               GetOuterConeIntersections(outerCone, UnitQuaternion.Identity, farAftIntersection, nearAftIntersection, surface);
+               GetReversedConeIntersections(aftCone, aftConeToOuterCone,
+                  nearAftIntersection.Rotate(aftConeToOuterCone), nearInnerQuadrantIntersection.Rotate(aftConeToOuterCone), surface);
+               GetReversedConeIntersections(innerCone, UnitQuaternion.Identity,
+                  nearInnerQuadrantIntersection, innerAftIntersection, surface);
+               GetReversedConeIntersections(foreCone, foreConeToOuterCone,
+                  innerAftIntersection.Rotate(foreConeToOuterCone), innerForeIntersection.Rotate(foreConeToOuterCone), surface);
+               GetReversedConeIntersections(innerCone, UnitQuaternion.Identity,
+                  innerForeIntersection, farInnerQuadrantIntersection, surface);
+               GetReversedConeIntersections(aftCone, aftConeToOuterCone,
+                  farInnerQuadrantIntersection.Rotate(aftConeToOuterCone), farAftIntersection.Rotate(aftConeToOuterCone), surface);
+            }
+            else if (foreOuterIntersection)
+            {
+               // Chain: nearFore → farFore → innerFore → farInnerQuadrant → nearInnerQuadrant →
+               // innerAft → nearFore.
+               UnitCartesian nearForeIntersection = new UnitCartesian(foreOuterAngle, this.OuterHalfAngle);
+               UnitCartesian farForeIntersection = new UnitCartesian(-foreOuterAngle, this.OuterHalfAngle);
+
+               GetOuterConeIntersections(outerCone, UnitQuaternion.Identity, nearForeIntersection, farForeIntersection, surface);
+               GetReversedConeIntersections(foreCone, foreConeToOuterCone,
+                  farForeIntersection.Rotate(foreConeToOuterCone), innerForeIntersection.Rotate(foreConeToOuterCone), surface);
+               GetReversedConeIntersections(innerCone, UnitQuaternion.Identity,
+                  innerForeIntersection, farInnerQuadrantIntersection, surface);
+               GetReversedConeIntersections(aftCone, aftConeToOuterCone,
+                  farInnerQuadrantIntersection.Rotate(aftConeToOuterCone), nearInnerQuadrantIntersection.Rotate(aftConeToOuterCone), surface);
+               GetReversedConeIntersections(innerCone, UnitQuaternion.Identity,
+                  nearInnerQuadrantIntersection, innerAftIntersection, surface);
+               GetReversedConeIntersections(foreCone, foreConeToOuterCone,
+                  innerAftIntersection.Rotate(foreConeToOuterCone), nearForeIntersection.Rotate(foreConeToOuterCone), surface);
+            }
+            else
+            {
+               // Neither side cone touches the outer cone: the outer loop closes on itself and the
+               // inner, fore and aft cones form one hole.
+               UnitCartesian outerIntersection = new UnitCartesian(0.0, this.OuterHalfAngle);
+               GetOuterConeIntersections(outerCone, UnitQuaternion.Identity, outerIntersection, outerIntersection, surface);
+
+               BoundaryWorkingData boundary = new BoundaryWorkingData(workingData);
+               GetReversedConeIntersections(innerCone, UnitQuaternion.Identity,
+                  nearInnerQuadrantIntersection, innerAftIntersection, boundary);
+               GetReversedConeIntersections(foreCone, foreConeToOuterCone,
+                  innerAftIntersection.Rotate(foreConeToOuterCone), innerForeIntersection.Rotate(foreConeToOuterCone), boundary);
+               GetReversedConeIntersections(innerCone, UnitQuaternion.Identity,
+                  innerForeIntersection, farInnerQuadrantIntersection, boundary);
+               GetReversedConeIntersections(aftCone, aftConeToOuterCone,
+                  farInnerQuadrantIntersection.Rotate(aftConeToOuterCone), nearInnerQuadrantIntersection.Rotate(aftConeToOuterCone), boundary);
+               surface.AddHole(boundary);
+            }
+
+            return ConnectAndCloseCurves(workingData, new BoundaryWorkingData[] { surface });
+         }
+         else if (foreInnerIntersection && foreOuterIntersection)
+         {
+            // Only the fore cone reaches the inner cone, and it reaches the outer cone too, so a
+            // single loop is built. The aft cone can at most notch the outer arc.
             BoundaryWorkingData fore = new BoundaryWorkingData(workingData);
 
             // The aft cone cuts the outer cone, splitting the outer arc into nearFore → nearAft
@@ -369,10 +438,10 @@ namespace VALLELOR.Foundation.Geometry.Shapes
 
             return ConnectAndCloseCurves(workingData, new BoundaryWorkingData[] { fore });
          }
-         else if (aftInnerIntersection)
+         else if (aftInnerIntersection && aftOuterIntersection)
          {
-            // Mirror of the fore-only case: only the aft cone reaches the inner cone, giving one
-            // loop.
+            // Mirror of the fore-only case: only the aft cone reaches the inner cone, and the
+            // outer cone too, giving one loop.
             BoundaryWorkingData aft = new BoundaryWorkingData(workingData);
 
             // Chain: farAft → farFore → nearFore → nearAft → nearInnerQuadrant → farInnerQuadrant
@@ -422,8 +491,9 @@ namespace VALLELOR.Foundation.Geometry.Shapes
          }
          else
          {
-            // Neither side cone reaches the inner cone. The outer boundary is therefore one loop,
-            // and a nonzero inner cone becomes a hole inside it.
+            // Neither side cone reaches the inner cone, or the one that does lies inside the outer
+            // cone. The outer boundary is therefore one loop, and a nonzero inner cone, with that
+            // side cone, becomes a hole inside it.
             BoundaryWorkingData surface = new BoundaryWorkingData(workingData);
             // Chain: nearFore → nearAft → farAft → farFore → nearFore.
             if (foreOuterIntersection && aftOuterIntersection)
@@ -473,8 +543,29 @@ namespace VALLELOR.Foundation.Geometry.Shapes
             if (innerCone.HalfAngle > 0)
             {
                BoundaryWorkingData boundary = new BoundaryWorkingData(workingData);
-               UnitCartesian innerIntersection = new UnitCartesian(0.0, this.InnerHalfAngle);
-               GetReversedConeIntersections(innerCone, UnitQuaternion.Identity, innerIntersection, innerIntersection, boundary);
+               if (foreInnerIntersection)
+               {
+                  // The hole runs out along the fore cone and back along the inner cone.
+                  UnitCartesian innerAftIntersection = new UnitCartesian(foreInnerAngle, this.InnerHalfAngle);
+                  UnitCartesian innerForeIntersection = new UnitCartesian(-foreInnerAngle, this.InnerHalfAngle);
+                  GetReversedConeIntersections(foreCone, foreConeToOuterCone,
+                     innerAftIntersection.Rotate(foreConeToOuterCone), innerForeIntersection.Rotate(foreConeToOuterCone), boundary);
+                  GetReversedConeIntersections(innerCone, UnitQuaternion.Identity, innerForeIntersection, innerAftIntersection, boundary);
+               }
+               else if (aftInnerIntersection)
+               {
+                  // The hole runs along the inner cone and back out along the aft cone.
+                  UnitCartesian nearInnerQuadrantIntersection = new UnitCartesian(Math.PI - aftInnerAngle, this.InnerHalfAngle);
+                  UnitCartesian farInnerQuadrantIntersection = new UnitCartesian(Math.PI + aftInnerAngle, this.InnerHalfAngle);
+                  GetReversedConeIntersections(innerCone, UnitQuaternion.Identity, nearInnerQuadrantIntersection, farInnerQuadrantIntersection, boundary);
+                  GetReversedConeIntersections(aftCone, aftConeToOuterCone,
+                     farInnerQuadrantIntersection.Rotate(aftConeToOuterCone), nearInnerQuadrantIntersection.Rotate(aftConeToOuterCone), boundary);
+               }
+               else
+               {
+                  UnitCartesian innerIntersection = new UnitCartesian(0.0, this.InnerHalfAngle);
+                  GetReversedConeIntersections(innerCone, UnitQuaternion.Identity, innerIntersection, innerIntersection, boundary);
+               }
                // Added as a hole, not a separate boundary, because the inner curve never joins the
                // outer one. This is why IsConnected returns false.
                surface.AddHole(boundary);
