@@ -27,7 +27,7 @@ namespace VALLELOR.Foundation.Geometry
         protected sealed override bool CheckForSameDefinition(DefinitionalObject other)
         {
             Vector vector = other as Vector;
-            return vector != null & CheckForSameDefinition(vector);
+            return vector != null && CheckForSameDefinition(vector);
         }
 
         public sealed override void EnumerateDependencies(DependencyEnumerator enumerator)
