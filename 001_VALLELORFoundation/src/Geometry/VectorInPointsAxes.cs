@@ -344,6 +344,9 @@ namespace VALLELOR.Foundation.Geometry
                 // Each date is served only by the sub-evaluator whose interval contains it, so the
                 // axes of the result follow that interval.
                 TimeInterval<VectorEvaluator> evalInterval = m_evaluators.FindIntervalContainingDate(date);
+                if (evalInterval == null) {
+                    throw new DataUnavailableException("The vector information is not available at the specified date.");
+                }
                 VectorEvaluator evaluator = evalInterval.Data;
 
                 return evaluator.Evaluate(date);
@@ -366,6 +369,9 @@ namespace VALLELOR.Foundation.Geometry
             public override Motion<Cartesian> Evaluate(JulianDate x, int order)
             {
                 TimeInterval<VectorEvaluator> evalInterval = m_evaluators.FindIntervalContainingDate(x);
+                if (evalInterval == null) {
+                    throw new DataUnavailableException("The vector information is not available at the specified date.");
+                }
                 VectorEvaluator evaluator = evalInterval.Data;
 
                 return evaluator.Evaluate(x, order);
