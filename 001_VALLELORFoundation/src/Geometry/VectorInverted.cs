@@ -328,7 +328,7 @@ namespace VALLELOR.Foundation.Geometry
             /// </returns>
             public override TimeIntervalCollection GetAvailabilityIntervals(TimeIntervalCollection consideredIntervals)
             {
-                return m_evaluator.AvailabilityIntervals;
+                return m_evaluator.GetAvailabilityIntervals(consideredIntervals);
             }
 
             /// <summary>
