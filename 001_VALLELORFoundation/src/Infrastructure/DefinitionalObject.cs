@@ -77,7 +77,7 @@ namespace VALLELOR.Foundation.Infrastructure
 
         public int GetDefinitionHashCode()
         {
-            if (m_hashCode == 0 || m_hashCode == 1)
+            if (m_hashCode == 0 || m_hashCode == 1 || !m_isFrozen)
             {
                 lock (m_lockObj)
                 {
@@ -89,10 +89,13 @@ namespace VALLELOR.Foundation.Infrastructure
                         return 1;
                     }
                     // A computed value of 0 is not cached and is computed again on every call.
-                    if (m_hashCode == 0)
+                    if (m_hashCode == 0 || !m_isFrozen)
                     {
                         m_hashCode = 1; // We're about to get the actual hash code.
-                        m_hashCode = ComputeCurrentDefinitionHashCode();
+                        int hashCode = ComputeCurrentDefinitionHashCode();
+                        // Only a frozen definition keeps its hash, since an unfrozen one can still change.
+                        m_hashCode = m_isFrozen ? hashCode : 0;
+                        return hashCode;
                     }
                 }
             }
