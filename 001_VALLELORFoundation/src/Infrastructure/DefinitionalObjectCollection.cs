@@ -133,7 +133,7 @@ namespace VALLELOR.Foundation.Infrastructure
 
                 // In order for copyContainedObjects to be 'valid' the context instance object must be set as well as the stored
                 // instance object.
-                if (copyContainedObjects && Object.ReferenceEquals(copiedInstance, instance))
+                if (copyContainedObjects && !Object.ReferenceEquals(instance, null) && Object.ReferenceEquals(copiedInstance, instance))
                 {
                     // Copy the constraint.
                     ICloneWithContext copyable = instance as ICloneWithContext;
@@ -301,13 +301,13 @@ namespace VALLELOR.Foundation.Infrastructure
         /// Gets the hash code for the definition of this object.
         /// </summary>
         /// <remarks>
-        /// The value is computed by <see cref="ComputeCurrentDefinitionHashCode"/> the first time it is
-        /// requested and cached afterwards.
+        /// The value is computed by <see cref="ComputeCurrentDefinitionHashCode"/> when it is
+        /// requested, and cached once the collection is frozen.
         /// </remarks>
         public int GetDefinitionHashCode()
         {
             // Fast path without the lock once a real value is cached.
-            if (m_hashCode == 0 || m_hashCode == 1)
+            if (m_hashCode == 0 || m_hashCode == 1 || !m_isFrozen)
             {
                 lock (m_lockObj)
                 {
@@ -322,12 +322,15 @@ namespace VALLELOR.Foundation.Infrastructure
                     }
 
                     // Asks whether to actually compute the hashCode if it has not been computed yet.
-                    if (m_hashCode == 0)
+                    if (m_hashCode == 0 || !m_isFrozen)
                     {
                         // The placeholder is written before computing so that re-entry is
                         // detected.
                         m_hashCode = 1;
-                        m_hashCode = ComputeCurrentDefinitionHashCode();
+                        int hashCode = ComputeCurrentDefinitionHashCode();
+                        // Only a frozen collection keeps its hash, since an unfrozen one can still change.
+                        m_hashCode = m_isFrozen ? hashCode : 0;
+                        return hashCode;
                     }
                 }
             }
