@@ -48,7 +48,9 @@ namespace VALLELOR.Foundation.Infrastructure
 			EvaluatableParameterEvaluator<T> existingInstance,
 			CopyContext context)
 			: base(existingInstance, context)
-		{ }
+		{
+			m_value = existingInstance.m_value;
+		}
 		#endregion
 
 		/// <summary>
