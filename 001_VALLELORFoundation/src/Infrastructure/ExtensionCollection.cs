@@ -111,10 +111,10 @@ namespace VALLELOR.Foundation.Infrastructure
         protected override int
             ComputeCurrentDefinitionHashCodeForDefinitionalObjectCollectionDerivedObject()
         {
-            // Only the owner feeds the hash, matching the single dependency enumerated above. If a
-            // dependency is added there, add it here too. The leading integer is a fixed per-type
-            // seed.
-            return HashCode.Combine(802695068, DefinitionalObject.GetDefinitionHashCode(m_owner));
+            // The owner does not feed the hash, since CheckForSameDefinition does not compare it
+            // (the owner compares itself, and each extension compares its owner). The integer is a
+            // fixed per-type seed; the base class combines the items after it.
+            return 802695068;
         }
 
         /// <summary>
