@@ -107,8 +107,8 @@ namespace VALLELOR.Foundation.Infrastructure.Threading
 
             /// <summary>
             /// Setting the flag ends both loops in Execute. Items behind this one in the same
-            /// drained batch are not run. Items enqueued afterwards stay in the shared queue for a
-            /// later start.
+            /// drained batch are not run but go back to the front of the shared queue. Items
+            /// enqueued afterwards stay in the shared queue for a later start.
             /// </summary>
             public override void Run()
             {
@@ -492,6 +492,17 @@ namespace VALLELOR.Foundation.Infrastructure.Threading
                     args.Run();
                     // Signal follows Run, so a sender resumes only after its item has completed.
                     args.Signal();
+                }
+                // Items left behind a finish item keep their order ahead of the shared queue.
+                if (localQueue.Count > 0)
+                {
+                    lock (m_lockObject)
+                    {
+                        foreach (QueueArgs rest in m_Queue)
+                            localQueue.Enqueue(rest);
+                        m_Queue = localQueue;
+                        localQueue = new Queue<QueueArgs>();
+                    }
                 }
             }
 
