@@ -143,8 +143,10 @@ namespace VALLELOR.Foundation.Infrastructure.Threading
             {
                 foreach (RecurringTaskStatistics stat in m_tasks)
                 {
-                    // Every task becomes due at once when the scheduler starts.
+                    // Every task becomes due at once when the scheduler starts. A claim that a
+                    // worker still held when Stop ended it is released.
                     stat.NextStart = Stopwatch.GetTimestamp();
+                    stat.IsExecuting = false;
                 }
                 m_active = true;
                 for (int iThread = 0; iThread < m_threads.Length; iThread++)
@@ -337,7 +339,15 @@ namespace VALLELOR.Foundation.Infrastructure.Threading
                         continue;
                     }
                     beforeTicks = Stopwatch.GetTimestamp();
-                    next.Task();
+                    try
+                    {
+                        next.Task();
+                    }
+                    catch (Exception ex)
+                    {
+                        // A failing run is still counted and the task stays scheduled.
+                        Trace.TraceError(ex.ToString());
+                    }
                     afterTicks = Stopwatch.GetTimestamp();
                 }
                 lock (m_tasks)
@@ -376,8 +386,12 @@ namespace VALLELOR.Foundation.Infrastructure.Threading
                     if (next == null)
                     {
                         // No free task is available, so the worker sleeps until AddTask pulses or
-                        // Stop pulses all.
-                        Monitor.Wait(m_tasks);
+                        // Stop pulses all. m_active is checked under the lock, so a pulse from Stop
+                        // cannot be missed.
+                        if (m_active)
+                        {
+                            Monitor.Wait(m_tasks);
+                        }
                     }
                     else
                     {
