@@ -245,6 +245,7 @@ namespace VALLELOR.Foundation.Infrastructure.Threading
             // Completion counting restarts for this run; ThreadComplete compares the count with
             // m_numThreads.
             m_numCompleted = 0;
+            m_nextThreadID = 0;
 
             // For either thread source, each worker gets its own copy of the caller's
             // CalculationContext. The copy is taken on the calling thread before the worker
