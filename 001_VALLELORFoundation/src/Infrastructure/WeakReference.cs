@@ -137,7 +137,7 @@ namespace VALLELOR.Foundation.Infrastructure
         {
             // The hash follows the current target, so it can change once the target is collected;
             // keys in hashed collections depend on the target staying alive.
-            return Target.GetHashCode();
+            return EqualityComparer<T>.Default.GetHashCode(Target);
         }
 
         #endregion Public Methods
