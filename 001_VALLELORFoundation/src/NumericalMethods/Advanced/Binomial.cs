@@ -17,17 +17,14 @@ namespace VALLELOR.Foundation.NumericalMethods.Advanced
         /// <returns>The binomial coefficient relating to n and k.</returns>
         public static double BinomialCoefficient(int n, int k)
         {
-            // Computes n! / (k! (n - k)!) in doubles. For example, n = 5 and k = 2 give 120 / 2 /
-            // 6 = 10. Expects 0 <= k <= n. Because n! is formed first, the result overflows to
-            // infinity once n exceeds 170, even when the coefficient itself would fit.
+            // Computes n! / (k! (n - k)!) in doubles. For example, n = 5 and k = 2 give 4 / 1 = 4,
+            // then 4 * 5 / 2 = 10. Expects 0 <= k <= n. The factors are multiplied and divided in
+            // turn, so each partial result is itself a binomial coefficient no larger than the
+            // final one.
             double result = 1.0;
 
-            for (int nValue = n; nValue > 0; --nValue)
-                result *= nValue;
-            for (int kValue = k; kValue > 0; --kValue)
-                result /= kValue;
-            for (int nMinusKValue = n - k; nMinusKValue > 0; --nMinusKValue)
-                result /= nMinusKValue;
+            for (int kValue = 1; kValue <= k; ++kValue)
+                result = result * (n - k + kValue) / kValue;
 
             return result;
         }
