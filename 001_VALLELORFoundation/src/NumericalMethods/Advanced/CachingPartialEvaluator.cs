@@ -85,6 +85,7 @@ namespace VALLELOR.Foundation.NumericalMethods.Advanced
         public void ClearCache()
         {
             m_lastDate = default(JulianDate);
+            m_lastDateOfChildren = default(JulianDate);
         }
 
         #endregion
