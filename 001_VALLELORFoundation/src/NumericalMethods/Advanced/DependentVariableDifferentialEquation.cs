@@ -103,9 +103,10 @@ namespace VALLELOR.Foundation.NumericalMethods.Advanced
 			if (mode != DerivativeMode.PerturbationEvaluation)
 			{
 				double[] result = m_system.Function(x, y);
-				// Only result.Length entries are written, overwriting what was there, so
+				// Only result.Length entries are written, added to what was there, so
 				// derivativeArray must be at least that long.
-				Array.Copy(result, derivativeArray, result.Length);
+				for (int i = 0; i < result.Length; ++i)
+					derivativeArray[i] += result[i];
 			}
 		}
 
