@@ -319,10 +319,10 @@ namespace VALLELOR.Foundation.NumericalMethods
 				}
 			}
 			// Raises the optimal level while the next level's work is at most this level's work
-			// times alpha. With defaults, 21 <= 13 * 88 and 31 <= 21 * 9.8, so m_kOpt ends at
+			// times alpha. With defaults, 13 <= 7 * 88 and 21 <= 13 * 9.8, so m_kOpt ends at
 			// KMAXX = 4.
 			m_kOpt = 2;
-			while (m_kOpt < KMAXX && m_numFuncEval[m_kOpt + 1] <= m_numFuncEval[m_kOpt] * m_alpha[m_kOpt - 1][m_kOpt])
+			while (m_kOpt < KMAXX && m_numFuncEval[m_kOpt] <= m_numFuncEval[m_kOpt - 1] * m_alpha[m_kOpt - 1][m_kOpt])
 			{
 				m_kOpt++;
 			}
@@ -468,7 +468,7 @@ namespace VALLELOR.Foundation.NumericalMethods
 							{
 								// Check if extrapolating would've been better.
 								double redOfWork = Math.Max(scale / m_alpha[m_kOpt - 1][m_kOpt], m_INCREASEMAX);
-								if (m_numFuncEval[m_kOpt + 1] * redOfWork <= work)
+								if (m_numFuncEval[m_kOpt] * redOfWork <= work)
 								{
 									m_hnew = hnewTmp / redOfWork;
 									m_kOpt++;
