@@ -433,12 +433,12 @@ namespace VALLELOR.Foundation.NumericalMethods
                 throw new InvalidOperationException(reason);
             }
 
-            m_data = DecomposeSizeAndOrientationList(m_data);
+            DateMotionCollection<Covariance3By3SizeAndOrientation, Covariance3By3Derivative> decomposedData = DecomposeSizeAndOrientationList(m_data);
 
             // The boundary list is copied, so later changes to the caller's list do not shift
             // segments in an evaluator already created.
             List<JulianDate> segmentBoundaryTimes = m_segmentBoundaryTimes == null ? null : new List<JulianDate>(m_segmentBoundaryTimes);
-            return new CovarianceEvaluatorInDefaultAxes(m_sigmaInterpolationAlgorithm, m_sigmaDegree, m_rotationInterpolationAlgorithm, m_rotationDegree, m_data.CreateImmutableView(), segmentBoundaryTimes, m_definedInAxes);
+            return new CovarianceEvaluatorInDefaultAxes(m_sigmaInterpolationAlgorithm, m_sigmaDegree, m_rotationInterpolationAlgorithm, m_rotationDegree, decomposedData.CreateImmutableView(), segmentBoundaryTimes, m_definedInAxes);
         }
 
         /// <inheritdoc/>
@@ -753,7 +753,7 @@ namespace VALLELOR.Foundation.NumericalMethods
                                     firstIndexRot = firstIndex = ~firstIndex;
 
                                 // Search forwards to the last instance of this particular boundary time.
-                                if(firstIndex < m_data.Count && m_data.Dates[firstIndex].IsIdentical(m_data.Dates[firstIndex + 1]))
+                                if(firstIndex + 1 < m_data.Count && m_data.Dates[firstIndex].IsIdentical(m_data.Dates[firstIndex + 1]))
                                 {
                                     ++firstIndex;
                                     ++firstIndexRot;
