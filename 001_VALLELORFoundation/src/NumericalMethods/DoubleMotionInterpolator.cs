@@ -565,6 +565,7 @@ namespace VALLELOR.Foundation.NumericalMethods
 
                     // Make sure we have the right amount of data points; we sometimes only have available the exact
                     // number of points implied above, even in cases where we'd like a few more data points.
+                    m_inputOrder = m_data.Order;
                     int pointsNeeded = m_interpolationAlgorithm.GetRequiredDataPoints(m_degree, m_inputOrder);
                     // The algorithm decides how many samples the degree and input order call for.
                     int pointsMinusOne = pointsNeeded - 1; // Used below.
@@ -618,7 +619,7 @@ namespace VALLELOR.Foundation.NumericalMethods
                         // Make our reference input buffers.
                         m_xTableDouble = new double[toInterpolate];
                         // When the window length matches the existing tables they are reused and
-                        // only overwritten; m_inputOrder is refreshed only on reallocation.
+                        // only overwritten.
                         // Example: 6 samples at order 1 give a Y table of 12 entries.
                         m_yTableDouble = new double[toInterpolate * (m_inputOrder + 1)];
                     }
@@ -758,6 +759,7 @@ namespace VALLELOR.Foundation.NumericalMethods
 
                     // Make sure we have the right amount of data points; we sometimes only have available the exact
                     // number of points implied above, even in cases where we'd like a few more data points.
+                    m_inputOrder = m_data.Order;
                     int pointsNeeded = m_interpolationAlgorithm.GetRequiredDataPoints(m_degree, m_inputOrder);
                     int pointsMinusOne = pointsNeeded - 1; // Used below.
                     int totalDataForInterpolation = endingIndex - beginningIndex + 1;
