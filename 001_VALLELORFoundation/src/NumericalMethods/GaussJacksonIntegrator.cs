@@ -580,7 +580,7 @@ namespace VALLELOR.Foundation.NumericalMethods
             // there. m_curDeriv then matches the returned state when StartNextStep stores it.
             NextIndependent = nextIndependent;
             SetNextDependents(m_newSecondDeps, m_newFirstDeps);
-            if (m_correctorMode == GaussJacksonCorrectionMode.PseudoCorrection && m_maxCorrectorIterations > 0)
+            if (m_correctorMode == GaussJacksonCorrectionMode.SlowDerivatives && m_maxCorrectorIterations > 0)
             {
                 GetFullDerivSecondOrder(NextIndependent, NextDependents, m_slowDeriv, m_curDeriv);
             }
@@ -782,7 +782,7 @@ namespace VALLELOR.Foundation.NumericalMethods
         /// dependent variables</param>
         private void GetFullDerivSecondOrder(double independent, double[] dependent, double[] slowDeriv, double[] result)
         {
-            double[] temp = new double[result.Length];
+            double[] temp = new double[dependent.Length];
             SystemOfEquations.AddDerivatives(independent, dependent, DerivativeMode.PrincipalEvaluation, temp);
             for (int i = 0; i < m_firstOrderDependentIndices.Length; ++i)
             {
@@ -799,7 +799,7 @@ namespace VALLELOR.Foundation.NumericalMethods
         /// dependent variables</param>
         private void GetSlowDerivSecondOrder(double independent, double[] dependent, double[] slowDeriv)
         {
-            double[] temp = new double[slowDeriv.Length];
+            double[] temp = new double[dependent.Length];
             SystemOfEquations.AddDerivatives(independent, dependent, DerivativeMode.PerturbationEvaluation, temp);
             for (int i = 0; i < m_firstOrderDependentIndices.Length; ++i)
             {
