@@ -167,6 +167,7 @@ namespace VALLELOR.Foundation.NumericalMethods {
             m_data = context.UpdateReference(existingInstance.m_data);
             m_degree = existingInstance.m_degree;
             m_interpolationAlgorithm = context.UpdateReference(existingInstance.m_interpolationAlgorithm);
+            m_segmentBoundaryTimes = context.UpdateReference(existingInstance.m_segmentBoundaryTimes);
         }
 
         /// <summary>
@@ -389,6 +390,9 @@ namespace VALLELOR.Foundation.NumericalMethods {
 
                 m_inputOrder = existingInstance.m_inputOrder;
                 m_quaternion0 = existingInstance.m_quaternion0;
+
+                m_lastIndex = -1;
+                m_lastBoundaryTimeIndex = -1;
             }
 
             /// <inheritdoc />
@@ -588,7 +592,7 @@ namespace VALLELOR.Foundation.NumericalMethods {
                     // angle2 gives the same 0.637.
                     var tan = mQ * q0 / angle2;
                     var xyz = axD.Dot(angularRateQ12q);
-                    var angularRateq12q = (tan) * angularRateQ12q + (1 - tan) * xyz * axD + mQ * mQ / angle2 * axD.Cross(angularRateQ12q);
+                    var angularRateq12q = angle == 0.0 ? angularRateQ12q : (tan) * angularRateQ12q + (1 - tan) * xyz * axD + mQ * mQ / angle2 * axD.Cross(angularRateQ12q);
 
                     // Rates were rotated by m_quaternion0 when the tables were built. Rotating by
                     // its conjugate returns the result to the frame of the source derivatives.
@@ -600,7 +604,7 @@ namespace VALLELOR.Foundation.NumericalMethods {
                         // The acceleration is rotated back by the same conjugate as the rate.
                         var p = (angularRateQ12q.MagnitudeSquared - xyz * xyz) / angle + axD.Dot(angularAccelerationQ12q);
                         var omegaw2q = (angularRateQ12q - xyz * axD) / angle2;
-                        var angularAccelerationq12q = p * axD + xyz * q0 * q0 * omegaw2q + xyz * tan * axD.Cross(angularRateQ12q)
+                        var angularAccelerationq12q = angle == 0.0 ? angularAccelerationQ12q : p * axD + xyz * q0 * q0 * omegaw2q + xyz * tan * axD.Cross(angularRateQ12q)
                             + tan * (angularAccelerationQ12q - p * axD - xyz * omegaw2q)
                             + mQ * mQ / angle2 * (axD.Cross(angularAccelerationQ12q) - xyz * axD.Cross(angularRateQ12q) / angle2);
                         var derivativeAccelerations = angularAccelerationq12q.Rotate(m_quaternion0.Conjugate());
@@ -638,6 +642,7 @@ namespace VALLELOR.Foundation.NumericalMethods {
                     m_lastBoundaryTimeIndex = boundaryTimeIndex;
 
                     int startIndex, endIndex;
+                    int segmentStart = 0, segmentEnd = m_data.Count - 1;
                     if (m_segmentBoundaryTimes != null && m_segmentBoundaryTimes.Count > 0) {
                         // Find the start index. The item returned from the binary search may not be the first index, as there may be multiple indices pointing to the
                         // the same non-unique date (account for this by finding the latest date that's the same as the segment boundary date).
@@ -654,6 +659,7 @@ namespace VALLELOR.Foundation.NumericalMethods {
                                 if (dateAtStartIndex.IsIdentical(m_data.Dates[startIndex - 1]))
                                     --startIndex;
                             }
+                            segmentEnd = startIndex;
                         }
 
                         // Find the end index. The item returned from the binary search may not be the last index, as there may be multiple indices pointing to
@@ -668,40 +674,41 @@ namespace VALLELOR.Foundation.NumericalMethods {
                                 if (dateAtEndIndex.IsIdentical(m_data.Dates[endIndex + 1]))
                                     ++endIndex;
                             }
+                            segmentStart = endIndex;
                         }
                     }
 
                     // Set the number of interpolation data points
-                    var numberOfPoints = m_interpolationAlgorithm.GetRequiredDataPoints(m_degree, m_inputOrder);
+                    var numberOfPoints = m_interpolationAlgorithm.GetRequiredDataPoints(m_degree, m_data.Order);
                     // numberPoints is the index span of the window, one less than the point count.
                     // Six required points give a span of 5.
                     var numberPoints = numberOfPoints - 1; // Number of points is one less than the number of data points.
-                    var numberItems = m_data.Count;
-                    // With too few samples for the requested degree, every sample is used rather
+                    var numberItems = segmentEnd - segmentStart + 1;
+                    // With too few samples for the requested degree, every sample of the segment is used rather
                     // than failing. The table length then differs from a full window, which forces
                     // reallocation below.
                     if (numberItems < numberPoints + 1) {
                         // The number of points required is greater than the number of points available
                         // so just take all the points, even though it will not be optimal.
-                        startIndex = 0;
-                        endIndex = numberItems - 1;
+                        startIndex = segmentStart;
+                        endIndex = segmentEnd;
                     }
                     else {
                         // Define the bounding indices.
                         startIndex = index - numberPoints / 2 - 1;
                         // This centres the window on the bracketing samples. For numberPoints 5
                         // and index 10, startIndex is 7 and endIndex 12, so a date between samples
-                        // 9 and 10 sits mid-window. Near the start the window is pinned at 0.
-                        if (startIndex < 0) {
-                            startIndex = 0;
+                        // 9 and 10 sits mid-window. Near the start the window is pinned at the segment start.
+                        if (startIndex < segmentStart) {
+                            startIndex = segmentStart;
                         }
                         endIndex = startIndex + numberPoints;
                         // At the end the whole window shifts back and keeps numberPoints + 1
                         // samples. With 12 samples, numberPoints 5 and index 11, endIndex 13
                         // becomes 11 and startIndex 6. This branch guarantees enough samples, so
                         // startIndex cannot go negative.
-                        if (endIndex > numberItems - 1) {
-                            endIndex = numberItems - 1;
+                        if (endIndex > segmentEnd) {
+                            endIndex = segmentEnd;
                             startIndex = endIndex - numberPoints;
                         }
                     }
