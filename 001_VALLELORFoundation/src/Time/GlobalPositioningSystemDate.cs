@@ -132,7 +132,7 @@ namespace VALLELOR.Foundation.Time
         /// <seealso cref="KPoints" />
         /// </summary>
         [SuppressMessage("Microsoft.Usage", "CA2241:ProvideCorrectArgumentsToFormattingMethods", Justification = "Ignore misleading warning")]
-        public long ZCounts => WeekSinceRollover * 7 * ZCountsPerDay + (int)DayOfWeek * ZCountsPerDay + (long)SecondsOfDay * ZCountsPerDay / (long)TimeConstants.SecondsPerDay;
+        public long ZCounts => WeekSinceRollover * 7 * ZCountsPerDay + (int)DayOfWeek * ZCountsPerDay + (long)(SecondsOfDay * ZCountsPerDay / TimeConstants.SecondsPerDay);
 
         /// <summary>
         /// Gets the JulianDate of the most recent GPS rollover using WeekWrapValue.
