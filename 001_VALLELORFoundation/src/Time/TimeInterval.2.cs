@@ -694,6 +694,12 @@ namespace VALLELOR.Foundation.Time
         /// <returns>The combined hash of start, end, characteristics, and data.</returns>
         public override int GetHashCode()
         {
+            // All empty intervals are equal, so they share one hash.
+            if (IsEmpty)
+            {
+                return 0;
+            }
+
             int dataHash;
             // Null data contributes 0 instead of being dereferenced. The data's own GetHashCode is
             // used, not DefaultComparer.
