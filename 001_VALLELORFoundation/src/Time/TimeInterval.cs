@@ -447,11 +447,15 @@ namespace VALLELOR.Foundation.Time
         }
 
         /// <summary>
-        /// Returns the combined hash of the start, end and characteristics.
+        /// Returns the combined hash of the start, end and characteristics, or zero for an empty interval.
         /// </summary>
-        /// <returns>The combined hash of start, end and characteristics.</returns>
+        /// <returns>The combined hash of start, end and characteristics, or zero for an empty interval.</returns>
         public override int GetHashCode()
         {
+            if (IsEmpty)
+            {
+                return 0;
+            }
             return m_start.GetHashCode() ^ m_stop.GetHashCode() ^ m_characteristics.GetHashCode();
         }
 
