@@ -64,14 +64,22 @@ namespace VALLELOR.Foundation.Celestial
 
         public static bool operator ==(Precession left, Precession right)
         {
-            // A null left operand throws here, and Equals(Precession) also throws when other is
-            // null.
+            // Equals(Precession) throws when other is null, so null operands are handled here
+            // first.
+            if (ReferenceEquals(left, right))
+            {
+                return true;
+            }
+            if (ReferenceEquals(left, null) || ReferenceEquals(right, null))
+            {
+                return false;
+            }
             return left.Equals(right);
         }
 
         public static bool operator !=(Precession left, Precession right)
         {
-            return !left.Equals(right);
+            return !(left == right);
         }
     }
 
