@@ -79,7 +79,14 @@ namespace VALLELOR.Foundation.Celestial
                     return m_numCoefficients;
                 }
             }
-            set { m_numCoefficients = value; }
+            set
+            {
+                m_numCoefficients = value;
+                m_valueTerms = null;
+                m_firstDerivativeTerms = null;
+                m_secondDerivativeTerms = null;
+                m_thirdDerivativeTerms = null;
+            }
         }
 
         /// <summary>
@@ -202,6 +209,10 @@ namespace VALLELOR.Foundation.Celestial
         public void SetCoefficients(double[] coefficients)
         {
             m_coefficients = coefficients;
+            m_valueTerms = null;
+            m_firstDerivativeTerms = null;
+            m_secondDerivativeTerms = null;
+            m_thirdDerivativeTerms = null;
         }
 
         #region Private methods
@@ -213,10 +224,10 @@ namespace VALLELOR.Foundation.Celestial
             {
                 double X2 = X + X;
 
-                m_valueTerms = new double[NumberOfCoefficients];
+                m_valueTerms = new double[System.Math.Max(NumberOfCoefficients, 2)];
 
                 m_valueTerms[0] = 1.0;
-                // At least 2 terms are needed, or this index is out of range.
+                // The array holds at least 2 terms, so this index is in range.
                 m_valueTerms[1] = X;
 
                 for (int n = 2; n < NumberOfCoefficients; ++n)
@@ -238,7 +249,7 @@ namespace VALLELOR.Foundation.Celestial
 
                 double X2 = X + X;
 
-                m_firstDerivativeTerms = new double[NumberOfCoefficients];
+                m_firstDerivativeTerms = new double[System.Math.Max(NumberOfCoefficients, 3)];
 
                 m_firstDerivativeTerms[0] = 0.0;
                 m_firstDerivativeTerms[1] = 1.0;
@@ -266,7 +277,7 @@ namespace VALLELOR.Foundation.Celestial
 
                 double X2 = X + X;
 
-                m_secondDerivativeTerms = new double[NumberOfCoefficients];
+                m_secondDerivativeTerms = new double[System.Math.Max(NumberOfCoefficients, 3)];
 
                 m_secondDerivativeTerms[0] = 0.0;
                 m_secondDerivativeTerms[1] = 0.0;
@@ -293,7 +304,7 @@ namespace VALLELOR.Foundation.Celestial
 
                 double X2 = X + X;
 
-                m_thirdDerivativeTerms = new double[NumberOfCoefficients];
+                m_thirdDerivativeTerms = new double[System.Math.Max(NumberOfCoefficients, 3)];
 
                 m_thirdDerivativeTerms[0] = 0.0;
                 m_thirdDerivativeTerms[1] = 0.0;
