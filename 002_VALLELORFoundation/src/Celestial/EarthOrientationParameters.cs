@@ -578,7 +578,7 @@ namespace VALLELOR.Foundation.Celestial
             }
 
             double normalizedValue;
-            if (after.SecondsDifference != before.SecondsDifference)
+            if (after.SecondsDifference == before.SecondsDifference)
             {
                 // Equal SecondsDifference means both entries keep the same offset to TAI, so a
                 // plain time-standard-aware difference works. When they differ, raw day and
