@@ -13,8 +13,8 @@ namespace VALLELOR.Foundation.Celestial
     internal class JplDEMoonFixedAxes : Axes
     {
         /// <summary>
-        /// Only the DE403, DE405 and DE421 types get a libration evaluator; any other JplDE subtype
-        /// that passes the constructor check leaves the evaluator with a null libration source.
+        /// Only the DE403, DE405 and DE421 types, and types derived from them, get a libration
+        /// evaluator; the constructor rejects any other JplDE type.
         /// </summary>
         private JplDE m_jplInstance;
         private Axes m_inertialAxes;
@@ -23,9 +23,9 @@ namespace VALLELOR.Foundation.Celestial
         {
             m_inertialAxes = inertialAxes;
 
-            // The check compares exact runtime types, so a subclass of JplDE200 is not rejected
-            // here.
-            if (jplInstance.GetType() == typeof (JplDE200))
+            // Any ephemeris that is not a DE403, DE405 or DE421, or derived from one of them, is
+            // rejected here.
+            if (!(jplInstance is JplDE403 || jplInstance is JplDE405 || jplInstance is JplDE421))
                 throw new ArgumentException(ModelsLocalization.JplDEInstanceOfWrongType, "jplInstance");
 
             m_jplInstance = jplInstance;
@@ -76,17 +76,17 @@ namespace VALLELOR.Foundation.Celestial
         }
 
         /// <summary>
-        /// Dispatch is on the exact runtime type, so a subclass of one of the listed ephemerides
-        /// falls through and leaves libration null.
+        /// Dispatch is on the runtime type, so a subclass of one of the listed ephemerides uses
+        /// the libration model it inherits.
         /// </summary>
         private AxesEvaluator CreateEvaluator(EvaluatorGroup group)
         {
             MotionEvaluator<EulerSequence> libration = null;
-            if (m_jplInstance.GetType() == typeof(JplDE403))
+            if (m_jplInstance is JplDE403)
                 libration = ((JplDE403)m_jplInstance).GetMoonLibrationModel().GetEvaluator(group);
-            else if (m_jplInstance.GetType() == typeof(JplDE405))
+            else if (m_jplInstance is JplDE405)
                 libration = ((JplDE405)m_jplInstance).GetMoonLibrationModel().GetEvaluator(group);
-            else if (m_jplInstance.GetType() == typeof(JplDE421))
+            else if (m_jplInstance is JplDE421)
                 libration = ((JplDE421)m_jplInstance).GetMoonLibrationModel().GetEvaluator(group);
 
             // The resulting orientation is expressed relative to the inertial axes given at
