@@ -106,10 +106,9 @@ namespace VALLELOR.Foundation.Celestial
             m_center = context.UpdateReference(existingInstance.m_center);
             m_inertialFrame = context.UpdateReference(existingInstance.m_inertialFrame);
             m_fixedFrame = context.UpdateReference(existingInstance.m_fixedFrame);
-            // The principal frame is taken from the source's fixed frame, not its principal frame,
-            // so a copy's principal frame follows the source's fixed frame even if the source's
-            // principal frame was replaced.
-            m_principalFrame = context.UpdateReference(existingInstance.m_fixedFrame);
+            // The principal frame is taken from the source's principal frame, so a copy keeps a
+            // replaced principal frame, and shares the copied fixed frame when the source did.
+            m_principalFrame = context.UpdateReference(existingInstance.m_principalFrame);
             m_shape = context.UpdateReference(existingInstance.m_shape);
             m_j2000Frame = context.UpdateReference(existingInstance.m_j2000Frame);
         }
