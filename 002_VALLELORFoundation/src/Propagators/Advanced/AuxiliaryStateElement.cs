@@ -128,7 +128,7 @@ namespace VALLELOR.Foundation.Propagators.Advanced
             // Elements are equal only when both identifications match and the derived class also
             // agrees. Derived checks see only other AuxiliaryStateElement instances.
             return o != null &&
-                m_identification.Equals(o.m_identification) &&
+                string.Equals(m_identification, o.m_identification) &&
                 this.CheckForSameDefinition(o);
         }
 
