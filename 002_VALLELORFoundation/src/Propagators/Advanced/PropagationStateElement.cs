@@ -91,7 +91,7 @@ namespace VALLELOR.Foundation.Propagators.Advanced
             // elem is typed as PropagationStateElement.
             PropagationStateElement elem = other as PropagationStateElement;
             return (elem != null)
-                && m_identification.Equals(elem.m_identification)
+                && string.Equals(m_identification, elem.m_identification)
                 && m_includeHighestDerivativeInOutput == elem.m_includeHighestDerivativeInOutput
                 && CheckForSameDefinition(elem);
         }
