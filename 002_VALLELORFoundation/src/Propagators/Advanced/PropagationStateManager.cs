@@ -196,21 +196,17 @@ namespace VALLELOR.Foundation.Propagators.Advanced
             for (int i = 0; i < this.Orders.Length; i++)
             {
                 int n = this.Orders[i];
-                for (int orderNum = n; orderNum > 1; orderNum--)
+                if (n > 1)
                 {
-                    // Each element of order n occupies n+1 slots; every slot below the highest
-                    // gets the next slot's value added, so position picks up velocity. An order-2
-                    // element at index 0 adds y[1] to derivativeArray[0] and y[2] to
-                    // derivativeArray[1], leaving index at 2.
+                    // Orders has one entry per slot, counting down within each component's block:
+                    // {2, 1} for position and velocity, {3, 2, 1} with acceleration. Every slot
+                    // above order 1 gets the next slot's value added, so position picks up
+                    // velocity; the order-1 slot holds the highest derivative, which the
+                    // derivative evaluator wrote.
                     derivativeArray[index] += y[index + 1];
-                    index++;
                 }
 
-                // skip acceleration auxiliary
-                if (n == 1)
-                {
-                    index++;
-                }
+                index++;
             }
         }
 
