@@ -347,7 +347,7 @@ namespace VALLELOR.Foundation.Propagators
             // 120 s and propagationTime of -30 s gives a target of 90 s with backward integration.
             double finalSeconds = propagationTime.TotalSeconds + m_integrator.FinalIndependentVariableValue;
             // A zero duration counts as forward. The loop then never runs, because 120 < 120 is
-            // false, and only the closing restep happens.
+            // false, and only the closing recomputation happens.
             if (propagationTime.TotalSeconds >= 0.0)
             {
                 m_integrator.Direction = IntegrationSense.Forward;
@@ -370,7 +370,7 @@ namespace VALLELOR.Foundation.Propagators
                 || (m_integrator.Direction == IntegrationSense.Backward && m_integrator.FinalIndependentVariableValue > finalSeconds)))
             {
                 // compute is false, so intermediate steps skip derivative and auxiliary
-                // evaluation. The closing restep recomputes them for the state that is returned.
+                // evaluation. They are recomputed after the loop for the state that is returned.
                 stepIndication = this.TakeStep(Double.MaxValue, false);
                 if (this.m_includeIntegrationInformation)
                 {
@@ -401,6 +401,10 @@ namespace VALLELOR.Foundation.Propagators
                 // redoes that step. Example: a step from 80 s to 95 s with a 90 s target gives 10.
                 double stepSizeNeeded = finalSeconds - m_integrator.InitialIndependentVariableValue;
                 this.RestepPrivate(stepSizeNeeded);
+            }
+            else
+            {
+                this.ComputeAuxiliaryAndDerivatives();
             }
 
             double[] outputState = new double[m_currentState.Length];
