@@ -1165,10 +1165,11 @@ namespace VALLELOR.Foundation.Propagators
                         m_orbitType = OrbitType.RectilinearParabolic;
 
                         // For straight-line parabolic motion, m_Dzero is reused as the parabolic
-                        // anomaly at epoch, sqrt(2 r0). Its cube over 6 is the matching mean
-                        // anomaly, which is Barker's equation with no angular momentum term. For
-                        // example, r0 = 2 gives Dzero = 2 and Mzero = 8/6.
-                        m_Dzero = Math.Sqrt(2.0 * m_rzero);
+                        // anomaly at epoch, sqrt(2 r0), negative when r0·v0 is negative. Its cube
+                        // over 6 is the matching mean anomaly, which is Barker's equation with no
+                        // angular momentum term. For example, r0 = 2 moving outward gives Dzero = 2
+                        // and Mzero = 8/6.
+                        m_Dzero = (m_Dzero < 0.0) ? -Math.Sqrt(2.0 * m_rzero) : Math.Sqrt(2.0 * m_rzero);
                         m_Mzero = m_Dzero * m_Dzero * m_Dzero / 6.0;
                         m_meanMotion = m_sqrtmu;
                     }
@@ -1209,10 +1210,10 @@ namespace VALLELOR.Foundation.Propagators
                 {
                     m_orbitType = OrbitType.Parabolic;
 
-                    // In the non-rectilinear parabolic case, Dzero is recomputed using the
-                    // velocity direction scaled by 2/r0 instead of r0·v0/sqrt(mu). The parabolic
+                    // In the non-rectilinear parabolic case, Dzero is recomputed as
+                    // r0·v0/sqrt(mu), the value the universal-variable cubic expects. The parabolic
                     // evaluators rely on this definition, so changing it alters their results.
-                    scale = 2.0 / m_rzero / m_elements.FirstDerivative.Magnitude;
+                    scale = 1.0 / m_sqrtmu;
                     scaledVelocity = m_elements.FirstDerivative * scale;
                     m_Dzero = m_elements.Value.Dot(scaledVelocity);
                     m_meanMotion = m_sqrtmu;
