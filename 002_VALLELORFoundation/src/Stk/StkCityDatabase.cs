@@ -44,19 +44,19 @@ namespace VALLELOR.Foundation.Stk
 
         private string GenericDatabaseFile
         {
-            // Replaces any extension on the base name, so "city" becomes "city.gd" in the same
-            // directory.
-            get { return Path.ChangeExtension(BasePath, ".gd"); }
+            // The extension is appended, so "city" becomes "city.gd" and "STK9.city" becomes
+            // "STK9.city.gd" in the same directory.
+            get { return BasePath + ".gd"; }
         }
 
         private string CountryFile
         {
-            get { return Path.ChangeExtension(BasePath, ".cc"); }
+            get { return BasePath + ".cc"; }
         }
 
         private string CityDatabaseFile
         {
-            get { return Path.ChangeExtension(BasePath, ".cd"); }
+            get { return BasePath + ".cd"; }
         }
 
         /// <summary>
@@ -219,7 +219,7 @@ namespace VALLELOR.Foundation.Stk
             for (String line = reader.ReadLine(); line != null; line = reader.ReadLine())
             {
                 // Shorter lines are skipped. The fields are read at fixed character columns.
-                if (line.Length >= 90)
+                if (line.Length >= 151)
                 {
                     StkCityDatabaseEntry entry = new StkCityDatabaseEntry();
 
