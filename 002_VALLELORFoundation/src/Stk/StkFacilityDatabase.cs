@@ -55,9 +55,8 @@ namespace VALLELOR.Foundation.Stk
         /// </summary>
         private string GenericDatabaseFile
         {
-            // ChangeExtension replaces whatever follows the last dot, so a base name such as
-            // STK9.Land gives STK9.gd here rather than STK9.Land.gd.
-            get { return Path.ChangeExtension(BasePath, ".gd"); }
+            // The extension is appended, so a base name such as STK9.Land gives STK9.Land.gd.
+            get { return BasePath + ".gd"; }
         }
 
         /// <summary>
@@ -65,7 +64,7 @@ namespace VALLELOR.Foundation.Stk
         /// </summary>
         private string NetworkFile
         {
-            get { return Path.ChangeExtension(BasePath, ".fn"); }
+            get { return BasePath + ".fn"; }
         }
 
         /// <summary>
@@ -73,7 +72,7 @@ namespace VALLELOR.Foundation.Stk
         /// </summary>
         private string FacilityDatabaseFile
         {
-            get { return Path.ChangeExtension(BasePath, ".fd"); }
+            get { return BasePath + ".fd"; }
         }
 
         #endregion
