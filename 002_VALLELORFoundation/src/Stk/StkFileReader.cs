@@ -214,6 +214,7 @@ namespace VALLELOR.Foundation.Stk
                     {
                         handler.Invoke(line, tagDataPair);
                     }
+                    continue;
                 }
 
                 // Raise the event that a new line has been read
@@ -270,9 +271,9 @@ namespace VALLELOR.Foundation.Stk
             Stack<Handler> handlerStack = new Stack<Handler>();
 
             Handler currentHandler = m_defaultHandler;
-            // Null at the top level; on entering a block, the handler chosen so far becomes the
-            // fallback for blocks nested inside it.
-            Handler defaultHandler = null;
+            // The installed default at the top level; on entering a block, the handler chosen so
+            // far becomes the fallback for blocks nested inside it.
+            Handler defaultHandler = m_defaultHandler;
 
             if (currentHandler == null)
             {
@@ -340,7 +341,7 @@ namespace VALLELOR.Foundation.Stk
                     Handler handler;
                     // The lookup also runs after END. After closing back to the top level, the
                     // empty name is not found, so the handler drops to the saved fallback, which
-                    // is null there.
+                    // is the installed default there.
                     if (m_blockHandlers.TryGetValue(currentBlockName, out handler))
                     {
                         currentHandler = handler;
