@@ -54,32 +54,32 @@ namespace VALLELOR.Foundation.Stk
 
         private string GenericDatabaseFile
         {
-            get { return Path.ChangeExtension(BasePath, ".gd"); }
+            get { return BasePath + ".gd"; }
         }
 
         private string MainFile
         {
-            get { return Path.ChangeExtension(BasePath, ".sd"); }
+            get { return BasePath + ".sd"; }
         }
 
         private string FrequencyFile
         {
-            get { return Path.ChangeExtension(BasePath, ".fr"); }
+            get { return BasePath + ".fr"; }
         }
 
         private string WriteUpsFile
         {
-            get { return Path.ChangeExtension(BasePath, ".wr"); }
+            get { return BasePath + ".wr"; }
         }
 
         private string TceFile
         {
-            get { return Path.ChangeExtension(BasePath, ".tce"); }
+            get { return BasePath + ".tce"; }
         }
 
         private string OwnerMissionFile
         {
-            get { return Path.ChangeExtension(BasePath, ".om"); }
+            get { return BasePath + ".om"; }
         }
 
         #endregion
@@ -477,6 +477,7 @@ namespace VALLELOR.Foundation.Stk
                     if (loadedSscNumber == sscNumber)
                     {
                         StkDatabaseFrequencyRange range = new StkDatabaseFrequencyRange();
+                        line = line.PadRight(19);
                         range.LowFrequency = GetNumber(line, 5, 7, 0.0);
                         range.HighFrequency = GetNumber(line, 12, 7, 0.0);
                         m_lastFrequencyRanges.Add(range);
