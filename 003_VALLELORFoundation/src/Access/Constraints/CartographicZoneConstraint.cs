@@ -424,10 +424,10 @@ namespace VALLELOR.Foundation.Access.Constraints
             }
 
             // The default zone covers the whole body, so the value is a fixed PI, always clear of
-            // the root; for exclusion the sign is not flipped.
+            // the root; for exclusion the sign is flipped.
             if (zoneCoversPole && zoneCoversAllLongitudes)
             {
-                distance = Math.PI;
+                distance = isInclusion ? Math.PI : -Math.PI;
             }
             else
             {
@@ -637,9 +637,9 @@ namespace VALLELOR.Foundation.Access.Constraints
 
             public override bool IsTimeVarying
             {
-                // Reports time varying only when sampling exists and varies; without sampling this
-                // returns false even if the motion evaluator varies.
-                get { return m_evaluator.IsTimeVarying && (m_sampling != null && m_sampling.IsTimeVarying); }
+                // Reports time varying when the motion evaluator varies or when an existing sampling
+                // evaluator varies.
+                get { return m_evaluator.IsTimeVarying || (m_sampling != null && m_sampling.IsTimeVarying); }
             }
 
             public Evaluator(EvaluatorGroup group, CartographicZoneConstraint constraint, Zone zone, double tol, bool isInclusion, MotionEvaluator<Cartographic> motionEval)
