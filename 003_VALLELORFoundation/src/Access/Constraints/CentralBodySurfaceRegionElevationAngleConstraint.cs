@@ -351,7 +351,11 @@ namespace VALLELOR.Foundation.Access.Constraints
 
         private AccessConstraintEvaluator CreateEvaluator(EvaluatorGroup group, bool isMin)
         {
+            if (m_constrainedLink == null)
+                throw new PropertyInvalidException("ConstrainedLink", PropertyInvalidException.PropertyCannotBeNull);
             ILinkService link = m_constrainedLink.GetService(typeof(ILinkService)) as ILinkService;
+            if (link == null)
+                throw new ServiceNotAvailableException(typeof(ILinkService), m_constrainedLink);
 
             IServiceProvider targetProvider;
             IServiceProvider observerProvider;
