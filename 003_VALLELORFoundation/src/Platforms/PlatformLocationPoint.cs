@@ -76,11 +76,9 @@ namespace VALLELOR.Foundation.Platforms
         protected override bool CheckForSameDefinition(Geometry.Point other)
         {
             PlatformLocationPoint otherPlatformVector = other as PlatformLocationPoint;
-            // Compares the platforms' location points rather than the platforms, so two different
-            // platforms at the same point count as the same; a null platform on either side is
-            // dereferenced here.
+            // Compares the platforms themselves, matching the definition hash code.
             return otherPlatformVector != null &&
-                   DefinitionalObject.AreSameDefinition(m_platform.LocationPoint, otherPlatformVector.m_platform.LocationPoint);
+                   DefinitionalObject.AreSameDefinition(m_platform, otherPlatformVector.m_platform);
         }
 
         /// <summary>
