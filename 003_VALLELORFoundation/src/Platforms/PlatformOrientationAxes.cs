@@ -109,13 +109,11 @@ namespace VALLELOR.Foundation.Platforms
         /// <returns><c>True</c> if this object is definitionally equivalent on a type-specific basis; <c>false</c> otherwise.</returns>
         protected override bool CheckForSameDefinition(Geometry.Axes other)
         {
-            // The platform is compared through its orientation axes, so two instances built on
-            // different platforms with equivalent axes count as the same definition.
+            // The platform itself is compared, matching the platform used in the definition hash.
             PlatformOrientationAxes otherAxes = other as PlatformOrientationAxes;
-            // A null platform on either side throws here instead of returning false, because the
-            // orientation axes are read without a null check.
+            // A null platform on either side is handled by the definition comparison.
             return otherAxes != null &&
-                   DefinitionalObject.AreSameDefinition(m_platform.OrientationAxes, otherAxes.m_platform.OrientationAxes);
+                   DefinitionalObject.AreSameDefinition(m_platform, otherAxes.m_platform);
         }
 
         /// <summary>
