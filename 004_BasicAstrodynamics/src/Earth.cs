@@ -223,6 +223,12 @@ namespace Basic_Astrodynamics
 
             // Geodetic and geocentric longitude are the same, so no iteration is needed for it.
             GeodeticLongitude_Radian = Atan2(y_Cartesian_Metre, x_Cartesian_Metre);
+            if (x_Cartesian_Metre == 0 && y_Cartesian_Metre == 0)
+            {
+                GeodeticLatitude_Radian = Atan2(z_Cartesian_Metre, 0);
+                GeodeticAltitude_Metre = Abs(z_Cartesian_Metre) - ConstantsCollection.r_earth * Sqrt(1 - ConstantsCollection.E_earth);
+                return;
+            }
             // The geocentric latitude is the first guess. The ellipsoid correction then moves it
             // toward the geodetic value.
             F_old = Atan2(z_Cartesian_Metre, Sqrt(x_Cartesian_Metre * x_Cartesian_Metre + y_Cartesian_Metre * y_Cartesian_Metre)); // first approximation
