@@ -66,7 +66,7 @@ namespace Basic_Astrodynamics
 
                 landa2 = Math.Pow((m_V0[0, 0] - m_V1[0, 0]), 2) + Math.Pow((m_V0[1, 0] - m_V1[1, 0]), 2) + Math.Pow((m_V0[2, 0] - m_V1[2, 0]), 2);
 
-            } while (landa1 > 0.0001 && landa2 > 0.0001 && k < times_max);
+            } while ((landa1 > 0.0001 || landa2 > 0.0001) && k < times_max);
 
             //计算其均方根误差
             sigma = Get_Sigma(m_Mjd_UTCG_Epoch0, m_R0, m_V0, Cartesian_BindingList);
