@@ -472,7 +472,9 @@ namespace Basic_Astrodynamics
                 throw new Exception("试图求非方阵的行列式");
             double det = 0;
             int factor;
-            // The 2×2 case is the base of the recursion below.
+            // The 1×1 and 2×2 cases are the bases of the recursion below.
+            if (Mat.Row == 1)
+                return Mat[0, 0];
             if (Mat.Row == 2)
             {
                 det = Mat[0, 0] * Mat[1, 1] - Mat[0, 1] * Mat[1, 0];
