@@ -46,7 +46,7 @@ namespace Basic_Astrodynamics
             Kepler[7] = m * (Math.PI / 180.0);
             // True anomaly is computed from slot 6 together with the mean anomaly, and it is
             // stored after the radian conversions above.
-            Kepler[6] = Orbit_Computer.Mean_Anomaly2True_Anomaly(theta, m);
+            Kepler[6] = Orbit_Computer.Mean_Anomaly2True_Anomaly(theta, Kepler[7]);
 
             //进行6根数到RV的转换
             Orbit_Computer.Kepler2RV(Kepler, ref RV);
