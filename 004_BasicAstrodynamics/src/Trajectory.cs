@@ -93,8 +93,8 @@ time2_0 = time2;
 Matrix omega_e = new Matrix(new double[] { 0, 0, 7292115e-11 });
      Matrix tmp = new Matrix(3, 1);
  tmp = Earth.Cartesian2Geodetic(R2_0);
- // Same as the backward pass but with every sign reversed, stepping forward to where the height
- // reaches zero.
+ // Same as the backward pass but stepping forward to where the height reaches zero; the position
+ // step subtracts half the gravity term because it uses the already updated velocity.
  while (tmp[2, 0] > 0)
 {
  if(tmp[2,0]>H[1])
@@ -113,9 +113,9 @@ Matrix W = new Matrix(3, 1);
  V2_0[0, 0] = V2_0[0, 0] + g[0, 0] * step;
 V2_0[1, 0] = V2_0[1, 0] + g[1, 0] * step;
 V2_0[2, 0] = (V2_0[2, 0] + g[2, 0] * step);
-R2_0[0, 0] = R2_0[0, 0] + V2_0[0, 0] * step + 0.5 * g[0, 0] * step * step;
-R2_0[1, 0] = R2_0[1, 0] + V2_0[1, 0] * step + 0.5 * g[1, 0] * step * step;
-R2_0[2, 0] = (R2_0[2, 0] + V2_0[2, 0] * step + 0.5 * g[2, 0] * step * step);
+R2_0[0, 0] = R2_0[0, 0] + V2_0[0, 0] * step - 0.5 * g[0, 0] * step * step;
+R2_0[1, 0] = R2_0[1, 0] + V2_0[1, 0] * step - 0.5 * g[1, 0] * step * step;
+R2_0[2, 0] = (R2_0[2, 0] + V2_0[2, 0] * step - 0.5 * g[2, 0] * step * step);
  tmp = Earth.Cartesian2Geodetic(R2_0);
 time2_0 = time2_0 + step / 86400;
 } }
@@ -451,9 +451,9 @@ public static void Distance(Matrix R0, Matrix R1,ref double Arclen, ref double A
              V[0, 0] = V[0, 0] + g[0, 0] * step;
              V[1, 0] = V[1, 0] + g[1, 0] * step;
              V[2, 0] = V[2, 0] + g[2, 0] * step;
-             R[0, 0] = R[0, 0] + V[0, 0] * step + 0.5 * g[0, 0] * step * step;
-             R[1, 0] = R[1, 0] + V[1, 0] * step + 0.5 * g[1, 0] * step * step;
-             R[2, 0] = R[2, 0] + V[2, 0] * step + 0.5 * g[2, 0] * step * step;
+             R[0, 0] = R[0, 0] + V[0, 0] * step - 0.5 * g[0, 0] * step * step;
+             R[1, 0] = R[1, 0] + V[1, 0] * step - 0.5 * g[1, 0] * step * step;
+             R[2, 0] = R[2, 0] + V[2, 0] * step - 0.5 * g[2, 0] * step * step;
              time2 += step / 86400;
          }
      }
