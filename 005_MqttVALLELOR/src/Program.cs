@@ -57,6 +57,8 @@ namespace Mqtt_VALLELOR
         //客户端订阅的topic收到消息
         static void client_MqttMsgPublishReceived(object sender, MqttMsgPublishEventArgs e)
         {
+            try
+            {
             if (e.Topic == "xyz_topic_parameter") { calc_xyz(Encoding.Default.GetString(e.Message).Split(';')); return; }
             TDSCmd t = TDSCmd.Parser.ParseFrom(e.Message); 
             Console.WriteLine("收到消息 反序列化:" + t + "\r\n");
@@ -82,6 +84,12 @@ namespace Mqtt_VALLELOR
                                                     msg.Arc.ToString(),msg.M.ToString()};
                     calc_tle(str);
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+                Console.WriteLine("client_MqttMsgPublishReceived异常");
             }
         }
         //连接断开自动重连
@@ -129,9 +137,11 @@ namespace Mqtt_VALLELOR
                 port = port_mqtt.ToString();
                 Console.WriteLine(ip + " " + port);
                 client = new MqttClient(ip, int.Parse(port), false, null, null, MqttSslProtocols.None);
-                MqttConnect(ref client);
                 client.MqttMsgPublishReceived += client_MqttMsgPublishReceived;
                 client.ConnectionClosed += client_MqttConnectionClosed;
+                MqttConnect(ref client);
+                if (!client.IsConnected)
+                    client_MqttConnectionClosed(client, EventArgs.Empty);
         }
             catch(Exception eee)
             {
