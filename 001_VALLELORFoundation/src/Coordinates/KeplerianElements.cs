@@ -908,6 +908,7 @@ namespace VALLELOR.Foundation.Coordinates
 				{
 					details.ExtremumValueTolerance = 1E-8;
 				}
+				explorer.Functions.Add(details);
 
 				// A crossing of the threshold 0 is a root of Kepler's equation.
 				details.Thresholds.Add(0.0).ValueTolerance = 1E-8;
