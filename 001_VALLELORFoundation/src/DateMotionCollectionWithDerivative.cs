@@ -130,6 +130,7 @@ namespace VALLELOR.Foundation
             if (m_dates.Count == 0)
             {
                 m_motions = CreateMotions(order, 0);
+                m_immutable = null;
                 return;
             }
             if (allowHigherOrder && order > m_motions.Order)
