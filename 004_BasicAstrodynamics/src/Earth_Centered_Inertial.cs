@@ -124,7 +124,7 @@ namespace Basic_Astrodynamics
                 lat = Math.Atan2(m_Position[2] + ConstantsCollection.r_earth * C * ConstantsCollection.E_earth * Math.Sin(latnew), r);
             } while (Math.Abs(lat - latnew) > 0.0000001);
 
-            double alt = (r / Math.Cos(lat)) - ConstantsCollection.r_earth * C;
+            double alt = r == 0 ? Math.Abs(m_Position[2]) - ConstantsCollection.r_earth_p : (r / Math.Cos(lat)) - ConstantsCollection.r_earth * C;
 
             // The Earth-fixed position at the date, with the geodetic values found above.
             return new Cartesian_LLA(m_Date.Mjd, r * Math.Cos(lon), r * Math.Sin(lon), m_Position[2]) { Latitude_Rad = lat, Longitude_Rad = lon, Altitude_Metre = alt };
