@@ -300,5 +300,51 @@ namespace VALLELOR.Tests
             Assert.Equal(1.2345, tle.MeanMotionDt2 * 1e9, 12);
             Assert.Equal(2.8098, tle.BStarDragTerm * 1e10, 12);
         }
+
+        // A point on the polar axis, 6400 km from the centre: latitude 90°, height above the polar radius.
+        [Fact]
+        public void GeodeticOfAPointOnThePolarAxis()
+        {
+            double lat = 0, lon = 0, alt = 0;
+            Earth.Cartesian2Geodetic(0, 0, 6400000, ref lat, ref lon, ref alt);
+            Assert.Equal(Math.PI / 2, lat, 12);
+            Assert.Equal(6400000 - ConstantsCollection.r_earth_p, alt, 6);
+        }
+
+        [Fact]
+        public void TwoByTwoMatrixInverts()
+        {
+            Matrix inverse = new Matrix(new double[,] { { 1, 2 }, { 3, 4 } }).Invert();
+            Assert.Equal(new[] { -2, 1, 1.5, -0.5 }, new[] { inverse[0, 0], inverse[0, 1], inverse[1, 0], inverse[1, 1] });
+        }
+
+        // A 10 s step forward and one back return to the start (0.5·g·h² is 400 m); the backward step is exact for a constant acceleration.
+        [Fact]
+        public void NumericalSolveStepForwardThenBackReturnsToTheStart()
+        {
+            Matrix R0 = new Matrix(new double[] { 7e6, 0, 0 }), V0 = new Matrix(new double[] { 0, 7000, 1000 }), R = null, V = null, Rb = null, Vb = null;
+            Trajectory.Solve(10, R0, V0, 60000, 60000 + 10 / 86400.0, ref R, ref V);
+            Trajectory.Solve(10, R, V, 60000 + 10 / 86400.0, 60000, ref Rb, ref Vb);
+            Assert.InRange((Rb - R0).Module(0), 0, 10);
+        }
+
+        // 31 exact two-body positions 20 s apart: the fitted state at the middle one is the orbit's.
+        [Fact]
+        public void OrbitDeterminationFromExactPositionsReachesTheOrbit()
+        {
+            double a = 7e6, n = Math.Sqrt(3.986004356e14 / (a * a * a)), t0 = 60000.5;
+            double[] rv = new double[7];
+            var obs = new System.ComponentModel.BindingList<Cartesian_CGI>();
+            for (int k = -15; k <= 15; k++)
+            {
+                Orbit_Computer.Kepler2RV(new double[] { t0, a, 0.02, 1.0, 0.5, 0.3, 0, 1.2 + n * k * 20 }, ref rv);
+                obs.Add(new Cartesian_CGI(t0 + k * 20 / 86400.0, rv[1], rv[2], rv[3]));
+            }
+            Orbit_Computer.Kepler2RV(new double[] { t0, a, 0.02, 1.0, 0.5, 0.3, 0, 1.2 }, ref rv);
+            var od = new Initial_Orbit_Determination(obs);
+            Assert.Equal(t0, od.Mjd_UTCG_Epoch0, 9);
+            for (int i = 0; i < 3; i++)
+                Assert.InRange(od.R0[i, 0] - rv[i + 1], -0.1, 0.1);
+        }
     }
 }

@@ -352,5 +352,66 @@ namespace VALLELOR.Tests
             Assert.True(seen.Value.EqualsEpsilon(new Cartesian(2.0 * Math.Cos(0.5), 2.0 * Math.Sin(0.5), 0.0), 1e-12));
             Assert.True(seen.FirstDerivative.EqualsEpsilon(new Cartesian(-0.2 * Math.Sin(0.5), 0.2 * Math.Cos(0.5), 0.0), 1e-12));
         }
+
+        // At e = 0.99 these Newton iterations do not settle, and the fallback root search must solve Kepler's equation.
+        [Fact]
+        public void KeplerEquationIsSolvedWhereNewtonDoesNotSettle()
+        {
+            double f = EquinoctialElements.MeanLongitudeToEccentricLongitude(0.25, 0.0, 0.99);
+            Assert.InRange(f - 0.99 * Math.Sin(f) - 0.25, -1e-7, 1e-7);
+            double e = KeplerianElements.MeanAnomalyToEccentricAnomaly(5.25, 0.99);
+            Assert.InRange(e - 0.99 * Math.Sin(e) - 5.25, -1e-7, 1e-7);
+        }
+
+        // One degree less thirty seconds is 0°59'30", and ranks below 0°59'40".
+        [Fact]
+        public void AngleLessSecondsEqualsItsBorrowedForm()
+        {
+            DegreesMinutesSeconds angle = new DegreesMinutesSeconds(0, 1, 0, 0.0) - new DegreesMinutesSeconds(0, 0, 0, 30.0);
+            Assert.Equal(new DegreesMinutesSeconds(0, 0, 59, 30.0), angle);
+            Assert.True(angle < new DegreesMinutesSeconds(0, 0, 59, 40.0));
+        }
+
+        [Fact]
+        public void RhumbLineDueNorthOnASphereIsAMeridianArc()
+        {
+            const double r = 6371000.0;
+            var line = new EllipsoidRhumbLine(new Ellipsoid(r), new Cartographic(0.0, 0.0, 0.0), new Cartographic(0.0, Math.PI / 6.0, 0.0));
+            Assert.Equal(r * Math.PI / 6.0, line.SurfaceDistance, 6);
+        }
+
+        [Fact]
+        public void RhumbLineFromHeadingAndDistanceOnASphereEndsAtTheRightLatitude()
+        {
+            const double r = 6371000.0;
+            // 1000 km at a heading of 60°: 500 km along the meridian.
+            var line = new EllipsoidRhumbLine(new Ellipsoid(r), new Cartographic(0.0, 0.2, 0.0), Math.PI / 3.0, 1e6);
+            Assert.Equal(0.2 + 5e5 / r, line.FinalPoint.Latitude, 12);
+        }
+
+        [Fact]
+        public void ConeFromAnExteriorPointTouchesTheEllipsoidOnTheCone()
+        {
+            var position = new Cartesian(5.0, 1.0, 2.0);
+            UnitCartesian axis = (-position).Normalize();
+            Cartesian[] tangents = new Ellipsoid(3.0, 2.0, 1.0).Tangents(position, axis, 0.3);
+            Assert.Equal(2, tangents.Length);
+            foreach (Cartesian tangent in tangents)
+            {
+                Assert.Equal(Math.Cos(0.3), axis.Dot((tangent - position).Normalize()), 6);
+            }
+        }
+
+        [Fact]
+        public void SarVolumeWithSideConesInsideAWideOuterConeHasOneBoundaryWithAHole()
+        {
+            // Looking away from the unit sphere. The 40° fore and aft cones cross the 55° inner cone and lie inside
+            // the 140° outer cone, so the space boundary is the outer circle, and inner, fore and aft cones cut one hole.
+            var transformation = new KinematicTransformation(new Motion<Cartesian>(new Cartesian(0.0, 0.0, 5.0)), new Motion<UnitQuaternion, Cartesian>(UnitQuaternion.Identity, new Cartesian[0]));
+            double degree = Math.PI / 180.0;
+            SensorProjection projection = new SyntheticApertureRadarVolume(55.0 * degree, 140.0 * degree, 40.0 * degree, 40.0 * degree).GetProjection(new Ellipsoid(1.0), transformation);
+            Assert.Equal(1, projection.SpaceBoundaries.Count);
+            Assert.Equal(1, projection.SpaceBoundaries[0].Holes.Count);
+        }
     }
 }

@@ -205,5 +205,82 @@ namespace VALLELOR.Tests
             Assert.Contains("frozen", frozen.Message);
             Assert.Contains(typeof(IDisposable).ToString(), new ServiceNotAvailableException(typeof(IDisposable), null).Message);
         }
+
+        [Fact]
+        public void EvaluatorGroupEvaluatesAScalarChangedAfterItsFirstEvaluator()
+        {
+            EvaluatorGroup group = new EvaluatorGroup();
+            var scalar = new VALLELOR.Foundation.Geometry.ScalarFixed(1.0);
+            scalar.GetEvaluator(group);
+            scalar.Value = 2.0;
+            Assert.Equal(2.0, scalar.GetEvaluator(group).Evaluate(new JulianDate(2451545.0)));
+        }
+
+        /// <summary>Records the thread numbers its workers get.</summary>
+        private sealed class Numbered : ThreadedCalculation
+        {
+            public readonly List<int> Numbers = new List<int>();
+            protected override void ExecuteWorker(int threadNumber) { lock (Numbers) Numbers.Add(threadNumber); }
+        }
+
+        [Fact]
+        public void ThreadedCalculationNumbersItsThreadsFromZeroOnEveryStart()
+        {
+            int savedThreads = ThreadingPolicy.NumberOfThreads;
+            ThreadingPolicy.NumberOfThreads = 2;
+            try
+            {
+                using (Numbered calculation = new Numbered())
+                {
+                    for (int run = 0; run < 2; ++run)
+                    {
+                        calculation.Numbers.Clear();
+                        calculation.Start();
+                        calculation.WaitUntilDone();
+                        Assert.Equal(new[] { 0, 1 }, calculation.Numbers.OrderBy(n => n));
+                    }
+                }
+            }
+            finally
+            {
+                ThreadingPolicy.NumberOfThreads = savedThreads;
+            }
+        }
+
+        [Fact]
+        public void MessageQueueRunsAnItemLeftBehindAFinishItemWhenStartedAgain()
+        {
+            MessageQueue queue = new MessageQueue();
+            ManualResetEvent stopped = new ManualResetEvent(false);
+            queue.MessageQueueStopped += (sender, e) => stopped.Set();
+            int runs = 0;
+            // Both items are drained in one batch by the first start.
+            queue.Terminate();
+            queue.Post(state => ++runs, null);
+            queue.StartInNewThread();
+            Assert.True(stopped.WaitOne(5000));
+            queue.StartInNewThread();
+            queue.TerminateAndWait();
+            Assert.Equal(1, runs);
+        }
+
+        [Fact]
+        public void RecurringTaskRunsAgainWhenTheSchedulerIsStoppedDuringItsRunAndStarted()
+        {
+            RecurringTaskScheduler scheduler = new RecurringTaskScheduler(1);
+            AutoResetEvent started = new AutoResetEvent(false);
+            ManualResetEvent release = new ManualResetEvent(false);
+            scheduler.AddTask(Duration.FromSeconds(60.0), () => { started.Set(); release.WaitOne(); });
+            scheduler.Start();
+            Assert.True(started.WaitOne(5000));
+            Thread stopper = new Thread(scheduler.Stop);
+            stopper.Start();
+            while (scheduler.IsRunning) Thread.Sleep(1);
+            release.Set();
+            stopper.Join();
+            scheduler.Start();
+            Assert.True(started.WaitOne(5000));
+            scheduler.Stop();
+        }
     }
 }

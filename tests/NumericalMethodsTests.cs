@@ -243,5 +243,78 @@ namespace VALLELOR.Tests
             public bool Equals(double x, double y) { return Math.Abs(x - y) <= m_tolerance; }
             public int GetHashCode(double obj) { return 0; }
         }
+
+        private sealed class PerturbedOscillator : DependentVariableDerivatives
+        {
+            public PerturbedOscillator() : base(new[] { 2, 1 }) { }
+            public override bool IsThreadSafe { get { return true; } }
+            public override object Clone(CopyContext context) { return new PerturbedOscillator(); }
+            public override void AddDerivatives(double x, double[] y, DerivativeMode mode, double[] derivatives)
+            {
+                // x'' = -x principal, -3x perturbation: x = sin(2t) / 2 from x = 0, x' = 1.
+                if (mode != DerivativeMode.PerturbationEvaluation)
+                {
+                    derivatives[0] += y[1];
+                    derivatives[1] -= y[0];
+                }
+                if (mode != DerivativeMode.PrincipalEvaluation)
+                    derivatives[1] -= 3.0 * y[0];
+            }
+        }
+
+        [Fact]
+        public void GaussJacksonKeepsThePerturbationInItsHistory()
+        {
+            var integrator = new GaussJacksonIntegrator { SystemOfEquations = new PerturbedOscillator(), InitialStepSize = 0.05 };
+            integrator.Initialize(0.0, new[] { 0.0, 1.0 });
+            for (int i = 0; i < 40; ++i)
+                integrator.Integrate(0.05);
+
+            Assert.Equal(Math.Sin(4.0) / 2.0, integrator.FinalDependentVariableValues[0], 10);
+            Assert.Equal(Math.Cos(4.0), integrator.FinalDependentVariableValues[1], 10);
+        }
+
+        [Fact]
+        public void RotationalInterpolatorGivesTheRateAtASample()
+        {
+            var epoch = new JulianDate(2451545.0);
+            var data = new DateMotionCollection<UnitQuaternion, Cartesian>();
+            for (int t = 0; t <= 600; t += 60)
+                data.Add(epoch.AddSeconds(t), new UnitQuaternion(new ElementaryRotation(AxisIndicator.Third, 0.002 * t)));
+
+            var result = new RotationalMotionInterpolator(InterpolationAlgorithmType.Lagrange, 4, data).GetEvaluator().Evaluate(epoch.AddSeconds(240.0), 1);
+            Assert.True(result.FirstDerivative.EqualsEpsilon(new Cartesian(0.0, 0.0, 0.002), 1e-12));
+        }
+
+        [Fact]
+        public void RotationalInterpolatorStaysInsideItsSegment()
+        {
+            // The attitude jumps by 0.5 rad at the boundary, where two samples share the date.
+            var epoch = new JulianDate(2451545.0);
+            var data = new DateMotionCollection<UnitQuaternion, Cartesian>();
+            for (int t = 0; t <= 300; t += 60)
+                data.Add(epoch.AddSeconds(t), new UnitQuaternion(new ElementaryRotation(AxisIndicator.Third, 0.001 * t)));
+            for (int t = 300; t <= 600; t += 60)
+                data.Add(epoch.AddSeconds(t), new UnitQuaternion(new ElementaryRotation(AxisIndicator.Third, 0.001 * t + 0.5)));
+
+            var result = new RotationalMotionInterpolator(InterpolationAlgorithmType.Lagrange, 5, data, new[] { epoch.AddSeconds(300.0) })
+                .GetEvaluator().Evaluate(epoch.AddSeconds(270.0));
+            var expected = new UnitQuaternion(new ElementaryRotation(AxisIndicator.Third, 0.27));
+            Assert.True(Math.Abs(Math.Abs((result * expected.Conjugate()).W) - 1.0) < 1e-12);
+        }
+
+        [Fact]
+        public void DoubleInterpolatorGivesTheSameValueOnEveryCall()
+        {
+            var epoch = new JulianDate(2451545.0);
+            var data = new DateMotionCollection<double>();
+            for (int t = 0; t <= 600; t += 60)
+                data.Add(epoch.AddSeconds(t), Math.Sin(t / 100.0), Math.Cos(t / 100.0) / 100.0);
+
+            var evaluator = new DoubleMotionInterpolator(InterpolationAlgorithmType.Hermite, 5, data).GetEvaluator();
+            double first = evaluator.Evaluate(epoch.AddSeconds(330.0));
+            evaluator.Evaluate(epoch.AddSeconds(90.0));
+            Assert.Equal(first, evaluator.Evaluate(epoch.AddSeconds(330.0)));
+        }
     }
 }

@@ -202,5 +202,62 @@ namespace VALLELOR.Tests
             Assert.Equal(west, azimuth(Math.PI, 0.0));
             Assert.Equal(east, azimuth(Constants.TwoPi, 3.0 * Math.PI));
         }
+
+        // Cancels once the search has polled it 50 times.
+        private class CancelAfterFiftyPolls : ITrackCalculationProgress
+        {
+            private int m_polls;
+            public bool CancellationPending { get { return ++m_polls > 50; } }
+            public void ReportProgress(int percentProgress, object additionalInformation) { }
+        }
+
+        // A cancelled search caches nothing, so running the same evaluator again finds every interval.
+        [Fact]
+        public void AnEvaluatorRunAgainAfterACancelFindsEveryInterval()
+        {
+            var computation = new AccessComputation { Transmitter = Ground(), Receiver = Satellite() };
+            computation.TransmitterConstraints.Add(new ElevationAngleConstraint(m_earth, 10.0 * Constants.RadiansPerDegree));
+            var span = new TimeIntervalCollection(new TimeInterval(m_start, m_start.AddSeconds(Span)));
+            AccessEvaluator evaluator = computation.GetEvaluator();
+            Assert.Null(evaluator.Evaluate(span, new CancelAfterFiftyPolls()));
+            TimeIntervalCollection expected = computation.GetEvaluator().Evaluate(span, null).SatisfactionIntervals;
+            Assert.True(expected.Count >= 2);
+            Assert.Equal(expected, evaluator.Evaluate(span, null).SatisfactionIntervals);
+        }
+
+        // Searching against the links, from C back to A over A->B->C, passes by C's own outbound link C->D.
+        [Fact]
+        public void PathsAgainstTheLinksFollowInboundLinks()
+        {
+            Platform a = new Platform("a"), b = new Platform("b"), c = new Platform("c"), d = new Platform("d");
+            var ab = new LinkInstantaneous(a, b);
+            var bc = new LinkInstantaneous(b, c);
+            var graph = new LinkGraph();
+            graph.AddLink(ab);
+            graph.AddLink(bc);
+            graph.AddLink(new LinkInstantaneous(c, d));
+            LinkPath[] paths = graph.FindAllPaths(c, a, LinkGraphDirection.Receive);
+            Assert.Single(paths);
+            Assert.Equal(2, paths[0].Count);
+            Assert.Same(bc, paths[0][0]);
+            Assert.Same(ab, paths[0][1]);
+            Assert.Empty(graph.FindAllPaths(b, d, LinkGraphDirection.Receive));
+        }
+
+        // Without sampling suggestions a zone constraint on a satellite still follows it through the zone.
+        [Fact]
+        public void CartographicZoneWithoutSamplingSuggestionsFollowsTheSatellite()
+        {
+            Platform satellite = Satellite();
+            Func<bool, TimeIntervalCollection> zone = suggest =>
+            {
+                var constraint = new CartographicZoneConstraint(satellite, m_earth, 0.2, 0.6, -2.0, -1.0, true);
+                constraint.Sampling.UseFunctionSamplingSuggestion = suggest;
+                return constraint.GetEvaluator().Evaluate(new TimeIntervalCollection(new TimeInterval(m_start, m_start.AddSeconds(Span))), null).SatisfactionIntervals;
+            };
+            TimeIntervalCollection suggested = zone(true);
+            Assert.NotEmpty(suggested);
+            Assert.True(suggested.EqualsEpsilon(zone(false), 0.1));
+        }
     }
 }

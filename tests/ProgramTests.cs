@@ -31,8 +31,14 @@ namespace VALLELOR.Tests
         private readonly BlockingCollection<MqttMsgPublishEventArgs> inbox = new BlockingCollection<MqttMsgPublishEventArgs>();
         private Process broker, program;
         private readonly MqttClient client;
+        private readonly ManualResetEventSlim up = new ManualResetEventSlim(), refused = new ManualResetEventSlim();
 
-        public ProgramFixture()
+        public ProgramFixture() : this(true)
+        {
+        }
+
+        /// <summary>With brokerFirst false the program starts before mosquitto.</summary>
+        internal ProgramFixture(bool brokerFirst)
         {
             try
             {
@@ -50,6 +56,12 @@ namespace VALLELOR.Tests
                 File.WriteAllText(Path.Combine(dir, "config.ini"), "[role]\nlevel1=1\nlevel2=2\nlevel3=3\n\n[mqtt-local]\nserver=127.0.0.1\nport=" + port + "\n");
                 File.WriteAllText(Path.Combine(dir, "mosquitto.conf"), "listener " + port + " 127.0.0.1\nallow_anonymous true\n");
 
+                if (!brokerFirst)
+                {
+                    StartProgram();
+                    if (!refused.Wait(Wait))
+                        throw new TimeoutException("The program did not try the broker.");
+                }
                 broker = Start("mosquitto", "-c mosquitto.conf", false);
                 client = new MqttClient("127.0.0.1", port, false, null, null, MqttSslProtocols.None);
                 for (var watch = Stopwatch.StartNew(); !client.IsConnected; Thread.Sleep(100))
@@ -60,10 +72,8 @@ namespace VALLELOR.Tests
                 client.MqttMsgPublishReceived += (s, e) => inbox.Add(e);
                 client.Subscribe(new[] { AnswerTopic, "xyz_topic_response" }, new byte[] { 0, 0 });
 
-                program = Start("mono", "Mqtt_VALLELOR.exe", true);
-                var up = new ManualResetEventSlim();
-                program.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("Connect state:True")) up.Set(); };
-                program.BeginOutputReadLine();
+                if (brokerFirst)
+                    StartProgram();
                 if (!up.Wait(Wait))
                     throw new TimeoutException("The program did not connect to the broker.");
             }
@@ -72,6 +82,17 @@ namespace VALLELOR.Tests
                 Dispose();
                 throw;
             }
+        }
+
+        private void StartProgram()
+        {
+            program = Start("mono", "Mqtt_VALLELOR.exe", true);
+            program.OutputDataReceived += (s, e) =>
+            {
+                if (e.Data != null && e.Data.StartsWith("Connect state:True")) up.Set();
+                if (e.Data != null && e.Data.StartsWith("MqttConnect")) refused.Set();
+            };
+            program.BeginOutputReadLine();
         }
 
         private Process Start(string file, string arguments, bool readOutput)
@@ -211,6 +232,14 @@ namespace VALLELOR.Tests
             none.PointCollect = 0;
             var answer = fixture.Ask(ProgramFixture.Command(TDSCmd.Types.IID.VallelorReport, empty), ProgramFixture.Command(TDSCmd.Types.IID.VallelorReport, none), Xyz);
             Assert.Equal("xyz_topic_response", answer.Topic);
+        }
+
+        // Started before its broker, the program waits for it and then answers.
+        [Fact]
+        public void ProgramStartedBeforeItsBrokerAnswersOnceTheBrokerIsUp()
+        {
+            using (var late = new ProgramFixture(false))
+                Assert.Equal("xyz_topic_response", late.Ask(Xyz).Topic);
         }
     }
 }

@@ -166,5 +166,12 @@ namespace VALLELOR.Tests
             Assert.Equal(3.0, collection.Motions[2].FirstDerivative);
             Assert.Equal(1, collection.Motions[2].Order);
         }
+
+        [Fact]
+        public void GpsZCountsCountTheStepsOfOneAndAHalfSecondsIntoTheDay()
+        {
+            // 4.5 s into Sunday of week 0 is three Z counts of 1.5 s.
+            Assert.Equal(3L, new GlobalPositioningSystemDate(0, DayOfWeek.Sunday, 4.5).ZCounts);
+        }
     }
 }
