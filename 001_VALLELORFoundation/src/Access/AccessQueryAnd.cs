@@ -669,8 +669,8 @@ namespace VALLELOR.Foundation.Access
                 throw new ArgumentNullException(CoreLocalization.NullTimeObserver);
             }
 
-            List<LinkDelayEvaluator> observerToConstraintEvaluators = new List<LinkDelayEvaluator>(Queries.Count);
             List<LinkDelayEvaluator> constraintToObserverEvaluators = new List<LinkDelayEvaluator>(Queries.Count);
+            List<LinkDelayEvaluator> observerToConstraintEvaluators = new List<LinkDelayEvaluator>(Queries.Count);
             List<AccessEvaluator> evaluators = new List<AccessEvaluator>(Queries.Count);
 
             // Sort queries to improve performance of query evaluators.
@@ -696,8 +696,8 @@ namespace VALLELOR.Foundation.Access
                 ILinkConstraint linkConstraint = query as ILinkConstraint;
 
                 System.IServiceProvider evaluatesFrom = timeObserver;
-                LinkDelayEvaluator observerToConstraintEvaluator = null;
                 LinkDelayEvaluator constraintToObserverEvaluator = null;
+                LinkDelayEvaluator observerToConstraintEvaluator = null;
                 // Without a time observer, no delay evaluators are built and each query is
                 // evaluated from a null observer.
                 if (timeObserver != null)
@@ -717,11 +717,11 @@ namespace VALLELOR.Foundation.Access
                             }
                             if (path.Count != 0)
                             {
-                                constraintToObserverEvaluator = new AddDelaysEvaluator(group, timeObserver, path);
+                                observerToConstraintEvaluator = new AddDelaysEvaluator(group, timeObserver, path);
                                 // The same path object is reversed in place to build the opposite
                                 // direction.
                                 path.Reverse();
-                                observerToConstraintEvaluator = new AddDelaysEvaluator(group, evaluatesFrom, path);
+                                constraintToObserverEvaluator = new AddDelaysEvaluator(group, evaluatesFrom, path);
                             }
                         }
                     }
@@ -753,9 +753,9 @@ namespace VALLELOR.Foundation.Access
                             }
                             if (path.Count != 0)
                             {
-                                constraintToObserverEvaluator = new AddDelaysEvaluator(group, timeObserver, path);
+                                observerToConstraintEvaluator = new AddDelaysEvaluator(group, timeObserver, path);
                                 path.Reverse();
-                                observerToConstraintEvaluator = new AddDelaysEvaluator(group, evaluatesFrom, path);
+                                constraintToObserverEvaluator = new AddDelaysEvaluator(group, evaluatesFrom, path);
                             }
                         }
                     }
@@ -763,8 +763,8 @@ namespace VALLELOR.Foundation.Access
                     {
                         // Neither a single-object nor a link constraint: evaluated from the time
                         // observer with no delay.
-                        observerToConstraintEvaluator = null;
                         constraintToObserverEvaluator = null;
+                        observerToConstraintEvaluator = null;
                         evaluatesFrom = timeObserver;
                     }
                 }
@@ -773,11 +773,11 @@ namespace VALLELOR.Foundation.Access
                 AccessEvaluator queryEvaluator = queryArray[i].GetEvaluator(evaluatesFrom, group);
                 evaluators.Add(queryEvaluator);
                 // All three lists receive exactly one entry per query, keeping them index-aligned.
-                observerToConstraintEvaluators.Add(observerToConstraintEvaluator);
                 constraintToObserverEvaluators.Add(constraintToObserverEvaluator);
+                observerToConstraintEvaluators.Add(observerToConstraintEvaluator);
             }
 
-            return new AccessQueryAndEvaluator(evaluators, constraintToObserverEvaluators, observerToConstraintEvaluators);
+            return new AccessQueryAndEvaluator(evaluators, observerToConstraintEvaluators, constraintToObserverEvaluators);
         }
 
         /// <summary>
