@@ -149,7 +149,7 @@ namespace VALLELOR.Foundation.Platforms
         /// should represent the target surface location.
         /// </param>
         /// <param name="focalConstant">
-        /// The result of <see cref="ImagingDeviceExtension.FocalLength"/> divided by <see cref="ImagingDeviceExtension.DetectorPitch"/> for the pixel location.
+        /// The result of <see cref="ImagingDeviceExtension.DetectorPitch"/> divided by <see cref="ImagingDeviceExtension.FocalLength"/> for the pixel location.
         /// </param>
         /// <returns>
         /// Returns the ground sample distance, in meters.

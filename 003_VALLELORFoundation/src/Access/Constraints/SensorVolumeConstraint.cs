@@ -355,9 +355,9 @@ namespace VALLELOR.Foundation.Access.Constraints
         /// <returns>next suggested sample time</returns>
         private static JulianDate GetConeAngleSampleSuggestion(JulianDate date, RealValuedScalarFunction<Cartesian> function, Motion<Cartesian> relativeMotion)
         {
-            // The enclosure function is applied to the rate part of the motion, so its absolute
-            // value is used as an angular rate in radians per unit time; the sign only tells
-            // direction and does not affect step size.
+            // The enclosure function is applied to the position, so its absolute value is the
+            // angle to the cone boundary in radians; the sign only tells inside from outside and
+            // does not affect step size.
             double relativeRate = Math.Abs(function.Invoke(relativeMotion.Value));
             double radiansPerSample;
 
