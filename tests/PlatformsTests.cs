@@ -162,7 +162,7 @@ namespace VALLELOR.Tests
         }
 
         // Near the nadir the in-plane angle turns far faster than the line of sight. The interval
-        // is the one the issue found by sampling and bisection (python sgp4).
+        // is the one found independently by sampling and bisection (python sgp4).
         [Fact]
         public void AngleInPlaneFindsAnIntervalWhereTheLineOfSightTurnsSlowly()
         {
