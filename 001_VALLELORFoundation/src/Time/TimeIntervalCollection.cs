@@ -1,123 +1,138 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using VALLELOR.Foundation.Infrastructure;
 
 namespace VALLELOR.Foundation.Time
 {
     /// <summary>
-    /// Describes sequential collections of intervals.
+    /// Represents an ordered collection of <see cref="TimeInterval">TimeIntervals</see>.  
     /// </summary>
-    /// <typeparam name="T">The type of the data associated with each time interval.</typeparam>
-    public sealed class TimeIntervalCollection<T> : IList<TimeInterval<T>>, IList, IEquatable<TimeIntervalCollection<T>>, IFreezable
+    /// <remarks>
+    /// The set of intervals may be open, closed, or half-open and each interval may have different types.
+    /// The intervals may not overlap (at all), however they may be adjacent
+    /// when one interval is closed and the next is open or half-open.
+    /// Instance of collections can be augmented with data using the <see cref="AddData{T}"/> method.
+    /// </remarks>
+    public sealed class TimeIntervalCollection : IList<TimeInterval>, System.Collections.IList, IEquatable<TimeIntervalCollection>, IFreezable
     {
-        /// <summary>
-        /// Shared and frozen, so any change made through Empty or Infinite throws
-        /// ObjectFrozenException.
-        /// </summary>
-        [CSToJavaShareAmongAllGenericInstantiations]
-        private static readonly TimeIntervalCollection<T> s_empty = CreateEmpty();
+        #region Fields
 
-        [CSToJavaShareAmongAllGenericInstantiations]
-        private static readonly TimeIntervalCollection<T> s_infinite = CreateInfinite();
-        /// <summary>
-        /// Static fields initialize in textual order, so Empty and Infinite are built while this
-        /// comparer is still null. Their construction must stay on paths that never search; adding
-        /// one interval to an empty collection only appends.
-        /// </summary>
-        [CSToJavaShareAmongAllGenericInstantiations]
-        private static readonly TimeIntervalStartDateComparer s_timeIntervalStartDateComparer = new TimeIntervalStartDateComparer();
-
+        private readonly List<TimeInterval> m_intervals = new List<TimeInterval>();
         private bool m_readOnly;
-        private readonly List<TimeInterval<T>> m_intervals = new List<TimeInterval<T>>();
+        #endregion
 
         /// <summary>
-        /// Gets an empty, read-only, TimeIntervalCollection, where <see cref="IsEmpty"/> is <see langword="true"/>.
+        /// Returns an empty <see cref="TimeIntervalCollection"/>.
         /// </summary>
-        public static TimeIntervalCollection<T> Empty { get { return s_empty; } }
+        /// <returns>An empty <see cref="TimeIntervalCollection"/>.</returns>
+        /// <remarks>
+        /// An empty instance is readonly such that <see cref="IsFrozen"/> is true, and
+        /// attempting to modify the returned instance will throw an <see cref="ObjectFrozenException"/>.
+        /// </remarks>
+        public static TimeIntervalCollection Empty
+        {
+            get
+            {
+                //sandcastle_begin
+                return s_empty;
+                //sandcastle_end
+            }
+        }
 
         /// <summary>
-        /// Gets an infinite, read-only, TimeIntervalCollection, where <see cref="IsInfinite"/> is <see langword="true"/>.
+        /// Returns a <see cref="TimeIntervalCollection"/> that covers all time from <see cref="JulianDate.MinValue"/> to 
+        /// <see cref="JulianDate.MaxValue"/>.
         /// </summary>
-        public static TimeIntervalCollection<T> Infinite { get { return s_infinite; } }
+        /// <returns>A <see cref="TimeIntervalCollection"/> covering all time.</returns>
+        /// <remarks>
+        /// The returned instance is readonly such that <see cref="IsFrozen"/> is true, and
+        /// attempting to modify the returned instance will throw an <see cref="ObjectFrozenException"/>.
+        /// </remarks>
+        public static TimeIntervalCollection Infinite
+        {
+            get
+            {
+                //sandcastle_begin
+                return s_infinite;
+                //sandcastle_end
+            }
+        }
 
         /// <summary>
-        /// Gets whether this interval collection is empty, or if <see cref="Count"/>
-        /// is <c>0</c>.
+        /// Returns true if this instance is empty.
         /// </summary>
-        public bool IsEmpty { get { return m_intervals.Count == 0; } }
+        public bool IsEmpty
+        {
+            get
+            {
+                return m_intervals.Count == 0;
+            }
+        }
 
         /// <summary>
-        /// Gets whether this interval collection's start date is <see cref="JulianDate.MinValue"/>
-        /// and its stop date is <see cref="JulianDate.MaxValue"/>.
+        /// Gets whether this contains all time (from <see cref="JulianDate.MinValue"/> to <see cref="JulianDate.MaxValue"/>).
         /// </summary>
         public bool IsInfinite
         {
             get
             {
-                // Exactly one interval covering the full date range; endpoint inclusion is not
-                // checked.
-                return m_intervals.Count == 1
-                       && m_intervals[0].Start <= JulianDate.MinValue
-                       && m_intervals[0].Stop >= JulianDate.MaxValue;
+                // Uses <= and >= and ignores endpoint inclusion, so a single interval reaching
+                // both limits counts even if it is open at either end.
+                return m_intervals.Count == 1 && m_intervals[0].Start <= JulianDate.MinValue && m_intervals[0].Stop >= JulianDate.MaxValue;
             }
         }
- 
-        /// <summary>
-        /// Gets the number of intervals contained in this collection.
-        /// </summary>
-        public int Count { get { return m_intervals.Count; } }
 
         /// <summary>
-        /// <para>
-        /// Gets whether the object is frozen.  If the object is frozen,
-        /// its <see cref="Freeze">Freeze</see> method has been called and the object is now read-only
-        /// and can no longer be modified.  In general, objects are frozen whenever we believe that freezing
-        /// the object improves performance, usually because we are going to expose a reference to that object to
-        /// the user and don't want the user to modify the object.
-        /// </para>
-        /// <para>
-        /// If a method modifies a frozen object, an <see cref="ObjectFrozenException"/> is thrown.
-        /// </para>
+        /// Gets the number of intervals in this collection.
         /// </summary>
-        public bool IsFrozen { get { return m_readOnly; } }
+        public int Count
+        {
+            get
+            {
+                return m_intervals.Count;
+            }
+        }
 
         /// <summary>
-        /// Gets the interval at the specified <paramref name="index"/>.
+        /// Gets whether this collection is frozen.
         /// </summary>
-        /// <param name="index">The zero-based interval index.</param>
-        /// <returns>The interval at the specified <paramref name="index"/>.</returns>
-        /// <exception cref="ArgumentOutOfRangeException">
-        /// <paramref name="index"/> is less than <c>0</c> or greater than or equal to <see cref="Count"/>..
-        /// </exception>
-        public TimeInterval<T> this[int index] { get { return m_intervals[index]; } }
+        public bool IsFrozen
+        {
+            get { return m_readOnly; }
+        }
 
         /// <summary>
-        /// Gets the earliest start in this collection.
+        /// Returns the interval at the specified zero-based index.
         /// </summary>
-        /// <exception cref="InvalidOperationException">
-        /// This interval collection <see cref="IsEmpty">is empty</see>.
-        /// </exception>
+        /// <param name="index">The zero-based index to get.</param>
+        /// <returns>The interval at the specified index.</returns>
+        public TimeInterval this[int index]
+        {
+            get
+            {
+                return m_intervals[index];
+            }
+        }
+
+        /// <summary>
+        /// The start of this collection.
+        /// </summary>
         public JulianDate Start
         {
             get
             {
                 if (IsEmpty)
                 {
-                    throw new InvalidOperationException(CoreLocalization.TimeIntervalsEmpty);
+                    throw new InvalidOperationException(CoreLocalization.TimeIntervalsEmpty);                    
                 }
-                   
-                // The list is sorted by start, so the first interval holds the earliest start.
+                // Returns the first start even when that interval excludes it.
                 return m_intervals[0].Start;
-            }
+            }      
         }
 
         /// <summary>
-        /// Gets the latest stop in this collection.
+        /// The end of this collection.
         /// </summary>
-        /// <exception cref="InvalidOperationException">
-        /// This interval collection <see cref="IsEmpty">is empty</see>.
-        /// </exception>
         public JulianDate Stop
         {
             get
@@ -126,586 +141,434 @@ namespace VALLELOR.Foundation.Time
                 {
                     throw new InvalidOperationException(CoreLocalization.TimeIntervalsEmpty);
                 }
-                
-                // Intervals do not overlap, so the last one in start order also stops last.
-                return m_intervals[m_intervals.Count - 1].Stop;
+                return m_intervals[m_intervals.Count - 1].Stop; 
             }
         }
 
-        #region Construction
+        #region Interface Implementations
+
+        #region IEnumerable Implementations
+
+        #region Excluded from JavaDoc comments
+        /// <summary>
+        /// Returns an enumerator that iterates through the collection.
+        /// </summary>
+        /// <returns>An enumerator that can be used to iterate through the collection.</returns>
+        /// <seealso cref="System.Collections.Generic.IEnumerable{T}"/>
+        /// <seealso cref="System.Collections.IEnumerable"/>
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+        #endregion
+
+        #region Excluded from JavaScript API documentation
+        /// <summary>
+        /// Returns a value indicating whether access to this collection is synchronized 
+        /// (thread safe).
+        /// </summary>
+        [CSToJavaExclude]
+        bool System.Collections.ICollection.IsSynchronized
+        {
+            get { return false; }
+        }
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="TimeIntervalCollection{T}"/> class.
+        /// Copies the entire contents to a one-dimensional array. 
+        /// </summary>
+        /// <param name="array">The destination array.</param>
+        /// <param name="index">
+        /// The zero-based index in array at which copying begins.
+        /// </param>
+        /// <seealso cref="System.Collections.ICollection.CopyTo"/>
+        [CSToJavaExclude]
+        void System.Collections.ICollection.CopyTo(Array array, int index)
+        {
+            ((System.Collections.ICollection)m_intervals).CopyTo(array, index);
+        }
+
+        /// <summary>
+        /// Gets an object that can be used to synchronize access to the collection.
+        /// </summary>
+        [CSToJavaExclude]
+        object System.Collections.ICollection.SyncRoot
+        {
+            get { return ((System.Collections.ICollection)m_intervals).SyncRoot; }
+        }
+        #endregion
+
+        #endregion
+
+        #region IList Implementations
+        #region Excluded from JavaDoc comments
+        /// <summary>
+        /// Determines whether the IList contains a specific value.
+        /// </summary>
+        /// <param name="value">The object to locate in the <see cref="IList"/>.</param>
+        /// <returns>true if the <see cref="Object"/> is found in the <see cref="IList"/>; 
+        /// otherwise, false.</returns>
+        /// <seealso cref="System.Collections.IList.Contains"/>
+        [CSToJavaExclude]
+        bool System.Collections.IList.Contains(object value)
+        {
+            return ((System.Collections.IList)this).IndexOf(value) >= 0;
+        }
+
+
+        /// <summary>
+        /// Adds an item to the collection.  The value must be of type <see cref="TimeInterval"/>.
+        /// </summary>
+        /// <returns>
+        /// The position at which the value has been added.
+        /// </returns>
+        /// <param name="value">The value to add.</param>
+        /// <exception cref="System.InvalidCastException">
+        /// Thrown if <paramref name="value"/> is not of type <see cref="TimeInterval"/>.
+        /// </exception>
+        /// <seealso cref="System.Collections.IList.Add"/>
+        [CSToJavaExclude]
+        int System.Collections.IList.Add(object value)
+        {
+            Add((TimeInterval)value);
+            return Count - 1;
+        }
+
+        /// <summary>
+        /// Determines the index of a specific item in the IList.
+        /// </summary>
+        /// <param name="value">The object to locate in the IList.</param>
+        /// <returns>The index of value if found in the list; otherwise, -1.</returns>
+        /// <seealso cref="System.Collections.IList.IndexOf"/>
+        [CSToJavaExclude]
+        int System.Collections.IList.IndexOf(object value)
+        {
+            TimeInterval timeInterval = value as TimeInterval;
+            if (timeInterval != null)
+            {
+                return IndexOf(timeInterval);
+            }
+            return -1;
+        }
+
+
+        /// <summary>
+        /// Removes the first occurrance of a specific object from the IList.
+        /// </summary>
+        /// <param name="value">The object to remove from the IList.</param>
+        /// <seealso cref="System.Collections.IList.Remove"/>
+        [CSToJavaExclude]
+        void System.Collections.IList.Remove(object value)
+        {
+            TimeInterval timeInterval = value as TimeInterval;
+            if (timeInterval != null)
+            {
+                Remove(timeInterval);
+            }
+        }
+
+        /// <summary>
+        /// Inserts an item into the collection.  The item is added to the collection by
+        /// performing a union, regardless of the specified index.
+        /// </summary>
+        /// <param name="index">The zero-based index at which value should be inserted.</param>
+        /// <param name="value">The item to insert into the list.</param>
+        /// <seealso cref="System.Collections.IList.Insert"/>
+        [CSToJavaExclude]
+        void System.Collections.IList.Insert(int index, object value)
+        {
+            ((IList<TimeInterval>)this).Insert(index, (TimeInterval)value);
+        }
+        #endregion
+
+        #region Excluded from JavaScript API documentation
+
+        /// <summary>
+        /// Gets whether this collection is read-only.
+        /// </summary>
+        [CSToJavaExclude]
+        bool System.Collections.IList.IsReadOnly
+        {
+            get { return IsFrozen; }
+        }
+
+        /// <summary>
+        /// Gets whether this collection has a fixed size.
+        /// </summary>
+        [CSToJavaExclude]
+        bool System.Collections.IList.IsFixedSize
+        {
+            get { return false; }
+        }
+
+        /// <summary>
+        /// Gets and sets the value at the specified index.
+        /// </summary>
+        [CSToJavaExclude]
+        object System.Collections.IList.this[int index]
+        {
+            get
+            {
+                return this[index];
+            }
+            set
+            {
+                throw new NotSupportedException();
+            }
+        }
+        #endregion
+        #endregion
+
+        #region Rebuilding Lists
+
+        /// <summary>
+        /// Constructs an empty TimeIntervalCollection.
         /// </summary>
         public TimeIntervalCollection()
         {
-            m_intervals = new List<TimeInterval<T>>();
+            m_intervals = new List<TimeInterval>();
         }
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="TimeIntervalCollection{T}"/> class.
+        /// Constructs a clone of the specified collection.
         /// </summary>
-        /// <param name="collection">The collection of time intervals to add to this new object.</param>
-        public TimeIntervalCollection(TimeIntervalCollection<T> collection)
+        /// <param name="collection">The collection from which to construct.</param>
+        public TimeIntervalCollection(TimeIntervalCollection collection)
         {
-            // Copied as is. The source is already sorted and joined, so no Add pass is needed. A
-            // null collection throws ArgumentNullException from the List constructor.
-            m_intervals = new List<TimeInterval<T>>(collection);
+            //m_intervals can never be null because the TimeIntervalCollection does not allow null intervals
+            //and it always has the invariant that it only has non-empty intervals.
+            //so we do not need to check if m_intervals is null.            
+            m_intervals = new List<TimeInterval>(collection);
         }
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="TimeIntervalCollection{T}"/> class.
+        /// Constructs a collection containing the specified interval.
         /// </summary>
-        /// <param name="collection">The collection of time intervals to add to this new object.</param>
-        /// <param name="data">Additional data to associate with the new interval.</param>
-        public TimeIntervalCollection(TimeIntervalCollection collection, T data)
-        {
-            m_intervals = new List<TimeInterval<T>>(collection.Count);
-            for (int i = 0; i < collection.Count; ++i)
-            {
-                // Appended directly rather than through Add, so the source order is kept and no
-                // joining takes place.
-                m_intervals.Add(collection[i].AddData(data));
-            }
-        }
-
-        /// <summary>
-        /// Initializes a new instance of the <see cref="TimeIntervalCollection{T}"/> class.
-        /// </summary>
-        /// <param name="interval">The time interval to add to this object.</param>
-        public TimeIntervalCollection(TimeInterval<T> interval) : this()
+        /// <param name="interval">The interval to use in constructing this collection.</param>
+        public TimeIntervalCollection(TimeInterval interval) : this()
         {
             // Goes through Add, so an empty interval yields an empty collection.
             Add(interval);
         }
 
-        private TimeIntervalCollection(TimeIntervalCollection<T> collection, TimeStandard timeStandard)
+      
+
+        /// <summary>
+        /// Private constructor where added intervals get converted to the desired
+        /// time standard.
+        /// </summary>
+        /// <param name="collection">The collection to convert.</param>
+        /// <param name="timeStandard">The standard to use.</param>
+        private TimeIntervalCollection(TimeIntervalCollection collection, TimeStandard timeStandard)
         {
-            m_intervals = new List<TimeInterval<T>>(collection.Count);
-            foreach (TimeInterval<T> item in collection)
+            //m_intervals can never be null because the TimeIntervalCollection does not allow null intervals
+            //and it always has the invariant that it only has non-empty intervals.
+            //so we do not need to check if m_intervals is null.         
+            m_intervals = new List<TimeInterval>(collection.Count);
+            // Intervals are converted one by one and stored directly, bypassing Add, so nothing is
+            // merged or re-sorted. The result is not frozen even when the source is.
+            foreach (TimeInterval interval in collection)
             {
-                // Converted intervals are appended directly in source order, without joining.
-                m_intervals.Add(item.ToTimeStandard(timeStandard));
+                m_intervals.Add(interval.ToTimeStandard(timeStandard));
             }
         }
 
-        #endregion
-
-        #region Manipulation
-
         /// <summary>
-        /// Adds the events from the specified <paramref name="collection"/>
-        /// of time intervals to this object's collection, combining intervals
-        /// as necessary using a default data comparer.
+        /// Adds the specified collection to this collection by performing a union on the contents of the two collections.
         /// </summary>
-        /// <param name="collection">The collection of time intervals to add to this collection.</param>
-        /// <exception cref="ObjectFrozenException">
-        /// The interval collection is <see cref="IsFrozen">frozen</see>.
-        /// </exception>
-        public void Add(TimeIntervalCollection<T> collection)
+        /// <param name="collection">The TimeIntervalCollection to add.</param>
+        /// <exception cref="ObjectFrozenException">Thrown if this object is frozen.</exception>
+        public void Add(TimeIntervalCollection collection)
         {
-            Add(collection, TimeInterval<T>.DefaultComparer);
-        }
-
-        /// <summary>
-        /// Adds the events from the specified <paramref name="collection"/>
-        /// of time intervals to this object's collection, combining intervals
-        /// as necessary.
-        /// </summary>
-        /// <param name="collection">The collection of time intervals to add to this collection.</param>
-        /// <param name="dataComparer">The equality comparer to use to determine if <see cref="VALLELOR.Foundation.Time.TimeInterval{T}.Data"/> is equal.</param>
-        /// <exception cref="ObjectFrozenException">
-        /// The interval collection is <see cref="IsFrozen">frozen</see>.
-        /// </exception>
-        /// <exception cref="ArgumentNullException">
-        /// <paramref name="dataComparer"/> is <see langword="null"/>.
-        /// </exception>
-        public void Add(TimeIntervalCollection<T> collection, IEqualityComparer<T> dataComparer)
-        {
-            // The frozen check runs first, so a frozen collection throws even for a null or empty
-            // argument.
             if (IsFrozen)
             {
                 throw new ObjectFrozenException(this);
             }
-
-            // A null collection adds nothing.
-            if (collection != null)
-            {
-                foreach (TimeInterval<T> item in collection)
-                {
-                    Add(item, dataComparer);
-                }
-            }
-        }
-
-        /// <summary>
-        /// Adds the events from the specified <paramref name="collection"/>
-        /// of time intervals to this object's collection, combining intervals
-        /// as necessary using a default data comparer.
-        /// </summary>
-        /// <param name="collection">The collection of time intervals to add to this collection.</param>
-        /// <param name="data">Additional data to associate with each new interval.</param>
-        /// <exception cref="ObjectFrozenException">
-        /// The interval collection is <see cref="IsFrozen">frozen</see>.
-        /// </exception>
-        public void Add(TimeIntervalCollection collection, T data)
-        {
-            Add(collection, data, TimeInterval<T>.DefaultComparer);
-        }
-
-        /// <summary>
-        /// Adds the events from the specified <paramref name="collection"/>
-        /// of time intervals to this object's collection, combining intervals
-        /// as necessary.
-        /// </summary>
-        /// <param name="collection">The collection of time intervals to add to this collection.</param>
-        /// <param name="data">Additional data to associate with each new interval.</param>
-        /// <param name="dataComparer">The equality comparer to use to determine if <see cref="VALLELOR.Foundation.Time.TimeInterval{T}.Data"/> is equal.</param>
-        /// <exception cref="ObjectFrozenException">
-        /// The interval collection is <see cref="IsFrozen">frozen</see>.
-        /// </exception>
-        /// <exception cref="ArgumentNullException">
-        /// <paramref name="dataComparer"/> is <see langword="null"/>.
-        /// </exception>
-        public void Add(TimeIntervalCollection collection, T data, IEqualityComparer<T> dataComparer)
-        {
-            // Same order as above: the frozen check comes before the null check.
-            if (IsFrozen)
-            {
-                throw new ObjectFrozenException(this);
-            }
-
+            // The frozen check runs first, so a frozen target throws even for null or empty input;
+            // null is otherwise ignored.
             if (collection != null)
             {
                 foreach (TimeInterval interval in collection)
                 {
-                    Add(interval.AddData(data), dataComparer);
+                    Add(interval);
                 }
             }
         }
 
         /// <summary>
-        /// <para>
-        /// Adds an item to the end of the <see cref="TimeIntervalCollection{T}"/>
-        /// with default data comparer.
-        /// </para>
-        /// <para>
-        /// If <paramref name="item"/> overlaps any existing
-        /// intervals in the collection, the two intervals are combined if their
-        /// data is identical as described by the specified <see cref="IEqualityComparer{T}"/> method parameter. Otherwise the new interval will partially
-        /// overwrite any overlapping portion of the existing interval, and the
-        /// existing interval is split into two pieces.
-        /// </para>
+        /// Adds the specified interval to this collection by performing a union on the existing intervals and the added interval.
         /// </summary>
-        /// <param name="item">The time interval to add to the end of the <see cref="TimeIntervalCollection{T}"/>.</param>
-        /// <exception cref="ObjectFrozenException">
-        /// The interval collection is <see cref="IsFrozen">frozen</see>.
-        /// </exception>
-        public void Add(TimeInterval<T> item)
-        {
-            Add(item, TimeInterval<T>.DefaultComparer);
-        }
-
-        /// <summary>
-        /// <para>
-        /// Adds an item to the end of the <see cref="TimeIntervalCollection{T}"/>.
-        /// </para>
-        /// <para>
-        /// If <paramref name="item"/> overlaps any existing
-        /// intervals in the collection, the two intervals are combined if their
-        /// data is identical as described by the specified <see cref="IEqualityComparer{T}"/> method parameter. Otherwise the new interval will partially
-        /// overwrite any overlapping portion of the existing interval, and the
-        /// existing interval is split into two pieces.
-        /// </para>
-        /// </summary>
-        /// <param name="item">The time interval to add to the end of the <see cref="TimeIntervalCollection{T}"/>.</param>
-        /// <param name="dataComparer">The equality comparer to use to determine if <see cref="VALLELOR.Foundation.Time.TimeInterval{T}.Data"/> is equal.</param>
-        /// <exception cref="ObjectFrozenException">
-        /// The interval collection is <see cref="IsFrozen">frozen</see>.
-        /// </exception>
-        public void Add(TimeInterval<T> item, IEqualityComparer<T> dataComparer)
+        /// <param name="item">The time interval to add.</param>
+        /// <exception cref="ObjectFrozenException">Thrown if this object is frozen.</exception>
+        public void Add(TimeInterval item)
         {
             if (IsFrozen)
             {
                 throw new ObjectFrozenException(this);
             }
 
-            // Empty items are ignored, so adding one never changes the collection.
             if (!item.IsEmpty)
             {
-                // Empty or last item is wholly before new item?
+                // Fast path: an item that starts strictly after the last stop is appended without
+                // a search. An item that starts exactly at the last stop takes the slow path, so
+                // touching endpoints can merge. This branch is also what lets Empty and Infinite
+                // be built before the comparer exists.
                 if (IsEmpty || item.Start > m_intervals[m_intervals.Count - 1].Stop)
                 {
-                    // Appending keeps the order without a search. An item starting exactly at the
-                    // last stop takes the slower path, so a shared endpoint can be joined or
-                    // split.
-                    m_intervals.Add(item);
+                    m_intervals.Add(item);                    
                 }
                 else
                 {
-                    // Find where the new item starts.
-                    int index = m_intervals.BinarySearch(item, s_timeIntervalStartDateComparer);
-                    if (index < 0)
+                    // The comparer looks only at Start. A hit means some stored interval starts at
+                    // item.Start, not that it equals item. A miss gives the complement of the
+                    // first index whose start is later.
+                    int pos = m_intervals.BinarySearch(item, s_timeIntervalStartDateComparer);
+                    if (pos < 0)
                     {
-                        index = ~index;
+                        pos = ~pos;
                     }
-                    else if (index > 0 && item.IsStartIncluded && m_intervals[index - 1].IsStartIncluded && m_intervals[index - 1].Start == item.Start)
-                    {
-                        --index;
-                    }
-                    else if (index < m_intervals.Count && !item.IsStartIncluded && m_intervals[index].IsStartIncluded && m_intervals[index].Start == item.Start)
-                    {
-                        ++index;
+                    else if (pos > 0 && item.IsStartIncluded && m_intervals[pos - 1].IsStartIncluded
+                        && m_intervals[pos - 1].Start == item.Start)
+                    {                        
+                        // Two stored intervals can share a start when a point [t, t] is followed
+                        // by one starting at t, and BinarySearch may return either. When the item
+                        // and the earlier entry both include t, step back so the earlier one is
+                        // the position used for merging.
+                        --pos;
                     }
 
-                    if (index > 0)
+                    //handle when item interval is (1, 2] and the collection contains [1, 2)
+                    else if (pos < m_intervals.Count && !item.IsStartIncluded && m_intervals[pos].IsStartIncluded
+                        && m_intervals[pos].Start == item.Start)
                     {
-                        int comparison = m_intervals[index - 1].Stop.CompareTo(item.Start);
-                        // The predecessor interacts with the item when it runs past item.Start. It
-                        // also does when both meet at the same date and at least one side includes
-                        // that date, so the two form one unbroken span.
-                        if (comparison > 0 || (comparison == 0 && (m_intervals[index - 1].IsStopIncluded || item.IsStartIncluded)))
+                        // Example: adding (1, 2] when [1, 2) is stored. Stepping past [1, 2) makes
+                        // it the previous interval, so the overlap check below merges the two into
+                        // [1, 2].
+                        ++pos;
+                    }
+
+                    //check if try to add overlap with previous interval(s)
+                    if ( pos > 0 )
+                    {
+                        JulianDate temp = m_intervals[pos - 1].Stop;
+                        int compare = temp.CompareTo(item.Start);
+                        // The previous interval absorbs the item when it stops after item.Start,
+                        // or stops exactly there with either side including that date. If both
+                        // exclude the shared date, that date is in neither interval, so they stay
+                        // separate: [0, 1) and (1, 2] remain two intervals.
+                        if (compare > 0 || (compare == 0 && (m_intervals[pos - 1].IsStopIncluded || item.IsStartIncluded)))
                         {
-                            // Equal data: the predecessor is removed and folded into item, and the
-                            // scan below inserts the joined item in its place. The joined interval
-                            // carries item.Data, the new value, even though it only compares equal
-                            // to the old one.
-                            if (dataComparer.Equals(m_intervals[index - 1].Data, item.Data))
+                            //all old endings greater than new beginning   
+                            if (item.Stop > m_intervals[pos - 1].Stop)
                             {
-                                // Join with existing interval with same data
-                                if (item.Stop > m_intervals[index - 1].Stop)
-                                {
-                                    // Item runs further right, so the join spans the predecessor's
-                                    // start to item's stop, e.g. [1, 4] joined with [3, 7] gives
-                                    // [1, 7].
-                                    item = new TimeInterval<T>(m_intervals[index - 1].Start, item.Stop, item.Data, m_intervals[index - 1].IsStartIncluded, item.IsStopIncluded);
-                                }
-                                else
-                                {
-                                    // Item lies within the predecessor, so the predecessor's span
-                                    // is kept. Its stop becomes included if either interval
-                                    // includes that shared stop date.
-                                    item = new TimeInterval<T>(
-                                        m_intervals[index - 1].Start,
-                                        m_intervals[index - 1].Stop,
-                                        item.Data,
-                                        m_intervals[index - 1].IsStartIncluded,
-                                        m_intervals[index - 1].IsStopIncluded ||
-                                            (item.Stop.Equals(m_intervals[index - 1].Stop) && item.IsStopIncluded));
-                                }
-
-                                m_intervals.RemoveAt(index - 1);
-                                // Step back so the joined item is inserted where the removed
-                                // predecessor was.
-                                --index;
-                            }
-                            else if (m_intervals[index - 1].Stop.CompareTo(item.Stop) > 0 || (m_intervals[index - 1].Stop.CompareTo(item.Stop) == 0 && m_intervals[index - 1].IsStopIncluded && !item.IsStopIncluded))
-                            {
-                                // New interval just overwrote the middle portion of an existing interval.
-                                m_intervals.Insert(index, new TimeInterval<T>(item.Stop, m_intervals[index - 1].Stop, m_intervals[index - 1].Data, !item.IsStopIncluded, m_intervals[index - 1].IsStopIncluded));
-                                // This assignment must come after the Insert above, because that
-                                // Insert reads the predecessor's original stop and stop inclusion
-                                // to build the right-hand piece. Inclusion is flipped at each cut
-                                // so the cut date belongs to exactly one side. Example: existing
-                                // [1, 10] A with new [3, 5] B gives [1, 3) A and (5, 10] A, and B
-                                // is inserted between them after the scan.
-                                m_intervals[index - 1] = new TimeInterval<T>(m_intervals[index - 1].Start, item.Start, m_intervals[index - 1].Data, m_intervals[index - 1].IsStartIncluded, !item.IsStartIncluded);
+                                item = new TimeInterval(m_intervals[pos - 1].Start, item.Stop, m_intervals[pos - 1].IsStartIncluded, item.IsStopIncluded);
                             }
                             else
                             {
-                                // New interval overwrote the right end of an existing interval.
-                                m_intervals[index - 1] = new TimeInterval<T>(m_intervals[index - 1].Start, item.Start, m_intervals[index - 1].Data, m_intervals[index - 1].IsStartIncluded, !item.IsStartIncluded);
+                                // The item ends inside the previous interval, so the previous
+                                // extent wins. Its stop also becomes included when the item ends
+                                // at the same date and includes it.
+                                item = new TimeInterval(m_intervals[pos - 1].Start, m_intervals[pos - 1].Stop, m_intervals[pos - 1].IsStartIncluded, m_intervals[pos - 1].IsStopIncluded || (item.Stop.Equals(m_intervals[pos - 1].Stop) && item.IsStopIncluded));
                             }
+                            // The merged interval replaces the previous one and is reinserted
+                            // after the loop below, so pos steps back with it.
+                            m_intervals.RemoveAt(pos - 1);
+                            --pos;                            
                         }
-                    }
+                    }                                                                                 
 
-                    // Scan forward over every interval the item reaches: those starting before
-                    // item.Stop, or starting at it with at least one side including that date. The
-                    // list is sorted, so the first interval not reached ends the scan.
-                    while (index < m_intervals.Count)
+                    //check if try to add overlap with next interval(s)
+                    while (pos < m_intervals.Count)
                     {
-                        int comparison = item.Stop.CompareTo(m_intervals[index].Start);
-                        if (comparison > 0 || (comparison == 0 && (item.IsStopIncluded || m_intervals[index].IsStartIncluded)))
+                        int compare = item.Stop.CompareTo(m_intervals[pos].Start);
+                        // Stop once the next interval starts after item.Stop, or starts exactly
+                        // there with both the item's stop and the next start excluded. Otherwise
+                        // the next interval is absorbed, keeping the later stop. Example: adding
+                        // [2, 6] to [1, 3], [5, 8] first folds [1, 3] into [1, 6], then absorbs
+                        // [5, 8], leaving [1, 8].
+                        if(compare <= 0 && (compare != 0 || (!item.IsStopIncluded && !m_intervals[pos].IsStartIncluded)))
                         {
-                            // Equal data: the existing interval is absorbed. The joined item takes
-                            // the later of the two stops together with that stop's inclusion flag;
-                            // equal stops are included when either interval includes them.
-                            // After the removal the next interval shifts down to index, so the
-                            // loop continues without advancing.
-                            if (dataComparer.Equals(m_intervals[index].Data, item.Data))
-                            {
-                                // Join with exiting interval with same data.
-                                item = new TimeInterval<T>(item.Start, m_intervals[index].Stop > item.Stop ? m_intervals[index].Stop : item.Stop, item.Data, item.IsStartIncluded, m_intervals[index].Stop > item.Stop ? m_intervals[index].IsStopIncluded : item.IsStopIncluded || (m_intervals[index].Stop.Equals(item.Stop) && m_intervals[index].IsStopIncluded));
-                                m_intervals.RemoveAt(index);
-                                continue;
-                            }
-                            else
-                            {
-                                // New interval overwrote the left edge of an existing interval
-                                m_intervals[index] = new TimeInterval<T>(item.Stop, m_intervals[index].Stop, m_intervals[index].Data, !item.IsStopIncluded, m_intervals[index].IsStopIncluded);
-                                // Differing data: the existing interval keeps only what lies after
-                                // item.Stop. A piece left empty is removed, and the scan goes on
-                                // because the item may reach further intervals.
-                                if (m_intervals[index].IsEmpty)
-                                {
-                                    m_intervals.RemoveAt(index);
-                                    continue;
-                                }
-                            }
+                            break;
                         }
 
-                        // Reached when the interval at index is not touched, or was trimmed and
-                        // kept. Later intervals start later still, so none of them can touch the
-                        // item either.
-                        break;
+                        item = new TimeInterval(item.Start, m_intervals[pos].Stop > item.Stop ? m_intervals[pos].Stop : item.Stop, item.IsStartIncluded, m_intervals[pos].Stop > item.Stop ? m_intervals[pos].IsStopIncluded : item.IsStopIncluded || (m_intervals[pos].Stop.Equals(item.Stop) && m_intervals[pos].IsStopIncluded));
+                        m_intervals.RemoveAt(pos);
                     }
 
-                    // Inserting at index keeps the list sorted by start, with no overlapping
-                    // intervals left.
-                    m_intervals.Insert(index, item);
+                    //add new interval
+                    m_intervals.Insert(pos, item);
                 }
             }
         }
 
         /// <summary>
-        /// <para>
-        /// Adds an item to the end of the <see cref="TimeIntervalCollection{T}"/>.
-        /// </para>
-        /// <para>
-        /// If <paramref name="item"/> overlaps any existing
-        /// intervals in the collection, the intervals are combined using
-        /// the specified <paramref name="mergeCallback"/> while the rest of the data is added
-        /// end-to-end without combining.
-        /// </para>
+        /// Finds the intersection between this collection and the given interval.
         /// </summary>
-        /// <param name="item">The time interval to add to the end of the <see cref="TimeIntervalCollection{T}"/>.</param>
-        /// <param name="mergeCallback">The merge callback to use to combine the data of intervals that overlap.</param>
-        /// <exception cref="ObjectFrozenException">
-        /// The interval collection is <see cref="IsFrozen">frozen</see>.
-        /// </exception>
-        public void AddMergingData(TimeInterval<T> item, MergeTimeIntervalDataCallback<T> mergeCallback)
+        /// <param name="interval">The time interval to use.</param>
+        /// <returns>The intersected collection.</returns>
+        /// <seealso cref="Intersect(TimeIntervalCollection)"/>
+        public TimeIntervalCollection Intersect(TimeInterval interval)
         {
-            AddMergingData(new TimeIntervalCollection<T>(item), mergeCallback);
+            TimeIntervalCollection temp = new TimeIntervalCollection(interval);
+            return Intersect(temp);
         }
 
         /// <summary>
-        /// <para>
-        /// Adds an item to the end of the <see cref="TimeIntervalCollection{T}"/>.
-        /// </para>
-        /// <para>
-        /// If <paramref name="items"/> overlaps any existing
-        /// intervals in the collection, the intervals are combined using
-        /// the specified <paramref name="mergeCallback"/> while the rest of the data is added
-        /// end-to-end without combining.
-        /// </para>
+        /// Performs an intersection operation between this collection and the specified collection.
         /// </summary>
-        /// <param name="items">The time intervals to add to the end of the <see cref="TimeIntervalCollection{T}"/>.</param>
-        /// <param name="mergeCallback">The merge callback to use to combine the data of intervals that overlap.</param>
-        /// <exception cref="ObjectFrozenException">
-        /// The interval collection is <see cref="IsFrozen">frozen</see>.
-        /// </exception>
-        public void AddMergingData(TimeIntervalCollection<T> items, MergeTimeIntervalDataCallback<T> mergeCallback)
+        /// <param name="collection">The collection to intersect with.</param>
+        /// <returns>The collection of intervals in this collection that are also contained in the specified collection.</returns>
+        public TimeIntervalCollection Intersect(TimeIntervalCollection collection)
         {
-            // A copy, so the Remove calls below never change items itself.
-            TimeIntervalCollection<T> add = new TimeIntervalCollection<T>(items);
+            TimeIntervalCollection results = new TimeIntervalCollection();
+            int thisPos = 0;
+            int otherPos = 0;
 
-            // Subtract out the parts that overlap.  
-            // Intersect will apply the merge callback.
-            TimeIntervalCollection<T> overlaps = IntersectMergingData(items, EqualityComparer<T>.Default, mergeCallback);
-            foreach (TimeInterval<T> interval in overlaps)
-            {
-                // Adding an overlap replaces or joins this collection's data over that span.
-                // Removing it from the copy (Remove ignores data) leaves only the parts of items
-                // outside this collection.
-                Add(interval);
-                add.Remove(interval);
-            }
-
-            // Everything else was end-to-end with the new interval.
-            Add(add);
-        }
-
-        /// <summary>
-        /// Finds the intersection of the intervals in this collection with the provided <paramref name="interval"/>.
-        /// </summary>
-        /// <param name="interval">The interval to intersect with the intervals of this collection.</param>
-        /// <returns>The intersection of the intervals in this collection with the provided <paramref name="interval"/>.</returns>
-        public TimeIntervalCollection<T> Intersect(TimeInterval interval)
-        {
-            TimeIntervalCollection<T> results = new TimeIntervalCollection<T>();
-            foreach (TimeInterval<T> item in m_intervals)
-            {
-                // Add ignores empty results, so intervals lying outside interval leave nothing
-                // behind.
-                results.Add(item.Intersect(interval));
-            }
-
-            return results;
-        }
-
-        /// <summary>
-        /// Finds the intersection of the intervals in this collection with the provided <paramref name="intervals">collection</paramref>.
-        /// The data of the intervals of this collection is kept.
-        /// </summary>
-        /// <param name="intervals">The collection of intervals to intersect with the intervals of this collection.</param>
-        /// <returns>The intersection of the intervals in this collection with the provided <paramref name="intervals">collection</paramref>.</returns>
-        [CSToJavaUseNullForDefaultGenericTypeValue("T")]
-        public TimeIntervalCollection<T> Intersect(TimeIntervalCollection intervals)
-        {
-            // Each untyped interval gets default(T) as data so both sides have type T, and
-            // AcceptLeft decides the data of each overlap. A null argument flows through and
-            // returns a copy of this collection.
-            TimeIntervalCollection<T> convertedIntervals = intervals == null ? null : intervals.AddData(default(T));
-            return IntersectMergingData(convertedIntervals, TimeInterval<T>.DefaultComparer, TimeInterval<T>.AcceptLeft);
-        }
-
-        /// <summary>
-        /// Finds the intersection of the intervals in this collection with the provided <paramref name="interval">interval</paramref> using
-        /// a default data comparer.
-        /// </summary>
-        /// <param name="interval">The interval to intersect with the intervals of this collection.</param>
-        /// <returns>The intersection of the intervals in this collection with the provided <paramref name="interval"/>.</returns>
-        public TimeIntervalCollection<T> Intersect(TimeInterval<T> interval)
-        {
-            return Intersect(interval, TimeInterval<T>.DefaultComparer);
-        }
-
-        /// <summary>
-        /// Finds the intersection of the intervals in this collection with the provided <paramref name="interval">interval</paramref>,
-        /// using the provided <paramref name="dataComparer">data comparer</paramref> to compare interval data.
-        /// </summary>
-        /// <param name="interval">The interval to intersect with the intervals of this collection.</param>
-        /// <param name="dataComparer">The comparer used to determine if the data of two intervals are equal.</param>
-        /// <returns>The intersection of the intervals in this collection with the provided <paramref name="interval"/>.</returns>
-        public TimeIntervalCollection<T> Intersect(TimeInterval<T> interval, IEqualityComparer<T> dataComparer)
-        {
-            TimeIntervalCollection<T> results = new TimeIntervalCollection<T>(interval);
-            return Intersect(results, dataComparer);
-        }
-
-        /// <summary>
-        /// Finds the intersection of the intervals in this collection with the provided <paramref name="interval">interval</paramref>,
-        /// combining the data of overlapping intervals with the provided <paramref name="mergeCallback">merge callback</paramref>.
-        /// </summary>
-        /// <param name="interval">The interval to intersect with the intervals of this collection.</param>
-        /// <param name="mergeCallback">The callback used to combine data of overlapping intervals.</param>
-        /// <returns>The intersection of the intervals in this collection with the provided <paramref name="interval"/>.</returns>
-        public TimeIntervalCollection<T> IntersectMergingData(TimeInterval<T> interval, MergeTimeIntervalDataCallback<T> mergeCallback)
-        {
-            return IntersectMergingData(interval, TimeInterval<T>.DefaultComparer, mergeCallback);
-        }
-
-        /// <summary>
-        /// Finds the intersection of the intervals in this collection with the provided <paramref name="interval">interval</paramref>,
-        /// combining the data of overlapping intervals with the provided <paramref name="mergeCallback">merge callback</paramref>.
-        /// </summary>
-        /// <param name="interval">The interval to intersect with the intervals of this collection.</param>
-        /// <param name="dataComparer">The comparer used to determine if the data of two intervals are equal.</param>
-        /// <param name="mergeCallback">The callback used to combine data of overlapping intervals.</param>
-        /// <returns>The intersection of the intervals in this collection with the provided <paramref name="interval"/>.</returns>
-        public TimeIntervalCollection<T> IntersectMergingData(TimeInterval<T> interval, IEqualityComparer<T> dataComparer, MergeTimeIntervalDataCallback<T> mergeCallback)
-        {
-            TimeIntervalCollection<T> results = new TimeIntervalCollection<T>(interval);
-            return IntersectMergingData(results, dataComparer, mergeCallback);
-        }
-
-        /// <summary>
-        /// Finds the intersection of the intervals in this collection with the provided <paramref name="collection"/> using
-        /// the default data comparer.
-        /// </summary>
-        /// <param name="collection">The collection of intervals to intersect with the intervals in this collection.</param>
-        /// <returns>The intersection of the intervals in this collection with the provided <paramref name="collection"/>.</returns>
-        public TimeIntervalCollection<T> Intersect(TimeIntervalCollection<T> collection)
-        {
-            return Intersect(collection, TimeInterval<T>.DefaultComparer);
-        }
-
-        /// <summary>
-        /// Finds the intersection of the intervals in this collection with the provided <paramref name="collection"/>,
-        /// using the provided <paramref name="dataComparer">data comparer</paramref> to compare interval data.
-        /// </summary>
-        /// <param name="collection">The collection of intervals to intersect with the intervals in this collection.</param>
-        /// <param name="dataComparer">The comparer used to determine if the data of two intervals are equal.</param>
-        /// <returns>The intersection of the intervals in this collection with the provided <paramref name="collection"/>.</returns>
-        public TimeIntervalCollection<T> Intersect(TimeIntervalCollection<T> collection, IEqualityComparer<T> dataComparer)
-        {
-            return IntersectMergingData(collection, dataComparer, null);
-        }
-
-        /// <summary>
-        /// Finds the intersection of the intervals in this collection with the provided <paramref name="collection"/>,
-        /// combining the data of overlapping intervals with the provided <paramref name="mergeCallback">merge callback</paramref>.
-        /// </summary>
-        /// <param name="collection">The collection of intervals to intersect with the intervals in this collection.</param>
-        /// <param name="mergeCallback">The callback used to combine data of overlapping intervals.</param>
-        /// <returns>The intersection of the intervals in this collection with the provided <paramref name="collection"/>.</returns>
-        public TimeIntervalCollection<T> IntersectMergingData(TimeIntervalCollection<T> collection, MergeTimeIntervalDataCallback<T> mergeCallback)
-        {
-            return IntersectMergingData(collection, TimeInterval<T>.DefaultComparer, mergeCallback);
-        }
-
-        /// <summary>
-        /// Finds the intersection of the intervals in this collection with the provided <paramref name="collection"/>.
-        /// If the provided <paramref name="mergeCallback">merge callback</paramref> is <see langword="null"/>, overlapping
-        /// intervals are intersected using the provided <paramref name="dataComparer">data comparer</paramref>; otherwise
-        /// the merge callback is used to combine their data.  Resulting intervals with equal data are joined.
-        /// If <paramref name="collection"/> is <see langword="null"/>, a copy of this collection is returned.
-        /// </summary>
-        /// <param name="collection">The collection of intervals to intersect with the intervals in this collection.</param>
-        /// <param name="dataComparer">The comparer used to determine if the data of two intervals are equal.</param>
-        /// <param name="mergeCallback">The callback used to combine data of overlapping intervals.</param>
-        /// <returns>The intersection of the intervals in this collection with the provided <paramref name="collection"/>.</returns>
-        public TimeIntervalCollection<T> IntersectMergingData(TimeIntervalCollection<T> collection, IEqualityComparer<T> dataComparer, MergeTimeIntervalDataCallback<T> mergeCallback)
-        {
-            TimeIntervalCollection<T> results = new TimeIntervalCollection<T>();
-            int leftIndex = 0;
-            int rightIndex = 0;
+            //check to make sure the collection is not null
             if (collection == null)
             {
-                // A null collection yields a copy of this collection rather than an empty result.
-                return new TimeIntervalCollection<T>(this);
+                // A null argument yields an unfrozen copy of this collection, not an empty result.
+                return new TimeIntervalCollection(this);
             }
 
-            // Both lists are sorted and non-overlapping, so one pass stepping through them
-            // together finds every overlapping pair, in time proportional to Count plus
-            // collection.Count.
-            while (leftIndex < Count && rightIndex < collection.Count)
+            //for each interval in this collection    
+            while (thisPos < Count && otherPos < collection.Count)
             {
-                // The comparisons are strict, so intervals meeting at a shared date go to the
-                // overlap branch. If that date is excluded on either side, the intersection is
-                // empty and skipped.
-                if (this[leftIndex].Stop < collection[rightIndex].Start)
+                //if the this interval is prior to the supplied interval, continue
+                if (this[thisPos].Stop < collection[otherPos].Start)
                 {
-                    // Next interval is wholly before other collection's.
-                    leftIndex++;
+                    ++thisPos;
                 }
-                else if (collection[rightIndex].Stop < this[leftIndex].Start)
+                //if the supplied interval is prior to the this interval, continue
+                else if (collection[otherPos].Stop.CompareTo(this[thisPos].Start) < 0)
                 {
-                    // Next interval of other collection is wholly before our next interval.
-                    rightIndex++;
+                    ++otherPos;
                 }
                 else
                 {
-                    // Take the overlap portion of the interval.
-                    TimeInterval<T> overlap = (mergeCallback == null) ? this[leftIndex].Intersect(collection[rightIndex], dataComparer) : this[leftIndex].IntersectMergingData(collection[rightIndex], mergeCallback);
-                    if (!overlap.IsEmpty)
+                    // Intervals that touch at one date reach here. If either excludes that date
+                    // the pairwise intersection is empty and is dropped; results.Add merges the
+                    // rest.
+                    TimeInterval interval = this[thisPos].Intersect(collection[otherPos]);
+                    if (!interval.IsEmpty)
                     {
-                        // Adding through Add joins neighbouring results whose data compare equal
-                        // under dataComparer.
-                        results.Add(overlap, dataComparer);
+                        //add resulting interval
+                        results.Add(interval);
                     }
 
-                    // Advance whichever interval ends first; the other may still overlap the next
-                    // interval of the opposite list. At an equal stop date, the side that excludes
-                    // it while the other includes it counts as ending first.
-                    if (this[leftIndex].Stop < collection[rightIndex].Stop || (this[leftIndex].Stop == collection[rightIndex].Stop && !this[leftIndex].IsStopIncluded && collection[rightIndex].IsStopIncluded))
+                    //find the interval that terminates first
+                    if (this[thisPos].Stop < collection[otherPos].Stop ||
+                        (this[thisPos].Stop == collection[otherPos].Stop &&
+                        !this[thisPos].IsStopIncluded && collection[otherPos].IsStopIncluded))
                     {
-                        leftIndex++;
+                        // Advance whichever interval ends first; the other may still overlap the
+                        // next interval from the opposite side. On equal stops, either choice
+                        // works, because each side's next interval cannot overlap before that
+                        // date.
+                        ++thisPos;
                     }
                     else
                     {
-                        rightIndex++;
+                        ++otherPos;
                     }
                 }
             }
@@ -714,76 +577,98 @@ namespace VALLELOR.Foundation.Time
         }
 
         /// <summary>
-        /// Removes all items from the collection.
+        /// Clears all items in the collection.
         /// </summary>
+        /// <exception cref="ObjectFrozenException">Thrown if this object is frozen.</exception>
         public void Clear()
         {
             if (IsFrozen)
             {
                 throw new ObjectFrozenException(this);
             }
-            
             m_intervals.Clear();
         }
 
+
         /// <summary>
-        /// Returns the index in this collection of the provided <paramref name="interval"/>.
+        /// Finds the index of the specified interval in this collection.  The collection of
+        /// intervals is searched for an entry that is equal to (matches all fields) with the
+        /// supplied interval.
         /// </summary>
-        /// <param name="interval">The interval to find.</param>
-        /// <returns>The index of the provided <paramref name="interval"/>, or a negative number if it is not found.</returns>
-        public int IndexOf(TimeInterval<T> interval)
+        /// <param name="interval">The interval to find the index for.</param>
+        /// <returns>The index of the supplied interval or -1 if the specified interval
+        /// cannot be found.</returns>
+        public int IndexOf(TimeInterval interval)
         {
             return m_intervals.IndexOf(interval);
         }
 
         /// <summary>
-        /// Returns the index of the interval containing the provided <paramref name="date"/>.
+        /// Finds the index of the time interval that contains the specified date value.
         /// </summary>
-        /// <param name="date">The date to find.</param>
-        /// <returns>The index of the interval containing the provided <paramref name="date"/>, or a negative number if none contains it.</returns>
+        /// <param name="date">The date to find the interval which contains it.</param>
+        /// <returns>The index of the interval which contains the specified date value.  If the 
+        /// date value is not found in this collection, the bitwise complement of the next index of an interval
+        /// with a later start time (that is, '~' in C# or Not(Item) in VB.Net) is returned.</returns>
         public int IndexOf(JulianDate date)
         {
-            // A point interval lets the start-only comparer search for a single date.
-            TimeInterval<T> timeToFind = new TimeInterval<T>(date, date, true, true);
-            int index = m_intervals.BinarySearch(timeToFind, s_timeIntervalStartDateComparer);
+            //sandcastle_begin
+            TimeInterval interval = new TimeInterval(date, date, true, true);
+            // The probe is a point interval so the start-only comparer can be used. Example with
+            // [1, 2) and (2, 3] stored: date 2 hits index 1, whose start excludes 2, and index 0
+            // excludes its stop, so the result is ~1 = -2. Date 2.5 misses with insertion point 2
+            // and returns 1. Date 0 returns ~0 = -1.
+            int index = m_intervals.BinarySearch(interval, s_timeIntervalStartDateComparer);
+
+            //if we found an interval starting at the date
             if (index >= 0)
             {
-                // An exact start match counts only if that start is included.
                 if (m_intervals[index].IsStartIncluded)
                 {
                     return index;
                 }
-                if (index > 0)
+                else
                 {
-                    // Otherwise the date can still be the included stop of the previous interval,
-                    // as with [1, 5] followed by (5, 8].
-                    if (m_intervals[index - 1].Stop.Equals(date) && m_intervals[index - 1].IsStopIncluded)
+                    if (index > 0)
                     {
-                        return index - 1;
+                        // A date excluded by the hit interval's start can still be covered by the
+                        // interval before it, when that one ends at the date inclusive (including
+                        // a stored point [t, t]).
+                        if (m_intervals[index-1].Stop.Equals(date) && m_intervals[index-1].IsStopIncluded)
+                        {
+                            return index-1;
+                        }
                     }
+                    return ~index;
                 }
-                // A negative result is the complement of the position of the first interval
-                // starting at or after date, which Complement relies on.
-                return ~index;
             }
-
+            //find the index where this date would be inserted
             index = ~index;
-            // No interval starts at date, so only the one just before the insertion point can
-            // contain it.
-            if (index > 0 && index - 1 < m_intervals.Count && m_intervals[index - 1].Contains(date))
+
+            //if the previous index contains the date
+            if (index > 0)
             {
-                return index - 1;
+                // A miss means the date falls after the start of index - 1, so only that interval
+                // can still contain it.
+                if (index - 1 < m_intervals.Count && m_intervals[index - 1].Contains(date))
+                {
+                    return index - 1;
+                }
             }
 
+            //return the complement of the index
             return ~index;
+            //sandcastle_end
         }
 
         /// <summary>
-        /// Finds the interval in this collection that contains the provided <paramref name="date"/>.
+        /// Finds the time interval in this collection that contains the specified Julian date.  This method
+        /// will return null if the date is not in this collection.
         /// </summary>
-        /// <param name="date">The date to find.</param>
-        /// <returns>The interval that contains the provided <paramref name="date"/>, or <see langword="null"/> if none does.</returns>
-        public TimeInterval<T> FindIntervalContainingDate(JulianDate date)
+        /// <param name="date">The date to find the interval which contains it.</param>
+        /// <returns>The first interval in this collection that contains the supplied date.  If the specified
+        /// date is not contained in any interval, null is returned.</returns>
+        public TimeInterval FindIntervalContainingDate(JulianDate date)
         {
             int index = IndexOf(date);
             if (index >= 0)
@@ -794,599 +679,497 @@ namespace VALLELOR.Foundation.Time
         }
 
         /// <summary>
-        /// Checks whether this collection contains the provided <paramref name="date"/> in any of its intervals.
+        /// Determines whether this collection contains the specified date.
         /// </summary>
-        /// <param name="date">The date to find.</param>
-        /// <returns>
-        /// <see langword="true"/> if the <paramref name="date"/> is contained in any of this collection's intervals,
-        /// otherwise <see langword="false"/>.
-        /// </returns>
+        /// <param name="date">The date.</param>
+        /// <returns>Whether this collection contains the specified date.</returns>
         public bool Contains(JulianDate date)
         {
-            return FindIntervalContainingDate(date) != null;
+            //sandcastle_begin
+            return (FindIntervalContainingDate(date) != null);
+            //sandcastle_end
         }
 
         /// <summary>
-        /// Checks whether this interval collection contains the provided <paramref name="item"/>.
-        /// Note that this method returns <see langword="true"/> even if the original data is not equal by the source
-        /// <see cref="IEqualityComparer{T}"/>, and thus does not match exactly due to collection manipulations given
-        /// the same time span.
+        /// Determines whether this collection contains the specified time interval (that is, if the specified interval is contained within one 
+        /// or more of the intervals in this collection).
         /// </summary>
-        /// <param name="item">The time interval to find.</param>
-        /// <returns>
-        /// <see langword="true"/> if the <paramref name="item"/> is contained in any of this collection's intervals,
-        /// otherwise <see langword="false"/>.
-        /// </returns>
-        public bool Contains(TimeInterval<T> item)
+        /// <param name="item">The interval to search for in this collection.</param>
+        /// <returns>Whether the collection contains the specified time interval.</returns>
+        public bool Contains(TimeInterval item)
         {
-            // Find the interval from which a covering run could begin, at or just before
-            // item.Start.
-            int start = m_intervals.BinarySearch(item, s_timeIntervalStartDateComparer);
-            if (start < 0)
+            //sandcastle_begin
+
+            if (m_intervals.Count == 0)
             {
-                start = ~start;
+                return false;
             }
 
-            // Assume that this collection contains the item unless proven otherwise.
-            bool containsItem = true;
+            int position = m_intervals.BinarySearch(item, s_timeIntervalStartDateComparer);
 
-            // If the found interval starts after item, or excludes its start, the run must begin
-            // at the predecessor. With no predecessor, nothing can cover item.Start.
-            if (start >= m_intervals.Count || m_intervals[start].Start > item.Start || !m_intervals[start].IsStartIncluded)
+			if (position < 0)
+			{
+				position = ~position;
+			}
+
+	        bool isContained = true;
+
+			// Step back when the hit does not cover item.Start from its own start; the interval
+			// before it is then the only candidate. With nothing before it the item cannot be
+			// covered.
+			if (position >= m_intervals.Count || m_intervals[position].Start > item.Start || !m_intervals[position].IsStartIncluded)
+	        {    
+				if (position == 0)
+				{
+					isContained = false;
+				}
+				else
+				{
+					--position;
+				}	        
+	        }
+
+	        JulianDate last = m_intervals[position].Start;
+            bool endInclusive = m_intervals[position].IsStartIncluded;
+
+        	// Walk forward until an interval reaches item.Stop. Each next interval must begin
+        	// exactly where the last one stopped, with at least one side including that date; any
+        	// other junction leaves a gap inside the item. Running past the last interval also
+        	// means the item is not contained.
+        	while (isContained && m_intervals[position].Stop < item.Stop)
             {
-                if (start == 0)
+                if (!last.Equals(m_intervals[position].Start) || (!endInclusive && !m_intervals[position].IsStartIncluded))
                 {
-                    return false;
-                }
+                    //not endpoint, possible gap
+                    isContained = false;
+                }					    
 
-                --start;
-            }
+                last = m_intervals[position].Stop;
+                endInclusive = m_intervals[position].IsStopIncluded;
 
-            // Check based on the start of the interval we're checking.
-            JulianDate lastStop = m_intervals[start].Start;
-            bool lastStopIncluded = m_intervals[start].IsStartIncluded;
-            // Walk forward over the intervals that stop before item.Stop. Each must start exactly
-            // at the previous stop, with at least one of the two including that date; any gap
-            // makes containsItem false. Running off the end of the list means item.Stop is not
-            // covered.
-            while (containsItem && m_intervals[start].Stop < item.Stop)
-            {
-                // Check for no gap between intervals.
-                if (!lastStop.Equals(m_intervals[start].Start) || (!lastStopIncluded && !m_intervals[start].IsStartIncluded))
+                ++position;
+
+                if (position >= m_intervals.Count)
                 {
-                    containsItem = false;
-                }
-
-                lastStop = m_intervals[start].Stop;
-                lastStopIncluded = m_intervals[start].IsStopIncluded;
-
-                ++start;
-                if (start >= m_intervals.Count)
-                {
-                    containsItem = false;
-                }
-            }
-
-            if (containsItem)
-            {
-                // Check for no gap between last interval we're checking of left interval and right interval.
-                if (!lastStop.Equals(m_intervals[start].Start) || (!lastStopIncluded && !m_intervals[start].IsStartIncluded))
-                {
-                    containsItem = false;
-                }
-            }
-
-            if (containsItem)
-            {
-                // When the covering interval stops exactly at item.Stop without including it,
-                // containment holds only if another interval starts at that same date. Data never
-                // enters any of these checks.
-                JulianDate date = m_intervals[start].Stop;
-                if (date.Equals(item.Stop) && !m_intervals[start].IsStopIncluded)
-                {
-                    if (start + 1 == m_intervals.Count || !m_intervals[start + 1].Start.Equals(item.Stop))
-                    {
-                        containsItem = false;
-                    }
+                    isContained = false;
                 }
             }
+        
+            if (isContained)
+        	{
+                // Check the junction into the interval that reaches item.Stop, which the loop does
+                // not test.
+                if (!last.Equals(m_intervals[position].Start) || (!endInclusive && !m_intervals[position].IsStartIncluded))
+		        {
+			        //not endpoint, possible gap
+			        isContained = false;
+		        }			    
+	        }
 
-            return containsItem;
+	        if (isContained)
+	        {	
+                var end = m_intervals[position].Stop;
+		        // A final stop equal to item.Stop but excluded counts only when another stored
+		        // interval starts exactly at that date.
+		        if (end.Equals(item.Stop) && !m_intervals[position].IsStopIncluded)
+		        {
+                    //if there is not the next interval or the next interval does not start at the right time, then it is not contained
+			        if (position + 1 == m_intervals.Count || !(m_intervals[position + 1].Start.Equals(item.Stop)))
+			        {
+				        return false;
+			        }
+		        }
+	        }
+
+            return isContained;
+            //sandcastle_end
         }
 
         /// <summary>
-        /// Copies the elements of the interval collection to a <see cref="Array"/>,
-        /// starting at a particular index.
+        /// Copies the intervals of this collection into the specified array.
         /// </summary>
-        /// <param name="array">
-        /// The one-dimensional <see cref="Array"/> that is the destination of the
-        /// elements copied from <see cref="IList{T}"/>.
-        /// </param>
-        /// <param name="arrayIndex">
-        /// The zero-based index in <see cref="Array"/> at which copying begins.
-        /// </param>
-        /// <exception cref="ArgumentNullException">
-        /// <paramref name="array"/> is <see langword="null"/>.
-        /// </exception>
-        /// <exception cref="ArgumentOutOfRangeException">
-        /// <paramref name="arrayIndex"/> is less than <c>0</c>.
-        /// </exception>
-        /// <exception cref="ArgumentException">
-        /// <paramref name="arrayIndex"/> is equal to or greater than the length of <paramref name="array"/>.
-        /// -or-
-        /// The number of elements in the source <see cref="IList{T}"/> is greater than
-        /// the available space from <paramref name="arrayIndex"/> to the end of the
-        /// destination <paramref name="array"/>.
-        /// </exception>
-        public void CopyTo(TimeInterval<T>[] array, int arrayIndex)
+        /// <param name="array">The TimeInterval array into which to copy the intervals.</param>
+        /// <param name="arrayIndex">The index into the array at which to copy the intervals.</param>
+        public void CopyTo(TimeInterval[] array, int arrayIndex)
         {
+            //sandcastle_begin
             m_intervals.CopyTo(array, arrayIndex);
+            //sandcastle_end
         }
 
+
         /// <summary>
-        /// Freezes the object, making it read-only and preventing future modification.
+        /// Freezes this object so that it cannot be modified.
         /// </summary>
-        /// <remarks>
-        /// In general, objects are frozen whenever we believe that freezing
-        /// the object improves performance, usually because we are going to expose a reference to that object to
-        /// the user and don't want the user to modify the object.
-        /// </remarks>
         public void Freeze()
         {
-            // Freezing is one-way, since nothing clears m_readOnly. Reads and enumeration still
-            // work afterwards.
+            // Freezing is one-way; nothing in this class clears m_readOnly.
             m_readOnly = true;
         }
 
         /// <summary>
-        /// Removes the intervals in the provided <paramref name="collection"/> from this collection.
+        /// Removes the specified collection from this collection by performing a set difference.  The result
+        /// of this operation is that the supplied collection will be removed (set difference) from this collection.
         /// </summary>
-        /// <param name="collection">The interval collection to remove.</param>
-        /// <returns>
-        /// <see langword="true"/> if anything was removed, otherwise <see langword="false"/>.
-        /// </returns>
-        /// <exception cref="ObjectFrozenException">
-        /// The interval collection is <see cref="IsFrozen">frozen</see>.
-        /// </exception>
-        public bool Remove(TimeIntervalCollection<T> collection)
+        /// <param name="collection">The collection to remove.</param>
+        /// <returns>True if any part of the collection was successfully removed, otherwise false.</returns>
+        /// <exception cref="ObjectFrozenException">Thrown if this object is frozen.</exception>
+        public bool Remove(TimeIntervalCollection collection)
         {
-            bool removedAny = false;
-            foreach (TimeInterval<T> item in collection)
+            bool removed = false;
+            // A null collection throws NullReferenceException in this foreach, whereas Add ignores
+            // null.
+            foreach (TimeInterval interval in collection)
             {
-                // Remove is evaluated before the ||, so a true removedAny never short-circuits
-                // later removals. The frozen check happens inside each Remove, so a frozen
-                // collection with an empty argument does not throw.
-                removedAny = Remove(item) || removedAny;
+                // Written so that Remove runs for every interval; removed = removed ||
+                // Remove(interval) would stop calling it after the first success.
+                removed = Remove(interval) ? true : removed;
             }
-
-            return removedAny;
+            return removed;
         }
 
         /// <summary>
-        /// Removes the interval at the provided <paramref name="index"/>.
+        /// Removes the time interval at the specified index.
         /// </summary>
-        /// <param name="index">The interval index.</param>
-        /// <exception cref="ObjectFrozenException">
-        /// The interval collection is <see cref="IsFrozen">frozen</see>.
-        /// </exception>
+        /// <param name="index">The zero-based index to remove.</param>
+        /// <exception cref="ObjectFrozenException">Thrown if this object is frozen.</exception>
         public void RemoveAt(int index)
         {
             if (IsFrozen)
             {
                 throw new ObjectFrozenException(this);
             }
-
             m_intervals.RemoveAt(index);
         }
 
         /// <summary>
-        /// Removes the provided interval from this collection.  For example, 
-        /// if the collection holds [1, 6] and we provide [2, 3], we get [1, 2), (3, 6].
-        /// Note that brackets containing numbers mean an included endpoint
-        /// and parentheses containing numbers mean an excluded endpoint.  By
-        /// the same logic, removing [1, 3] from [1, 6] yields (3, 6].  Data is not
-        /// considered so regions that come from merged intervals will be 
-        /// entirely removed if they overlap at all with the interval being removed.
+        /// Removes the specified time interval from this collection, performing a set difference.
         /// </summary>
         /// <param name="item">The interval to remove.</param>
-        /// <returns>
-        /// <see langword="true"/> if anything was removed, otherwise <see langword="false"/>.
-        /// </returns>
-        /// <exception cref="ObjectFrozenException">
-        /// The interval collection is <see cref="IsFrozen">frozen</see>.
-        /// </exception>
-        public bool Remove(TimeInterval<T> item)
-        {
+        /// <returns>True if any part of the interval was successfully removed, otherwise false.</returns>
+        /// <exception cref="ObjectFrozenException">Thrown if this object is frozen.</exception>
+        public bool Remove(TimeInterval item)
+        {         
             if (IsFrozen)
             {
                 throw new ObjectFrozenException(this);
             }
 
+            // Empty intervals remove nothing and report false; the frozen check still runs before
+            // this.
             if (item.IsEmpty)
             {
                 return false;
             }
 
-            // i becomes the first interval starting at or after item.Start (among equal starts,
-            // whichever the search finds). Only i - 1 can begin before item and still overlap it.
-            int i = m_intervals.BinarySearch(item, s_timeIntervalStartDateComparer);
-            if (i < 0)
-            {
-                i = ~i;
-            }
+            int pos = m_intervals.BinarySearch(item, s_timeIntervalStartDateComparer);
 
-            bool result = false;
+            if (pos < 0)
+            {                    
+                pos = ~pos;
+            } 
+            bool modified = false;
 
-            if (i > 0)
+
+            if (pos > 0 )
             {
-                // The predecessor overlaps item's start when it runs past item.Start, or when both
-                // include that same date.
-                if (m_intervals[i - 1].Stop > item.Start || (m_intervals[i - 1].Stop == item.Start && m_intervals[i - 1].IsStopIncluded && item.IsStartIncluded))
+                // The interval before pos starts before item.Start. It is cut when it reaches past
+                // item.Start, or meets it with both sides including that date.
+                if (m_intervals[pos - 1].Stop > item.Start ||
+                    (m_intervals[pos - 1].Stop == item.Start && m_intervals[pos - 1].IsStopIncluded && item.IsStartIncluded))
                 {
-                    result = true;
-                    // If the predecessor also runs past item.Stop, its right remainder is split
-                    // off before the truncation below, since building the remainder needs the
-                    // original stop. In the summary example, [1, 6] minus [2, 3] inserts (3, 6]
-                    // here and then cuts the predecessor to [1, 2).
-                    if (m_intervals[i - 1].Stop > item.Stop || (m_intervals[i - 1].IsStopIncluded && !item.IsStopIncluded && m_intervals[i - 1].Stop == item.Stop))
+                    // If it also reaches past item.Stop it is split: the tail after item.Stop is
+                    // inserted first, then the head is trimmed to end at item.Start. Inclusion is
+                    // inverted at each cut, so removing [3, 5] from [0, 10] leaves [0, 3) and (5,
+                    // 10].
+                    modified = true;
+                    //if this interval starts before, but ends after the supplied interval
+                    if (m_intervals[pos - 1].Stop > item.Stop ||
+                        (m_intervals[pos - 1].IsStopIncluded && !item.IsStopIncluded && m_intervals[pos - 1].Stop == item.Stop))
                     {
-                        m_intervals.Insert(i, new TimeInterval<T>(item.Stop, m_intervals[i - 1].Stop, m_intervals[i - 1].Data, !item.IsStopIncluded, m_intervals[i - 1].IsStopIncluded));
+                        //ending interval is the exact same as supplied interval
+                        m_intervals.Insert(pos, new TimeInterval(item.Stop, m_intervals[pos - 1].Stop, !item.IsStopIncluded, m_intervals[pos - 1].IsStopIncluded));
                     }
 
-                    m_intervals[i - 1] = new TimeInterval<T>(m_intervals[i - 1].Start, item.Start, m_intervals[i - 1].Data, m_intervals[i - 1].IsStartIncluded, !item.IsStartIncluded);
-
-                    // No need to check after i except for the ending values,
-                    // which we will do below.
+                    //interval starts before this interval but does not end after it
+                    m_intervals[pos - 1] = new TimeInterval(m_intervals[pos - 1].Start, item.Start, m_intervals[pos - 1].IsStartIncluded, !item.IsStartIncluded);
                 }
             }
 
-            // When item excludes its start but the next interval includes that same date, the date
-            // survives. It is kept as the point interval [d, d] with that interval's data, and i
-            // moves past it.
-            if (i < m_intervals.Count && !item.IsStartIncluded && m_intervals[i].IsStartIncluded && item.Start == m_intervals[i].Start)
+            if (pos < m_intervals.Count)
             {
-                // Keep the included start point of the existing interval.
-                result = true;
-                m_intervals.Insert(i, new TimeInterval<T>(m_intervals[i].Start, m_intervals[i].Start, m_intervals[i].Data, true, true));
-                ++i;
+                //if exact match and starting not included
+                if ( !item.IsStartIncluded && m_intervals[pos].IsStartIncluded && item.Start == m_intervals[pos].Start )
+                {                  
+                    modified = true;
+                    // An item that starts at an included stored start but excludes that date
+                    // leaves the date behind as the point [t, t]. pos moves past the point so the
+                    // cuts below act on the original interval. Example: removing (1, 3) from [1,
+                    // 5] leaves [1, 1] and [3, 5].
+                    m_intervals.Insert(pos, new TimeInterval(m_intervals[pos].Start, m_intervals[pos].Start, true, true));
+                    ++pos;
+                }
             }
 
-            // Intervals stopping before item.Stop lie wholly inside item and are dropped. i stays
-            // put as the list shifts down.
-            while (i < m_intervals.Count && item.Stop > m_intervals[i].Stop)
+            // Every interval from pos on starts at or after item.Start, so one that also ends
+            // before item.Stop is removed whole.
+            while (pos < m_intervals.Count && item.Stop > m_intervals[pos].Stop)
             {
-                result = true;
-                m_intervals.RemoveAt(i);
+                modified = true;
+                m_intervals.RemoveAt(pos);
             }
-
-            if (i < m_intervals.Count)
-            {
-                // We've come all the way and are now at the last endpoint
-                JulianDate date = item.Stop;
-                // This interval stops exactly where item stops. If item excludes that date but the
-                // interval includes it, the date must survive; otherwise the whole interval is
-                // inside item and goes.
-                if (date.Equals(m_intervals[i].Stop))
+            
+            if (pos < m_intervals.Count )
+            {                  
+                if (item.Stop == m_intervals[pos].Stop )
                 {
-                    result = true;
-                    if (!item.IsStopIncluded && m_intervals[i].IsStopIncluded)
+                    modified = true;
+                    // At an equal stop, the single date survives when the item excludes it and the
+                    // stored interval includes it. If the next interval starts at that date, it
+                    // takes the date by becoming start-inclusive rather than storing a separate
+                    // [t, t]. Otherwise the interval shrinks to [t, t].
+                    if ( !item.IsStopIncluded && m_intervals[pos].IsStopIncluded )
                     {
-                        // Special-case the < end
-                        if (i + 1 < m_intervals.Count && m_intervals[i + 1].Start.Equals(item.Stop) && Equals(m_intervals[i].Data, m_intervals[i + 1].Data))
-                        {
-                            // Remove the endpoint interval and extend the next one.
-                            m_intervals.RemoveAt(i);
-                            // The surviving stop date is folded into the next interval when that
-                            // interval starts at the same date with equal data: its start is made
-                            // included. Data equality here is object.Equals, not a supplied
-                            // comparer.
-                            m_intervals[i] = new TimeInterval<T>(m_intervals[i].Start, m_intervals[i].Stop, m_intervals[i].Data, true, m_intervals[i].IsStopIncluded);
+                        //range contains a point interval
+                        if ( pos + 1 < m_intervals.Count )
+                        {                              
+                            if (m_intervals[pos + 1].Start == item.Stop)
+                            {
+                                m_intervals.RemoveAt(pos);
+                                m_intervals[pos] = new TimeInterval(m_intervals[pos].Start, m_intervals[pos].Stop, true, m_intervals[pos].IsStopIncluded);
+                                return modified;
+                            }
                         }
-                        else
-                        {
-                            // Otherwise the surviving date is kept on its own as [stop, stop].
-                            m_intervals[i] = new TimeInterval<T>(item.Stop, item.Stop, m_intervals[i].Data, true, true);
-                        }
+
+                        m_intervals[pos] = new TimeInterval(item.Stop, item.Stop, true, true);
                     }
                     else
                     {
-                        // Remove the endpoint interval.
-                        m_intervals.RemoveAt(i);
+                        m_intervals.RemoveAt(pos);
                     }
+
+
                 }
             }
 
-            // Now check that the end of this interval is within the found interval.
-            if (i < m_intervals.Count)
+            if (pos < m_intervals.Count )
             {
-                // If item reaches into the interval now at i, its left part is cut off at
-                // item.Stop with the inclusion flipped, e.g. [2, 8] minus [1, 3] leaves (3, 8].
-                if (item.Stop > m_intervals[i].Start || (item.Stop == m_intervals[i].Start && item.IsStopIncluded && m_intervals[i].IsStartIncluded))
+                // An interval that starts before item.Stop, or at it with both sides including it,
+                // loses its head. Its new start takes the inverse of the item's stop inclusion.
+                if (item.Stop > m_intervals[pos].Start || (item.IsStopIncluded && m_intervals[pos].IsStartIncluded && item.Stop == m_intervals[pos].Start ))
                 {
-                    // List now overlaps with this interval
-                    result = true;
-                    m_intervals[i] = new TimeInterval<T>(item.Stop, m_intervals[i].Stop, m_intervals[i].Data, !item.IsStopIncluded, m_intervals[i].IsStopIncluded);
+                    modified = true;
+                    m_intervals[pos] = new TimeInterval(item.Stop, m_intervals[pos].Stop, !item.IsStopIncluded, m_intervals[pos].IsStopIncluded);
                 }
             }
 
-            return result;
+            return modified;
         }
 
         /// <summary>
-        /// Removes from this collection the interior of each interval in the specified <paramref name="collection"/>,
-        /// leaving the endpoints of those intervals.
+        /// Removes a specified collection from this collection, performing a set difference.  Note that
+        /// removing an interval from an interval could split the interval.
         /// </summary>
-        /// <param name="collection">The collection of time intervals whose interiors are removed.</param>
-        /// <returns>
-        /// <see langword="true"/> if anything was removed, otherwise <see langword="false"/>.
-        /// </returns>
-        /// <exception cref="ObjectFrozenException">
-        /// The interval collection is <see cref="IsFrozen">frozen</see>.
-        /// </exception>
-        public bool RemoveLeavingEndpoints(TimeIntervalCollection<T> collection)
+        /// <param name="collection">The collection to remove. </param>
+        /// <returns>True if any part of the collection was successfully removed, otherwise false.</returns>
+        public bool RemoveLeavingEndpoints(TimeIntervalCollection collection)
         {
-            bool removedAny = false;
-            foreach (TimeInterval<T> item in collection)
+            //sandcastle_begin
+            bool removed = false;
+            foreach (TimeInterval interval in collection)
             {
-                // Same ordering as in Remove: every item is processed, whatever was removed before
-                // it.
-                removedAny = RemoveLeavingEndpoints(item) || removedAny;
+                // Same accumulation as Remove(TimeIntervalCollection): every interval is processed
+                // and any success is kept.
+                removed = RemoveLeavingEndpoints(interval) ? true : removed;
             }
-
-            return removedAny;
+            return removed;
+            //sandcastle_end
         }
 
         /// <summary>
-        /// Removes from this collection the interior of the specified <paramref name="item"/>,
-        /// leaving its endpoints.
+        /// Removes a specified time interval from this collection, performing a set difference.   Note that
+        /// removing an interval from an interval could split the interval.
         /// </summary>
-        /// <param name="item">The time interval whose interior is removed.</param>
-        /// <returns>
-        /// <see langword="true"/> if anything was removed, otherwise <see langword="false"/>.
-        /// </returns>
-        /// <exception cref="ObjectFrozenException">
-        /// The interval collection is <see cref="IsFrozen">frozen</see>.
-        /// </exception>
-        public bool RemoveLeavingEndpoints(TimeInterval<T> item)
+        /// <param name="item">The interval to subtract. </param>
+        /// <returns>True if any part of the interval was successfully removed, otherwise false.</returns>
+        public bool RemoveLeavingEndpoints(TimeInterval item)
         {
-            // Removing the open interval (start, stop) leaves both endpoint dates wherever they
-            // were covered, e.g. [1, 6] minus the interior of [2, 3] gives [1, 2] and [3, 6]. The
-            // item's own inclusion flags are ignored.
-            TimeInterval<T> excludeStart = new TimeInterval<T>(item.Start, item.Stop, item.Data, false, false);
-            return Remove(excludeStart);
+            //sandcastle_begin
+            TimeInterval modified = new TimeInterval(item.Start, item.Stop, false, false);
+            // Removing the open version keeps both endpoints. Example: taking [3, 5] from [0, 10]
+            // this way leaves [0, 3] and [5, 10].
+            return Remove(modified);
+            //sandcastle_end
         }
 
         /// <summary>
-        /// Gets the complement of all intervals in this interval collection between
-        /// the provided dates.  For example, if this collection has the intervals
-        /// [1, 3] and (5, 6] and we provide [0, 7], we get [0, 1), (3, 5], (6, 7].
+        /// Returns a new interval which will be the complement of this collection within the supplied dates.
         /// </summary>
-        /// <param name="startDate">The start date of the interval being complemented.</param>
-        /// <param name="endDate">The stop date of the interval being complemented.</param>
-        /// <returns>The complement of the intervals in this collection between the provided dates.</returns>
-        [CSToJavaUseNullForDefaultGenericTypeValue("T")]
-        public TimeIntervalCollection<T> Complement(JulianDate startDate, JulianDate endDate)
+        /// <param name="startDate">The start date to get the complement within.</param>
+        /// <param name="endDate">The stop date to get the complement within.</param>
+        /// <returns>A new collection which will be the complement of this collection within the supplied dates.</returns>
+        public TimeIntervalCollection Complement(JulianDate startDate, JulianDate endDate)
         {
-            // The complement intervals carry default(T) as data.
-            return Complement(startDate, endDate, default(T));
-        }
-
-        /// <summary>
-        /// Gets the complement of all intervals in this interval collection between
-        /// the provided dates.  For example, if this collection has the intervals
-        /// [1, 3] and (5, 6] and we provide [0, 7], we get [0, 1), (3, 5], (6, 7].
-        /// </summary>
-        /// <param name="startDate">The start date of the interval being complemented.</param>
-        /// <param name="endDate">The stop date of the interval being complemented.</param>
-        /// <param name="data">The data to use on the complemented intervals.</param>
-        /// <returns>The complement of the intervals in this collection between the provided dates.</returns>
-        public TimeIntervalCollection<T> Complement(JulianDate startDate, JulianDate endDate, T data)
-        {
-            TimeIntervalCollection<T> complement = new TimeIntervalCollection<T>();
-
-            bool stopIncluded = true;
-            // IndexOf gives either the interval containing startDate or, complemented, the
-            // position of the first interval starting at or after it.
-            int start = IndexOf(startDate);
-
-            // lastStop and lastStopIncluded describe the left end of the next gap. Its inclusion
-            // is the opposite of the neighbouring interval's endpoint, so each date falls either
-            // in this collection or in the complement.
-            JulianDate lastStop = startDate;
-
-            bool lastStopIncluded;
-            bool first;
-            if (start < 0)
+            //sandcastle_begin
+            TimeIntervalCollection complement = new TimeIntervalCollection();
+            // hasFinished becomes the inclusion of endDate in the final gap. Example: with [2, 4]
+            // stored, Complement(0, 10) gives [0, 2) and (4, 10].
+            bool hasFinished = true;
+            // A non-negative index means startDate lies inside that interval; otherwise ~index is
+            // the first interval starting after it.
+            int index = IndexOf(startDate);
+            JulianDate previous = startDate;
+            bool startInclusive;
+            bool previousInclusive;
+            TimeInterval interval;
+            if (index < 0)
             {
-                start = ~start;
-                if (start >= m_intervals.Count)
+                index = ~index;
+                
+                //if we are past the end of this collection
+                if (index >= m_intervals.Count)
                 {
-                    // Contained in no intervals of this collection, so return
-                    // the full interval as the complement.
-                    return new TimeIntervalCollection<T>(new TimeInterval<T>(startDate, endDate, data));
+                    // Nothing is stored at or after startDate, so the whole span is the
+                    // complement.
+                    return new TimeIntervalCollection(new TimeInterval(startDate, endDate));
                 }
-
-                // startDate is in no interval, so the first gap begins at startDate itself.
-                lastStopIncluded = start == 0 || m_intervals[start - 1].Stop < startDate || (m_intervals[start - 1].Stop.Equals(startDate) && !m_intervals[start - 1].IsStopIncluded);
-                first = true;
+                if (index == 0 || m_intervals[index - 1].Stop < startDate ||
+                    (m_intervals[index - 1].Stop.Equals(startDate) && !m_intervals[index - 1].IsStopIncluded))
+                {
+                    startInclusive = true;
+                }
+                else
+                {
+                    startInclusive = false;
+                }
+                previousInclusive = true;
             }
             else
             {
-                // startDate lies inside an interval's span. A gap before it exists only when that
-                // interval starts exactly at startDate without including it, which yields the
-                // single date [startDate, startDate].
-                lastStopIncluded = m_intervals[start].Start.Equals(startDate) && !m_intervals[start].IsStartIncluded;
-                first = lastStopIncluded;
-            }
+                startInclusive = m_intervals[index].Start.Equals(startDate) && !m_intervals[index].IsStartIncluded;
+                // When startDate lies inside an interval, no gap precedes it; the first pass only
+                // records where that interval stops.
+                previousInclusive = startInclusive;
+            }            
 
-            while (start < m_intervals.Count)
+            //for rest of collection
+            while (index < m_intervals.Count)
             {
-                TimeInterval<T> interval = m_intervals[start];
-                // first is false only for the interval containing startDate when no gap precedes
-                // it.
-                if (first)
+                ////interval to evaluate
+                interval = m_intervals[index];
+                JulianDate temp;
+
+                //if this interval starts after the designated ending interval, quit
+                if (previousInclusive)
                 {
-                    JulianDate nextStart = interval.Start;
-                    // The next interval begins at or after endDate, so the gap found so far is the
-                    // last one; it is added after the loop.
-                    if (nextStart >= endDate)
+                    // Each gap runs from the previous stop to this start, with inclusion inverted
+                    // from its neighbours. Add drops it if it comes out empty.
+                    temp = interval.Start;
+                    if (temp >= endDate)
                     {
-                        stopIncluded = !nextStart.Equals(endDate) || !interval.IsStartIncluded;
+                        hasFinished = !(temp.Equals(endDate) && interval.IsStartIncluded);
                         break;
                     }
 
-                    // Gap from the previous stop to this interval's start. With [1, 3] and (5, 6]
-                    // over [0, 7], this adds [0, 1) and then (3, 5].
-                    complement.Add(new TimeInterval<T>(lastStop, nextStart, data, lastStopIncluded, !interval.IsStartIncluded));
+                    //if there is a gap, add it                        
+                    complement.Add(new TimeInterval(previous, temp, startInclusive, !interval.IsStartIncluded));
                 }
 
-                lastStop = interval.Stop;
-                first = true;
-                lastStopIncluded = !m_intervals[start].IsStopIncluded;
-                // An interval running past endDate leaves nothing more to add.
-                if (lastStop > endDate || (!lastStopIncluded && lastStop.Equals(endDate)))
+                //shift to past the end of this interval            
+                previous = interval.Stop;
+                // From here on every interval gets a gap before it.
+                previousInclusive = true;
+                startInclusive = !m_intervals[index].IsStopIncluded;
+
+                //if this interval ended after the desired ending interval, quit
+                if (previous > endDate || (!startInclusive && previous.Equals(endDate)))
                 {
+                    // Once an interval covers endDate, nothing of the span remains beyond it.
                     return complement;
                 }
-
-                ++start;
+                
+                ++index;
             }
 
-            // Closing gap up to endDate, e.g. (6, 7] in the summary example.
-            complement.Add(new TimeInterval<T>(lastStop, endDate, data, lastStopIncluded, stopIncluded));
-
+            //add final interval            
+            complement.Add(new TimeInterval(previous, endDate, startInclusive, hasFinished));
             return complement;
+            //sandcastle_end
         }
 
         /// <summary>
-        /// Converts this collection's <see cref="TimeInterval{T}.Start">interval starts</see> and 
-        /// <see cref="TimeInterval{T}.Stop">interval stops</see> to represent the given time standard.
+        /// Returns this object converted to the specified time standard.
         /// </summary>
-        /// <param name="timeStandard">The time standard to which the dates are converted.</param>
-        /// <returns>A new collection with the converted dates.</returns>
-        public TimeIntervalCollection<T> ToTimeStandard(TimeStandard timeStandard)
-        {
-            // Returns a new collection and leaves this one unchanged.
-            return new TimeIntervalCollection<T>(this, timeStandard);
-        }
-
-        /// <summary>
-        /// <para>
-        /// Converts all of this collection's data using the supplied <paramref name="conversion"/> delegate.
-        /// </para>
-        /// <code>
-        /// TimeIntervalCollection&lt;string&gt; stringCollection = ...
-        /// TimeIntervalCollection&lt;int&gt; intCollection = stringCollection.ConvertData(int.Parse);
-        /// </code>
-        /// <code>
-        /// TimeIntervalCollection&lt;int&gt; intCollection = stringCollection.ConvertData(new Converter&lt;string, int&gt;(int.Parse));
-        /// </code>
-        /// </summary>
-        /// <param name="conversion">The conversion delegate used to convert the data.</param>
-        /// <typeparam name="D">The type of the resulting data after conversion.</typeparam>
-        /// <returns>The new <see cref="TimeIntervalCollection{T}"/> with converted data.</returns>
-        public TimeIntervalCollection<D> ConvertData<D>(Converter<T, D> conversion)
-        {
-            TimeIntervalCollection<D> results = new TimeIntervalCollection<D>();
-
-            foreach (TimeInterval<T> item in m_intervals)
-            {
-                // Added through Add with the default comparer, so neighbours whose converted data
-                // compare equal are joined. The result can hold fewer intervals than this
-                // collection.
-                results.Add(new TimeInterval<D>(
-                     item.Start,
-                     item.Stop,
-                     conversion(item.Data),
-                     item.IsStartIncluded,
-                     item.IsStopIncluded));
-            }
-
-            return results;
-        }
-        #endregion
-
-        #region Methods
-
-        /// <summary>
-        /// Returns an <see cref="IEnumerator{T}"/>  that iterates through this collection.
-        /// </summary>
-        ///
         /// <returns>
-        /// An <see cref="IEnumerator{T}"/> object that can be used to iterate through the collection.
+        /// This object converted to the specified time standard.
         /// </returns>
-        public IEnumerator<TimeInterval<T>> GetEnumerator()
+        /// <param name="timeStandard">The time standard.</param>
+        public TimeIntervalCollection ToTimeStandard(TimeStandard timeStandard)
+        {
+            //sandcastle_begin
+            return new TimeIntervalCollection(this, timeStandard);
+            //sandcastle_end
+        }
+
+        /// <summary>
+        /// Gets an enumerator for this object.
+        /// </summary>
+        /// <returns>
+        /// The newly constructed enumerator.
+        /// </returns>
+        public IEnumerator<TimeInterval> GetEnumerator()
         {
             return m_intervals.GetEnumerator();
         }
+        #endregion  
+
+        #region Duration
 
         /// <summary>
-        /// Gets the sum of the durations of all intervals in this collection.  Ignores whether interval stop/starts
-        /// are included.
+        /// Adds the durations of all the intervals in this collection together and returns resultant duration.
         /// </summary>
-        /// <returns>The sum of the durations of all intervals in this collection.</returns>
+        /// <returns>The sum of the durations of all the intervals in this collection.</returns>
         public Duration ToDuration()
-        {
-            Duration answer = new Duration();
-            foreach (TimeInterval<T> item in m_intervals)
+        {           
+            Duration total = new Duration();
+            foreach (TimeInterval interval in m_intervals)
             {
-                // Endpoint inclusion does not change the sum.
-                answer = answer.Add(item.ToDuration());
+                // An empty collection returns the default-constructed Duration.
+                total = total.Add(interval.ToDuration());
             }
-
-            return answer;
+            return total;
         }
+
+        #endregion
+
+        #region Equality
 
         /// <summary>
-        /// Returns <see langword="true" /> if the <paramref name="other" /> collection is equal to this instance.  Two
-        /// collections are equal when all of their intervals are in the same time range
-        /// and have the same data.  To avoid excessive floating-point
-        /// precision errors, you can use <see cref="EqualsEpsilon(VALLELOR.Foundation.Time.TimeIntervalCollection{T},double)"/>.
+        /// Determines whether the specified <see cref="TimeIntervalCollection"/> is
+        /// equ/identical/equivalent to this instance.
         /// </summary>
-        /// <param name="other">The collection to compare against.</param>
-        /// <returns>
-        /// <see langword="true" /> if the <paramref name="other" /> collection is equal to this instance; otherwise, <see langword="false" />.
-        /// </returns>
-        public bool Equals(TimeIntervalCollection<T> other)
+        /// <param name="other">The other intervals to compare.</param>
+        /// <returns>true if the objects are equal</returns>
+        /// <seealso cref="System.IEquatable{T}.Equals(T)"/>
+        public bool Equals(TimeIntervalCollection other)
         {
-            return EqualsWithComparer(other, TimeInterval<T>.DefaultComparer);
-        }
-
-        /// <summary>
-        /// Returns <see langword="true" /> if the <paramref name="other" /> collection is equal to this instance, using the provided
-        /// equality comparer to compare interval data.  Two collections are equal when all of their intervals are in the same time range
-        /// and have the same data.  To avoid excessive floating-point precision errors, you can use 
-        /// <see cref="EqualsEpsilon(VALLELOR.Foundation.Time.TimeIntervalCollection{T},double,IEqualityComparer{T})"/>.
-        /// </summary>
-        /// <param name="other">The collection to compare against.</param>
-        /// <param name="dataComparer">The <see cref="IEqualityComparer{T}"/> containing an equality operation for the data type <typeparamref name="T"/>.</param>
-        /// <returns>
-        /// <see langword="true" /> if the <paramref name="other" /> collection is equal to this instance; otherwise, <see langword="false" />.
-        /// </returns>
-        public bool Equals(TimeIntervalCollection<T> other, IEqualityComparer<T> dataComparer)
-        {
-            return EqualsWithComparer(other, dataComparer);
-        }
-
-        private bool EqualsWithComparer(TimeIntervalCollection<T> other, IEqualityComparer<T> dataComparer)
-        {
-            if (other == null)
+            // Equal sets compare equal element by element because Add keeps intervals sorted,
+            // merged and non-empty.
+            if (ReferenceEquals(other, null))
             {
                 return false;
             }
 
-            // Any two empty collections are equal.
             if (IsEmpty && other.IsEmpty)
             {
                 return true;
             }
-
-            // Lists are compared position by position, in their stored sorted order.
+            
             if (Count == other.Count)
             {
-                for (int index = 0; index < Count; ++index)
+                for(int i = 0; i < Count; ++i)
                 {
-                    if (!this[index].Equals(other[index], dataComparer))
+                    if (!this[i].Equals(other[i]))
                     {
                         return false;
                     }
@@ -1402,150 +1185,98 @@ namespace VALLELOR.Foundation.Time
         /// Returns a hash code for this instance.
         /// </summary>
         /// <returns>
-        /// A hash code for this instance.
+        /// A 32-bit signed integer that is the hash code for this instance.
         /// </returns>
+        /// <seealso cref="System.Object.GetHashCode"/>
         public override int GetHashCode()
         {
-            if (Count == 0)
+            if (Count > 0)
             {
-                return 0;
+                // XOR of interval hashes; collections that are Equals hold the same intervals and
+                // so get the same value. An empty collection hashes to 0.
+                int hashCode = m_intervals[0].GetHashCode();
+                for (int i = 1; i < Count; ++i)
+                {
+                    hashCode = hashCode ^ m_intervals[i].GetHashCode();
+                }
+                return hashCode;
             }
-
-            // XOR of the interval hashes. Equals compares interval by interval, so equal
-            // collections hash alike when each interval's hash agrees with its own Equals. An
-            // empty collection returns 0, which matches all empty collections being equal.
-            int hashCode = m_intervals[0].GetHashCode();
-            for (int i = 1; i < Count; ++i)
-            {
-                hashCode ^= m_intervals[i].GetHashCode();
-            }
-
-            return hashCode;
+            return 0;
         }
 
         /// <summary>
-        /// Determines whether the specified <see cref="Object"/> is equal to the current <see cref="Object"/>.  This method 
-        /// returns <see langword="true" /> if and only if the specified object is a <see cref="TimeIntervalCollection{T}"/>
-        /// instance and calling <see cref="Equals(VALLELOR.Foundation.Time.TimeIntervalCollection{T})"/> with it as a parameter would
-        /// yield <see langword="true" />.
+        /// Determines whether the specified object is equal to this instance.
         /// </summary>
-        /// <param name="obj">The <see cref="Object"/> to compare with the current <see cref="Object"/>.</param>
-        /// <returns>
-        /// <see langword="true"/> if the specified <see cref="Object"/> is equal to the current
-        /// <see cref="Object"/>; otherwise, <see langword="false"/>.
-        /// </returns>
+        /// <param name="obj">The other intervals to compare.</param>
+        /// <returns>true if the objects are equal</returns>
+        /// <seealso cref="System.Object.Equals(System.Object)"/>
         public override bool Equals(object obj)
         {
-            TimeIntervalCollection<T> other = obj as TimeIntervalCollection<T>;
-            // other is null when obj is not this exact generic type.
-            return !ReferenceEquals(other, null) && Equals(other);
+            TimeIntervalCollection other = obj as TimeIntervalCollection;
+
+            return ((!object.ReferenceEquals(other, null)) && Equals(other));
         }
 
-        // Do not add Comparison methods because they do not test for equality between
-        // double values, which means that two collections compare false but could yield
-        // a Comparison of 0 when using CompareToEpsilon.
+
+
 
         /// <summary>
-        /// Returns <see langword="true" /> if two collections have the same intervals and data.
+        /// Determines whether the specified <see cref="TimeIntervalCollection"/> is
+        /// is equal to this instance.
         /// </summary>
-        /// <param name="left">The left <see cref="TimeIntervalCollection{T}" /> to compare.</param>
-        /// <param name="right">The right <see cref="TimeIntervalCollection{T}" /> to compare.</param>
+        /// <param name="left">The first date to compare.</param>
+        /// <param name="right">The second date to compare.</param>
         /// <returns>
-        /// <see langword="true" /> if the collections are equal, otherwise <see langword="false" />.
+        /// true if the left is equal to right; otherwise, false.
         /// </returns>
-        public static bool operator ==(TimeIntervalCollection<T> left, TimeIntervalCollection<T> right)
+        /// <remarks>
+        /// If left is null and right is not null then
+        /// left is not equal to right. If left is null
+        /// and right is null, then they are equal.
+        /// </remarks>
+        public static bool operator ==(TimeIntervalCollection left, TimeIntervalCollection right)
         {
-            // Two null references are equal; null never equals an instance.
-            if (ReferenceEquals(left, null))
+            if (object.ReferenceEquals(left, null))
             {
-                return ReferenceEquals(right, null);
+                return object.ReferenceEquals(right, null);
             }
-
             return left.Equals(right);
         }
 
         /// <summary>
-        /// Returns <see langword="true" /> if two collections do not have the same intervals and data.
+        /// Determines whether the specified <see cref="TimeIntervalCollection"/> is
+        /// is different from this instance.
         /// </summary>
-        /// <param name="left">The left <see cref="TimeIntervalCollection{T}" /> to compare.</param>
-        /// <param name="right">The right <see cref="TimeIntervalCollection{T}" /> to compare.</param>
+        /// <param name="left">The first date to compare.</param>
+        /// <param name="right">The second date to compare.</param>
         /// <returns>
-        /// <see langword="true" /> if the collections are not equal, otherwise <see langword="false" />.
+        /// true if the left is not equal to right; otherwise, false.
         /// </returns>
-        public static bool operator !=(TimeIntervalCollection<T> left, TimeIntervalCollection<T> right)
+        /// <remarks>
+        /// If left is null and right is not null then
+        /// left is not equal to right. If left is null
+        /// and right is null, then they are equal.
+        /// </remarks>
+        public static bool operator !=(TimeIntervalCollection left, TimeIntervalCollection right)
         {
-            // Mirrors operator ==, including the handling of null.
-            if (ReferenceEquals(left, null))
+            if (object.ReferenceEquals(left, null))
             {
-                return !ReferenceEquals(right, null);
+                return !object.ReferenceEquals(right, null);
             }
-
             return !left.Equals(right);
         }
 
-        /// <summary>
-        /// Returns <see langword="true" /> if this instance's collection is equal to the provided
-        /// collection within the absolute range <paramref name="epsilon" />.   Two collections are
-        /// equal when all of their intervals are in the same time range and have equal data.
-        /// The data are checked using the default <see cref="IEqualityComparer{T}"/>.
-        /// This method is used when checking the equality of two intervals at the floating-point
-        /// precision level.  It will
-        /// convert this instance's start/stop times of each interval
-        /// to a Julian date with units of days and check if they are within <paramref name="epsilon" />
-        /// days of each other.  To test equality in days, you can use this method as follows:
-        /// <code>
-        /// double epsilon = 1.0 / 86400.0;
-        /// bool equalsWithinOneSecond = collection1.EqualsEpsilon(collection2, epsilon);
-        /// </code>
-        /// </summary>
-        /// <param name="other">
-        /// The collection to compare.
-        /// </param>
-        /// <param name="epsilon">
-        /// Two collections will be equal if all of their instant dates are
-        /// within this value of each other and at least one of their respective
-        /// endpoints are included.
-        /// </param>
-        /// <returns>
-        /// <see langword="true" /> if this instance's collection is equal to the provided
-        /// collection within the provided <paramref name="epsilon" />.
-        /// </returns>
-        public bool EqualsEpsilon(TimeIntervalCollection<T> other, double epsilon)
-        {
-            return EqualsEpsilon(other, epsilon, TimeInterval<T>.DefaultComparer);
-        }
 
         /// <summary>
-        /// Returns <see langword="true" /> if this instance's collection is equal to the provided
-        /// collection within the absolute range <paramref name="epsilon" />.   Two collections are
-        /// equal when all of their intervals are in the same time range and have equal data,
-        /// as checked by the provided <see cref="IEqualityComparer{T}"/>.
-        /// This method is used when checking the equality of two intervals at the floating-point
-        /// precision level.  It will
-        /// convert this instance's start/stop times of each start
-        /// to a Julian date with units of days and check if they are within <paramref name="epsilon" />
-        /// days of each other.  To test equality in days, you can use this method as follows:
-        /// <code>
-        /// double epsilon = 1.0 / 86400.0;
-        /// bool equalsWithinOneSecond = collection1.EqualsEpsilon(collection2, epsilon);
-        /// </code>
+        /// Determines whether the specified <see cref="TimeIntervalCollection"/> is
+        /// equal/identical/equivalent to this instance to within a small tolerance.
         /// </summary>
-        /// <param name="other">
-        /// The collection to compare.
-        /// </param>
-        /// <param name="epsilon">
-        /// Two collections will be equal if all of their instant dates are
-        /// within this value of each other and at least one of their respective
-        /// endpoints are included.
-        /// </param>
-        /// <param name="dataComparer">The comparer used to determine data equality.</param>
-        /// <returns>
-        /// <see langword="true" /> if this instance's collection is equal to the provided
-        /// collection within the absolute range <paramref name="epsilon" />.   Two collections are
-        /// equal when all of their intervals are in the same time range and have the same data.
-        /// </returns>
-        public bool EqualsEpsilon(TimeIntervalCollection<T> other, double epsilon, IEqualityComparer<T> dataComparer)
+        /// <param name="other">The other intervals to compare.</param>
+        /// <param name="epsilon">The epsilon to use for comparison with others.</param>
+        /// <returns>true if the objects are equal.</returns>        
+        public bool EqualsEpsilon(TimeIntervalCollection other, double epsilon)
         {
+            // Goes through the overloaded ==, which is true here only when other is null.
             if (other == null)
             {
                 return false;
@@ -1558,9 +1289,9 @@ namespace VALLELOR.Foundation.Time
 
             if (Count == other.Count)
             {
-                for (int index = 0; index < Count; ++index)
+                for (int i = 0; i < Count; ++i)
                 {
-                    if (!this[index].EqualsEpsilon(other[index], epsilon, dataComparer))
+                    if (!this[i].EqualsEpsilon(other[i], epsilon))
                     {
                         return false;
                     }
@@ -1572,147 +1303,125 @@ namespace VALLELOR.Foundation.Time
             return false;
         }
 
-        /// <summary>
-        /// Returns a simple time interval collection, ignoring the data in this collection.
-        /// </summary>
-        /// <returns>A simple time interval collection, ignoring the data in this collection.</returns>
-        public TimeIntervalCollection RemoveData()
-        {
-            TimeIntervalCollection results = new TimeIntervalCollection();
-            foreach (TimeInterval<T> item in m_intervals)
-            {
-                results.Add(item.RemoveData());
-            }
-
-            return results;
-        }
         #endregion
 
-        #region Explicit implemented methods
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
+        #region AddData
 
-        [CSToJavaExclude]
-        object ICollection.SyncRoot { get { return ((ICollection) m_intervals).SyncRoot; } }
-        [CSToJavaExclude]
-        bool IList.IsFixedSize { get { return false; } }
         /// <summary>
-        /// A frozen collection reports itself as read-only.
+        /// Adds arbitrary data to each <see cref="TimeInterval">time interval</see> in this collection and returns a new 
+        /// <see cref="TimeIntervalCollection{T}"/> containing this data with the exact same time intervals as this collection.
         /// </summary>
-        [CSToJavaExclude]
-        bool IList.IsReadOnly { get { return IsFrozen; } }
-        [CSToJavaExclude]
-        bool ICollection.IsSynchronized { get { return false; } }
-
-        [CSToJavaExclude]
-        void ICollection.CopyTo(Array array, int index)
+        /// <typeparam name="T">The type of the data being added. </typeparam>
+        /// <param name="data">The data to be added to each time interval in this collection. </param>
+        /// <returns>A copy of this time interval collection containing the supplied data.</returns>
+        public TimeIntervalCollection<T> AddData<T>(T data)
         {
-            ((ICollection) m_intervals).CopyTo(array, index);
+            return new TimeIntervalCollection<T>(this, data);
         }
+        #endregion  
 
-        [CSToJavaExclude]
-        void IList.Remove(object value)
+        #region IList<TimeInterval> Members
+
+        /// <summary>
+        /// IList.Insert implementation
+        /// </summary>
+        /// <param name="index">insertion index</param>
+        /// <param name="item">time interval to insert</param>
+        void IList<TimeInterval>.Insert(int index, TimeInterval item)
         {
-            // Values of any other type are ignored silently.
-            TimeInterval<T> item = value as TimeInterval<T>;
-            if (item != null)
-            {
-                Remove(item);
-            }
-        }
-
-        [CSToJavaExclude]
-        void IList.Insert(int index, object value)
-        {
-            IList<TimeInterval<T>> interfaceImplementation = this;
-            interfaceImplementation.Insert(index, (TimeInterval<T>) value);
-        }
-
-        [CSToJavaExclude]
-        int IList.IndexOf(object value)
-        {
-            TimeInterval<T> item = value as TimeInterval<T>;
-            if (item != null)
-            {
-                return IndexOf(item);
-            }
-
-            // Values that are not a TimeInterval<T> are never found.
-            return -1;
-        }
-
-        [CSToJavaExclude]
-        bool IList.Contains(object value)
-        {
-            return ((IList) this).IndexOf(value) >= 0;
-        }
-
-        [CSToJavaExclude]
-        int IList.Add(object value)
-        {
-            IList<TimeInterval<T>> interfaceImplementation = this;
-            // Goes through Insert, which ignores the index and calls Add, so the value is placed
-            // by start date and may be joined or split.
-            interfaceImplementation.Insert(m_intervals.Count, (TimeInterval<T>) value);
-            return Count - 1;
-        }
-
-        [CSToJavaExclude]
-        bool ICollection<TimeInterval<T>>.IsReadOnly { get { return IsFrozen; } }
-
-        [CSToJavaExclude]
-        object IList.this[int index]
-        {
-            get { return this[index]; }
-            // Assigning by index is not supported; all changes go through Add and Remove, which
-            // keep the list sorted.
-            set { throw new NotSupportedException(); }
-        }
-
-        [CSToJavaExclude]
-        TimeInterval<T> IList<TimeInterval<T>>.this[int index]
-        {
-            get { return this[index]; }
-            // Same as the untyped indexer: only reads are allowed.
-            set { throw new NotSupportedException(); }
-        }
-
-        void IList<TimeInterval<T>>.Insert(int index, TimeInterval<T> item)
-        {
-            // The position argument is ignored, since an interval's place is fixed by its start
-            // date.
+            // The index is ignored; the item lands wherever Add places it to keep the order.
             Add(item);
         }
-        #endregion
-
-        #region Private Methods
-        private static TimeIntervalCollection<T> CreateEmpty()
-        {
-            TimeIntervalCollection<T> result = new TimeIntervalCollection<T>();
-            result.Freeze();
-            return result;
-        }
-
-        private static TimeIntervalCollection<T> CreateInfinite()
-        {
-            TimeIntervalCollection<T> result = new TimeIntervalCollection<T>(new TimeInterval<T>(JulianDate.MinValue, JulianDate.MaxValue));
-            result.Freeze();
-            return result;
-        }
 
         /// <summary>
-        /// Compares start dates only and ignores inclusion, so intervals sharing a start compare
-        /// equal, and a binary search may return any of them. Callers correct the index themselves.
+        /// Gets or sets the value at the specified index.
         /// </summary>
-        private class TimeIntervalStartDateComparer : IComparer<TimeInterval<T>>
+        /// <exception cref="NotSupportedException">
+        /// This is always thrown when the value is set.
+        /// </exception>
+        [CSToJavaExclude]
+        TimeInterval IList<TimeInterval>.this[int index]
         {
-            public int Compare(TimeInterval<T> x, TimeInterval<T> y)
+            get
             {
+                return this[index];
+            }
+            set
+            {
+                throw new NotSupportedException();
+            }
+
+        }
+        #endregion
+        #region ICollection<TimeInterval> Members
+
+        /// <summary>
+        /// Gets a value indicating whether this instance is read only.
+        /// </summary>
+        [CSToJavaExclude]
+        bool ICollection<TimeInterval>.IsReadOnly
+        {
+            get { return IsFrozen; }
+        }
+        #endregion
+
+        #endregion
+
+        #region Private Members
+
+        /// <summary>
+        /// Used when searching for a date, because the date is converted into a TimeInterval before being stored
+        /// we need a comparer that only performs the comparision between start dates.
+        /// </summary>
+        private class TimeIntervalStartDateComparer : IComparer<TimeInterval>
+        {
+            /// <summary>
+            /// Performs a comparison of two objects of the same type and returns a value indicating whether one 
+            /// object is less than, equal to, or greater than the other.
+            /// </summary>
+            /// <param name="x">The first object to compare.</param>
+            /// <param name="y">The second object to compare.</param>
+            /// <returns>
+            /// A signed integer that indicates the relative values of x and y, as shown in the following table.Value Meaning 
+            /// Less than zero x is less than y.
+            /// Zero x equals y.
+            /// Greater than zero x is greater than y.
+            /// </returns>
+            public int Compare(TimeInterval x, TimeInterval y)
+            {
+                // Only starts are compared, so on a hit BinarySearch may return any interval
+                // sharing that start; callers re-check inclusion flags.
                 return x.Start.CompareTo(y.Start);
             }
         }
+
+        /// <summary>
+        /// Static initializers run in textual order, so these two instances are built while
+        /// s_timeIntervalStartDateComparer is still null. This works only because adding to an
+        /// empty collection takes the append branch and never searches. If construction ever
+        /// reached BinarySearch here, List&lt;T&gt; would get a null comparer and use the default
+        /// comparer instead of comparing starts.
+        /// </summary>
+        private static readonly TimeIntervalCollection s_empty = CreateEmpty();
+        private static readonly TimeIntervalCollection s_infinite = CreateInfinite();
+
+        private static readonly TimeIntervalStartDateComparer s_timeIntervalStartDateComparer =
+            new TimeIntervalStartDateComparer();
+
         #endregion
+
+        private static TimeIntervalCollection CreateEmpty()
+        {
+            TimeIntervalCollection retVal = new TimeIntervalCollection();
+            retVal.Freeze();
+            return retVal;
+        }
+
+        private static TimeIntervalCollection CreateInfinite()
+        {
+            TimeIntervalCollection retVal = new TimeIntervalCollection(new TimeInterval(JulianDate.MinValue, JulianDate.MaxValue));
+            retVal.Freeze();
+            return retVal;
+        }
     }
 }
