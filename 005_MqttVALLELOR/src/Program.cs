@@ -183,7 +183,7 @@ namespace Mqtt_VALLELOR
                 value[i - 2] = Convert.ToDouble(args[i]);
             }
 
-            double mjd = Time.YMD2ModifiedJulianDate((int)value[0], (int)value[1], (int)value[2], (int)value[3], (int)value[4], (double)value[5]);
+            double mjd = Time.YMD2ModifiedJulianDate((int)value[0], (int)value[1], (int)value[2], (int)value[3], (int)value[4], value[5]);
             double a = value[6];
             double ee = value[7];
             double i1 = value[8];
@@ -237,10 +237,10 @@ namespace Mqtt_VALLELOR
             double[] orbit = new double[7];
             for (int i = 0; i < 7; i++)
                 orbit[i] = value[i];
-            LLA[0] = (double)value[7] * Math.PI / 180;
-            LLA[1] = (double)value[8] * Math.PI / 180;
-            LLA[2] = (double)value[9];
-            double mjd = (double)value[10];
+            LLA[0] = value[7] * Math.PI / 180;
+            LLA[1] = value[8] * Math.PI / 180;
+            LLA[2] = value[9];
+            double mjd = value[10];
 
 
             Forecast.Xyz2Aer(orbit, LLA, mjd, ref xyz);
