@@ -247,10 +247,10 @@ namespace Basic_Astrodynamics
             m_Semiminor_Axis_NGPP = m_Semiminor_Axis_NGPP_Ae * 6378.137;
 
             //Compute perigee (km = alt-Ae)
-            m_Perigee_Altitude_Km_NGPP = (double)(6378.137 * (m_Semimajor_Axis_NGPP_Ae * (1.0 - e) - 1.0));
+            m_Perigee_Altitude_Km_NGPP = 6378.137 * (m_Semimajor_Axis_NGPP_Ae * (1.0 - e) - 1.0);
 
             //Compute apogee (km = alt-Ae)
-            m_Apogee_Altitude_Km_NGPP = (double)(6378.137 * (m_Semimajor_Axis_NGPP_Ae * (1.0 + e) - 1.0));
+            m_Apogee_Altitude_Km_NGPP = 6378.137 * (m_Semimajor_Axis_NGPP_Ae * (1.0 + e) - 1.0);
 
             // This guard covers only the period. The model choice below still divides, and a zero
             // motion gives +∞ in double arithmetic, which selects SDP4. Otherwise 2π over rad/min
