@@ -711,7 +711,7 @@ namespace Basic_Astrodynamics
                 //if it's a digit...
                 if (char.IsDigit(character))
                     // add on the value
-                    total += ((int)(character - '0'));
+                    total += character - '0';
                 else if (character == '-')
                     // (for each negative sign, we add a value of 1)
                     total++;
