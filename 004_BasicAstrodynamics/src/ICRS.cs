@@ -185,7 +185,7 @@ namespace Basic_Astrodynamics
         {
             // The Earth rotation rate is in rad/s about the z axis. The result takes the units of
             // the position: a point 7,000,000 m out on x gives omega x r = (0, 510.4, 0) m/s.
-            double[] WE = new double[3] { 0, 0, 7.292115E-05 };
+            double[] WE = new double[3] { 0, 0, ConstantsCollection.w_earth };
             Matrix W_E = new Matrix(WE);
 
             // Z AXIS ROTATION TO GST
@@ -264,7 +264,7 @@ namespace Basic_Astrodynamics
         {
             // This must be the same rotation rate as the forward conversion. Otherwise a round
             // trip does not return the input velocity.
-            double[] WE = new double[3] { 0, 0, 7.292115E-05 };
+            double[] WE = new double[3] { 0, 0, ConstantsCollection.w_earth };
             Matrix W_E = new Matrix(WE);
 
             // Z AXIS ROTATION TO GST

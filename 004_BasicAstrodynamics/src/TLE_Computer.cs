@@ -547,7 +547,7 @@ namespace Basic_Astrodynamics
             Omega[1, 0] = 0;
             // Earth's rotation rate in rad/s about the z-axis. Adding ω×r turns the Earth-fixed
             // velocity into an inertial one before the frame rotation.
-            Omega[2, 0] = 7.292115e-05;
+            Omega[2, 0] = ConstantsCollection.w_earth;
             V0 += Matrix.Cross(Omega, P0);
 
 
