@@ -50,7 +50,7 @@ namespace Basic_Astrodynamics
             double lst = date.LMST(lon);
 
             //https://en.wikipedia.org/wiki/Earth_radius#Geocentric_radius
-            double r = (6378.137e3) / Math.Sqrt(1 - ConstantsCollection.E_earth * Math.Sin(lat)* Math.Sin(lat));
+            double r = ConstantsCollection.r_earth / Math.Sqrt(1 - ConstantsCollection.E_earth * Math.Sin(lat)* Math.Sin(lat));
 
             m_Date = date;
 

@@ -58,7 +58,7 @@ namespace Basic_Astrodynamics
             double a = Math.Sqrt(1 - 0.006694380022900787 * Math.Sin(latitude_rad) * Math.Sin(latitude_rad));
             // n1 is the prime-vertical radius of curvature a/sqrt(1 - e²sin²φ); at the equator it
             // equals 6378137 m and it grows toward the poles.
-            n1 = 6378137.0 / a;
+            n1 = ConstantsCollection.r_earth / a;
             position_ECEF_Double[0] = (n1 + altitude_metre) * Math.Cos(latitude_rad) * Math.Cos(longitude_rad);
             position_ECEF_Double[1] = (n1 + altitude_metre) * Math.Cos(latitude_rad) * Math.Sin(longitude_rad);
             // 0.9933056199770992 is 1 - e², so Z uses the shortened polar term (N(1-e²)+h)·sinφ
@@ -83,7 +83,7 @@ namespace Basic_Astrodynamics
 
             // n2 multiplies by a instead of dividing, so it is not a curvature radius; r0 and
             // deltar derive from it and from n1 with the same latitude.
-            n2 = 6378137.0 * a;
+            n2 = ConstantsCollection.r_earth * a;
             r0 = n2 + altitude1;
             deltar = 0.006694380022900787 * Math.Sin(latitude_rad) * Math.Cos(latitude_rad) * n1;
         }

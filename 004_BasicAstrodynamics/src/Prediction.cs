@@ -73,7 +73,7 @@ namespace Basic_Astrodynamics
                Math.Sqrt(ECEF_M_STATE_3_4[0, 0] * ECEF_M_STATE_3_4[0, 0] + ECEF_M_STATE_3_4[1, 0] * ECEF_M_STATE_3_4[1, 0] + ECEF_M_STATE_3_4[2, 0] * ECEF_M_STATE_3_4[2, 0])));
             // Flight time is the arc length on a sphere of equatorial radius divided by V (m/s);
             // 86164.09053 s is the sidereal day used to turn that time into rotation.
-            double delt_t = ang1 *6378137.0/V;
+            double delt_t = ang1 *ConstantsCollection.r_earth/V;
             LLA_STATE_3_4[1, 0] = LLA_STATE_3_4[1, 0] + delt_t / 86164.09053 * 2 * Math.PI;
             ECEF_M_STATE_3_4 = Earth.Geodetic2Cartesian(LLA_STATE_3_4);
            

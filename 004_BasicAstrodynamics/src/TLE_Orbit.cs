@@ -193,7 +193,7 @@ namespace Basic_Astrodynamics
             // This is Kepler's third law, a = (√μ / n)^(2/3), with μ in m³/s², so a is in metres.
             // 0.0011433 rad/s gives about 6.73e6 m, which is about 1.055 Ae.
             m_Semimajor_Axis = Math.Pow(Math.Sqrt(3.986004356e+14) / m_MeanMotion_RadPerSec, 2.0 / 3.0);
-            m_Semimajor_Axis_Ae = m_Semimajor_Axis / 6378137.0;
+            m_Semimajor_Axis_Ae = m_Semimajor_Axis / ConstantsCollection.r_earth;
 
             //-----------Refrence Frame: NGPP------------
             //Compute Mean Motion: TLE Theory and Notations
@@ -235,22 +235,22 @@ namespace Basic_Astrodynamics
 
 
             //Compute semimajor axis of ellipse to Earth radii (Ae)
-            m_Semimajor_Axis_NGPP_Ae = a1 / (1 - delta1) / 6378137.0;
+            m_Semimajor_Axis_NGPP_Ae = a1 / (1 - delta1) / ConstantsCollection.r_earth;
 
             //Compute semiminor axis of ellipse to Earth radii (Ae)
             m_Semiminor_Axis_NGPP_Ae = m_Semimajor_Axis_NGPP_Ae * Math.Sqrt(1 - e * e);
 
             //Compute semimajor axis of ellipse (km)
-            m_Semimajor_Axis_NGPP = m_Semimajor_Axis_NGPP_Ae * 6378.137;
+            m_Semimajor_Axis_NGPP = m_Semimajor_Axis_NGPP_Ae * ConstantsCollection.Earth_radius_km;
 
             //Compute semiminor axis of ellipse (km)
-            m_Semiminor_Axis_NGPP = m_Semiminor_Axis_NGPP_Ae * 6378.137;
+            m_Semiminor_Axis_NGPP = m_Semiminor_Axis_NGPP_Ae * ConstantsCollection.Earth_radius_km;
 
             //Compute perigee (km = alt-Ae)
-            m_Perigee_Altitude_Km_NGPP = 6378.137 * (m_Semimajor_Axis_NGPP_Ae * (1.0 - e) - 1.0);
+            m_Perigee_Altitude_Km_NGPP = ConstantsCollection.Earth_radius_km * (m_Semimajor_Axis_NGPP_Ae * (1.0 - e) - 1.0);
 
             //Compute apogee (km = alt-Ae)
-            m_Apogee_Altitude_Km_NGPP = 6378.137 * (m_Semimajor_Axis_NGPP_Ae * (1.0 + e) - 1.0);
+            m_Apogee_Altitude_Km_NGPP = ConstantsCollection.Earth_radius_km * (m_Semimajor_Axis_NGPP_Ae * (1.0 + e) - 1.0);
 
             // This guard covers only the period. The model choice below still divides, and a zero
             // motion gives +∞ in double arithmetic, which selects SDP4. Otherwise 2π over rad/min
