@@ -229,18 +229,18 @@ namespace Basic_Astrodynamics
             for (int i = 0; i < n0; ++i)
             {
                 X00[i] = (Mjd[i] - Mjds) * 86400 / EarthConstant.T;
-                y[i] = X[i] / 6378137.0;
+                y[i] = X[i] / EarthConstant.R;
             }
             double[] a = new double[3];
             Polyfit(X00, y, n0, a, m, true);
 
             dtao = (Mjd[n1] - Mjds) * 86400 / EarthConstant.T;
             X0 = new double[3];
-            X0[0] = (a[2] * dtao * dtao + a[1] * dtao + a[0]) * 6378137.0;
-            X0[1] = (2 * a[2] * dtao + a[1]) * 6378137.0 / EarthConstant.T;
+            X0[0] = (a[2] * dtao * dtao + a[1] * dtao + a[0]) * EarthConstant.R;
+            X0[1] = (2 * a[2] * dtao + a[1]) * EarthConstant.R / EarthConstant.T;
             // The derivatives are rescaled by 1/T and 1/T² to undo the time scaling applied to the
             // fit.
-            X0[2] = (2 * a[2]) * 6378137.0 / (EarthConstant.T * EarthConstant.T);
+            X0[2] = (2 * a[2]) * EarthConstant.R / (EarthConstant.T * EarthConstant.T);
         }
 
         public static void Initial3(double[] Mjd, double[,] Xyz, int n0, int m, ref double[] Xyz0, ref int n1, ref double[,] P1, ref double[,] P2, ref double[,] P3)

@@ -645,12 +645,12 @@ namespace Basic_Astrodynamics
             // RV is in Earth radii, and in Earth radii per EarthConstant.T. It is scaled to metres
             // and m/s before conversion, and the lengths in slots 1, 8 and 9 are scaled back to
             // Earth radii below.
-            Matrix R = new Matrix(new double[] { RV[0] * 6378137.0, RV[1] * 6378137.0, RV[2] * 6378137.0 });
-            Matrix V = new Matrix(new double[] { RV[3] * 6378137.0 / EarthConstant.T, RV[4] * 6378137.0 / EarthConstant.T, RV[5] * 6378137.0 / EarthConstant.T });
+            Matrix R = new Matrix(new double[] { RV[0] * EarthConstant.R, RV[1] * EarthConstant.R, RV[2] * EarthConstant.R });
+            Matrix V = new Matrix(new double[] { RV[3] * EarthConstant.R / EarthConstant.T, RV[4] * EarthConstant.R / EarthConstant.T, RV[5] * EarthConstant.R / EarthConstant.T });
             RV2Kepler(Mjd_UTCG, R, V, ref Kepler_Double);
-            Kepler_Double[1] = Kepler_Double[1] / 6378137.0;
-            Kepler_Double[8] = Kepler_Double[8] / 6378137.0;
-            Kepler_Double[9] = Kepler_Double[9] / 6378137.0;
+            Kepler_Double[1] = Kepler_Double[1] / EarthConstant.R;
+            Kepler_Double[8] = Kepler_Double[8] / EarthConstant.R;
+            Kepler_Double[9] = Kepler_Double[9] / EarthConstant.R;
         }
 
         /// <summary>
