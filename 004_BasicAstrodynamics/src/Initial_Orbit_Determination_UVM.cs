@@ -129,8 +129,8 @@ namespace Basic_Astrodynamics
                 m_Mjd_UTCG[i] = m_Dots_TAER_Rad_Metre[i, 0];
                 // This conversion runs once per row on the caller's array, so passing an array
                 // that was already converted would scale the values a second time.
-                m_Dots_TAER_Rad_Metre[i, 1] = m_Dots_TAER_Rad_Metre[i, 1] * (Math.PI / 180.0);
-                m_Dots_TAER_Rad_Metre[i, 2] = m_Dots_TAER_Rad_Metre[i, 2] * (Math.PI / 180.0);
+                m_Dots_TAER_Rad_Metre[i, 1] = m_Dots_TAER_Rad_Metre[i, 1] * Mathematical.RadPerDeg;
+                m_Dots_TAER_Rad_Metre[i, 2] = m_Dots_TAER_Rad_Metre[i, 2] * Mathematical.RadPerDeg;
                 m_Dots_TAER_Rad_Metre[i, 3] = m_Dots_TAER_Rad_Metre[i, 3] * 1e3;
             }
             // The epoch is the midpoint of the first and last sample times, so the rows must be in

@@ -40,10 +40,10 @@ namespace Basic_Astrodynamics
             // gives n_rad ≈ 1.0908e-3 rad/s and a ≈ 6.78e6 m.
             Kepler[1] = Math.Pow(Math.Sqrt(3.986004356e14) / (n * 2.0 * Math.PI / 86400.0), (2.0 / 3.0));
             Kepler[2] = theta;
-            Kepler[3] = w * (Math.PI / 180.0);
-            Kepler[4] = anoma * (Math.PI / 180.0);
-            Kepler[5] = i * (Math.PI / 180.0);
-            Kepler[7] = m * (Math.PI / 180.0);
+            Kepler[3] = w * Mathematical.RadPerDeg;
+            Kepler[4] = anoma * Mathematical.RadPerDeg;
+            Kepler[5] = i * Mathematical.RadPerDeg;
+            Kepler[7] = m * Mathematical.RadPerDeg;
             // True anomaly is computed from slot 6 together with the mean anomaly, and it is
             // stored after the radian conversions above.
             Kepler[6] = Orbit_Computer.Mean_Anomaly2True_Anomaly(theta, Kepler[7]);
@@ -604,11 +604,11 @@ namespace Basic_Astrodynamics
             Kepler_J2000_distinct[0] = Kepler_J2000[0];
             Kepler_J2000_distinct[1] = Kepler_J2000[1];
             Kepler_J2000_distinct[2] = Kepler_J2000[2];
-            Kepler_J2000_distinct[3] = Kepler_J2000[3] * (Math.PI / 180.0);
-            Kepler_J2000_distinct[4] = Kepler_J2000[4] * (Math.PI / 180.0);
-            Kepler_J2000_distinct[5] = Kepler_J2000[5] * (Math.PI / 180.0);
-            Kepler_J2000_distinct[6] = Kepler_J2000[6] * (Math.PI / 180.0);
-            Kepler_J2000_distinct[7] = Kepler_J2000[7] * (Math.PI / 180.0);
+            Kepler_J2000_distinct[3] = Kepler_J2000[3] * Mathematical.RadPerDeg;
+            Kepler_J2000_distinct[4] = Kepler_J2000[4] * Mathematical.RadPerDeg;
+            Kepler_J2000_distinct[5] = Kepler_J2000[5] * Mathematical.RadPerDeg;
+            Kepler_J2000_distinct[6] = Kepler_J2000[6] * Mathematical.RadPerDeg;
+            Kepler_J2000_distinct[7] = Kepler_J2000[7] * Mathematical.RadPerDeg;
             Orbit_Computer.Kepler2RV(Kepler_J2000_distinct, ref RV_J2000);
 
             double[] Kepler_TEMEofDate = new double[10];

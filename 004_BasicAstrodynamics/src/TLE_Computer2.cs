@@ -209,11 +209,11 @@ namespace Basic_Astrodynamics
             Kepler_J2000_RAD[1] = Kepler_J2000[1];
             Kepler_J2000_RAD[2] = Kepler_J2000[2];
             //根数的单位如果是"度"的话，须将单位全部转换为"弧度"
-            Kepler_J2000_RAD[3] = Kepler_J2000[3] * 0.017453292519943295;
-            Kepler_J2000_RAD[4] = Kepler_J2000[4] * 0.017453292519943295;
-            Kepler_J2000_RAD[5] = Kepler_J2000[5] * 0.017453292519943295;
-            Kepler_J2000_RAD[6] = Kepler_J2000[6] * 0.017453292519943295;
-            Kepler_J2000_RAD[7] = Kepler_J2000[7] * 0.017453292519943295;
+            Kepler_J2000_RAD[3] = Kepler_J2000[3] * Mathematical.RadPerDeg;
+            Kepler_J2000_RAD[4] = Kepler_J2000[4] * Mathematical.RadPerDeg;
+            Kepler_J2000_RAD[5] = Kepler_J2000[5] * Mathematical.RadPerDeg;
+            Kepler_J2000_RAD[6] = Kepler_J2000[6] * Mathematical.RadPerDeg;
+            Kepler_J2000_RAD[7] = Kepler_J2000[7] * Mathematical.RadPerDeg;
 
             Orbit_Computer.Kepler2RV(Kepler_J2000_RAD, ref RV_J2000);
             //参数如下:Kepler_TLE,k,Delta1,Delta2
