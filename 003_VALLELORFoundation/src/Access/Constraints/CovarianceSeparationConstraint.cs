@@ -232,7 +232,7 @@ namespace VALLELOR.Foundation.Access.Constraints
         /// Returns the smallest of the three components, here the shortest semi-axis of an
         /// ellipsoid size.
         /// </summary>
-        private static double MinimumIndex(Cartesian cart)
+        private static double MinimumComponent(Cartesian cart)
         {
             return Math.Min(cart.X, Math.Min(cart.Y, cart.Z));
         }
@@ -241,7 +241,7 @@ namespace VALLELOR.Foundation.Access.Constraints
         /// Returns the largest of the three components, here the longest semi-axis of an ellipsoid
         /// size.
         /// </summary>
-        private static double MaximumIndex(Cartesian cart)
+        private static double MaximumComponent(Cartesian cart)
         {
             return Math.Max(cart.X, Math.Max(cart.Y, cart.Z));
         }
@@ -803,14 +803,14 @@ namespace VALLELOR.Foundation.Access.Constraints
                     // Sizes (1,2,3) and (4,5,6) at a center distance of 100 give 100 - (1+4) = 95,
                     // the largest separation the two ellipsoids could leave, so this pre-check
                     // fails only when every orientation would violate the minimum.
-                    value -= (MinimumIndex(size1) + MinimumIndex(size2));
+                    value -= (MinimumComponent(size1) + MinimumComponent(size2));
                 }
                 else
                 {
                     // For a maximum limit the largest semi-axis of each is subtracted. With the
                     // same sizes, 100 - (3+6) = 91 is the smallest possible separation, so this
                     // pre-check fails only when no orientation could meet the maximum.
-                    value -= (MaximumIndex(size1) + MaximumIndex(size2));
+                    value -= (MaximumComponent(size1) + MaximumComponent(size2));
                 }
 
                 return GetConstraintValueFromFunctionValue(value);
