@@ -124,7 +124,7 @@ namespace VALLELOR.Foundation.Time
         /// <seealso cref="ZCounts" />
         /// </summary>
         [SuppressMessage("Microsoft.Usage", "CA2241:ProvideCorrectArgumentsToFormattingMethods", Justification = "Ignore misleading warning")]
-        public double KPoints => WeekSinceRollover * 7 * KPointsPerDay + (int)DayOfWeek * KPointsPerDay + SecondsOfDay * KPointsPerDay / TimeConstants.SecondsPerDay;
+        public double KPoints => WeekSinceRollover * DaysPerWeek * KPointsPerDay + (int)DayOfWeek * KPointsPerDay + SecondsOfDay * KPointsPerDay / TimeConstants.SecondsPerDay;
 
         /// <summary>
         /// Gets the ZCounts of the week - the number of 1.5 second measures of
@@ -132,7 +132,7 @@ namespace VALLELOR.Foundation.Time
         /// <seealso cref="KPoints" />
         /// </summary>
         [SuppressMessage("Microsoft.Usage", "CA2241:ProvideCorrectArgumentsToFormattingMethods", Justification = "Ignore misleading warning")]
-        public long ZCounts => WeekSinceRollover * 7 * ZCountsPerDay + (int)DayOfWeek * ZCountsPerDay + (long)(SecondsOfDay * ZCountsPerDay / TimeConstants.SecondsPerDay);
+        public long ZCounts => WeekSinceRollover * DaysPerWeek * ZCountsPerDay + (int)DayOfWeek * ZCountsPerDay + (long)(SecondsOfDay * ZCountsPerDay / TimeConstants.SecondsPerDay);
 
         /// <summary>
         /// Gets the JulianDate of the most recent GPS rollover using WeekWrapValue.
@@ -146,7 +146,7 @@ namespace VALLELOR.Foundation.Time
                 // WeekWrapValue. For week 2100 and a wrap of 1024, this is 2100 - 52 = 2048 weeks,
                 // so the rollover date is 14336 days after the epoch.
                 int weeksFromRollover = Week - WeekSinceRollover;
-                return JulianDateOfEpoch + Duration.FromDays(weeksFromRollover * 7);
+                return JulianDateOfEpoch + Duration.FromDays(weeksFromRollover * DaysPerWeek);
             }
         }
         
@@ -181,10 +181,10 @@ namespace VALLELOR.Foundation.Time
             }
 
             // Compute time in weeks since epoch
-            m_week = (date - JulianDateOfEpoch).Days / 7;
+            m_week = (date - JulianDateOfEpoch).Days / DaysPerWeek;
 
             // Compute time in duration since epoch
-            JulianDate epochNearestDate = JulianDateOfEpoch + Duration.FromDays(m_week * 7);
+            JulianDate epochNearestDate = JulianDateOfEpoch + Duration.FromDays(m_week * DaysPerWeek);
             // Whole weeks were removed above, so this remainder is under seven days. The epoch is
             // a Sunday, so its whole days 0 to 6 line up with DayOfWeek.Sunday through Saturday.
             Duration duration = date - epochNearestDate;
@@ -223,12 +223,12 @@ namespace VALLELOR.Foundation.Time
             double secondOfDay = duration.Seconds;
 
             // If we have more than 7 days in days, then let add this to the weeks and recompute the day of the week and second of day               
-            if (weekDays >= 7)
+            if (weekDays >= DaysPerWeek)
             {
                 // Carries whole weeks out of the day count. For secondsOfWeek 1,300,000 there are
                 // 15 days and 4000 s, so the week grows by 2 and the day becomes 1 (Monday).
-                week += weekDays / 7;
-                weekDays = weekDays % 7;
+                week += weekDays / DaysPerWeek;
+                weekDays = weekDays % DaysPerWeek;
             }
 
             m_week = week;
@@ -256,10 +256,10 @@ namespace VALLELOR.Foundation.Time
             secondsOfDay = duration.Seconds;
 
             // If we have more than 7 days in days, then let add this to the weeks and recompute the day of the week and second of day               
-            if (weekDays >= 7)
+            if (weekDays >= DaysPerWeek)
             {
-                week += weekDays / 7;
-                weekDays = weekDays % 7;
+                week += weekDays / DaysPerWeek;
+                weekDays = weekDays % DaysPerWeek;
             }
 
             m_week = week;
@@ -294,7 +294,7 @@ namespace VALLELOR.Foundation.Time
         {
             // The day count from the epoch is week * 7 + day of week. For example, week 1, Monday
             // is 8 days plus the seconds of day.
-            return JulianDateOfEpoch + new Duration((int)m_week * 7 + (int)m_dayOfWeek , m_secondsOfDay);
+            return JulianDateOfEpoch + new Duration((int)m_week * DaysPerWeek + (int)m_dayOfWeek , m_secondsOfDay);
         }
 
         /// <summary>
