@@ -280,7 +280,7 @@ namespace VALLELOR.Foundation.Time
             // second outside its range, so a second of 60 cannot be passed.
             DateTime dt = new DateTime(year, 1, 1, hour, minute, second);
             // Adds dayOfYear - 1 because day 1 is January 1 itself.
-            dt = dt.AddDays((int)(dayOfYear - 1));
+            dt = dt.AddDays(dayOfYear - 1);
             // The calendar fields are read as GPS time.
             return new JulianDate(dt, TimeStandard.GlobalPositioningSystemTime);
         }
@@ -294,7 +294,7 @@ namespace VALLELOR.Foundation.Time
         {
             // The day count from the epoch is week * 7 + day of week. For example, week 1, Monday
             // is 8 days plus the seconds of day.
-            return JulianDateOfEpoch + new Duration((int)m_week * DaysPerWeek + (int)m_dayOfWeek , m_secondsOfDay);
+            return JulianDateOfEpoch + new Duration(m_week * DaysPerWeek + (int)m_dayOfWeek , m_secondsOfDay);
         }
 
         /// <summary>
