@@ -671,17 +671,17 @@ namespace VALLELOR.Foundation.NumericalMethods
 			for (int k = 1; k < iEst; k++)
 			{
 				// Repeated substep counts make this denominator zero.
-				double fulfill = 1.0 / (m_points[iEst - k] - hIest);
-				double deltm1 = hIest * fulfill;
-				double deltr = m_points[iEst - k] * fulfill;
+				double delta = 1.0 / (m_points[iEst - k] - hIest);
+				double deltm1 = hIest * delta;
+				double deltr = m_points[iEst - k] * delta;
 
 				for (int i = 0; i < Dimension; i++)
 				{
 					double tmp = m_d[i][k];
 					m_d[i][k] = m_extrapError[i];
-					fulfill = m_c[i] - tmp;
-					m_extrapError[i] = deltm1 * fulfill;
-					m_c[i] = deltr * fulfill;
+					delta = m_c[i] - tmp;
+					m_extrapError[i] = deltm1 * delta;
+					m_c[i] = deltr * delta;
 					// m_y accumulates every correction. The last correction stays in m_extrapError
 					// as the error estimate.
 					m_y[i] += m_extrapError[i];
