@@ -494,11 +494,11 @@ namespace VALLELOR.Foundation.NumericalMethods
 
             // simple corrector
             int iPass = 0;
-            bool cont = false;
+            bool converged = false;
 
             // At most m_maxCorrectorIterations + 1 passes run, which is 11 with the defaults. The
             // loop exits early once no tested component changed by more than its tolerance.
-            while (!cont && iPass <= m_maxCorrectorIterations)
+            while (!converged && iPass <= m_maxCorrectorIterations)
             {
                 NextIndependent = nextIndependent;
                 SetNextDependents(m_newSecondDeps, m_newFirstDeps);
@@ -547,7 +547,7 @@ namespace VALLELOR.Foundation.NumericalMethods
                 }
 
                 ++iPass;
-                cont = true;
+                converged = true;
 
                 // Rows below m_secondOrderDim are tested only on their second-order value. Rows
                 // from m_secondOrderDim up are tested on their first-order value.
@@ -555,7 +555,7 @@ namespace VALLELOR.Foundation.NumericalMethods
                 {
                     if (Math.Abs(m_correctedSecondDeps[j] - m_tempSecondDeps[j]) > m_tolerances[j])
                     {
-                        cont = false;
+                        converged = false;
                     }
                 }
 
@@ -563,11 +563,11 @@ namespace VALLELOR.Foundation.NumericalMethods
                 {
                     if (Math.Abs(m_correctedFirstDeps[j] - m_tempFirstDeps[j]) > m_tolerances[j])
                     {
-                        cont = false;
+                        converged = false;
                     }
                 }
 
-                if (cont == false)
+                if (converged == false)
                 {
                     for (j = 0; j < m_secondOrderDim; ++j)
                     {
