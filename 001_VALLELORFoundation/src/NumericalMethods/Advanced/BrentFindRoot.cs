@@ -359,18 +359,18 @@ namespace VALLELOR.Foundation.NumericalMethods.Advanced
 
         private Exception ValidateInitialBracketingPoints(double a, double fa, double c, double fc)
         {
-            double tempComplxNbr;
+            double temp;
 
             // Ensure the point passed in are in order
             if (a > c)
             {
                 // The values are swapped with their points so each stays paired, giving a < c.
-                tempComplxNbr = a;
+                temp = a;
                 a = c;
-                c = tempComplxNbr;
-                tempComplxNbr = fa;
+                c = temp;
+                temp = fa;
                 fa = fc;
-                fc = tempComplxNbr;
+                fc = temp;
             }
 
             // Check if the input points are the same and as such, do not bracket a solution
