@@ -101,9 +101,9 @@ namespace VALLELOR.Foundation.NumericalMethods.Advanced
 
             // Two-point form rearranged as ((y1 - y0)x + x1*y0 - x0*y1) / (x1 - x0). Example: x0 =
             // 0, y0 = 1, x1 = 2, y1 = 5, x = 1 gives (4 + 2 - 0) / 2 = 3.
-            double rHS = (y1 - y0) * x + (x1 * y0) - (x0 * y1);
-            double lHS = x1 - x0;
-            return rHS / lHS;
+            double numerator = (y1 - y0) * x + (x1 * y0) - (x0 * y1);
+            double denominator = x1 - x0;
+            return numerator / denominator;
         }
 
         /// <summary>
