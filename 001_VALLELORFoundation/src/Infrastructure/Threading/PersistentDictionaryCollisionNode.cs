@@ -54,42 +54,42 @@ namespace VALLELOR.Foundation.Infrastructure.Threading
             // their chunks at this level.
             if (hashCode == this.ValueNodes[0].Key.GetHashCode())
             {
-                int idx1 = -1;
+                int keyIndex = -1;
                 for (int i = 0; i < this.ValueNodes.Length; ++i)
                 {
                     if (object.Equals(this.ValueNodes[i].Key, key))
                     {
-                        idx1 = i;
+                        keyIndex = i;
                         break;
                     }
                 }
-                if (idx1 >= 0)
+                if (keyIndex >= 0)
                 {
                     valueReplaced = true;
-                    PersistentDictionaryValueNode<TKey, TValue>[] newValues1 = new PersistentDictionaryValueNode<TKey, TValue>[this.ValueNodes.Length];
-                    Array.Copy(this.ValueNodes, newValues1, this.ValueNodes.Length);
+                    PersistentDictionaryValueNode<TKey, TValue>[] replacedValues = new PersistentDictionaryValueNode<TKey, TValue>[this.ValueNodes.Length];
+                    Array.Copy(this.ValueNodes, replacedValues, this.ValueNodes.Length);
                     // An existing key gets a new entry in a copied array. The count stays the same
                     // and valueReplaced reports the replacement.
-                    newValues1[idx1] = new PersistentDictionaryValueNode<TKey, TValue>(key, value);
-                    return new PersistentDictionaryCollisionNode<TKey, TValue>(newValues1);
+                    replacedValues[keyIndex] = new PersistentDictionaryValueNode<TKey, TValue>(key, value);
+                    return new PersistentDictionaryCollisionNode<TKey, TValue>(replacedValues);
                 }
-                PersistentDictionaryValueNode<TKey, TValue>[] newValues2 = new PersistentDictionaryValueNode<TKey, TValue>[this.ValueNodes.Length + 1];
-                Array.Copy(this.ValueNodes, newValues2, this.ValueNodes.Length);
-                newValues2[this.ValueNodes.Length] = new PersistentDictionaryValueNode<TKey, TValue>(key, value);
+                PersistentDictionaryValueNode<TKey, TValue>[] extendedValues = new PersistentDictionaryValueNode<TKey, TValue>[this.ValueNodes.Length + 1];
+                Array.Copy(this.ValueNodes, extendedValues, this.ValueNodes.Length);
+                extendedValues[this.ValueNodes.Length] = new PersistentDictionaryValueNode<TKey, TValue>(key, value);
                 valueReplaced = false;
-                return new PersistentDictionaryCollisionNode<TKey, TValue>(newValues2);
+                return new PersistentDictionaryCollisionNode<TKey, TValue>(extendedValues);
             }
             int idx = (hashCode >> level) & 31;
-            int easIdx = (this.ValueNodes[0].Key.GetHashCode() >> level) & 31;
+            int existingIdx = (this.ValueNodes[0].Key.GetHashCode() >> level) & 31;
             PersistentDictionaryNode<TKey, TValue>[] res;
             // Children are ordered by chunk to match the index node's compact layout. For example,
             // at level 0 a new hash 0x25 (chunk 5) against 0x43 (chunk 3) gives [this, new] with
             // bitmap 0x28.
-            if (idx > easIdx)
+            if (idx > existingIdx)
             {
                 res = new PersistentDictionaryNode<TKey, TValue>[2] { this, new PersistentDictionaryValueNode<TKey, TValue>(key, value) };
             }
-            else if (idx < easIdx)
+            else if (idx < existingIdx)
             {
                 res = new PersistentDictionaryNode<TKey, TValue>[2] { new PersistentDictionaryValueNode<TKey, TValue>(key, value), this };
             }
@@ -103,7 +103,7 @@ namespace VALLELOR.Foundation.Infrastructure.Threading
             }
             valueReplaced = false;
             return new PersistentDictionaryIndexNode<TKey, TValue>(
-                (1 << easIdx) | (1 << idx),
+                (1 << existingIdx) | (1 << idx),
                 res);
         }
 

@@ -65,15 +65,15 @@ namespace VALLELOR.Foundation.Infrastructure.Threading
             {
                 // The array is copied rather than changed, because existing readers may still hold
                 // this node.
-                PersistentDictionaryNode<TKey, TValue>[] res2 = new PersistentDictionaryNode<TKey, TValue>[this.Children.Length];
-                Array.Copy(this.Children, res2, res2.Length);
-                res2[idx] = res2[idx].Add(
+                PersistentDictionaryNode<TKey, TValue>[] updatedChildren = new PersistentDictionaryNode<TKey, TValue>[this.Children.Length];
+                Array.Copy(this.Children, updatedChildren, updatedChildren.Length);
+                updatedChildren[idx] = updatedChildren[idx].Add(
                     hashCode,
                     level + 5,
                     key,
                     value,
                     out valueReplaced);
-                return new PersistentDictionaryIndexNode<TKey, TValue>(this.Bitmap, res2);
+                return new PersistentDictionaryIndexNode<TKey, TValue>(this.Bitmap, updatedChildren);
             }
             PersistentDictionaryNode<TKey, TValue>[] res = new PersistentDictionaryNode<TKey, TValue>[this.Children.Length + 1];
             Array.Copy(this.Children, res, idx);
