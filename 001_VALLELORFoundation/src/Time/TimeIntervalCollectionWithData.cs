@@ -1152,8 +1152,8 @@ namespace VALLELOR.Foundation.Time
             // Removing the open interval (start, stop) leaves both endpoint dates wherever they
             // were covered, e.g. [1, 6] minus the interior of [2, 3] gives [1, 2] and [3, 6]. The
             // item's own inclusion flags are ignored.
-            TimeInterval<T> excludeStart = new TimeInterval<T>(item.Start, item.Stop, item.Data, false, false);
-            return Remove(excludeStart);
+            TimeInterval<T> modified = new TimeInterval<T>(item.Start, item.Stop, item.Data, false, false);
+            return Remove(modified);
         }
 
         /// <summary>
