@@ -1012,9 +1012,9 @@ namespace VALLELOR.Foundation.Time
         {
             //sandcastle_begin
             TimeIntervalCollection complement = new TimeIntervalCollection();
-            // hasFinished becomes the inclusion of endDate in the final gap. Example: with [2, 4]
+            // stopIncluded becomes the inclusion of endDate in the final gap. Example: with [2, 4]
             // stored, Complement(0, 10) gives [0, 2) and (4, 10].
-            bool hasFinished = true;
+            bool stopIncluded = true;
             // A non-negative index means startDate lies inside that interval; otherwise ~index is
             // the first interval starting after it.
             int index = IndexOf(startDate);
@@ -1067,7 +1067,7 @@ namespace VALLELOR.Foundation.Time
                     temp = interval.Start;
                     if (temp >= endDate)
                     {
-                        hasFinished = !(temp.Equals(endDate) && interval.IsStartIncluded);
+                        stopIncluded = !(temp.Equals(endDate) && interval.IsStartIncluded);
                         break;
                     }
 
@@ -1092,7 +1092,7 @@ namespace VALLELOR.Foundation.Time
             }
 
             //add final interval            
-            complement.Add(new TimeInterval(previous, endDate, startInclusive, hasFinished));
+            complement.Add(new TimeInterval(previous, endDate, startInclusive, stopIncluded));
             return complement;
             //sandcastle_end
         }
