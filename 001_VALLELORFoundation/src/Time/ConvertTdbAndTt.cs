@@ -69,8 +69,7 @@ namespace VALLELOR.Foundation.Time
             double m = 6.239996 + 0.0172019696544 * daysSinceJ2000InTerrestrialTime;
             // The inner sine adds the 0.01671 coefficient term. The result never exceeds 0.001657
             // s in magnitude.
-            double v = 0.001657 * Math.Sin(m + 0.01671 * Math.Sin(m));
-            return v;
+            return 0.001657 * Math.Sin(m + 0.01671 * Math.Sin(m));
         }
     }
 }
