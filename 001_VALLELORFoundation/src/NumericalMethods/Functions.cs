@@ -606,7 +606,7 @@ namespace VALLELOR.Foundation.NumericalMethods
 
             // These variables come from the explorer, which must already hold the value just
             // sampled as CurrentVariable.
-            double previousXx = m_explorer.PreviousVariable;
+            double previousX = m_explorer.PreviousVariable;
             double previousY = m_previous;
 
             double currentX = m_explorer.CurrentVariable;
@@ -615,7 +615,7 @@ namespace VALLELOR.Foundation.NumericalMethods
             foreach (DoubleFunctionThresholdDetails threshold in m_thresholds)
             {
                 CheckForThresholdCrossing(null, threshold,
-                                          previousXx, previousY,
+                                          previousX, previousY,
                                           currentX, currentY);
             }
         }
