@@ -290,14 +290,14 @@ namespace VALLELOR.Foundation.Access
                     if (stackedEdgeIndex < node.OutboundLinks.Count)
                     {
                         int linkIndex = node.OutboundLinks[stackedEdgeIndex];
-                        int transmitterIndex = node.TargetNodes[stackedEdgeIndex];
-                        nextNode = transmitterIndex;
+                        int targetIndex = node.TargetNodes[stackedEdgeIndex];
+                        nextNode = targetIndex;
                     }
                     else
                     {
                         int linkIndex = node.InboundLinks[stackedEdgeIndex - node.OutboundLinks.Count];
-                        int receiverIndex = node.SourceNodes[stackedEdgeIndex - node.OutboundLinks.Count];
-                        nextNode = receiverIndex;
+                        int sourceIndex = node.SourceNodes[stackedEdgeIndex - node.OutboundLinks.Count];
+                        nextNode = sourceIndex;
                     }
 
                     // Nodes already on the current path are skipped, so no path repeats a node and
