@@ -44,20 +44,20 @@ namespace VALLELOR.Foundation.Access
             ILinkService ls = LinkHelper.GetLinkService(constraint.ConstrainedLink);
             // This holds the displacement from the constrained end to the opposite end. For a
             // transmitter end it points to the receiver.
-            VectorDisplacement toTransmitter;
+            VectorDisplacement toOppositeEnd;
             if (constraint.ConstrainedLinkEnd == LinkRole.Receiver)
             {
-                toTransmitter = ls.GetTransmitterDisplacementRelativeToReceiver();
+                toOppositeEnd = ls.GetTransmitterDisplacementRelativeToReceiver();
             }
             else if (constraint.ConstrainedLinkEnd == LinkRole.Transmitter)
             {
-                toTransmitter = ls.GetReceiverDisplacementRelativeToTransmitter();
+                toOppositeEnd = ls.GetReceiverDisplacementRelativeToTransmitter();
             }
             else
             {
                 throw new PropertyInvalidException("ConstrainedLinkEnd", CoreLocalization.LinkRoleMustBeTransmitterOrReceiver);
             }
-            return toTransmitter;
+            return toOppositeEnd;
         }
     }
 }
