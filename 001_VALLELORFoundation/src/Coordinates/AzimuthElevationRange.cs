@@ -291,14 +291,14 @@ namespace VALLELOR.Foundation.Coordinates
                 double rdot = dxdt.Dot(dir);
                 // This is the elevation rate. Elevation = -asin(z), so its derivative is
                 // -z'/sqrt(1 - z²). Because dir is a unit vector, sqrt(1 - z²) equals normXy.
-                double cosE = -ddir.Z / normXy;
+                double elevationRate = -ddir.Z / normXy;
                 // This is the azimuth rate, the derivative of atan2(y, x): (x·y' - y·x')/(x² +
                 // y²). For example, dir = (1, 0, 0) and ddir = (0, 0.5, 0) give (1·0.5 - 0)/1 =
                 // 0.5 rad per unit time.
-                double sinAz = (dir.X * ddir.Y - dir.Y * ddir.X) / norm2;
+                double azimuthRate = (dir.X * ddir.Y - dir.Y * ddir.X) / norm2;
 
                 // The slot order matches the position: azimuth rate, elevation rate, range rate.
-                var sphericalRate = new AzimuthElevationRange(sinAz, cosE, rdot);
+                var sphericalRate = new AzimuthElevationRange(azimuthRate, elevationRate, rdot);
 
                 if ((order <= 1) || (topographic.Order <= 1))
                 {
@@ -312,14 +312,15 @@ namespace VALLELOR.Foundation.Coordinates
                 //cartesian->spherical acceleration
                 double racc = qv.Dot(dir);
                 // This differentiates -z'/normXy once more. Since d(normXy)/dt = -z·z'/normXy, the
-                // result is -(z'' + z·z'²/normXy²)/normXy, and z'²/normXy² is cosE squared.
-                double cosEv = -(ddir2.Z + dir.Z*cosE*cosE)/normXy;
+                // result is -(z'' + z·z'²/normXy²)/normXy, and z'²/normXy² is elevationRate
+                // squared.
+                double elevationAcceleration = -(ddir2.Z + dir.Z*elevationRate*elevationRate)/normXy;
                 // This differentiates the azimuth rate. The numerator's derivative is x·y'' -
-                // y·x'', and d(x² + y²)/dt = -2·z·z' adds the 2·z·z'·sinAz term before the
-                // division by norm2.
-                double sinAzv = (dir.X * ddir2.Y - dir.Y * ddir2.X + 2 * dir.Z*ddir.Z*sinAz) / norm2;
+                // y·x'', and d(x² + y²)/dt = -2·z·z' adds the 2·z·z'·azimuthRate term before
+                // the division by norm2.
+                double azimuthAcceleration = (dir.X * ddir2.Y - dir.Y * ddir2.X + 2 * dir.Z*ddir.Z*azimuthRate) / norm2;
 
-                var sphericalAccels = new AzimuthElevationRange(sinAzv, cosEv, racc);
+                var sphericalAccels = new AzimuthElevationRange(azimuthAcceleration, elevationAcceleration, racc);
                 return new Motion<AzimuthElevationRange>(spherical, sphericalRate, sphericalAccels);
             }
         }
