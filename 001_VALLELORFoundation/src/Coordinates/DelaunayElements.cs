@@ -261,13 +261,13 @@ namespace VALLELOR.Foundation.Coordinates
             double tAsin = Math.Sin(trueAnomaly);
             // This is G / mu. Since G^2 / mu is the semilatus rectum p, the radius below is p / (1
             // + e cos nu).
-            double m_eccentricity1 = m_angularMomentum / m_gravitationalParameter;
+            double angularMomentumOverMu = m_angularMomentum / m_gravitationalParameter;
             // Example: G = 0.995, mu = 1, e = 0.1 and nu = 0 give p = 0.99 and r = 0.9.
-            double radius = (m_angularMomentum * m_eccentricity1) / (1.0 + m_eccentricity * tAcos);
+            double radius = (m_angularMomentum * angularMomentumOverMu) / (1.0 + m_eccentricity * tAcos);
             Cartesian new_r = new Cartesian(radius * tAcos, radius * tAsin, 0);
             // Velocity components are (mu / G)(-sin nu, e + cos nu). With the numbers above this
             // is (0, about 1.1055), the periapsis speed.
-            Cartesian new_v = new Cartesian(-tAsin / m_eccentricity1, (m_eccentricity + tAcos) / m_eccentricity1, 0);
+            Cartesian new_v = new Cartesian(-tAsin / angularMomentumOverMu, (m_eccentricity + tAcos) / angularMomentumOverMu, 0);
 
             // Transform the position and velocity to the cartesian based coordinate system.
             Cartesian new_r1 = R * new_r;
