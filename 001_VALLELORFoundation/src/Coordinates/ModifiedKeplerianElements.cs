@@ -654,14 +654,14 @@ namespace VALLELOR.Foundation.Coordinates
                                                                                 CoreLocalization.ElementsCannotBeConvertedToCartesian, typeof(ModifiedKeplerianElements)));
             }
             double radius = top / bottom;
-            Cartesian orbitPositionMagnitude = new Cartesian(radius * true_anomaly_cos, radius * true_anomaly_sin, 0.0);
+            Cartesian perifocalPosition = new Cartesian(radius * true_anomaly_cos, radius * true_anomaly_sin, 0.0);
             // The perifocal velocity is √(μ/p)·(-sin ν, e + cos ν, 0).
             double magnitude = System.Math.Sqrt(GravitationalParameter / top);
-            Cartesian orbitVelocityMagnitude = new Cartesian(-magnitude * true_anomaly_sin, magnitude * (m_eccentricity + true_anomaly_cos), 0.0);
+            Cartesian perifocalVelocity = new Cartesian(-magnitude * true_anomaly_sin, magnitude * (m_eccentricity + true_anomaly_cos), 0.0);
 
             // Both vectors are built in the perifocal frame (x toward periapsis) and rotated by
             // the same matrix.
-            return new Motion<Cartesian>(toCartesian * orbitPositionMagnitude, toCartesian * orbitVelocityMagnitude);
+            return new Motion<Cartesian>(toCartesian * perifocalPosition, toCartesian * perifocalVelocity);
         }
     }
 }
