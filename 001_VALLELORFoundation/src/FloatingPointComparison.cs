@@ -125,13 +125,13 @@ namespace VALLELOR.Foundation
             // When one side is exactly zero, the other must be below 10^-significantDigits in
             // magnitude; e.g. 3 digits accepts 0 against 0.0009 but not against 0.001.
             if (x == 0.0 &&
-                Math.Abs(y) < Math.Pow(10.0, (double)-(double)(significantDigits)))
+                Math.Abs(y) < Math.Pow(10.0, -(double)(significantDigits)))
             {
                 return true;
             }
 
             if (y == 0.0 &&
-                Math.Abs(x) < Math.Pow(10.0, (double)-(double)(significantDigits)))
+                Math.Abs(x) < Math.Pow(10.0, -(double)(significantDigits)))
             {
                 return true;
             }
