@@ -104,7 +104,7 @@ namespace VALLELOR.Foundation
             // or negative. Example: 7 rad, about 401.07 degrees, gives 1 revolution, 41 degrees, 4
             // minutes and about 13.64 seconds. -7 rad gives -1, -41, -4 and about -13.64.
             int revs = (int)(radians / Constants.TwoPi);
-            double whatsLeft = radians - (revs * Constants.Pi * 2.0);
+            double whatsLeft = radians - (revs * Constants.TwoPi);
 
             int degs = (int)RadiansToDegrees(whatsLeft);
             whatsLeft -= DegreesToRadians(degs);
