@@ -409,8 +409,7 @@ namespace VALLELOR.Foundation.Access
         /// <returns>The definitional hashcode of this instance at the time of this method call.</returns>
         protected override int ComputeCurrentDefinitionHashCode()
         {
-            int hashCode = HashCode.Combine(-955263577, GetDefinitionHashCode(m_queries));
-            return hashCode;
+            return HashCode.Combine(-955263577, GetDefinitionHashCode(m_queries));
         }
 
         /// <summary>
