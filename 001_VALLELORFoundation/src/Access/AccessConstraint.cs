@@ -253,15 +253,15 @@ namespace VALLELOR.Foundation.Access
         /// <include file='DefinitionalObjectDocs.xml' path='//Member[@name="CheckForSameDefinition"]/node()' />
         protected sealed override bool CheckForSameDefinition(AccessQuery other)
         {
-            AccessConstraint otherAsPolynomialStateConstraint = other as AccessConstraint;
+            AccessConstraint otherConstraint = other as AccessConstraint;
             // A different type makes the cast null and the result false. The last call resolves to
             // the abstract AccessConstraint overload, not to this method, because its argument is
             // typed AccessConstraint.
-            return otherAsPolynomialStateConstraint != null &&
-                m_applicability == otherAsPolynomialStateConstraint.m_applicability &&
-                m_evaluationOrder == otherAsPolynomialStateConstraint.m_evaluationOrder &&
-                DefinitionalObject.AreSameDefinition(m_sampling, otherAsPolynomialStateConstraint.m_sampling) &&
-                CheckForSameDefinition(otherAsPolynomialStateConstraint);
+            return otherConstraint != null &&
+                m_applicability == otherConstraint.m_applicability &&
+                m_evaluationOrder == otherConstraint.m_evaluationOrder &&
+                DefinitionalObject.AreSameDefinition(m_sampling, otherConstraint.m_sampling) &&
+                CheckForSameDefinition(otherConstraint);
         }
 
         #endregion

@@ -155,10 +155,10 @@ namespace VALLELOR.Foundation.Access
         /// <include file='DefinitionalObjectDocs.xml' path='//Member[@name="CheckForSameDefinition"]/node()' />
         protected override bool CheckForSameDefinition(AccessConstraint other)
         {
-            AlwaysSatisfiedLinkConstraint otherAsAccessToStk = other as AlwaysSatisfiedLinkConstraint;
-            return otherAsAccessToStk != null &&
-                DefinitionalObject.AreSameDefinition(m_constrainedLink, otherAsAccessToStk.m_constrainedLink) &&
-                m_constrainedLinkEnd == otherAsAccessToStk.m_constrainedLinkEnd;
+            AlwaysSatisfiedLinkConstraint otherConstraint = other as AlwaysSatisfiedLinkConstraint;
+            return otherConstraint != null &&
+                DefinitionalObject.AreSameDefinition(m_constrainedLink, otherConstraint.m_constrainedLink) &&
+                m_constrainedLinkEnd == otherConstraint.m_constrainedLinkEnd;
         }
 
         #endregion

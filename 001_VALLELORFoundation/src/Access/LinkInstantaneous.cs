@@ -426,15 +426,15 @@ namespace VALLELOR.Foundation.Access
         {
             // Any argument that is not a LinkInstantaneous, including null, becomes null here and
             // compares unequal.
-            LinkInstantaneous thisObject = other as LinkInstantaneous;
+            LinkInstantaneous otherLink = other as LinkInstantaneous;
             // This call resolves to the LinkInstantaneous overload, which lets a derived class
             // veto equality before the fields are compared. Names use string equality, so two null
             // names match.
-            return thisObject != null &&
-                CheckForSameDefinition(thisObject) &&
-                m_name == thisObject.m_name &&
-                DefinitionalObject.AreSameDefinition(m_transmitter, thisObject.m_transmitter) &&
-                DefinitionalObject.AreSameDefinition(m_receiver, thisObject.m_receiver);
+            return otherLink != null &&
+                CheckForSameDefinition(otherLink) &&
+                m_name == otherLink.m_name &&
+                DefinitionalObject.AreSameDefinition(m_transmitter, otherLink.m_transmitter) &&
+                DefinitionalObject.AreSameDefinition(m_receiver, otherLink.m_receiver);
         }
 
         /// <summary>
