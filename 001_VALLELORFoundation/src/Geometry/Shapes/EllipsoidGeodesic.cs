@@ -321,10 +321,9 @@ namespace VALLELOR.Foundation.Geometry.Shapes
             double sinU1 = cosU1 * tanU1;
             double sigma1 = Math.Atan2(tanU1, cosInitialHeading);
             double sinAlpha = cosU1 * sinInitialHeading;
-            // This variable holds sin²α, and temp holds cos²α. ComputeDeltaLambda receives temp.
-            double cosSquaredAlpha = sinAlpha * sinAlpha;
-            double temp = 1.0 - cosSquaredAlpha;
-            double cosSquaredAlphaSqrt1MinusCSA = Math.Sqrt(temp);
+            double sinSquaredAlpha = sinAlpha * sinAlpha;
+            double cosSquaredAlpha = 1.0 - sinSquaredAlpha;
+            double cosAlpha = Math.Sqrt(cosSquaredAlpha);
 
             // The angular position is expressed as distance divided by b. It is the arc from the
             // equator crossing to the start plus the requested distance.
@@ -372,10 +371,9 @@ namespace VALLELOR.Foundation.Geometry.Shapes
 
             // This is the reduced latitude, from sin β = sin σ·cos α with σ measured from the
             // equator crossing.
-            double latitude = Math.Asin((Math.Sin(uPartial) * cosSquaredAlphaSqrt1MinusCSA));
-            // Reduced latitude is converted to geodetic latitude through tan φ = (a/b)·tan β. This
-            // value is returned as the latitude below.
-            double longitude = Math.Atan((semimajorAxis / semiminorAxis) * Math.Tan(latitude));
+            double reducedLatitude = Math.Asin((Math.Sin(uPartial) * cosAlpha));
+            // Reduced latitude is converted to geodetic latitude through tan φ = (a/b)·tan β.
+            double latitude = Math.Atan((semimajorAxis / semiminorAxis) * Math.Tan(reducedLatitude));
             // From here uPartial is the angular distance from the start point rather than from the
             // equator crossing.
             uPartial -= sigma1;
@@ -388,10 +386,10 @@ namespace VALLELOR.Foundation.Geometry.Shapes
             double deltaLongitude = Math.Atan2(sinUPartial * sinInitialHeading, cosUTimesCosUPartial - (sinUTimesSinUPartial * cosInitialHeading));
             // The auxiliary-sphere longitude difference is corrected to the ellipsoid. The
             // correction is zero when f = 0.
-            deltaLongitude -= ComputeDeltaLambda(f, sinAlpha, temp, uPartial, sinUPartial, cosUPartial, cosTwoSigmaMPlusUPartial);
+            deltaLongitude -= ComputeDeltaLambda(f, sinAlpha, cosSquaredAlpha, uPartial, sinUPartial, cosUPartial, cosTwoSigmaMPlusUPartial);
 
             // The longitude is not wrapped and may fall outside [-π, π].
-            return new Cartographic(m_initial.Longitude + deltaLongitude, longitude, 0.0);
+            return new Cartographic(m_initial.Longitude + deltaLongitude, latitude, 0.0);
         }
 
         /// <summary>
