@@ -438,12 +438,12 @@ namespace VALLELOR.Foundation.Geometry.Shapes
         // Calculates the latitude (phi) from arc length
         private double CalculateInverseM(double M, double semimajorAxis, double ellipticity)
         {
-            // cosPhi holds M over the semimajor axis and is used below as an angle, not a cosine.
-            // M = 0 gives cosPhi = 0 and a latitude of 0 in both spheroid branches.
-            double cosPhi = M / semimajorAxis;
-            double cosPhi2 = cosPhi * cosPhi;
-            double cosPhi3 = cosPhi2 * cosPhi;
-            double cosPhi4 = cosPhi3 * cosPhi;
+            // arcAngle is M over the semimajor axis, an angle in radians. M = 0 gives arcAngle = 0
+            // and a latitude of 0 in both spheroid branches.
+            double arcAngle = M / semimajorAxis;
+            double arcAngle2 = arcAngle * arcAngle;
+            double arcAngle3 = arcAngle2 * arcAngle;
+            double arcAngle4 = arcAngle3 * arcAngle;
 
             double epsilon2 = ellipticity * ellipticity;
             double epsilon4 = epsilon2 * epsilon2;
@@ -452,92 +452,92 @@ namespace VALLELOR.Foundation.Geometry.Shapes
             double epsilon10 = epsilon8 * epsilon2;
             double epsilon12 = epsilon10 * epsilon2;
 
-            double sin2cosPhi = Math.Sin(2.0 * cosPhi);
-            double cos2cosPhi = Math.Cos(2.0 * cosPhi);
-            double sin4cosPhi = Math.Sin(4.0 * cosPhi);
-            double cos4cosPhi = Math.Cos(4.0 * cosPhi);
-            double sin6cosPhi = Math.Sin(6.0 * cosPhi);
-            double cos6cosPhi = Math.Cos(6.0 * cosPhi);
-            double sin8cosPhi = Math.Sin(8.0 * cosPhi);
-            double cos8cosPhi = Math.Cos(8.0 * cosPhi);
-            double sin10cosPhi = Math.Sin(10.0 * cosPhi);
-            double cos10cosPhi = Math.Cos(10.0 * cosPhi);
-            double sin12cosPhi = Math.Sin(12.0 * cosPhi);
+            double sin2ArcAngle = Math.Sin(2.0 * arcAngle);
+            double cos2ArcAngle = Math.Cos(2.0 * arcAngle);
+            double sin4ArcAngle = Math.Sin(4.0 * arcAngle);
+            double cos4ArcAngle = Math.Cos(4.0 * arcAngle);
+            double sin6ArcAngle = Math.Sin(6.0 * arcAngle);
+            double cos6ArcAngle = Math.Cos(6.0 * arcAngle);
+            double sin8ArcAngle = Math.Sin(8.0 * arcAngle);
+            double cos8ArcAngle = Math.Cos(8.0 * arcAngle);
+            double sin10ArcAngle = Math.Sin(10.0 * arcAngle);
+            double cos10ArcAngle = Math.Cos(10.0 * arcAngle);
+            double sin12ArcAngle = Math.Sin(12.0 * arcAngle);
 
             // Truncated at e^12 like CalculateM. The prolate branch flips the signs of alternate
             // harmonic terms relative to the oblate one.
             switch (m_ellipsoidType)
             {
                 case EllipsoidType.OblateSpheroid:
-                    return (cosPhi + cosPhi * epsilon2 / 4.0 + 7.0 * cosPhi * epsilon4 / 64.0 + 15.0 * cosPhi * epsilon6 / 256.0
-                        + 579.0 * cosPhi * epsilon8 / 16384.0 + 1515.0 * cosPhi * epsilon10 / 65536.0
-                        + 16837.0 * cosPhi * epsilon12 / 1048576.0
-                        + (3.0 * cosPhi * epsilon4 / 16.0 + 45.0 * cosPhi * epsilon6 / 256.0
-                        - cosPhi * (32.0 * cosPhi2 - 561.0) * epsilon8 / 4096.0
-                        - cosPhi * (232.0 * cosPhi2 - 1677.0) * epsilon10 / 16384.0
-                        + cosPhi * (399985.0 - 90560.0 * cosPhi2 + 512.0 * cosPhi4) * epsilon12 / 5242880.0) * cos2cosPhi
-                        + (21.0 * cosPhi * epsilon6 / 256.0 + 483.0 * cosPhi * epsilon8 / 4096.0
-                        - cosPhi * (224.0 * cosPhi2 - 1969.0) * epsilon10 / 16384.0
-                        - cosPhi * (33152.0 * cosPhi2 - 112599.0) * epsilon12 / 1048576.0) * cos4cosPhi
-                        + (151.0 * cosPhi * epsilon8 / 4096.0 + 4681.0 * cosPhi * epsilon10 / 65536.0
-                        + 1479.0 * cosPhi * epsilon12 / 16384.0
-                        - 453.0 * cosPhi3 * epsilon12 / 32768.0) * cos6cosPhi
-                        + (1097.0 * cosPhi * epsilon10 / 65536.0
-                        + 42783.0 * cosPhi * epsilon12 / 1048576.0) * cos8cosPhi
-                        + (8011.0 * cosPhi * epsilon12 / 1048576.0) * cos10cosPhi
+                    return (arcAngle + arcAngle * epsilon2 / 4.0 + 7.0 * arcAngle * epsilon4 / 64.0 + 15.0 * arcAngle * epsilon6 / 256.0
+                        + 579.0 * arcAngle * epsilon8 / 16384.0 + 1515.0 * arcAngle * epsilon10 / 65536.0
+                        + 16837.0 * arcAngle * epsilon12 / 1048576.0
+                        + (3.0 * arcAngle * epsilon4 / 16.0 + 45.0 * arcAngle * epsilon6 / 256.0
+                        - arcAngle * (32.0 * arcAngle2 - 561.0) * epsilon8 / 4096.0
+                        - arcAngle * (232.0 * arcAngle2 - 1677.0) * epsilon10 / 16384.0
+                        + arcAngle * (399985.0 - 90560.0 * arcAngle2 + 512.0 * arcAngle4) * epsilon12 / 5242880.0) * cos2ArcAngle
+                        + (21.0 * arcAngle * epsilon6 / 256.0 + 483.0 * arcAngle * epsilon8 / 4096.0
+                        - arcAngle * (224.0 * arcAngle2 - 1969.0) * epsilon10 / 16384.0
+                        - arcAngle * (33152.0 * arcAngle2 - 112599.0) * epsilon12 / 1048576.0) * cos4ArcAngle
+                        + (151.0 * arcAngle * epsilon8 / 4096.0 + 4681.0 * arcAngle * epsilon10 / 65536.0
+                        + 1479.0 * arcAngle * epsilon12 / 16384.0
+                        - 453.0 * arcAngle3 * epsilon12 / 32768.0) * cos6ArcAngle
+                        + (1097.0 * arcAngle * epsilon10 / 65536.0
+                        + 42783.0 * arcAngle * epsilon12 / 1048576.0) * cos8ArcAngle
+                        + (8011.0 * arcAngle * epsilon12 / 1048576.0) * cos10ArcAngle
                         + (3.0 * epsilon2 / 8.0 + 3.0 * epsilon4 / 16.0 + 213.0 * epsilon6 / 2048.0
-                        - 3.0 * cosPhi2 * epsilon6 / 64.0 + 255.0 * epsilon8 / 4096.0
-                        - 33.0 * cosPhi2 * epsilon8 / 512.0 + 20861.0 * epsilon10 / 524288.0
-                        - 33.0 * cosPhi2 * epsilon10 / 512.0 + cosPhi4 * epsilon10 / 1024.0
-                        + 28273.0 * epsilon12 / 1048576.0 - 471.0 * cosPhi2 * epsilon12 / 8192.0
-                        + 9.0 * cosPhi4 * epsilon12 / 4096.0) * sin2cosPhi
+                        - 3.0 * arcAngle2 * epsilon6 / 64.0 + 255.0 * epsilon8 / 4096.0
+                        - 33.0 * arcAngle2 * epsilon8 / 512.0 + 20861.0 * epsilon10 / 524288.0
+                        - 33.0 * arcAngle2 * epsilon10 / 512.0 + arcAngle4 * epsilon10 / 1024.0
+                        + 28273.0 * epsilon12 / 1048576.0 - 471.0 * arcAngle2 * epsilon12 / 8192.0
+                        + 9.0 * arcAngle4 * epsilon12 / 4096.0) * sin2ArcAngle
                         + (21.0 * epsilon4 / 256.0 + 21.0 * epsilon6 / 256.0
-                        + 533.0 * epsilon8 / 8192.0 - 21.0 * cosPhi2 * epsilon8 / 512.0
-                        + 197.0 * epsilon10 / 4096.0 - 315.0 * cosPhi2 * epsilon10 / 4096.0
-                        + 584039.0 * epsilon12 / 16777216.0 - 12517.0 * cosPhi2 * epsilon12 / 131072.0
-                        + 7.0 * cosPhi4 * epsilon12 / 2048.0) * sin4cosPhi
+                        + 533.0 * epsilon8 / 8192.0 - 21.0 * arcAngle2 * epsilon8 / 512.0
+                        + 197.0 * epsilon10 / 4096.0 - 315.0 * arcAngle2 * epsilon10 / 4096.0
+                        + 584039.0 * epsilon12 / 16777216.0 - 12517.0 * arcAngle2 * epsilon12 / 131072.0
+                        + 7.0 * arcAngle4 * epsilon12 / 2048.0) * sin4ArcAngle
                         + (151.0 * epsilon6 / 6144.0 + 151.0 * epsilon8 / 4096.0
-                        + 5019.0 * epsilon10 / 131072.0 - 453.0 * cosPhi2 * epsilon10 / 16384.0
-                        + 26965.0 * epsilon12 / 786432.0 - 8607.0 * cosPhi2 * epsilon12 / 131072.0) * sin6cosPhi
+                        + 5019.0 * epsilon10 / 131072.0 - 453.0 * arcAngle2 * epsilon10 / 16384.0
+                        + 26965.0 * epsilon12 / 786432.0 - 8607.0 * arcAngle2 * epsilon12 / 131072.0) * sin6ArcAngle
                         + (1097.0 * epsilon8 / 131072.0 + 1097.0 * epsilon10 / 65536.0
-                        + 225797.0 * epsilon12 / 10485760.0 - 1097.0 * cosPhi2 * epsilon12 / 65536.0) * sin8cosPhi
-                        + (8011.0 * epsilon10 / 2621440.0 + 8011.0 * epsilon12 / 1048576.0) * sin10cosPhi
-                        + (293393.0 * epsilon12 / 251658240.0) * sin12cosPhi);
+                        + 225797.0 * epsilon12 / 10485760.0 - 1097.0 * arcAngle2 * epsilon12 / 65536.0) * sin8ArcAngle
+                        + (8011.0 * epsilon10 / 2621440.0 + 8011.0 * epsilon12 / 1048576.0) * sin10ArcAngle
+                        + (293393.0 * epsilon12 / 251658240.0) * sin12ArcAngle);
                 case EllipsoidType.ProlateSpheroid:
-                    return (cosPhi + cosPhi * epsilon2 / 4.0 + 7.0 * cosPhi * epsilon4 / 64.0 + 15.0 * cosPhi * epsilon6 / 256.0
-                        + 579.0 * cosPhi * epsilon8 / 16384.0 + 1515.0 * cosPhi * epsilon10 / 65536.0
-                        + 16837.0 * cosPhi * epsilon12 / 1048576.0
-                        - (3.0 * cosPhi * epsilon4 / 16.0 + 45.0 * cosPhi * epsilon6 / 256.0
-                        - cosPhi * (32.0 * cosPhi2 - 561.0) * epsilon8 / 4096.0
-                        - cosPhi * (232.0 * cosPhi2 - 1677.0) * epsilon10 / 16384.0
-                        + cosPhi * (399985.0 - 90560.0 * cosPhi2 + 512.0 * cosPhi4) * epsilon12 / 5242880.0) * cos2cosPhi
-                        + (21.0 * cosPhi * epsilon6 / 256.0 + 483.0 * cosPhi * epsilon8 / 4096.0
-                        - cosPhi * (224.0 * cosPhi2 - 1969.0) * epsilon10 / 16384.0
-                        - cosPhi * (33152.0 * cosPhi2 - 112599.0) * epsilon12 / 1048576.0) * cos4cosPhi
-                        - (151.0 * cosPhi * epsilon8 / 4096.0 + 4681.0 * cosPhi * epsilon10 / 65536.0
-                        + 1479.0 * cosPhi * epsilon12 / 16384.0
-                        - 453.0 * cosPhi3 * epsilon12 / 32768.0) * cos6cosPhi
-                        + (1097.0 * cosPhi * epsilon10 / 65536.0
-                        + 42783.0 * cosPhi * epsilon12 / 1048576.0) * cos8cosPhi
-                        - (8011.0 * cosPhi * epsilon12 / 1048576.0) * cos10cosPhi
+                    return (arcAngle + arcAngle * epsilon2 / 4.0 + 7.0 * arcAngle * epsilon4 / 64.0 + 15.0 * arcAngle * epsilon6 / 256.0
+                        + 579.0 * arcAngle * epsilon8 / 16384.0 + 1515.0 * arcAngle * epsilon10 / 65536.0
+                        + 16837.0 * arcAngle * epsilon12 / 1048576.0
+                        - (3.0 * arcAngle * epsilon4 / 16.0 + 45.0 * arcAngle * epsilon6 / 256.0
+                        - arcAngle * (32.0 * arcAngle2 - 561.0) * epsilon8 / 4096.0
+                        - arcAngle * (232.0 * arcAngle2 - 1677.0) * epsilon10 / 16384.0
+                        + arcAngle * (399985.0 - 90560.0 * arcAngle2 + 512.0 * arcAngle4) * epsilon12 / 5242880.0) * cos2ArcAngle
+                        + (21.0 * arcAngle * epsilon6 / 256.0 + 483.0 * arcAngle * epsilon8 / 4096.0
+                        - arcAngle * (224.0 * arcAngle2 - 1969.0) * epsilon10 / 16384.0
+                        - arcAngle * (33152.0 * arcAngle2 - 112599.0) * epsilon12 / 1048576.0) * cos4ArcAngle
+                        - (151.0 * arcAngle * epsilon8 / 4096.0 + 4681.0 * arcAngle * epsilon10 / 65536.0
+                        + 1479.0 * arcAngle * epsilon12 / 16384.0
+                        - 453.0 * arcAngle3 * epsilon12 / 32768.0) * cos6ArcAngle
+                        + (1097.0 * arcAngle * epsilon10 / 65536.0
+                        + 42783.0 * arcAngle * epsilon12 / 1048576.0) * cos8ArcAngle
+                        - (8011.0 * arcAngle * epsilon12 / 1048576.0) * cos10ArcAngle
                         - (3.0 * epsilon2 / 8.0 + 3.0 * epsilon4 / 16.0 + 213.0 * epsilon6 / 2048.0
-                        - 3.0 * cosPhi2 * epsilon6 / 64.0 + 255.0 * epsilon8 / 4096.0
-                        - 33.0 * cosPhi2 * epsilon8 / 512.0 + 20861.0 * epsilon10 / 524288.0
-                        - 33.0 * cosPhi2 * epsilon10 / 512.0 + cosPhi4 * epsilon10 / 1024.0
-                        + 28273.0 * epsilon12 / 1048576.0 - 471.0 * cosPhi2 * epsilon12 / 8192.0
-                        + 9.0 * cosPhi4 * epsilon12 / 4096.0) * sin2cosPhi
+                        - 3.0 * arcAngle2 * epsilon6 / 64.0 + 255.0 * epsilon8 / 4096.0
+                        - 33.0 * arcAngle2 * epsilon8 / 512.0 + 20861.0 * epsilon10 / 524288.0
+                        - 33.0 * arcAngle2 * epsilon10 / 512.0 + arcAngle4 * epsilon10 / 1024.0
+                        + 28273.0 * epsilon12 / 1048576.0 - 471.0 * arcAngle2 * epsilon12 / 8192.0
+                        + 9.0 * arcAngle4 * epsilon12 / 4096.0) * sin2ArcAngle
                         + (21.0 * epsilon4 / 256.0 + 21.0 * epsilon6 / 256.0
-                        + 533.0 * epsilon8 / 8192.0 - 21.0 * cosPhi2 * epsilon8 / 512.0
-                        + 197.0 * epsilon10 / 4096.0 - 315.0 * cosPhi2 * epsilon10 / 4096.0
-                        + 584039.0 * epsilon12 / 16777216.0 - 12517.0 * cosPhi2 * epsilon12 / 131072.0
-                        + 7.0 * cosPhi4 * epsilon12 / 2048.0) * sin4cosPhi
+                        + 533.0 * epsilon8 / 8192.0 - 21.0 * arcAngle2 * epsilon8 / 512.0
+                        + 197.0 * epsilon10 / 4096.0 - 315.0 * arcAngle2 * epsilon10 / 4096.0
+                        + 584039.0 * epsilon12 / 16777216.0 - 12517.0 * arcAngle2 * epsilon12 / 131072.0
+                        + 7.0 * arcAngle4 * epsilon12 / 2048.0) * sin4ArcAngle
                         - (151.0 * epsilon6 / 6144.0 + 151.0 * epsilon8 / 4096.0
-                        + 5019.0 * epsilon10 / 131072.0 - 453.0 * cosPhi2 * epsilon10 / 16384.0
-                        + 26965.0 * epsilon12 / 786432.0 - 8607.0 * cosPhi2 * epsilon12 / 131072.0) * sin6cosPhi
+                        + 5019.0 * epsilon10 / 131072.0 - 453.0 * arcAngle2 * epsilon10 / 16384.0
+                        + 26965.0 * epsilon12 / 786432.0 - 8607.0 * arcAngle2 * epsilon12 / 131072.0) * sin6ArcAngle
                         + (1097.0 * epsilon8 / 131072.0 + 1097.0 * epsilon10 / 65536.0
-                        + 225797.0 * epsilon12 / 10485760.0 - 1097.0 * cosPhi2 * epsilon12 / 65536.0) * sin8cosPhi
-                        - (8011.0 * epsilon10 / 2621440.0 + 8011.0 * epsilon12 / 1048576.0) * sin10cosPhi
-                        + (293393.0 * epsilon12 / 251658240.0) * sin12cosPhi);
+                        + 225797.0 * epsilon12 / 10485760.0 - 1097.0 * arcAngle2 * epsilon12 / 65536.0) * sin8ArcAngle
+                        - (8011.0 * epsilon10 / 2621440.0 + 8011.0 * epsilon12 / 1048576.0) * sin10ArcAngle
+                        + (293393.0 * epsilon12 / 251658240.0) * sin12ArcAngle);
                 default:
                     return M / semimajorAxis;
             }
