@@ -339,24 +339,24 @@ namespace VALLELOR.Foundation.Geometry.Shapes
                 double sinRatio1;
                 double cosRatio1;
                 double ellipticitySquared;
-                double tmp;
+                double parallelRadius;
                 switch (m_ellipsoidType)
                 {
                     case EllipsoidType.OblateSpheroid:
                         sinRatio1 = Math.Sin(lat1);
-                        tmp = semimajorAxis * Math.Cos(lat1) / Math.Sqrt(1.0 - (ellipticity * ellipticity) * (sinRatio1 * sinRatio1));
+                        parallelRadius = semimajorAxis * Math.Cos(lat1) / Math.Sqrt(1.0 - (ellipticity * ellipticity) * (sinRatio1 * sinRatio1));
                         break;
                     case EllipsoidType.ProlateSpheroid:
                         cosRatio1 = Math.Cos(lat1);
                         ellipticitySquared = ellipticity * ellipticity;
-                        tmp = semimajorAxis * Math.Sqrt(1.0 - ellipticitySquared) * cosRatio1 / Math.Sqrt((ellipticitySquared * cosRatio1 * cosRatio1 - 1.0) / (ellipticitySquared - 1.0));
+                        parallelRadius = semimajorAxis * Math.Sqrt(1.0 - ellipticitySquared) * cosRatio1 / Math.Sqrt((ellipticitySquared * cosRatio1 * cosRatio1 - 1.0) / (ellipticitySquared - 1.0));
                         break;
                     default:
-                        tmp = semimajorAxis * Math.Cos(lat1);
+                        parallelRadius = semimajorAxis * Math.Cos(lat1);
                         break;
                 }
 
-                double deltaLongRatio = distance / tmp;
+                double deltaLongRatio = distance / parallelRadius;
                 if (heading > 0.0)
                     lon2 = Trig.NegativePiToPi(lon1 + deltaLongRatio);
                 else
