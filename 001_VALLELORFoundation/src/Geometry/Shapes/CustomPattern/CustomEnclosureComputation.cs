@@ -22,9 +22,9 @@ namespace VALLELOR.Foundation.Geometry.Shapes.CustomPattern
         public CustomEnclosureComputation(IList<UnitSpherical> shapePoints)
         {
             double clock, cone;
-            // This is a direction flag, not an angle. It is -1 until points 0 and 1 are compared,
-            // then 1 for increasing clock and 0 for non-increasing clock.
-            double lastClock = -1;
+            // -1 until points 0 and 1 are compared, then 1 for increasing clock and 0 for
+            // non-increasing clock.
+            double clockDirection = -1;
 
             int residual;
             // An empty list fails at the index-0 reads below. Both arrays may grow by one to close
@@ -55,11 +55,11 @@ namespace VALLELOR.Foundation.Geometry.Shapes.CustomPattern
                 {
                     // Set once, from points 0 and 1. Equal clocks count as decreasing because the
                     // comparison is strict.
-                    if (lastClock == -1 && i > 0)
+                    if (clockDirection == -1 && i > 0)
                     {
-                        lastClock = clock > m_patternPoints[i - 1].Polar.Clock ? 1 : 0;
+                        clockDirection = clock > m_patternPoints[i - 1].Polar.Clock ? 1 : 0;
                     }
-                    if (lastClock == 1)
+                    if (clockDirection == 1)
                     {
                         if (clock < m_patternPoints[i - 1].Polar.Clock)
                         {
@@ -80,7 +80,7 @@ namespace VALLELOR.Foundation.Geometry.Shapes.CustomPattern
                             }
                         }
                     }
-                    else if (lastClock == 0)
+                    else if (clockDirection == 0)
                     {
                         if (clock > m_patternPoints[i - 1].Polar.Clock)
                         {
