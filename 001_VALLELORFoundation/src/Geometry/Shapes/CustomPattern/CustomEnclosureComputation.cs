@@ -26,7 +26,7 @@ namespace VALLELOR.Foundation.Geometry.Shapes.CustomPattern
             // non-increasing clock.
             double clockDirection = -1;
 
-            int residual;
+            int closedCount;
             // An empty list fails at the index-0 reads below. Both arrays may grow by one to close
             // the outline.
             m_patternPoints = new PolarTrig[shapePoints.Count];
@@ -115,11 +115,11 @@ namespace VALLELOR.Foundation.Geometry.Shapes.CustomPattern
                 // First and last points are compared through their sines and cosines, with a 1e-8
                 // tolerance, so clock 0 and 2π count as the same point. A copy of the first point
                 // is appended only when they differ, so the final segment closes the outline.
-                residual = shapePoints.Count + 1;
-                Array.Resize(ref m_patternPoints, residual);
-                Array.Resize(ref m_cartesianShapePoints, residual);
-                m_patternPoints[residual - 1] = m_patternPoints[0];
-                m_cartesianShapePoints[residual - 1] = m_cartesianShapePoints[0];
+                closedCount = shapePoints.Count + 1;
+                Array.Resize(ref m_patternPoints, closedCount);
+                Array.Resize(ref m_cartesianShapePoints, closedCount);
+                m_patternPoints[closedCount - 1] = m_patternPoints[0];
+                m_cartesianShapePoints[closedCount - 1] = m_cartesianShapePoints[0];
             }
 
             // Pattern built from the received points
