@@ -104,7 +104,7 @@ namespace VALLELOR.Foundation.Geometry.Shapes
             UnitCartesian initialCurveStart = m_initialCurve.InitialPoint.Normalize();
             double angleBetweenIntialAndFinalPoints = m_finalCurve.FinalPoint.Normalize().AngleBetween(initialCurveStart);
             // The tolerance is 1e-7 rad.
-            m_isConnected = Math.Abs(angleBetweenIntialAndFinalPoints) < 1e-7;
+            m_isConnected = Math.Abs(angleBetweenIntialAndFinalPoints) < Trig.AngleEpsilon;
         }
 
         /// <summary>
