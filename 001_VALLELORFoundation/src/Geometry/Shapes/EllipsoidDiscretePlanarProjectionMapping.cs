@@ -91,7 +91,7 @@ namespace VALLELOR.Foundation.Geometry.Shapes
             // along local X, maps to about (0.1745, 0).
             double isoscelesOpposite = Math.Sqrt(ts.X * ts.X + ts.Y * ts.Y);
             Rectangular polarPoint;
-            if (isoscelesOpposite > 1.0e-8)
+            if (isoscelesOpposite > Constants.Epsilon08)
             {
                 double multiplier = theta / isoscelesOpposite;
                 polarPoint = new Rectangular(multiplier * ts.X, multiplier * ts.Y);
@@ -138,7 +138,7 @@ namespace VALLELOR.Foundation.Geometry.Shapes
         {
             // At the map origin there is no direction back to the centre, so a fixed unit Y ray is
             // used. Elsewhere the ray points from the point toward the origin.
-            if (point.EqualsEpsilon(Rectangular.Zero, 1.0e-8))
+            if (point.EqualsEpsilon(Rectangular.Zero, Constants.Epsilon08))
             {
                 return UnitRectangular.UnitY;
             }

@@ -89,7 +89,7 @@ namespace VALLELOR.Foundation.Geometry.Shapes
 
             // If bounds is nearly global, then this next logic will determine which poles are included
             // and the extent will be set accordingly.
-            if (m_boundingBox.EastLongitude - m_boundingBox.WestLongitude > Constants.TwoPi - 1.0e-8)
+            if (m_boundingBox.EastLongitude - m_boundingBox.WestLongitude > Constants.TwoPi - Constants.Epsilon08)
             {
                 // Strictly positive means strictly inside, so a pole lying exactly on the boundary
                 // does not widen the extent.

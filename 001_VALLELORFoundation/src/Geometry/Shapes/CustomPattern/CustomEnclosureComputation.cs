@@ -107,10 +107,10 @@ namespace VALLELOR.Foundation.Geometry.Shapes.CustomPattern
             }
 
             // Includes first point at the end of the contour list
-            if (Math.Abs(m_patternPoints[0].SinTheta - m_patternPoints[m_patternPoints.Length - 1].SinTheta) > 1e-8 ||
-                Math.Abs(m_patternPoints[0].SinRadius - m_patternPoints[m_patternPoints.Length - 1].SinRadius) > 1e-8 ||
-                Math.Abs(m_patternPoints[0].CosTheta - m_patternPoints[m_patternPoints.Length - 1].CosTheta) > 1e-8 ||
-                Math.Abs(m_patternPoints[0].CosRadius - m_patternPoints[m_patternPoints.Length - 1].CosRadius) > 1e-8)
+            if (Math.Abs(m_patternPoints[0].SinTheta - m_patternPoints[m_patternPoints.Length - 1].SinTheta) > Constants.Epsilon08 ||
+                Math.Abs(m_patternPoints[0].SinRadius - m_patternPoints[m_patternPoints.Length - 1].SinRadius) > Constants.Epsilon08 ||
+                Math.Abs(m_patternPoints[0].CosTheta - m_patternPoints[m_patternPoints.Length - 1].CosTheta) > Constants.Epsilon08 ||
+                Math.Abs(m_patternPoints[0].CosRadius - m_patternPoints[m_patternPoints.Length - 1].CosRadius) > Constants.Epsilon08)
             {
                 // First and last points are compared through their sines and cosines, with a 1e-8
                 // tolerance, so clock 0 and 2π count as the same point. A copy of the first point
