@@ -167,17 +167,11 @@ namespace VALLELOR.Foundation.Geometry
         /// changes.</returns>
         protected override int ComputeCurrentDefinitionHashCodeForVectorDerivedObject()
         {
-            // For readability, place the first half of the hash code (combination of subobjects)
-            // on a separate line.
-            int firstHalf =
-                HashCode.Combine(
+            return HashCode.Combine(
                     -1349801191,
                     DefinitionalObject.GetDefinitionHashCode(m_vector),
                     DefinitionalObject.GetDefinitionHashCode(m_axes),
                     m_order.GetHashCode());
-
-            int definitionHashCode = firstHalf;
-            return definitionHashCode;
         }
 
         ///<summary>Compares the current definition with another instance to determine

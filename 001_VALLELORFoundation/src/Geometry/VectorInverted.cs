@@ -112,15 +112,9 @@ namespace VALLELOR.Foundation.Geometry
         /// changes.</returns>
         protected override int ComputeCurrentDefinitionHashCodeForVectorDerivedObject()
         {
-            // For readability, place the first half of the hash code (combination of subobjects)
-            // on a separate line.
-            int firstHalf =
-                HashCode.Combine(
+            return HashCode.Combine(
                     -480054500,
                     DefinitionalObject.GetDefinitionHashCode(m_vector));
-
-            int definitionHashCode = firstHalf;
-            return definitionHashCode;
         }
 
         ///<summary>Compares the current definition with another instance to determine
