@@ -88,8 +88,8 @@ namespace VALLELOR.Foundation.Geometry
             // Combines a fixed seed with the definition hashes of the point and the frame, so
             // equal definitions hash alike.
             return VALLELOR.Foundation.Infrastructure.HashCode.Combine(-1962591903,
-                DefinitionalObject.GetDefinitionHashCode((IEquatableDefinition)m_point),
-                DefinitionalObject.GetDefinitionHashCode((IEquatableDefinition)m_frame));
+                DefinitionalObject.GetDefinitionHashCode(m_point),
+                DefinitionalObject.GetDefinitionHashCode(m_frame));
         }
 
         protected override bool CheckForSameDefinition(Point other)
@@ -97,8 +97,8 @@ namespace VALLELOR.Foundation.Geometry
             // An instance of any other Point type never matches.
             PointInReferenceFrame otherPoint = other as PointInReferenceFrame;
             return otherPoint != null &&
-                   DefinitionalObject.AreSameDefinition((IEquatableDefinition)m_point, (object)otherPoint.m_point) &&
-                   DefinitionalObject.AreSameDefinition((IEquatableDefinition)m_frame, (object)otherPoint.m_frame);
+                   DefinitionalObject.AreSameDefinition(m_point, otherPoint.m_point) &&
+                   DefinitionalObject.AreSameDefinition(m_frame, otherPoint.m_frame);
         }
 
         public override PointEvaluator GetEvaluator(EvaluatorGroup group)
@@ -648,9 +648,9 @@ namespace VALLELOR.Foundation.Geometry
             {
                 TransformedPartial otherPartial = other as TransformedPartial;
                 return otherPartial != null &&
-                       DefinitionalObject.AreSameDefinition((IEquatableDefinition)m_subject, (object)otherPartial.m_subject) &&
-                       DefinitionalObject.AreSameDefinition((IEquatableDefinition)m_posID, (object)otherPartial.m_posID) &&
-                       DefinitionalObject.AreSameDefinition((IEquatableDefinition)m_transformation, (object)otherPartial.m_transformation);
+                       DefinitionalObject.AreSameDefinition((IEquatableDefinition)m_subject, otherPartial.m_subject) &&
+                       DefinitionalObject.AreSameDefinition((IEquatableDefinition)m_posID, otherPartial.m_posID) &&
+                       DefinitionalObject.AreSameDefinition(m_transformation, otherPartial.m_transformation);
             }
 
             public int GetDefinitionHashCode()
