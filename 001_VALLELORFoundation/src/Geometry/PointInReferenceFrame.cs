@@ -63,7 +63,7 @@ namespace VALLELOR.Foundation.Geometry
         /// replacements, as the context decides.
         /// </summary>
         protected PointInReferenceFrame(PointInReferenceFrame existingInstance, VALLELOR.Foundation.Infrastructure.CopyContext context) 
-            : base ((Point)existingInstance, context)
+            : base (existingInstance, context)
         {
             m_point = context.UpdateReference<Point>(existingInstance.m_point);
             m_frame = context.UpdateReference<ReferenceFrame>(existingInstance.m_frame);
@@ -263,7 +263,7 @@ namespace VALLELOR.Foundation.Geometry
             }
 
             private TimeVaryingPointEvaluator(TimeVaryingPointEvaluator existingInstance, CopyContext context)
-                : base((PointEvaluator)existingInstance, context)
+                : base(existingInstance, context)
             {
                 m_definedIn = context.UpdateReference<ReferenceFrame>(existingInstance.m_definedIn);
                 // The shared collection is replaced rather than modified:
@@ -392,7 +392,7 @@ namespace VALLELOR.Foundation.Geometry
             }
 
             private TimeVaryingChainEvaluator(TimeVaryingChainEvaluator existingInstance, CopyContext context)
-                : base((PointEvaluator)existingInstance, context)
+                : base(existingInstance, context)
             {
                 m_definedIn = context.UpdateReference<ReferenceFrame>(existingInstance.m_definedIn);
                 // As in the other time-varying evaluator, this collection is rebuilt below, not
@@ -487,8 +487,8 @@ namespace VALLELOR.Foundation.Geometry
                 get
                 {
                     return m_pointEvaluator.IsThreadSafe &&
-                           EvaluatorHelper.EvaluatorCollectionIsThreadSafe<ReferenceFrameEvaluator>((IList<ReferenceFrameEvaluator>)m_forward) &&
-                           EvaluatorHelper.EvaluatorCollectionIsThreadSafe<ReferenceFrameEvaluator>((IList<ReferenceFrameEvaluator>)m_backward);
+                           EvaluatorHelper.EvaluatorCollectionIsThreadSafe<ReferenceFrameEvaluator>(m_forward) &&
+                           EvaluatorHelper.EvaluatorCollectionIsThreadSafe<ReferenceFrameEvaluator>(m_backward);
                 }
             }
 
@@ -519,7 +519,7 @@ namespace VALLELOR.Foundation.Geometry
             }
 
             private SimpleEvaluator(SimpleEvaluator existingInstance, CopyContext context)
-                : base((PointEvaluator)existingInstance, context)
+                : base(existingInstance, context)
             {
                 // The point evaluator is copied as is and then remapped through the context in
                 // UpdateEvaluatorReferences.
@@ -608,16 +608,16 @@ namespace VALLELOR.Foundation.Geometry
                 // Available only where the point and every frame in both directions are available
                 // at once.
                 TimeIntervalCollection result = m_pointEvaluator.GetAvailabilityIntervals(consideredIntervals);
-                result = result.Intersect(EvaluatorHelper.AvailabilityIntervals<ReferenceFrameEvaluator>(consideredIntervals, (IEnumerable<ReferenceFrameEvaluator>)m_forward));
-                return result.Intersect(EvaluatorHelper.AvailabilityIntervals<ReferenceFrameEvaluator>(consideredIntervals, (IEnumerable<ReferenceFrameEvaluator>)m_backward));
+                result = result.Intersect(EvaluatorHelper.AvailabilityIntervals<ReferenceFrameEvaluator>(consideredIntervals, m_forward));
+                return result.Intersect(EvaluatorHelper.AvailabilityIntervals<ReferenceFrameEvaluator>(consideredIntervals, m_backward));
             }
 
             public override bool IsAvailable(JulianDate date)
             {
                 // Every evaluator in both lists must be available, as well as the point.
                 return m_pointEvaluator.IsAvailable(date) &&
-                       EvaluatorHelper.IsAvailable<ReferenceFrameEvaluator>(date, (IEnumerable<ReferenceFrameEvaluator>)m_forward) &&
-                       EvaluatorHelper.IsAvailable<ReferenceFrameEvaluator>(date, (IEnumerable<ReferenceFrameEvaluator>)m_backward);
+                       EvaluatorHelper.IsAvailable<ReferenceFrameEvaluator>(date, m_forward) &&
+                       EvaluatorHelper.IsAvailable<ReferenceFrameEvaluator>(date, m_backward);
             }
         }
 
@@ -710,7 +710,7 @@ namespace VALLELOR.Foundation.Geometry
                 }
 
                 private PartialsEvaluator(PartialsEvaluator existingInstance, CopyContext context)
-                    : base((PartialDerivativesEvaluator)existingInstance, context)
+                    : base(existingInstance, context)
                 {
                     m_originalPos = existingInstance.m_originalPos;
                     m_transformation = existingInstance.m_transformation;
