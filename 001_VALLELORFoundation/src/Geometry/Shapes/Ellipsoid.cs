@@ -3198,8 +3198,8 @@ namespace VALLELOR.Foundation.Geometry.Shapes
 				{
 					double thirdrootj = thirdreal[j];
 					double rootj2 = thirdrootj * thirdrootj;
-					double sqrt2 = Math.Max(1.0 - rootj2, 0.0);
-					double sqrt3 = Math.Sqrt(sqrt2);
+					double sineSquared = Math.Max(1.0 - rootj2, 0.0);
+					double sqrt3 = Math.Sqrt(sineSquared);
 					double num;
 					// a·c² has the sign of a, since c² ≥ 0. The branches add the two like-signed
 					// terms first, so the final checked addition is the one where cancellation can
