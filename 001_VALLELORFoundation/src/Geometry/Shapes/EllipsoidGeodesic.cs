@@ -214,7 +214,7 @@ namespace VALLELOR.Foundation.Geometry.Shapes
             double extremeAdjust = 0.5 * Constants.RadiansPerDegree;
             // This is the fallback when no extremum is found: the latitude change between the
             // endpoints.
-            double distance = m_final.Latitude - startLat;
+            double latitudeChange = m_final.Latitude - startLat;
 
             // This is the latitude relative to the start, as a function of the path fraction in
             // [0, 1]. Each evaluation runs the full interpolation series.
@@ -242,22 +242,22 @@ namespace VALLELOR.Foundation.Geometry.Shapes
                 // fallback stands.
                 if (extremeFinder.FindExtremum(20))
                 {
-                    distance = extremeFinder.Value;
+                    latitudeChange = extremeFinder.Value;
                 }
             }
 
-            // north is only the other latitude bound, not necessarily the larger one. The ordering
-            // below decides which bound is the minimum.
-            double north = startLat + distance;
+            // The other latitude bound is not necessarily the larger one. The ordering below
+            // decides which bound is the minimum.
+            double otherLatitude = startLat + latitudeChange;
             double south, max;
-            if (startLat < north)
+            if (startLat < otherLatitude)
             {
                 south = startLat;
-                max = north;
+                max = otherLatitude;
             }
             else
             {
-                south = north;
+                south = otherLatitude;
                 max = startLat;
             }
 
