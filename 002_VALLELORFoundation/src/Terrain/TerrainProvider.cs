@@ -265,28 +265,28 @@ namespace VALLELOR.Foundation.Terrain
 		/// </summary>
 		internal static Double RadiusOfCurvature(Ellipsoid shape, Double longitude, Double latitude, Double heading)
 		{
-			Double equatorialRadius = shape.SemiminorAxisLength;
-			Double polarRadius = shape.SemimajorAxisLength;
-			Double ratioOfRadii = equatorialRadius / polarRadius;
-			Double eccentricity2 = ratioOfRadii * ratioOfRadii;
+			Double polarRadius = shape.SemiminorAxisLength;
+			Double equatorialRadius = shape.SemimajorAxisLength;
+			Double ratioOfRadii = polarRadius / equatorialRadius;
+			Double ratioOfRadii2 = ratioOfRadii * ratioOfRadii;
 
-			Double cosLongitude = Math.Cos(latitude);
-			Double cosLongitude2 = cosLongitude * cosLongitude;
-			Double sinLongitude2 = 1.0 - cosLongitude2;
+			Double cosLatitude = Math.Cos(latitude);
+			Double cosLatitude2 = cosLatitude * cosLatitude;
+			Double sinLatitude2 = 1.0 - cosLatitude2;
 
-			Double term = cosLongitude2 + eccentricity2 * sinLongitude2;
+			Double term = cosLatitude2 + ratioOfRadii2 * sinLatitude2;
 			Double denom = Math.Sqrt(term);
 
-			Double rPrimeV = polarRadius / denom;
-			Double rPrime = rPrimeV * eccentricity2 / term;
+			Double rPrimeV = equatorialRadius / denom;
+			Double rPrime = rPrimeV * ratioOfRadii2 / term;
 
-			Double sinHeading = Math.Cos(heading);
-			Double sinHeading2 = sinHeading * sinHeading;
-			Double cosHeading2 = 1.0 - sinHeading2;
+			Double cosHeading = Math.Cos(heading);
+			Double cosHeading2 = cosHeading * cosHeading;
+			Double sinHeading2 = 1.0 - cosHeading2;
 
 			// The two principal radii are combined by a harmonic weighting according to the
 			// heading.
-			return 1.0 / (sinHeading2 / rPrime + cosHeading2 / rPrimeV);
+			return 1.0 / (cosHeading2 / rPrime + sinHeading2 / rPrimeV);
 		}
 
 		/// <summary>
