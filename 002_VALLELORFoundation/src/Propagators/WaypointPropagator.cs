@@ -416,25 +416,25 @@ namespace VALLELOR.Foundation.Propagators
 
             List<Waypoint>.Enumerator e = m_waypoints.GetEnumerator();
             e.MoveNext();
-            Waypoint prev = e.Current;
+            Waypoint next = e.Current;
 
-            JulianDate start = prev.Date;
+            JulianDate start = next.Date;
 
             while (e.MoveNext())
             {
-                // Despite the names, next is the earlier waypoint and prev the later one, so each
-                // leg runs forward in list order; waypoints are expected in ascending date order.
-                Waypoint next = prev;
-                prev = e.Current;
+                // Each leg runs forward in list order, from prev to next; waypoints are expected
+                // in ascending date order.
+                Waypoint prev = next;
+                next = e.Current;
 
                 // Each leg is checked for constant-acceleration consistency here, so an
                 // inconsistent pair fails the whole constructor.
-                GeodesicMotionInterpolator interpolator = new GeodesicMotionInterpolator(m_ellipsoid, next, prev);
-                TimeInterval<GeodesicMotionInterpolator> interpolatorInterval = new TimeInterval<GeodesicMotionInterpolator>(next.Date, prev.Date, interpolator);
+                GeodesicMotionInterpolator interpolator = new GeodesicMotionInterpolator(m_ellipsoid, prev, next);
+                TimeInterval<GeodesicMotionInterpolator> interpolatorInterval = new TimeInterval<GeodesicMotionInterpolator>(prev.Date, next.Date, interpolator);
                 m_intervals.Add(interpolatorInterval);
             }
 
-            JulianDate stop = prev.Date;
+            JulianDate stop = next.Date;
 
             m_interval = new TimeInterval(start, stop);
         }
