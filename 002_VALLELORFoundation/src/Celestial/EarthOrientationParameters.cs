@@ -628,9 +628,9 @@ namespace VALLELOR.Foundation.Celestial
         {
             bool utcToUt1IsDefined = TimeStandardConverter.IsConversionDefined(TimeStandard.CoordinatedUniversalTime, TimeStandard.UniversalTime1);
             bool ut1ToUtcIsDefined = TimeStandardConverter.IsConversionDefined(TimeStandard.UniversalTime1, TimeStandard.CoordinatedUniversalTime);
-            // True when the conversion is already defined, whatever the name suggests, so the
-            // negation below registers only when it is missing.
-            bool taiToUt1NotDefined = TimeStandardConverter.IsConversionDefined(TimeStandard.InternationalAtomicTime, TimeStandard.UniversalTime1);
+            // True when the conversion is already defined, so the negation below registers only
+            // when it is missing.
+            bool taiToUt1IsDefined = TimeStandardConverter.IsConversionDefined(TimeStandard.InternationalAtomicTime, TimeStandard.UniversalTime1);
 
             // "force" is for internal uses in constructors. It forces assignment whether conversion has already been performed or not.
             if (force || !utcToUt1IsDefined)
@@ -644,7 +644,7 @@ namespace VALLELOR.Foundation.Celestial
                 TimeStandardConverter.RegisterConversion(TimeStandard.UniversalTime1, TimeStandard.CoordinatedUniversalTime, ConvertUt1ToUtc);
             }
 
-            if (force || !taiToUt1NotDefined)
+            if (force || !taiToUt1IsDefined)
             {
                 TimeStandardConverter.RegisterConversion(TimeStandard.InternationalAtomicTime, TimeStandard.UniversalTime1, ConvertTaiToUt1);
             }
