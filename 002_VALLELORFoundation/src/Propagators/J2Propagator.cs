@@ -642,16 +642,16 @@ namespace VALLELOR.Foundation.Propagators
                 {
                     // Now compute the keplerian and J2 accelerations in Cartesian coordinates
                     double rInv = 1.0 / rad;
-                    // Despite its name, this holds (R / r)^2, the J2 scale factor. For example, R
-                    // = 6378 km and r = 7000 km give about 0.830.
-                    double mue_over_r_r_r = (m_referenceDistance * rInv);
-                    mue_over_r_r_r *= mue_over_r_r_r;
+                    // (R / r)^2, the J2 scale factor. For example, R = 6378 km and r = 7000 km
+                    // give about 0.830.
+                    double referenceOverRadiusSquared = (m_referenceDistance * rInv);
+                    referenceOverRadiusSquared *= referenceOverRadiusSquared;
 
                     // The sine of the latitude, z / r, drives the terms that depend on latitude.
                     double sinTheta = (cart0.Z * rInv);
-                    double arg4 = sinTheta * sinTheta;
-                    double factor2 = 1.5 * m_j2ZonalHarmonicCoefficient * mue_over_r_r_r;
-                    double factorA = factor2 * (1 - 5 * arg4);
+                    double sinThetaSquared = sinTheta * sinTheta;
+                    double factor2 = 1.5 * m_j2ZonalHarmonicCoefficient * referenceOverRadiusSquared;
+                    double factorA = factor2 * (1 - 5 * sinThetaSquared);
 
                     // The point-mass term -mu / r^3. The z component takes a different J2 factor,
                     // (3 - 5 sin^2), because of the extra polar term.
@@ -659,7 +659,7 @@ namespace VALLELOR.Foundation.Propagators
 
                     Cartesian cart2 = new Cartesian(cart0.X * gmu_by_r_r_r * (1 + factorA),
                                                     cart0.Y * gmu_by_r_r_r * (1 + factorA),
-                                                    cart0.Z * gmu_by_r_r_r * (1 + factor2 * (3 - 5 * arg4)));
+                                                    cart0.Z * gmu_by_r_r_r * (1 + factor2 * (3 - 5 * sinThetaSquared)));
 
                     return new Motion<Cartesian>(cart0, cart1, cart2);
                 }
@@ -676,7 +676,7 @@ namespace VALLELOR.Foundation.Propagators
             private void CalculateValuesFromElements()
             {
                 // Calculate the mean motion and nodal precession rate from the initial conditions
-                double ecc, incl, RadiusPeri, fextra;
+                double ecc, incl, RadiusPeri, n0;
                 
                 ecc = m_initialConditions.ComputeEccentricity();
                 incl = m_initialConditions.Inclination;
@@ -688,7 +688,7 @@ namespace VALLELOR.Foundation.Propagators
                 
                 // The unperturbed mean motion sqrt(mu / a^3), in radians per second when mu and a
                 // share length units with seconds.
-                fextra = Math.Sqrt(m_gravitationalParameter / (sma * sma * sma));
+                n0 = Math.Sqrt(m_gravitationalParameter / (sma * sma * sma));
                 // This gives the semi-latus rectum p = a(1 - e^2) = r_p(1 + e). For example, r_p =
                 // 7000 and e = 0.1 give p = 7700.
                 m_semilatus = RadiusPeri * (1 + ecc);
@@ -699,25 +699,24 @@ namespace VALLELOR.Foundation.Propagators
                 // treated as plain two-body motion.
                 if (RadiusPeri < m_referenceDistance)
                 {
-                    m_anomMeanMotion = fextra;
+                    m_anomMeanMotion = n0;
                     m_derRAAN = 0.0;
                     m_derArgPerigee = 0.0;
                 }
                 else
                 {
                     // Calculate a few intermediate values
-                    double tempSin = Math.Sin(incl);
-                    double inclSin2 = tempSin * tempSin;
-                    // This holds (p / R)^2 and is the divisor in the J2 rate terms. The name
-                    // reflects neither its role nor the coefficient itself.
-                    double j2 = m_semilatus / m_referenceDistance * (m_semilatus / m_referenceDistance);
+                    double sinIncl = Math.Sin(incl);
+                    double inclSin2 = sinIncl * sinIncl;
+                    // (p / R)^2, the divisor in the J2 rate terms.
+                    double semilatusOverReferenceSquared = m_semilatus / m_referenceDistance * (m_semilatus / m_referenceDistance);
                 
                     // The mean motion gets the J2 secular correction. The (1 - 1.5 sin^2 i) term
                     // vanishes when sin^2 i = 2/3, about 54.7 degrees of inclination.
-                    m_anomMeanMotion = fextra * (1 + 1.5 * m_j2ZonalHarmonicCoefficient * Math.Sqrt(1 - ecc * ecc) * (1 - 1.5 * inclSin2) / j2);
+                    m_anomMeanMotion = n0 * (1 + 1.5 * m_j2ZonalHarmonicCoefficient * Math.Sqrt(1 - ecc * ecc) * (1 - 1.5 * inclSin2) / semilatusOverReferenceSquared);
                 
                     // Give the answers in radians per second
-                    double t = (1.5 * m_anomMeanMotion * m_j2ZonalHarmonicCoefficient) / j2;
+                    double t = (1.5 * m_anomMeanMotion * m_j2ZonalHarmonicCoefficient) / semilatusOverReferenceSquared;
                     // The node regresses for prograde orbits (cos i > 0), advances for retrograde
                     // ones, and stays fixed for polar orbits.
                     m_derRAAN = -t * Math.Cos(incl);
