@@ -584,28 +584,28 @@ namespace VALLELOR.Foundation.Propagators
                     double k2 = cosInc * cosInc;
 
                     double sqrtOneMinusEccSquared = Math.Sqrt(1.0 - ecc * ecc);
-                    // Holds (p/R) squared. k3 = a1 squared holds (p/R) to the fourth power. These
-                    // divide the J2 and J4 corrections.
-                    double a1 = m_semilatus / m_referenceDistance * (m_semilatus / m_referenceDistance);
-                    double k3 = a1 * a1;
+                    // (p/R) squared, and k3, its square, (p/R) to the fourth power. These divide the
+                    // J2 and J4 corrections.
+                    double semilatusOverReferenceSquared = m_semilatus / m_referenceDistance * (m_semilatus / m_referenceDistance);
+                    double k3 = semilatusOverReferenceSquared * semilatusOverReferenceSquared;
 
                     // This is the mean motion of the satellite!   
-                    m_anomMeanMotion = (n0 * (1.0 + (1.5 * m_j2ZonalHarmonicCoefficient * sqrtOneMinusEccSquared * (1.0 - 1.5 * k1)) / a1 + 0.0234375 * m_j2ZonalHarmonicCoefficient * m_j2ZonalHarmonicCoefficient * (sqrtOneMinusEccSquared / k3) * 
+                    m_anomMeanMotion = (n0 * (1.0 + (1.5 * m_j2ZonalHarmonicCoefficient * sqrtOneMinusEccSquared * (1.0 - 1.5 * k1)) / semilatusOverReferenceSquared + 0.0234375 * m_j2ZonalHarmonicCoefficient * m_j2ZonalHarmonicCoefficient * (sqrtOneMinusEccSquared / k3) * 
                         (16.0 * sqrtOneMinusEccSquared + 25.0 * sqrtOneMinusEccSquared * sqrtOneMinusEccSquared - 15.0 + k2 * (30.0 - 96.0 * sqrtOneMinusEccSquared - 90.0 * sqrtOneMinusEccSquared * sqrtOneMinusEccSquared) 
                         + k2 * cosInc * cosInc * (105.0 + 144.0 * sqrtOneMinusEccSquared + 25.0 * sqrtOneMinusEccSquared * sqrtOneMinusEccSquared)) - 0.3515625 * m_j4ZonalHarmonicCoefficient * 
                         (sqrtOneMinusEccSquared / k3) * m_initialConditions.ComputeEccentricity() * m_initialConditions.ComputeEccentricity() * (3.0 - 30.0 * k2 + 35.0 * k2 * k2)));
 
                     // Shared first-order J2 factor, 1.5 n J2 / (p/R)^2. It is built from the
                     // corrected mean motion, not n0.
-                    double k4 = 1.5 * m_anomMeanMotion * m_j2ZonalHarmonicCoefficient / a1;
+                    double k4 = 1.5 * m_anomMeanMotion * m_j2ZonalHarmonicCoefficient / semilatusOverReferenceSquared;
 
                     // compute some time-invariant values before moving to the next step. These values are invariant w.r.t. time and will not change,
                     // so they will save lots of time in the computation
-                    m_derRAAN = -k4 * cosInc * (1.0 + 1.5 * m_j2ZonalHarmonicCoefficient / a1 * (1.5 + m_initialConditions.ComputeEccentricity() * m_initialConditions.ComputeEccentricity() / 6.0 - 2.0 * sqrtOneMinusEccSquared - (1.6666666666666667 - 0.20833333333333334 * m_initialConditions.ComputeEccentricity() * m_initialConditions.ComputeEccentricity() - 3 * sqrtOneMinusEccSquared) * k1)) + 4.375 * m_j4ZonalHarmonicCoefficient * n0 / k3 * (1.0 + 1.5 * m_initialConditions.ComputeEccentricity() * m_initialConditions.ComputeEccentricity()) * ((12.0 - 21.0 * k1) / 14.0) * cosInc;
+                    m_derRAAN = -k4 * cosInc * (1.0 + 1.5 * m_j2ZonalHarmonicCoefficient / semilatusOverReferenceSquared * (1.5 + m_initialConditions.ComputeEccentricity() * m_initialConditions.ComputeEccentricity() / 6.0 - 2.0 * sqrtOneMinusEccSquared - (1.6666666666666667 - 0.20833333333333334 * m_initialConditions.ComputeEccentricity() * m_initialConditions.ComputeEccentricity() - 3 * sqrtOneMinusEccSquared) * k1)) + 4.375 * m_j4ZonalHarmonicCoefficient * n0 / k3 * (1.0 + 1.5 * m_initialConditions.ComputeEccentricity() * m_initialConditions.ComputeEccentricity()) * ((12.0 - 21.0 * k1) / 14.0) * cosInc;
 
 		    	// Secular apsidal rate in rad/s. At first order the factor (2 - 2.5 sin^2 i) is
 		    	// zero near the critical inclination of about 63.4 degrees.
-		    	m_derArgPerigee = k4 * (2.0 - 2.5 * k1) * (1.0 + 1.5 * m_j2ZonalHarmonicCoefficient / a1 * (2.0 + m_initialConditions.ComputeEccentricity() * m_initialConditions.ComputeEccentricity() / 2.0 - 2.0 * sqrtOneMinusEccSquared - (1.7916666666666667 - m_initialConditions.ComputeEccentricity() * m_initialConditions.ComputeEccentricity() / 48.0 - 3.0 * sqrtOneMinusEccSquared) * k1)) - 1.25 * m_j2ZonalHarmonicCoefficient * (m_j2ZonalHarmonicCoefficient / k3) * m_initialConditions.ComputeEccentricity() * m_initialConditions.ComputeEccentricity() * n0 * k2 * k2 -
+		    	m_derArgPerigee = k4 * (2.0 - 2.5 * k1) * (1.0 + 1.5 * m_j2ZonalHarmonicCoefficient / semilatusOverReferenceSquared * (2.0 + m_initialConditions.ComputeEccentricity() * m_initialConditions.ComputeEccentricity() / 2.0 - 2.0 * sqrtOneMinusEccSquared - (1.7916666666666667 - m_initialConditions.ComputeEccentricity() * m_initialConditions.ComputeEccentricity() / 48.0 - 3.0 * sqrtOneMinusEccSquared) * k1)) - 1.25 * m_j2ZonalHarmonicCoefficient * (m_j2ZonalHarmonicCoefficient / k3) * m_initialConditions.ComputeEccentricity() * m_initialConditions.ComputeEccentricity() * n0 * k2 * k2 -
                         4.375 * (m_j4ZonalHarmonicCoefficient / k3) * n0 * (1.7142857142857142 - 6.642857142857143 * k1 + 5.25 * k1 * k1 + m_initialConditions.ComputeEccentricity() * m_initialConditions.ComputeEccentricity() * (1.9285714285714286 - 6.75 * k1 + 5.0625 * k1 * k1));
                 }
 	        }
