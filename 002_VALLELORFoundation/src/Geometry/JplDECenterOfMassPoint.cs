@@ -100,7 +100,7 @@ namespace VALLELOR.Foundation.Geometry
         {
             // The central body enters the hash as its integer value, and the constant seeds the
             // hash to this point type.
-            return HashCode.Combine((int)0x2A6AB342,
+            return HashCode.Combine(0x2A6AB342,
                 DefinitionalObject.GetDefinitionHashCode(m_jplInstance), (int)m_centralBody);
         }
 

@@ -757,7 +757,7 @@ namespace VALLELOR.Foundation.Propagators
             {
                 char c = line[i];
                 if (Char.IsDigit(c))
-                    checksum += (int)(c - '0');
+                    checksum += c - '0';
                 else if (c == '-')
                     checksum++;
             }
@@ -780,7 +780,7 @@ namespace VALLELOR.Foundation.Propagators
 
             // A non-digit in column 69 gives a value outside 0 to 9, so it never matches and the
             // result is false.
-            int lineChecksum = (int)(line[68] - '0');
+            int lineChecksum = line[68] - '0';
 
             int checksum = GetChecksum(line);
             return checksum == lineChecksum;
