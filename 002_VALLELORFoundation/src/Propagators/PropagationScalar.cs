@@ -200,7 +200,7 @@ namespace VALLELOR.Foundation.Propagators
             m_weights = existingInstance.m_weights;
             m_scalar = context.UpdateReference(existingInstance.m_scalar);
             if (ReferenceEquals(m_scalar, existingInstance.m_scalar))
-                m_scalar = (ScalarPropagationParameter)((DefinitionalObject)existingInstance.m_scalar).Clone(context);
+                m_scalar = (ScalarPropagationParameter)existingInstance.m_scalar.Clone(context);
         }
 
         /// <summary>
