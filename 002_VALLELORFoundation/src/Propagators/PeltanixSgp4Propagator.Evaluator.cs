@@ -23,7 +23,7 @@ namespace VALLELOR.Foundation.Propagators
             {
                 m_epoch = elements.Epoch;
                 JulianDate utc = m_epoch.ToTimeStandard(TimeStandard.CoordinatedUniversalTime);
-                m_theory = new PeltanixSgp4Propagator(utc.Day + utc.SecondsOfDay / 86400.0, elements.BStar,
+                m_theory = new PeltanixSgp4Propagator(utc.Day + utc.SecondsOfDay / TimeConstants.SecondsPerDay, elements.BStar,
                     elements.Inclination, elements.RightAscensionOfAscendingNode, elements.Eccentricity,
                     elements.ArgumentOfPerigee, elements.MeanAnomaly, elements.MeanMotion);
             }
@@ -76,7 +76,7 @@ namespace VALLELOR.Foundation.Propagators
             public override Motion<Cartesian> Evaluate(JulianDate date, int order)
             {
                 double[] r = new double[3], v = new double[3];
-                m_theory.Propagate(m_epoch.SecondsDifference(date) / 60.0, r, v);
+                m_theory.Propagate(m_epoch.SecondsDifference(date) / TimeConstants.SecondsPerMinute, r, v);
 
                 Cartesian position = new Cartesian(r[0], r[1], r[2]) * 1000.0;
                 if (order < 1)

@@ -53,7 +53,7 @@ namespace VALLELOR.Foundation.Propagators
 
                 // Seconds of day over 86400 gives the day fraction; e.g. 18846.6144 seconds adds
                 // about 0.2181.
-                return (year - 1900) * 1000.0 + gregorianEpoch.DayOfYear + gregorianEpoch.SecondsOfDay / 86400;
+                return (year - 1900) * 1000.0 + gregorianEpoch.DayOfYear + gregorianEpoch.SecondsOfDay / TimeConstants.SecondsPerDay;
             }
             set
             {

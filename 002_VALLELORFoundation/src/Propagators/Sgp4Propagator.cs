@@ -670,7 +670,7 @@ namespace VALLELOR.Foundation.Propagators
             Motion<Cartesian> lastMotion = sgp4Propagator.GetEvaluator().Evaluate(last, 1);
             Sgp4Elements lastElm = MeanElementsAtEpoch(last, lastMotion.Value, lastMotion.FirstDerivative, configuration.MaxIterations);
 
-            output.MeanMotionDot = 0.5 * (lastElm.MeanMotion - firstElm.MeanMotion) / (first.SecondsDifference(last) / 86400.0);
+            output.MeanMotionDot = 0.5 * (lastElm.MeanMotion - firstElm.MeanMotion) / (first.SecondsDifference(last) / TimeConstants.SecondsPerDay);
 
             return output;
         }
@@ -870,7 +870,7 @@ namespace VALLELOR.Foundation.Propagators
                 pOscSGP4Elem.Eccentricity = mElem.ComputeEccentricity();
                 pOscSGP4Elem.ArgumentOfPerigee = mElem.ArgumentOfPeriapsis * Constants.DegreesPerRadian;
                 pOscSGP4Elem.MeanAnomaly = Trig.ZeroToTwoPi(mElem.ComputeMeanAnomaly()) * Constants.DegreesPerRadian;
-                pOscSGP4Elem.MeanMotion = (mElem.ComputeMeanMotion() * 86400.0) / Constants.TwoPi;
+                pOscSGP4Elem.MeanMotion = (mElem.ComputeMeanMotion() * TimeConstants.SecondsPerDay) / Constants.TwoPi;
             }
             else
             {
@@ -963,7 +963,7 @@ namespace VALLELOR.Foundation.Propagators
                 Eccentricity = kep.ComputeEccentricity(),
                 ArgumentOfPerigee = kep.ArgumentOfPeriapsis * Constants.DegreesPerRadian,
                 MeanAnomaly = kep.ComputeMeanAnomaly() * Constants.DegreesPerRadian,
-                MeanMotion = (kep.ComputeMeanMotion() * 86400.0) / Constants.TwoPi,
+                MeanMotion = (kep.ComputeMeanMotion() * TimeConstants.SecondsPerDay) / Constants.TwoPi,
                 BStar = bStar,
             }; 
         }
@@ -974,7 +974,7 @@ namespace VALLELOR.Foundation.Propagators
         private static EquinoctialElements ConvertSGP4ElementsToEquinoctial(Sgp4Elements epochSGP4Elm)
         {
             // Gets a generic RP value as direct elements are not available
-            double RP = GetPeriapseRadiusFromMeanMotion(epochSGP4Elm.MeanMotion * Constants.TwoPi / 86400.0, epochSGP4Elm.Eccentricity, s_WGS72GM);
+            double RP = GetPeriapseRadiusFromMeanMotion(epochSGP4Elm.MeanMotion * Constants.TwoPi / TimeConstants.SecondsPerDay, epochSGP4Elm.Eccentricity, s_WGS72GM);
             double inverseSMA = (1 - epochSGP4Elm.Eccentricity) / RP;
 
             // Convert mean anomaly to true anomaly

@@ -315,7 +315,7 @@ namespace VALLELOR.Foundation.Propagators
                 // for years below 57. This round-trips only for years 1957 to 2056.
                 if (year >= 2000)
                     year = year - 100;
-                m_rawEpoch = Math.Round(((year - 1900) * 1000.0) + entryEpoch.DayOfYear + (entryEpoch.SecondsOfDay / 86400.0), 8);
+                m_rawEpoch = Math.Round(((year - 1900) * 1000.0) + entryEpoch.DayOfYear + (entryEpoch.SecondsOfDay / TimeConstants.SecondsPerDay), 8);
             }
         }
 
