@@ -199,7 +199,7 @@ namespace VALLELOR.Foundation.Celestial
 
                     // Adjust just the Z axis - this doesn't change the length of the day overall, just what we're doing
                     // by adjusting the rotation rate from what the basic model gives
-                    Cartesian bodyFixedRotationRate = new Cartesian(0, 0, -7.29211514670698e-05*(1.0 - lengthOfDayCorrection/86400.0));
+                    Cartesian bodyFixedRotationRate = new Cartesian(0, 0, -7.29211514670698e-05*(1.0 - lengthOfDayCorrection/TimeConstants.SecondsPerDay));
 
                     array[0] = bodyFixedRotationRate;
                     return new Motion<UnitQuaternion, Cartesian>(quaternion, array);

@@ -29,7 +29,7 @@ namespace VALLELOR.Foundation.Celestial
 			double W = (84.176 + 14.1844 * duration.TotalDays) * Constants.RadiansPerDegree;
 			// The W rate is converted from degrees per day to radians per second. For example,
 			// 14.1844 / 86400 gives about 1.6417e-4 degrees per second.
-			double wdot = (14.1844 / 86400.0 * Constants.RadiansPerDegree);
+			double wdot = (14.1844 / TimeConstants.SecondsPerDay * Constants.RadiansPerDegree);
 
 			return new IauOrientationParameters(alpha, delta, W, wdot);
 		}
@@ -103,7 +103,7 @@ namespace VALLELOR.Foundation.Celestial
 
 			double W = (284.95 + 870.536642 * d) * Constants.RadiansPerDegree;
 			// The rate is constant, so wdot ignores the periodic pole terms.
-			double wdot = (870.536642 / 86400.0 * Constants.RadiansPerDegree);
+			double wdot = (870.536642 / TimeConstants.SecondsPerDay * Constants.RadiansPerDegree);
 
 			return new IauOrientationParameters(alpha, delta, W, wdot);
 		}

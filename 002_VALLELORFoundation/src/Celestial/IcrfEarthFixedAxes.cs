@@ -337,7 +337,7 @@ namespace VALLELOR.Foundation.Celestial
                 // Elapsed days from J2000, which the next line turns into Julian centuries of
                 // 36525 days.
                 julianCenturies = tt.Subtract(epoch.ToTimeStandard(TimeStandard.TerrestrialTime)).TotalDays;
-                julianCenturies /= 36525.0;
+                julianCenturies /= TimeConstants.DaysPerJulianCentury;
                 
                 // The drift correction applies only toward ICRF and grows linearly with time from
                 // J2000: -4.7e-5 arcseconds per Julian century, converted to radians. One century

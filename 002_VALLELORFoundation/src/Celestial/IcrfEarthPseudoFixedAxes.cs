@@ -150,7 +150,7 @@ namespace VALLELOR.Foundation.Celestial
                     // The axes turn about their Z axis (the CIP) at the Earth's rate, slowed by the
                     // length-of-day excess in seconds; the rate is given in the ICRF axes.
                     Cartesian[] motion = new Cartesian[order];
-                    motion[0] = new Cartesian(0.0, 0.0, 7.29211514670698e-05 * (1.0 - m_eop.ComputeLengthOfDayCorrection(date) / 86400.0)).Rotate(q.Conjugate());
+                    motion[0] = new Cartesian(0.0, 0.0, 7.29211514670698e-05 * (1.0 - m_eop.ComputeLengthOfDayCorrection(date) / TimeConstants.SecondsPerDay)).Rotate(q.Conjugate());
                     return new Motion<UnitQuaternion, Cartesian>(q, motion);
                 }
                 else

@@ -257,7 +257,7 @@ namespace VALLELOR.Foundation.Celestial
                 }
 
                 // return distance in days from firstIndex to the date
-                return days.Days - (firstIndex * m_stepsize) + (days.Seconds / 86400);
+                return days.Days - (firstIndex * m_stepsize) + (days.Seconds / TimeConstants.SecondsPerDay);
             }
 
             private double[] InterpolateData(double x, int startIndex)
