@@ -342,7 +342,7 @@ namespace VALLELOR.Foundation.Celestial
                 // The drift correction applies only toward ICRF and grows linearly with time from
                 // J2000: -4.7e-5 arcseconds per Julian century, converted to radians. One century
                 // after J2000 it is about -2.28e-10 radians; the fixed-frame direction uses zero.
-                precessionCorrection = m_computeICRF ? -4.7e-5 * julianCenturies * Constants.RadiansPerDegree / 3600.0 : 0.0;
+                precessionCorrection = m_computeICRF ? -4.7e-5 * julianCenturies * Constants.RadiansPerDegree / Constants.SecondsPerDegree : 0.0;
 
                 cosa = Math.Cos(precessionCorrection);
                 sina = Math.Sin(precessionCorrection);

@@ -60,29 +60,29 @@ namespace VALLELOR.Foundation.Celestial
             // The polynomial is in arcseconds, and dividing by 3600 gives degrees. Whole
             // revolutions (1325 per century) are added separately as 360 * frac(1325*ttt), which
             // keeps the large integer-revolution term out of the polynomial's precision.
-            results.l = (((-0.0002447 * ttt + 0.051635) * ttt + 31.8792) * ttt + 715923.2178) * ttt / 3600.0;
+            results.l = (((-0.0002447 * ttt + 0.051635) * ttt + 31.8792) * ttt + 715923.2178) * ttt / Constants.SecondsPerDegree;
             // C# % keeps the sign of the dividend, so for negative ttt this fraction is negative.
             // The revolution count still folds correctly, because MakeRad only reduces modulo 360.
-            results.l += 360 * ((1325 * ttt) % 1);
+            results.l += Constants.DegreesPerRevolution * ((1325 * ttt) % 1);
             results.l += 134.96340251;
 
-            results.lp = (((-0.00001149 * ttt + 0.000136) * ttt - 0.5532) * ttt + 1292581.0481) * ttt / 3600.0;
-            results.lp += 360 * ((99 * ttt) % 1);
+            results.lp = (((-0.00001149 * ttt + 0.000136) * ttt - 0.5532) * ttt + 1292581.0481) * ttt / Constants.SecondsPerDegree;
+            results.lp += Constants.DegreesPerRevolution * ((99 * ttt) % 1);
             results.lp += 357.52910918;
 
-            results.F = (((0.00000417 * ttt - 0.001037) * ttt - 12.7512) * ttt + 295262.8478) * ttt / 3600.0;
-            results.F += 360 * ((1342 * ttt) % 1);
+            results.F = (((0.00000417 * ttt - 0.001037) * ttt - 12.7512) * ttt + 295262.8478) * ttt / Constants.SecondsPerDegree;
+            results.F += Constants.DegreesPerRevolution * ((1342 * ttt) % 1);
             results.F += 93.27209062;
 
-            results.D = (((-0.00003169 * ttt + 0.006593) * ttt - 6.3706) * ttt + 1105601.209) * ttt / 3600.0;
+            results.D = (((-0.00003169 * ttt + 0.006593) * ttt - 6.3706) * ttt + 1105601.209) * ttt / Constants.SecondsPerDegree;
             // The extra "* 1" has no effect; the revolution count is 1236 like the others.
-            results.D += 360 * ((1236 * ttt * 1) % 1);
+            results.D += Constants.DegreesPerRevolution * ((1236 * ttt * 1) % 1);
             results.D += 297.85019547;
 
-            results.Om = (((-0.00005939 * ttt + 0.007702) * ttt + 7.4722) * ttt - 482890.5431) * ttt / 3600.0;
+            results.Om = (((-0.00005939 * ttt + 0.007702) * ttt + 7.4722) * ttt - 482890.5431) * ttt / Constants.SecondsPerDegree;
             // The node regresses, so its revolution count is negative (-5) and the linear
             // arcsecond term is negative.
-            results.Om += 360 * ((-5 * ttt) % 1);
+            results.Om += Constants.DegreesPerRevolution * ((-5 * ttt) % 1);
             results.Om += 125.04455501;
 
 
@@ -107,7 +107,7 @@ namespace VALLELOR.Foundation.Celestial
         {
             // % keeps the sign, so a negative input gives a result in (-2π, 0]; for example, -1
             // degree returns about -0.01745 rad rather than wrapping to 359 degrees.
-            return (val % 360) * Constants.RadiansPerDegree;
+            return (val % Constants.DegreesPerRevolution) * Constants.RadiansPerDegree;
         }
     }
 }
