@@ -31,7 +31,7 @@ namespace VALLELOR.Foundation.Terrain
 			HeightReference = HeightReference.Shape;
 			// Covers the whole globe in radians. Native units equal radians because
 			// RadiansToNative stays 1.
-			BoundingExtent = new CartographicExtent(-Math.PI, -Math.PI / 2.0, Math.PI, Math.PI / 2.0);
+			BoundingExtent = new CartographicExtent(-Math.PI, -Constants.HalfPi, Math.PI, Constants.HalfPi);
 			BoundingExtentNativeUnits = BoundingExtent;
 		}
 
