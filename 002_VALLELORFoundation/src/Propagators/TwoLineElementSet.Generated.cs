@@ -662,9 +662,9 @@ namespace VALLELOR.Foundation.Propagators
 
             // The digit is computed over the 68 characters of this line built so far and appended
             // as column 69.
-            string string45 = builder.ToString().Substring(firstBuilderLength);
+            string string68 = builder.ToString().Substring(firstBuilderLength);
             builder.Append(string.Format(CultureInfo.InvariantCulture, "{0:0}",
-                TwoLineElementSet.GetChecksum(string45)).Substring(0, 1));
+                TwoLineElementSet.GetChecksum(string68)).Substring(0, 1));
         }
 
         private void ToTleStringLine2(StringBuilder builder)
