@@ -152,10 +152,10 @@ namespace VALLELOR.Foundation.Stk
             if (Data.Interpolator == null)
             {
                 Data.Interpolator = new RotationalMotionInterpolator();
-                var tmp = Data as AttitudeTimeQuaternions;
-                if (tmp != null)
+                var quaternions = Data as AttitudeTimeQuaternions;
+                if (quaternions != null)
                 {
-                    Data.Interpolator.Data = tmp.AttitudeData;
+                    Data.Interpolator.Data = quaternions.AttitudeData;
                 }
             }
             Data.Interpolator.InterpolationAlgorithm = interpolationAlgorithm;
@@ -610,10 +610,10 @@ namespace VALLELOR.Foundation.Stk
 
         private static void SetFixedEpoch(Axes axes, JulianDate epoch)
         {
-            var afty = axes as AxesFixedAtJulianDate;
-            if (afty != null)
+            var fixedAxes = axes as AxesFixedAtJulianDate;
+            if (fixedAxes != null)
             {
-                afty.FixedAt = epoch;
+                fixedAxes.FixedAt = epoch;
             }
 
         }
