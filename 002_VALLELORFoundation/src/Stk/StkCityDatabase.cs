@@ -228,8 +228,7 @@ namespace VALLELOR.Foundation.Stk
                     //
                     entry.CityName = line.Substring(7, 30).Trim();
                     // An unparseable type column becomes 0 before being cast to CityType.
-                    Int32 tmpInt = GetInt(line, 37, 2, 0);
-                    entry.TypeOfCity = (CityType)tmpInt;
+                    entry.TypeOfCity = (CityType)GetInt(line, 37, 2, 0);
                     entry.ProvinceName = line.Substring(59, 40).Trim();
                     // The country column (39–58) comes before the province column (59–98), even
                     // though province is assigned first.
