@@ -1124,7 +1124,7 @@ namespace VALLELOR.Foundation.Propagators
                 // constant the evaluators need, so each evaluation only solves Kepler's equation.
                 // All quantities are scaled by sqrt(mu), so mu must be positive or m_sqrtmu
                 // becomes NaN or zero and every later division fails.
-                double vvec, p, hsquared, r, intermediate, val4, vcross, logterm, scale;
+                double vvec, p, hsquared, r, intermediate, sinE0, vcross, logterm, scale;
                 Cartesian h, scaledVelocity;
 
                 m_sqrtmu = Math.Sqrt(m_gravitationalParameter);
@@ -1182,9 +1182,9 @@ namespace VALLELOR.Foundation.Propagators
                         // Dzero/sqrt(a) is sin E0. Atan2 recovers E0 in the correct quadrant, and
                         // Mzero = E0 - sin E0 is Kepler's equation at epoch.
                         intermediate = 1.0 - m_rzero * p;
-                        val4 = m_Dzero * Math.Sqrt(p);
-                        vcross = Math.Atan2(val4, intermediate);
-                        m_Mzero = vcross - val4;
+                        sinE0 = m_Dzero * Math.Sqrt(p);
+                        vcross = Math.Atan2(sinE0, intermediate);
+                        m_Mzero = vcross - sinE0;
                         m_meanMotion = Math.Sqrt(m_gravitationalParameter / (m_semimajor * m_semimajor * m_semimajor));
                         // m_Uzerovec is the fixed unit direction of motion. Position, velocity and
                         // acceleration are all scalar multiples of it.
