@@ -120,8 +120,7 @@ namespace VALLELOR.Foundation.Celestial
         /// <returns>The returned clone, as an object.</returns>
         public override object Clone(CopyContext context)
         {
-            SunCentralBody returnValue = new SunCentralBody(this, context);
-            return returnValue;
+            return new SunCentralBody(this, context);
         }
 
         private string m_name = ModelsLocalization.Sun;

@@ -203,8 +203,7 @@ namespace VALLELOR.Foundation.Celestial
 				// A negative angle because the rotation goes from the initial axes into these
 				// axes.
 				var rotation = new ElementaryRotation(AxisIndicator.Z, -eoe);
-				var interest = new UnitQuaternion(rotation);
-				return interest;
+				return new UnitQuaternion(rotation);
 			}
 
 			/// <summary>Evaluates the axes for the given time.</summary>
