@@ -391,13 +391,7 @@ namespace VALLELOR.Foundation.Geometry.Shapes
 		/// <returns> The hash code </returns>
 		public int GetDefinitionHashCode()
 		{
-			unchecked
-			{
-				int hash = m_semiaxisLengths.GetHashCode();
-				hash = hash * 31 + m_centerTolerance.GetHashCode();
-				hash = hash * 31 + m_surfaceTolerance.GetHashCode();
-				return hash;
-			}
+			return HashCode.Combine(m_semiaxisLengths.GetHashCode(), m_centerTolerance.GetHashCode(), m_surfaceTolerance.GetHashCode());
 		}
 
 		#region Public functions
