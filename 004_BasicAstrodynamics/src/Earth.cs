@@ -226,7 +226,7 @@ namespace Basic_Astrodynamics
             if (x_Cartesian_Metre == 0 && y_Cartesian_Metre == 0)
             {
                 GeodeticLatitude_Radian = Atan2(z_Cartesian_Metre, 0);
-                GeodeticAltitude_Metre = Abs(z_Cartesian_Metre) - ConstantsCollection.r_earth * Sqrt(1 - ConstantsCollection.E_earth);
+                GeodeticAltitude_Metre = Abs(z_Cartesian_Metre) - ConstantsCollection.r_earth_p;
                 return;
             }
             // The geocentric latitude is the first guess. The ellipsoid correction then moves it
