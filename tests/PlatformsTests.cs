@@ -120,6 +120,17 @@ namespace VALLELOR.Tests
             Assert.Throws<InvalidOperationException>(() => Access(Ground(), satellite));
         }
 
+        // The parent is not part of a platform's definition, so it is not part of its hash either.
+        [Fact]
+        public void EqualPlatformsUnderDifferentParentsHaveEqualDefinitionHashCodes()
+        {
+            Platform first = new Platform("child"), second = new Platform("child");
+            new Platform("a").Children.Add(first);
+            new Platform("b").Children.Add(second);
+            Assert.True(first.IsSameDefinition(second));
+            Assert.Equal(first.GetDefinitionHashCode(), second.GetDefinitionHashCode());
+        }
+
         // Light time: a received signal sees the transmitter where it was one light travel time earlier.
         [Fact]
         public void ReceivedSignalSeesTheTransmitterOneLightTimeEarlier()

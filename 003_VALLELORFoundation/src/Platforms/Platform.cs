@@ -290,12 +290,10 @@ namespace VALLELOR.Foundation.Platforms
         protected override int ComputeCurrentHashCodeForExtensibleObjectDerivedObject()
         {
             // The derived-type hook goes first, followed by the same fields the equality check
-            // compares. The parent's definition hash is included as well, although
-            // CheckForSameDefinition ignores the parent.
+            // compares. The parent is left out, since CheckForSameDefinition ignores it.
             return HashCode.Combine(
                 ComputeCurrentPlatformDerivedObjectHashCode(),
                 HashCode.GetHashCode(m_name),
-                GetDefinitionHashCode(m_parent),
                 GetDefinitionHashCode(m_referenceFrame),
                 GetDefinitionHashCode(m_children));
         }
