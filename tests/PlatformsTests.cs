@@ -131,6 +131,24 @@ namespace VALLELOR.Tests
             Assert.Equal(first.GetDefinitionHashCode(), second.GetDefinitionHashCode());
         }
 
+        // Setting a child into the slot it already holds leaves the children as they were; into
+        // a later slot, it moves there and replaces only the child that was in that slot.
+        [Fact]
+        public void SettingAChildAlreadyInTheCollectionReplacesOnlyTheChildInThatSlot()
+        {
+            Platform parent = new Platform("parent"), first = new Platform("first"), second = new Platform("second"), third = new Platform("third");
+            parent.Children.Add(first);
+            parent.Children.Add(second);
+            parent.Children.Add(third);
+            parent.Children[0] = first;
+            Assert.Equal(new[] { first, second, third }, parent.Children);
+            Assert.Same(parent, first.Parent);
+            parent.Children[2] = first;
+            Assert.Equal(new[] { second, first }, parent.Children);
+            Assert.Same(parent, first.Parent);
+            Assert.Null(third.Parent);
+        }
+
         // Light time: a received signal sees the transmitter where it was one light travel time earlier.
         [Fact]
         public void ReceivedSignalSeesTheTransmitterOneLightTimeEarlier()

@@ -114,14 +114,13 @@ namespace VALLELOR.Foundation.Platforms
         /// </summary>
         protected override void SetItem(int index, Platform item)
         {
+            Platform removedChild = this[index];
         	// If the child isn't unique in the tree then reparent it.
-            if (item.Parent != null)
+            if (item.Parent != null && !object.ReferenceEquals(item, removedChild))
                 item.Parent.Children.Remove(item);
 
-            // Read after the possible removal from another collection, which could shift indexes
-            // if that collection is this one.
-            Platform removedChild = this[index];
-            base.SetItem(index, item);
+            // The removal shifts the replaced child's index if the item came from this collection.
+            base.SetItem(IndexOf(removedChild), item);
 			// The replaced child loses its parent before the new item gains it.
 			removedChild.Parent = null;
 			item.Parent = m_parent;
