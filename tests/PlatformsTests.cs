@@ -129,6 +129,8 @@ namespace VALLELOR.Tests
             new Platform("b").Children.Add(second);
             Assert.True(first.IsSameDefinition(second));
             Assert.Equal(first.GetDefinitionHashCode(), second.GetDefinitionHashCode());
+            Assert.True(first.Parent.Children.IsSameDefinition(second.Parent.Children));
+            Assert.Equal(first.Parent.Children.GetDefinitionHashCode(), second.Parent.Children.GetDefinitionHashCode());
         }
 
         // Setting a child into the slot it already holds leaves the children as they were; into

@@ -63,8 +63,8 @@ namespace VALLELOR.Foundation.Platforms
         /// <returns>The definition hash code</returns>
         protected override int ComputeCurrentDefinitionHashCodeForDefinitionalObjectCollectionDerivedObject()
         {
-            return HashCode.Combine(1258444747,
-                DefinitionalObject.GetDefinitionHashCode(this.m_parent));
+            // The parent does not feed the hash, since CheckForSameDefinition does not compare it.
+            return 1258444747;
         }
 
         /// <summary>
