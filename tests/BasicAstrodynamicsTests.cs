@@ -301,6 +301,31 @@ namespace VALLELOR.Tests
             Assert.Equal(2.8098, tle.BStarDragTerm * 1e10, 12);
         }
 
+        // A comma-decimal culture must not change how the element set is read or written.
+        [Fact]
+        public void TleReadsAndWritesTheSameUnderACommaDecimalCulture()
+        {
+            var saved = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                TLE tle = new TLE("ISS", IssLine1, IssLine2);
+                Assert.Equal(51.6416, tle.Inclination_Degree, 12);
+                Assert.Equal(0.0006703, tle.Eccentricity, 12);
+                Assert.Equal(15.72125391, tle.MeanMotion, 12);
+                Assert.Equal(-1.1606e-5, tle.BStarDragTerm, 15);
+                Assert.Equal(54729.51782528, tle.Epoch_UTCG.Mjd, 8);
+                TLE made = new TLE(new double[] { 58849.25, -1.07e-6, 0, -6.7385e-5, 50.0071, 171.8168, 0.0011554, 133.3478, 35.3678, 12.44493275 });
+                Assert.Equal("2 00000  50.0071 171.8168 0011554 133.3478  35.3678 12.44493275000000", made.Line2);
+                Assert.Equal(-1.07e-6, made.MeanMotionDt1, 15);
+                Assert.Equal(50.0071, made.Inclination_Degree, 12);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = saved;
+            }
+        }
+
         // A point on the polar axis, 6400 km from the centre: latitude 90°, height above the polar radius.
         [Fact]
         public void GeodeticOfAPointOnThePolarAxis()

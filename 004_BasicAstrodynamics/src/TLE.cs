@@ -162,7 +162,7 @@ namespace Basic_Astrodynamics
             string JD = 
                 string.Format("{0:D2}", Year2Two)       + 
                 string.Format("{0:D3}", dayofyear)      +
-                string.Format("{0:.00000000}", epoch_one)     ;
+                string.Format(CultureInfo.InvariantCulture, "{0:.00000000}", epoch_one)     ;
 
             //***********MMD1************
             m_MeanMotionDt1 = Kepler_TLE[1];
@@ -170,7 +170,7 @@ namespace Basic_Astrodynamics
             // characters), and a positive value prints as 9 characters, padded with a leading
             // blank so column 33 always holds the sign. A magnitude of 1 or more lengthens the
             // text and shifts every later column.
-            string dt1_1 = string.Format("{0:.00000000}", m_MeanMotionDt1);
+            string dt1_1 = string.Format(CultureInfo.InvariantCulture, "{0:.00000000}", m_MeanMotionDt1);
             for (; dt1_1.Length < 10; dt1_1 = " " + dt1_1)
             {
                 // do nothing
@@ -199,7 +199,7 @@ namespace Basic_Astrodynamics
                 {
                     m_MeanMotionDt2 *= 10;
                 }
-                dt2_str = string.Format("{0:F0}", m_MeanMotionDt2) + string.Format("{0:D1}", index);
+                dt2_str = string.Format(CultureInfo.InvariantCulture, "{0:F0}", m_MeanMotionDt2) + string.Format(CultureInfo.InvariantCulture, "{0:D1}", index);
             }
 
             // "00000-0" is 7 characters, so padding gives " 00000-0" with a blank sign column.
@@ -225,7 +225,7 @@ namespace Basic_Astrodynamics
                 {
                     m_BStarDragTerm *= 10;
                 }
-                b_star_str = string.Format("{0:F0}", m_BStarDragTerm) + string.Format("{0:D1}", index);
+                b_star_str = string.Format(CultureInfo.InvariantCulture, "{0:F0}", m_BStarDragTerm) + string.Format(CultureInfo.InvariantCulture, "{0:D1}", index);
 
             }
             for (; b_star_str.Length < 8; b_star_str = " " + b_star_str)
@@ -237,7 +237,7 @@ namespace Basic_Astrodynamics
             m_Inclination_Degree = Kepler_TLE[4];
             // F4 keeps an angle within 8 columns only from -99.9999 to 999.9999. The RAAN,
             // argument of perigee and mean anomaly fields below follow the same rule.
-            string i_str = string.Format("{0:F4}", m_Inclination_Degree);
+            string i_str = string.Format(CultureInfo.InvariantCulture, "{0:F4}", m_Inclination_Degree);
             for (; i_str.Length < 8; i_str = " " + i_str)
             {
                 // do nothing
@@ -245,7 +245,7 @@ namespace Basic_Astrodynamics
 
             //***********RAAN***************
             m_RAAN_Degree = Kepler_TLE[5];
-            string raan_str = string.Format("{0:F4}", m_RAAN_Degree);
+            string raan_str = string.Format(CultureInfo.InvariantCulture, "{0:F4}", m_RAAN_Degree);
             for (; raan_str.Length < 8; raan_str = " " + raan_str)
             {
                 // do nothing
@@ -259,7 +259,7 @@ namespace Basic_Astrodynamics
 
             //********AOP*********
             m_ArgumentOfPerigee_Degree = Kepler_TLE[7];
-            string aop_str = string.Format("{0:F4}", m_ArgumentOfPerigee_Degree);
+            string aop_str = string.Format(CultureInfo.InvariantCulture, "{0:F4}", m_ArgumentOfPerigee_Degree);
             for (; aop_str.Length < 8; aop_str = " " + aop_str)
             {
                 // do nothing
@@ -267,7 +267,7 @@ namespace Basic_Astrodynamics
 
             //*******************MA******************
             m_MeanAnomaly_Degree = Kepler_TLE[8];
-            string ma_str = string.Format("{0:F4}", m_MeanAnomaly_Degree);
+            string ma_str = string.Format(CultureInfo.InvariantCulture, "{0:F4}", m_MeanAnomaly_Degree);
             for (; ma_str.Length < 8; ma_str = " " + ma_str)
             {
                 // do nothing
@@ -275,7 +275,7 @@ namespace Basic_Astrodynamics
             //**********************MM********
             m_MeanMotion = Kepler_TLE[9];
             // F8 fills the 11 columns only up to 99.99999999 revs per day.
-            string mm_str = string.Format("{0:F8}", m_MeanMotion);
+            string mm_str = string.Format(CultureInfo.InvariantCulture, "{0:F8}", m_MeanMotion);
             for (; mm_str.Length < 11; mm_str = " " + mm_str)
             {
                 // do nothing
@@ -357,16 +357,16 @@ namespace Basic_Astrodynamics
             // Pre-Parsed Data (Uh, we need this all for the math we need to perform, when we first start up we will parse the raw 
             // data that is in these two 70 character lines).
             m_NoradNumber_Int32 = Convert.ToInt32(getField(Field.SatelliteCatalogNumber));
-            m_MeanMotionDt1 = Convert.ToDouble(getField(Field.MeanMotionDt1));
-            m_MeanMotionDt2 = Convert.ToDouble(getField(Field.MeanMotionDt2));
-            m_BStarDragTerm = Convert.ToDouble(getField(Field.BStarDragTerm));
+            m_MeanMotionDt1 = Convert.ToDouble(getField(Field.MeanMotionDt1), CultureInfo.InvariantCulture);
+            m_MeanMotionDt2 = Convert.ToDouble(getField(Field.MeanMotionDt2), CultureInfo.InvariantCulture);
+            m_BStarDragTerm = Convert.ToDouble(getField(Field.BStarDragTerm), CultureInfo.InvariantCulture);
             m_ElementNumber = Convert.ToInt32(getField(Field.ElementNumber));
-            m_Inclination_Degree = Convert.ToDouble(getField(Field.Inclination));
-            m_RAAN_Degree = Convert.ToDouble(getField(Field.RAAN));
-            m_Eccentricity = Convert.ToDouble(getField(Field.Eccentricity));
-            m_ArgumentOfPerigee_Degree = Convert.ToDouble(getField(Field.ArgumentOfPerigee));
-            m_MeanAnomaly_Degree = Convert.ToDouble(getField(Field.MeanAnomaly));
-            m_MeanMotion = Convert.ToDouble(getField(Field.MeanMotion));
+            m_Inclination_Degree = Convert.ToDouble(getField(Field.Inclination), CultureInfo.InvariantCulture);
+            m_RAAN_Degree = Convert.ToDouble(getField(Field.RAAN), CultureInfo.InvariantCulture);
+            m_Eccentricity = Convert.ToDouble(getField(Field.Eccentricity), CultureInfo.InvariantCulture);
+            m_ArgumentOfPerigee_Degree = Convert.ToDouble(getField(Field.ArgumentOfPerigee), CultureInfo.InvariantCulture);
+            m_MeanAnomaly_Degree = Convert.ToDouble(getField(Field.MeanAnomaly), CultureInfo.InvariantCulture);
+            m_MeanMotion = Convert.ToDouble(getField(Field.MeanMotion), CultureInfo.InvariantCulture);
             m_RevolutionNumberAtEpoch = Convert.ToInt32(getField(Field.RevolutionNumberAtEpoch));
         }
         #endregion
@@ -545,7 +545,7 @@ namespace Basic_Astrodynamics
         [CategoryAttribute( CatElements_Computer )]
         public double MeanMotionDt1
         {
-            get { return Convert.ToDouble( getField( Field.MeanMotionDt1 ) ); }
+            get { return Convert.ToDouble( getField( Field.MeanMotionDt1 ), CultureInfo.InvariantCulture ); }
         }
 
         /// <summary>
@@ -554,7 +554,7 @@ namespace Basic_Astrodynamics
         [CategoryAttribute( CatElements_Computer )]
         public double MeanMotionDt2
         {
-            get { return Convert.ToDouble( getField( Field.MeanMotionDt2 ) ); }
+            get { return Convert.ToDouble( getField( Field.MeanMotionDt2 ), CultureInfo.InvariantCulture ); }
         }
 
         /// <summary>
@@ -563,7 +563,7 @@ namespace Basic_Astrodynamics
         [CategoryAttribute( CatElements_Computer )]
         public double BStarDragTerm
         {
-            get { return Convert.ToDouble( getField( Field.BStarDragTerm ) ); }
+            get { return Convert.ToDouble( getField( Field.BStarDragTerm ), CultureInfo.InvariantCulture ); }
         }
 
         /// <summary>
@@ -581,7 +581,7 @@ namespace Basic_Astrodynamics
         [CategoryAttribute( CatElements_Computer )]
         public double Inclination_Degree
         {
-            get { return Convert.ToDouble( getField( Field.Inclination ) ); }
+            get { return Convert.ToDouble( getField( Field.Inclination ), CultureInfo.InvariantCulture ); }
         }
 
         /// <summary>
@@ -590,7 +590,7 @@ namespace Basic_Astrodynamics
         [CategoryAttribute( CatElements_Computer )]
         public double RAAN_Degree
         {
-            get { return Convert.ToDouble( getField( Field.RAAN ) ); }
+            get { return Convert.ToDouble( getField( Field.RAAN ), CultureInfo.InvariantCulture ); }
         }
 
         /// <summary>
@@ -599,7 +599,7 @@ namespace Basic_Astrodynamics
         [CategoryAttribute( CatElements_Computer )]
         public double Eccentricity
         {
-            get { return Convert.ToDouble( getField( Field.Eccentricity ) ); }
+            get { return Convert.ToDouble( getField( Field.Eccentricity ), CultureInfo.InvariantCulture ); }
         }
 
         /// <summary>
@@ -608,7 +608,7 @@ namespace Basic_Astrodynamics
         [CategoryAttribute( CatElements_Computer )]
         public double ArgumentOfPerigee_Degree
         {
-            get { return Convert.ToDouble( getField( Field.ArgumentOfPerigee ) ); }
+            get { return Convert.ToDouble( getField( Field.ArgumentOfPerigee ), CultureInfo.InvariantCulture ); }
         }
 
         /// <summary>
@@ -617,7 +617,7 @@ namespace Basic_Astrodynamics
         [CategoryAttribute( CatElements_Computer )]
         public double MeanAnomaly_Degree
         {
-            get { return Convert.ToDouble( getField( Field.MeanAnomaly ) ); }
+            get { return Convert.ToDouble( getField( Field.MeanAnomaly ), CultureInfo.InvariantCulture ); }
         }
 
         /// <summary>
@@ -626,7 +626,7 @@ namespace Basic_Astrodynamics
         [CategoryAttribute( CatElements_Computer )]
         public double MeanMotion
         {
-            get { return Convert.ToDouble( getField( Field.MeanMotion ) ); }
+            get { return Convert.ToDouble( getField( Field.MeanMotion ), CultureInfo.InvariantCulture ); }
         }
 
         /// <summary>
@@ -682,7 +682,7 @@ namespace Basic_Astrodynamics
 
             // double.Parse accepts the leading blank of an unsigned field. The "f14" output keeps
             // every mantissa digit down to the exponent -9.
-            return (double.Parse(mantissa + "0." + power + "e" + exponent, CultureInfo.InvariantCulture)).ToString("f14");
+            return (double.Parse(mantissa + "0." + power + "e" + exponent, CultureInfo.InvariantCulture)).ToString("f14", CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -878,8 +878,8 @@ namespace Basic_Astrodynamics
         {
             get
             {
-                int year = (int)Convert.ToDouble(getField(Field.ElementSetEpochYear));
-                double day = Convert.ToDouble(getField(Field.ElementSetEpochDay));
+                int year = (int)Convert.ToDouble(getField(Field.ElementSetEpochYear), CultureInfo.InvariantCulture);
+                double day = Convert.ToDouble(getField(Field.ElementSetEpochDay), CultureInfo.InvariantCulture);
 
                 // TLE epoch's year can ignore the the century associated with the two digits.
                 // calcs from 1957-2056.
