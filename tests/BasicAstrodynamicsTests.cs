@@ -371,5 +371,24 @@ namespace VALLELOR.Tests
             for (int i = 0; i < 3; i++)
                 Assert.InRange(od.R0[i, 0] - rv[i + 1], -0.1, 0.1);
         }
+
+        // 201 exact positions 3 s apart, one of them 50 km off: it is rejected and the fit stays on the orbit.
+        [Fact]
+        public void OrbitDeterminationLeavesAGrossOutlierOutOfTheFit()
+        {
+            double a = 7e6, n = Math.Sqrt(3.986004356e14 / (a * a * a)), t0 = 60000.5;
+            double[] rv = new double[7];
+            var obs = new System.ComponentModel.BindingList<Cartesian_CGI>();
+            for (int k = -100; k <= 100; k++)
+            {
+                Orbit_Computer.Kepler2RV(new double[] { t0, a, 0.02, 1.0, 0.5, 0.3, 0, 1.2 + n * k * 3 }, ref rv);
+                obs.Add(new Cartesian_CGI(t0 + k * 3 / 86400.0, rv[1] + (k == 40 ? 5e4 : 0), rv[2], rv[3]));
+            }
+            Orbit_Computer.Kepler2RV(new double[] { t0, a, 0.02, 1.0, 0.5, 0.3, 0, 1.2 }, ref rv);
+            var od = new Initial_Orbit_Determination(obs);
+            Assert.True(obs[140].YeZhi);
+            for (int i = 0; i < 3; i++)
+                Assert.InRange(od.R0[i, 0] - rv[i + 1], -0.1, 0.1);
+        }
     }
 }

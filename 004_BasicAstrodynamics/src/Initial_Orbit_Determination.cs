@@ -61,6 +61,8 @@ namespace Basic_Astrodynamics
                 m_V0[2, 0] = m_V1[2, 0];
 
                 Get_Next(Cartesian_BindingList, m_Mjd_UTCG_Epoch0, m_R0, m_V0, ref m_R1, ref m_V1);
+                // Flags the outliers of this fit, so the next pass leaves them out.
+                Get_Sigma(m_Mjd_UTCG_Epoch0, m_R1, m_V1, Cartesian_BindingList);
 
                 landa1 = Math.Pow((m_R0[0, 0] - m_R1[0, 0]), 2) + Math.Pow((m_R0[1, 0] - m_R1[1, 0]), 2) + Math.Pow((m_R0[2, 0] - m_R1[2, 0]), 2);
 
