@@ -247,6 +247,23 @@ namespace VALLELOR.Tests
             Assert.Equal(a * (1 + e) / Re, ele[9], 9);
         }
 
+        // Slot 6 is the true anomaly: the state is the one at that point of the conic, r = a(1 - e²)/(1 + e cos f).
+        [Fact]
+        public void GeodeticStateRoutineReadsSlotSixAsTheTrueAnomaly()
+        {
+            double a = 7e6, e = 0.1, f = 1.0, ut1 = 0;
+            double[] ele = { 60000, a, e, 0.9, 0.5, 0.3, f, Orbit_Computer.True_Anomaly2Mean_Anomaly(e, f) };
+            Matrix R = null, V = null, R2 = null, V2 = null;
+            Orbit_Computer.GetLLA_WGS84(ele, ref ut1, ref R, ref V);
+            Assert.Equal(a * (1 - e * e) / (1 + e * Math.Cos(f)), R.Module(0), 4);
+            Orbit_Computer.Kepler2RV(ele, ref R2, ref V2);
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.Equal(R2[i, 0], R[i, 0], 4);
+                Assert.Equal(V2[i, 0], V[i, 0], 6);
+            }
+        }
+
         // Two-body pass of a LEO (a = 7000 km, e = 0.02, M = 1.2 at the middle) over a site below it: 31 AER, 16 s apart.
         [Fact]
         public void OrbitDeterminationAveragesFromTheMeanAnomaly()

@@ -895,7 +895,7 @@ namespace Basic_Astrodynamics
             double rV0 = Ele_Kepler[5];//近地点幅角
             double Fai = Ele_Kepler[6];//真近点角
 
-            double Eccentric_Anomaly = Mean_Anomaly2Eccentric_Anomaly(Eccentricity, Fai);//偏近点角
+            double Eccentric_Anomaly = True_Anomaly2Eccentric_Anomaly(Eccentricity, Fai);//偏近点角
 
             // UT1 is set one third of a day (8 hours) earlier than the element epoch. GetParameter
             // adds the same 1/3 back when filling slot 0.
