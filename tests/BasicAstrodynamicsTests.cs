@@ -247,6 +247,21 @@ namespace VALLELOR.Tests
             Assert.Equal(a * (1 + e) / Re, ele[9], 9);
         }
 
+        // Lagrange f and g in metres and seconds carry a state 600 s along the orbit: r = f·r0 + g·v0.
+        [Fact]
+        public void SiUnitFgCoefficientsCarryTheStateAlongTheOrbit()
+        {
+            double a = 7e6, e = 0.1, n = Math.Sqrt(3.986004356e14 / (a * a * a)), f = 0, g = 0;
+            double[] rv0 = new double[7], rv1 = new double[7];
+            Orbit_Computer.Kepler2RV(new double[] { 60000, a, e, 0.9, 0.5, 0.3, 0, 1.0 }, ref rv0);
+            Orbit_Computer.Kepler2RV(new double[] { 60000, a, e, 0.9, 0.5, 0.3, 0, 1.0 + n * 600 }, ref rv1);
+            double r0 = Math.Sqrt(rv0[1] * rv0[1] + rv0[2] * rv0[2] + rv0[3] * rv0[3]);
+            double r0v0 = rv0[1] * rv0[4] + rv0[2] * rv0[5] + rv0[3] * rv0[6];
+            Orbit_Computer.Get_fg(a, r0, r0v0, 600, ref f, ref g);
+            for (int i = 1; i < 4; i++)
+                Assert.InRange(f * rv0[i] + g * rv0[i + 3] - rv1[i], -1e-3, 1e-3);
+        }
+
         // Slot 6 is the true anomaly: the state is the one at that point of the conic, r = a(1 - e²)/(1 + e cos f).
         [Fact]
         public void GeodeticStateRoutineReadsSlotSixAsTheTrueAnomaly()

@@ -442,9 +442,9 @@ namespace Basic_Astrodynamics
         {
             double deltaE = GetDeltaE_1(Semiminor_Axis, r0, r0v0, delta_T);
             double Delta = Semiminor_Axis * (1 - Math.Cos(deltaE));
-            double h = Math.Sqrt(Semiminor_Axis) * Math.Sin(deltaE);
+            double h = Math.Sqrt(Semiminor_Axis / 3.986004356e14) * Math.Sin(deltaE);
             f = 1 - Delta / r0;
-            g = h * r0 + Delta * r0v0;
+            g = h * r0 + Delta * r0v0 / 3.986004356e14;
         }
         /// <summary>
         /// SolvePsi(solve)
