@@ -247,6 +247,38 @@ namespace VALLELOR.Tests
             Assert.Equal(a * (1 + e) / Re, ele[9], 9);
         }
 
+        // Lagrange f and g in metres and seconds carry a state 600 s along the orbit: r = f·r0 + g·v0.
+        [Fact]
+        public void SiUnitFgCoefficientsCarryTheStateAlongTheOrbit()
+        {
+            double a = 7e6, e = 0.1, n = Math.Sqrt(3.986004356e14 / (a * a * a)), f = 0, g = 0;
+            double[] rv0 = new double[7], rv1 = new double[7];
+            Orbit_Computer.Kepler2RV(new double[] { 60000, a, e, 0.9, 0.5, 0.3, 0, 1.0 }, ref rv0);
+            Orbit_Computer.Kepler2RV(new double[] { 60000, a, e, 0.9, 0.5, 0.3, 0, 1.0 + n * 600 }, ref rv1);
+            double r0 = Math.Sqrt(rv0[1] * rv0[1] + rv0[2] * rv0[2] + rv0[3] * rv0[3]);
+            double r0v0 = rv0[1] * rv0[4] + rv0[2] * rv0[5] + rv0[3] * rv0[6];
+            Orbit_Computer.Get_fg(a, r0, r0v0, 600, ref f, ref g);
+            for (int i = 1; i < 4; i++)
+                Assert.InRange(f * rv0[i] + g * rv0[i + 3] - rv1[i], -1e-3, 1e-3);
+        }
+
+        // Slot 6 is the true anomaly: the state is the one at that point of the conic, r = a(1 - e²)/(1 + e cos f).
+        [Fact]
+        public void GeodeticStateRoutineReadsSlotSixAsTheTrueAnomaly()
+        {
+            double a = 7e6, e = 0.1, f = 1.0, ut1 = 0;
+            double[] ele = { 60000, a, e, 0.9, 0.5, 0.3, f, Orbit_Computer.True_Anomaly2Mean_Anomaly(e, f) };
+            Matrix R = null, V = null, R2 = null, V2 = null;
+            Orbit_Computer.GetLLA_WGS84(ele, ref ut1, ref R, ref V);
+            Assert.Equal(a * (1 - e * e) / (1 + e * Math.Cos(f)), R.Module(0), 4);
+            Orbit_Computer.Kepler2RV(ele, ref R2, ref V2);
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.Equal(R2[i, 0], R[i, 0], 4);
+                Assert.Equal(V2[i, 0], V[i, 0], 6);
+            }
+        }
+
         // Two-body pass of a LEO (a = 7000 km, e = 0.02, M = 1.2 at the middle) over a site below it: 31 AER, 16 s apart.
         [Fact]
         public void OrbitDeterminationAveragesFromTheMeanAnomaly()
@@ -301,6 +333,31 @@ namespace VALLELOR.Tests
             Assert.Equal(2.8098, tle.BStarDragTerm * 1e10, 12);
         }
 
+        // A comma-decimal culture must not change how the element set is read or written.
+        [Fact]
+        public void TleReadsAndWritesTheSameUnderACommaDecimalCulture()
+        {
+            var saved = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                TLE tle = new TLE("ISS", IssLine1, IssLine2);
+                Assert.Equal(51.6416, tle.Inclination_Degree, 12);
+                Assert.Equal(0.0006703, tle.Eccentricity, 12);
+                Assert.Equal(15.72125391, tle.MeanMotion, 12);
+                Assert.Equal(-1.1606e-5, tle.BStarDragTerm, 15);
+                Assert.Equal(54729.51782528, tle.Epoch_UTCG.Mjd, 8);
+                TLE made = new TLE(new double[] { 58849.25, -1.07e-6, 0, -6.7385e-5, 50.0071, 171.8168, 0.0011554, 133.3478, 35.3678, 12.44493275 });
+                Assert.Equal("2 00000  50.0071 171.8168 0011554 133.3478  35.3678 12.44493275000000", made.Line2);
+                Assert.Equal(-1.07e-6, made.MeanMotionDt1, 15);
+                Assert.Equal(50.0071, made.Inclination_Degree, 12);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = saved;
+            }
+        }
+
         // A point on the polar axis, 6400 km from the centre: latitude 90°, height above the polar radius.
         [Fact]
         public void GeodeticOfAPointOnThePolarAxis()
@@ -343,6 +400,25 @@ namespace VALLELOR.Tests
             Orbit_Computer.Kepler2RV(new double[] { t0, a, 0.02, 1.0, 0.5, 0.3, 0, 1.2 }, ref rv);
             var od = new Initial_Orbit_Determination(obs);
             Assert.Equal(t0, od.Mjd_UTCG_Epoch0, 9);
+            for (int i = 0; i < 3; i++)
+                Assert.InRange(od.R0[i, 0] - rv[i + 1], -0.1, 0.1);
+        }
+
+        // 201 exact positions 3 s apart, one of them 50 km off: it is rejected and the fit stays on the orbit.
+        [Fact]
+        public void OrbitDeterminationLeavesAGrossOutlierOutOfTheFit()
+        {
+            double a = 7e6, n = Math.Sqrt(3.986004356e14 / (a * a * a)), t0 = 60000.5;
+            double[] rv = new double[7];
+            var obs = new System.ComponentModel.BindingList<Cartesian_CGI>();
+            for (int k = -100; k <= 100; k++)
+            {
+                Orbit_Computer.Kepler2RV(new double[] { t0, a, 0.02, 1.0, 0.5, 0.3, 0, 1.2 + n * k * 3 }, ref rv);
+                obs.Add(new Cartesian_CGI(t0 + k * 3 / 86400.0, rv[1] + (k == 40 ? 5e4 : 0), rv[2], rv[3]));
+            }
+            Orbit_Computer.Kepler2RV(new double[] { t0, a, 0.02, 1.0, 0.5, 0.3, 0, 1.2 }, ref rv);
+            var od = new Initial_Orbit_Determination(obs);
+            Assert.True(obs[140].YeZhi);
             for (int i = 0; i < 3; i++)
                 Assert.InRange(od.R0[i, 0] - rv[i + 1], -0.1, 0.1);
         }
