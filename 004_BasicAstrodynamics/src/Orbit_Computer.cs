@@ -430,7 +430,7 @@ namespace Basic_Astrodynamics
             g = h * r0_Ae + Delta * r0v0_Ae;
         }
         /// <summary>
-        /// 面积跟踪公式求f、g系数(万有引力常数1)
+        /// 面积跟踪公式求f、g系数(米、秒单位，地球引力常数3.986004356e14)
         /// </summary>
         /// <param name="Semiminor_Axis">半短轴</param>
         /// <param name="r0">位置矢量模值</param>
