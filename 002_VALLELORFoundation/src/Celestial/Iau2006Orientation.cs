@@ -101,9 +101,9 @@ namespace VALLELOR.Foundation.Celestial
 			double delta = (64.495303 + 0.002413 * T + 0.000050 * Math.Cos(ja) + 0.000404 * Math.Cos(jb) +
 				0.000617 * Math.Cos(jc) - 0.000013 * Math.Cos(jd) + 0.000926 * Math.Cos(je)) * Constants.RadiansPerDegree;
 
-			double W = (284.95 + 870.536642 * d) * Constants.RadiansPerDegree;
+			double W = (284.95 + 870.5360000 * d) * Constants.RadiansPerDegree;
 			// The rate is constant, so wdot ignores the periodic pole terms.
-			double wdot = (870.536642 / TimeConstants.SecondsPerDay * Constants.RadiansPerDegree);
+			double wdot = (870.5360000 / TimeConstants.SecondsPerDay * Constants.RadiansPerDegree);
 
 			return new IauOrientationParameters(alpha, delta, W, wdot);
 		}
