@@ -288,7 +288,7 @@ namespace VALLELOR.Foundation.Celestial
             m_stream = new BinaryReader(m_streamFactory.OpenStream());
 
          // The first two blocks are header data, so data block 0 starts at 2 * blockSize bytes.
-         long seekIndex = (block + NUM_HEADER_BLOCKS) * m_blockSize;
+         long seekIndex = (long)(block + NUM_HEADER_BLOCKS) * m_blockSize;
          // Seeks from the start each time, because evaluations may jump between blocks in any
          // order.
          m_stream.BaseStream.Seek(seekIndex, SeekOrigin.Begin);
