@@ -91,8 +91,9 @@ namespace VALLELOR.Foundation.Propagators
         /// <param name="enumerator">The <see cref="DependencyEnumerator" />.</param>
         protected override void EnumerateDependenciesOfPointDerivedObject(DependencyEnumerator enumerator)
         {
-            // Only the derived type's own dependencies are enumerated here. The m_propagator field
-            // held by this base class is not added at this level.
+            // The propagator held here is enumerated at this level, as it takes part in the hash,
+            // and then the derived type's own dependencies.
+            enumerator.EnumerateAnyObject(m_propagator);
             EnumerateDependenciesOfPropagatorPointDerivedObject(enumerator);
         }
 
