@@ -2261,9 +2261,9 @@ namespace VALLELOR.Foundation.Stk
 
                 ephemerisFile.CovarianceData = m_cov = new CovarianceTimePos();
                 m_cov.DistanceUnit = propertyData.DistanceUnit ?? DistanceUnit.Meters;
-                // The frame name is resolved again here, without the fallback used by the
-                // ephemeris readers.
-                m_cov.CoordinateAxes = StkFileHelper.StkNameToReferenceFrame(propertyData.CentralBody, propertyData.CoordinateSystem).Axes;
+                // The frame name is resolved again here, with the fallback to the central body's
+                // fixed frame used by the ephemeris readers, which reported an unknown name.
+                m_cov.CoordinateAxes = (StkFileHelper.StkNameToReferenceFrame(propertyData.CentralBody, propertyData.CoordinateSystem) ?? propertyData.CentralBody.FixedFrame).Axes;
             }
 
             protected override Boolean Read(String line)
@@ -2410,12 +2410,12 @@ namespace VALLELOR.Foundation.Stk
                 if (m_buildOnlyTimePos)
                 {
                     ephemerisFile.CovarianceData = m_covPos = new CovarianceTimePos();
-                    m_covPos.CoordinateAxes = StkFileHelper.StkNameToReferenceFrame(propertyData.CentralBody, propertyData.CoordinateSystem).Axes;
+                    m_covPos.CoordinateAxes = (StkFileHelper.StkNameToReferenceFrame(propertyData.CentralBody, propertyData.CoordinateSystem) ?? propertyData.CentralBody.FixedFrame).Axes;
                 }
                 else
                 {
                     ephemerisFile.CovarianceData = m_covPosVel = new CovarianceTimePosVel();
-                    m_covPosVel.CoordinateAxes = StkFileHelper.StkNameToReferenceFrame(propertyData.CentralBody, propertyData.CoordinateSystem).Axes;
+                    m_covPosVel.CoordinateAxes = (StkFileHelper.StkNameToReferenceFrame(propertyData.CentralBody, propertyData.CoordinateSystem) ?? propertyData.CentralBody.FixedFrame).Axes;
                 }
 
                 ephemerisFile.CovarianceData.DistanceUnit = propertyData.DistanceUnit ?? DistanceUnit.Meters;
