@@ -126,6 +126,15 @@ namespace VALLELOR.Tests
         }
 
         [Fact]
+        public void ContainsAnIntervalInsideAnIntervalWithOpenEnds()
+        {
+            JulianDate t0 = new JulianDate(2451545.0), t2 = t0.AddSeconds(2.0), t5 = t0.AddSeconds(5.0), t10 = t0.AddSeconds(10.0);
+            // (0, 10) holds [2, 5].
+            Assert.True(new TimeIntervalCollection(new TimeInterval(t0, t10, false, false)).Contains(new TimeInterval(t2, t5)));
+            Assert.True(new TimeIntervalCollection<int>(new TimeInterval<int>(t0, t10, 1, false, false)).Contains(new TimeInterval<int>(t2, t5, 1)));
+        }
+
+        [Fact]
         public void JoiningIntervalsWithTheSameStopKeepsTheStopEitherIncludes()
         {
             JulianDate t1 = new JulianDate(2451545.0), t3 = t1.AddSeconds(2.0), t5 = t1.AddSeconds(4.0);

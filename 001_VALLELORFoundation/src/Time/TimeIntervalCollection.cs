@@ -730,7 +730,7 @@ namespace VALLELOR.Foundation.Time
 	        }
 
 	        JulianDate last = m_intervals[position].Start;
-            bool endInclusive = m_intervals[position].IsStartIncluded;
+            bool endInclusive = true;
 
         	// Walk forward until an interval reaches item.Stop. Each next interval must begin
         	// exactly where the last one stopped, with at least one side including that date; any

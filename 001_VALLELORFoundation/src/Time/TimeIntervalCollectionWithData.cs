@@ -844,7 +844,7 @@ namespace VALLELOR.Foundation.Time
 
             // Check based on the start of the interval we're checking.
             JulianDate lastStop = m_intervals[start].Start;
-            bool lastStopIncluded = m_intervals[start].IsStartIncluded;
+            bool lastStopIncluded = true;
             // Walk forward over the intervals that stop before item.Stop. Each must start exactly
             // at the previous stop, with at least one of the two including that date; any gap
             // makes containsItem false. Running off the end of the list means item.Stop is not
