@@ -132,6 +132,9 @@ namespace VALLELOR.Tests
             // (0, 10) holds [2, 5].
             Assert.True(new TimeIntervalCollection(new TimeInterval(t0, t10, false, false)).Contains(new TimeInterval(t2, t5)));
             Assert.True(new TimeIntervalCollection<int>(new TimeInterval<int>(t0, t10, 1, false, false)).Contains(new TimeInterval<int>(t2, t5, 1)));
+            // [0, 10) holds [2, 10).
+            Assert.True(new TimeIntervalCollection(new TimeInterval(t0, t10, true, false)).Contains(new TimeInterval(t2, t10, true, false)));
+            Assert.True(new TimeIntervalCollection<int>(new TimeInterval<int>(t0, t10, 1, true, false)).Contains(new TimeInterval<int>(t2, t10, 1, true, false)));
         }
 
         [Fact]
