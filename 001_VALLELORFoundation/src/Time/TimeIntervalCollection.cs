@@ -717,7 +717,7 @@ namespace VALLELOR.Foundation.Time
 			// Step back when the hit does not cover item.Start from its own start; the interval
 			// before it is then the only candidate. With nothing before it the item cannot be
 			// covered.
-			if (position >= m_intervals.Count || m_intervals[position].Start > item.Start || !m_intervals[position].IsStartIncluded)
+			if (position >= m_intervals.Count || m_intervals[position].Start > item.Start || (!m_intervals[position].IsStartIncluded && item.IsStartIncluded))
 	        {    
 				if (position == 0)
 				{

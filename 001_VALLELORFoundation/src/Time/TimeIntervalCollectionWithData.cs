@@ -830,9 +830,9 @@ namespace VALLELOR.Foundation.Time
             // Assume that this collection contains the item unless proven otherwise.
             bool containsItem = true;
 
-            // If the found interval starts after item, or excludes its start, the run must begin
-            // at the predecessor. With no predecessor, nothing can cover item.Start.
-            if (start >= m_intervals.Count || m_intervals[start].Start > item.Start || !m_intervals[start].IsStartIncluded)
+            // If the found interval starts after item, or excludes a start the item includes, the
+            // run must begin at the predecessor. With no predecessor, nothing can cover item.Start.
+            if (start >= m_intervals.Count || m_intervals[start].Start > item.Start || (!m_intervals[start].IsStartIncluded && item.IsStartIncluded))
             {
                 if (start == 0)
                 {
