@@ -128,7 +128,7 @@ namespace VALLELOR.Tests
         [Fact]
         public void ContainsAnIntervalInsideAnIntervalWithOpenEnds()
         {
-            JulianDate t0 = new JulianDate(2451545.0), t2 = t0.AddSeconds(2.0), t5 = t0.AddSeconds(5.0), t10 = t0.AddSeconds(10.0);
+            JulianDate t0 = new JulianDate(2451545.0), t2 = t0.AddSeconds(2.0), t5 = t0.AddSeconds(5.0), t10 = t0.AddSeconds(10.0), t20 = t0.AddSeconds(20.0);
             // (0, 10) holds [2, 5].
             Assert.True(new TimeIntervalCollection(new TimeInterval(t0, t10, false, false)).Contains(new TimeInterval(t2, t5)));
             Assert.True(new TimeIntervalCollection<int>(new TimeInterval<int>(t0, t10, 1, false, false)).Contains(new TimeInterval<int>(t2, t5, 1)));
@@ -138,6 +138,11 @@ namespace VALLELOR.Tests
             // (0, 10) holds (0, 5).
             Assert.True(new TimeIntervalCollection(new TimeInterval(t0, t10, false, false)).Contains(new TimeInterval(t0, t5, false, true)));
             Assert.True(new TimeIntervalCollection<int>(new TimeInterval<int>(t0, t10, 1, false, false)).Contains(new TimeInterval<int>(t0, t5, 1, false, true)));
+            // {[0, 10), (10, 20]} lacks 10, so does not hold [2, 10].
+            var gap = new TimeIntervalCollection { new TimeInterval(t0, t10, true, false), new TimeInterval(t10, t20, false, true) };
+            var gapWithData = new TimeIntervalCollection<int> { new TimeInterval<int>(t0, t10, 1, true, false), new TimeInterval<int>(t10, t20, 1, false, true) };
+            Assert.True(gap.Count == 2 && !gap.Contains(new TimeInterval(t2, t10)));
+            Assert.True(gapWithData.Count == 2 && !gapWithData.Contains(new TimeInterval<int>(t2, t10, 1)));
         }
 
         [Fact]

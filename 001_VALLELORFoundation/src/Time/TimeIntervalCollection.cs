@@ -770,11 +770,11 @@ namespace VALLELOR.Foundation.Time
 	        {	
                 var end = m_intervals[position].Stop;
 		        // A final stop equal to item.Stop but excluded counts, when the item includes it, only
-		        // when another stored interval starts exactly at that date.
+		        // when another stored interval starts exactly at that date and includes it.
 		        if (end.Equals(item.Stop) && !m_intervals[position].IsStopIncluded && item.IsStopIncluded)
 		        {
                     //if there is not the next interval or the next interval does not start at the right time, then it is not contained
-			        if (position + 1 == m_intervals.Count || !(m_intervals[position + 1].Start.Equals(item.Stop)))
+			        if (position + 1 == m_intervals.Count || !(m_intervals[position + 1].Start.Equals(item.Stop) && m_intervals[position + 1].IsStartIncluded))
 			        {
 				        return false;
 			        }

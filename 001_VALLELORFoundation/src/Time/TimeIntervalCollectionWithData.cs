@@ -880,11 +880,11 @@ namespace VALLELOR.Foundation.Time
             {
                 // When the covering interval stops exactly at item.Stop without including it and
                 // the item includes it, containment holds only if another interval starts at that
-                // same date. Data never enters any of these checks.
+                // same date and includes it. Data never enters any of these checks.
                 JulianDate date = m_intervals[start].Stop;
                 if (date.Equals(item.Stop) && !m_intervals[start].IsStopIncluded && item.IsStopIncluded)
                 {
-                    if (start + 1 == m_intervals.Count || !m_intervals[start + 1].Start.Equals(item.Stop))
+                    if (start + 1 == m_intervals.Count || !(m_intervals[start + 1].Start.Equals(item.Stop) && m_intervals[start + 1].IsStartIncluded))
                     {
                         containsItem = false;
                     }
