@@ -717,7 +717,7 @@ namespace VALLELOR.Foundation.Time
 			// Step back when the hit does not cover item.Start from its own start; the interval
 			// before it is then the only candidate. With nothing before it the item cannot be
 			// covered.
-			if (position >= m_intervals.Count || m_intervals[position].Start > item.Start || !m_intervals[position].IsStartIncluded)
+			if (position >= m_intervals.Count || m_intervals[position].Start > item.Start || (!m_intervals[position].IsStartIncluded && item.IsStartIncluded))
 	        {    
 				if (position == 0)
 				{
@@ -730,7 +730,7 @@ namespace VALLELOR.Foundation.Time
 	        }
 
 	        JulianDate last = m_intervals[position].Start;
-            bool endInclusive = m_intervals[position].IsStartIncluded;
+            bool endInclusive = true;
 
         	// Walk forward until an interval reaches item.Stop. Each next interval must begin
         	// exactly where the last one stopped, with at least one side including that date; any
@@ -769,12 +769,12 @@ namespace VALLELOR.Foundation.Time
 	        if (isContained)
 	        {	
                 var end = m_intervals[position].Stop;
-		        // A final stop equal to item.Stop but excluded counts only when another stored
-		        // interval starts exactly at that date.
-		        if (end.Equals(item.Stop) && !m_intervals[position].IsStopIncluded)
+		        // A final stop equal to item.Stop but excluded counts, when the item includes it, only
+		        // when another stored interval starts exactly at that date and includes it.
+		        if (end.Equals(item.Stop) && !m_intervals[position].IsStopIncluded && item.IsStopIncluded)
 		        {
                     //if there is not the next interval or the next interval does not start at the right time, then it is not contained
-			        if (position + 1 == m_intervals.Count || !(m_intervals[position + 1].Start.Equals(item.Stop)))
+			        if (position + 1 == m_intervals.Count || !(m_intervals[position + 1].Start.Equals(item.Stop) && m_intervals[position + 1].IsStartIncluded))
 			        {
 				        return false;
 			        }

@@ -830,9 +830,9 @@ namespace VALLELOR.Foundation.Time
             // Assume that this collection contains the item unless proven otherwise.
             bool containsItem = true;
 
-            // If the found interval starts after item, or excludes its start, the run must begin
-            // at the predecessor. With no predecessor, nothing can cover item.Start.
-            if (start >= m_intervals.Count || m_intervals[start].Start > item.Start || !m_intervals[start].IsStartIncluded)
+            // If the found interval starts after item, or excludes a start the item includes, the
+            // run must begin at the predecessor. With no predecessor, nothing can cover item.Start.
+            if (start >= m_intervals.Count || m_intervals[start].Start > item.Start || (!m_intervals[start].IsStartIncluded && item.IsStartIncluded))
             {
                 if (start == 0)
                 {
@@ -844,7 +844,7 @@ namespace VALLELOR.Foundation.Time
 
             // Check based on the start of the interval we're checking.
             JulianDate lastStop = m_intervals[start].Start;
-            bool lastStopIncluded = m_intervals[start].IsStartIncluded;
+            bool lastStopIncluded = true;
             // Walk forward over the intervals that stop before item.Stop. Each must start exactly
             // at the previous stop, with at least one of the two including that date; any gap
             // makes containsItem false. Running off the end of the list means item.Stop is not
@@ -878,13 +878,13 @@ namespace VALLELOR.Foundation.Time
 
             if (containsItem)
             {
-                // When the covering interval stops exactly at item.Stop without including it,
-                // containment holds only if another interval starts at that same date. Data never
-                // enters any of these checks.
+                // When the covering interval stops exactly at item.Stop without including it and
+                // the item includes it, containment holds only if another interval starts at that
+                // same date and includes it. Data never enters any of these checks.
                 JulianDate date = m_intervals[start].Stop;
-                if (date.Equals(item.Stop) && !m_intervals[start].IsStopIncluded)
+                if (date.Equals(item.Stop) && !m_intervals[start].IsStopIncluded && item.IsStopIncluded)
                 {
-                    if (start + 1 == m_intervals.Count || !m_intervals[start + 1].Start.Equals(item.Stop))
+                    if (start + 1 == m_intervals.Count || !(m_intervals[start + 1].Start.Equals(item.Stop) && m_intervals[start + 1].IsStartIncluded))
                     {
                         containsItem = false;
                     }
