@@ -104,6 +104,16 @@ namespace VALLELOR.Tests
         }
 
         [Fact]
+        public void UnitRectangularFromAnArrayLeavesTheArrayAsItWas()
+        {
+            double[] elements = { 3.0, 4.0 };
+            UnitRectangular unit = new UnitRectangular(elements);
+
+            Assert.Equal(0.6, unit.X, 15);
+            Assert.Equal(new[] { 3.0, 4.0 }, elements);
+        }
+
+        [Fact]
         public void UnitVectorMotionMatchesFiniteDifference()
         {
             Func<double, Cartesian> position = t => new Cartesian(Math.Cos(t) + 2.0, 3.0 * Math.Sin(t), t * t);

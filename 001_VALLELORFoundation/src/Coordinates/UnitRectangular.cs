@@ -193,12 +193,12 @@ namespace VALLELOR.Foundation.Coordinates
             }
 
             double magnitude;
-            // The references point into the caller's array, so those two elements are overwritten
-            // with their normalized values, not just copied.
-            NormalizeCoordinates(ref elements[startIndex], ref elements[startIndex + 1], out magnitude);
+            double x = elements[startIndex];
+            double y = elements[startIndex + 1];
+            NormalizeCoordinates(ref x, ref y, out magnitude);
 
-            m_x = elements[startIndex];
-            m_y = elements[startIndex + 1];
+            m_x = x;
+            m_y = y;
         }
 
         /// <summary>
