@@ -114,6 +114,15 @@ namespace VALLELOR.Tests
         }
 
         [Fact]
+        public void UnitRectangularAngleToItselfAndItsInverseIsZeroAndPi()
+        {
+            UnitRectangular unit = new UnitRectangular(5.0, 0.3);
+
+            Assert.Equal(0.0, unit.AngleBetween(unit));
+            Assert.Equal(Math.PI, unit.AngleBetween(-unit));
+        }
+
+        [Fact]
         public void UnitVectorMotionMatchesFiniteDifference()
         {
             Func<double, Cartesian> position = t => new Cartesian(Math.Cos(t) + 2.0, 3.0 * Math.Sin(t), t * t);

@@ -572,9 +572,10 @@ namespace VALLELOR.Foundation.Coordinates
         public double AngleBetween(UnitRectangular other)
         {
             // Acos gives the unsigned angle in [0, π] with no direction sense. Perpendicular
-            // vectors give π/2.
+            // vectors give π/2. Rounding can push the dot product just outside [-1, 1], so it is
+            // clamped first.
             double dot = Dot(other);
-            return Math.Acos(dot);
+            return Math.Acos(Math.Max(-1.0, Math.Min(1.0, dot)));
         }
 
         #endregion
