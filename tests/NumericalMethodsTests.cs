@@ -204,6 +204,48 @@ namespace VALLELOR.Tests
             Assert.Equal(new[] { 3.0, 4.0, 1.0, 2.0 }, new[] { m[0, 0], m[0, 1], m[1, 0], m[1, 1] });
         }
 
+        private sealed class Variable : IPartialDifferentiable
+        {
+            public Variable(int dimension) { Dimension = dimension; }
+            public int Dimension { get; }
+            public PartialDerivativesEvaluator GetPartialDerivativesEvaluator(System.Collections.Generic.IList<IPartialDifferentiable> independentVariables, EvaluatorGroup group) { throw new NotSupportedException(); }
+        }
+
+        private sealed class ChildPartials : PartialDerivativesEvaluator
+        {
+            public ChildPartials(IPartialDifferentiable[] independentVariables, IPartialDifferentiable of, IPartialDifferentiable[] withRespectTo)
+                : base(independentVariables, of, withRespectTo) { }
+            public override Matrix EvaluatePartialsOfChildren(JulianDate date)
+            {
+                var m = new DenseMatrix(RowDimension, ColumnDimension - RowDimension);
+                for (int i = 0; i < m.RowDimension; ++i)
+                    for (int j = 0; j < m.ColumnDimension; ++j)
+                        m[i, j] = 10 * i + j + 2;
+                return m;
+            }
+            public override bool IsTimeVarying { get { return false; } }
+            public override bool IsThreadSafe { get { return true; } }
+            public override object Clone(CopyContext context) { throw new NotSupportedException(); }
+            public override void UpdateEvaluatorReferences(CopyContext context) { }
+            public override bool IsAvailable(JulianDate date) { return true; }
+            public override TimeIntervalCollection GetAvailabilityIntervals(TimeIntervalCollection consideredIntervals) { return consideredIntervals; }
+            protected override void Dispose(bool disposing) { }
+        }
+
+        [Fact]
+        public void PartialsPutTheIdentityAfterOnlyTheChildColumnsBeforeIt()
+        {
+            var a = new Variable(2);
+            var x = new Variable(3);
+            var b = new Variable(4);
+            Matrix partials = new ChildPartials(new IPartialDifferentiable[] { a, x, b }, x, new IPartialDifferentiable[] { b }).Evaluate(new JulianDate(2451545.0));
+
+            Assert.Equal(7, partials.ColumnDimension);
+            for (int i = 0; i < 3; ++i)
+                for (int j = 0; j < 7; ++j)
+                    Assert.Equal(j < 3 ? (i == j ? 1.0 : 0.0) : 10 * i + j - 3 + 2, partials[i, j]);
+        }
+
         [Fact]
         public void LuRejectsSingularMatrix()
         {

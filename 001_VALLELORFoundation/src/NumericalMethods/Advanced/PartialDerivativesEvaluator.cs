@@ -231,7 +231,7 @@ namespace VALLELOR.Foundation.NumericalMethods.Advanced
             }                
         }
 
-        // Returns the column index on the independentVariables array of the partialsOf entry
+        // Returns the column index in the result matrix of the partialsOf entry
         private int GetColumnIndexOfDependentVariableAndInsertIntoIndependentVariable(IList<IPartialDifferentiable> independentVariables,
             IPartialDifferentiable partialsOf, IList<IPartialDifferentiable> withRespectTo)
         {
@@ -248,6 +248,7 @@ namespace VALLELOR.Foundation.NumericalMethods.Advanced
                     withRespectTo[columnIndexWithRespect], independentVariables[ii]))
                 {                    
                         columnIndexWithRespect++;                    
+                        columnIndex += independentVariables[ii].Dimension;
                 }
                 if (ReferenceEquals(partialsOf, independentVariables[ii]))
                 {
@@ -256,7 +257,6 @@ namespace VALLELOR.Foundation.NumericalMethods.Advanced
                     // matching the column count given to the base class.
                     return columnIndex;
                 }
-                columnIndex += independentVariables[ii].Dimension;
             }
             return -1;
         }
