@@ -297,6 +297,17 @@ namespace VALLELOR.Tests
         }
 
         [Fact]
+        public void LimbProjectedIntoSpaceKeepsItsOwnInitialAndFinalClockAngles()
+        {
+            var origin = new Cartesian(3.0, 0.0, 0.0);
+            var visible = new EllipsoidVisibleSurface(new EllipsoidSurface(new Ellipsoid(1.0, 1.0, 1.0)), origin);
+            var limb = new EllipsoidTangentCurveProjectedIntoSpace(visible, origin, UnitCartesian.UnitX, SensorSpaceProjection.ProjectToSphere, 10.0, 2.0, 1.0);
+
+            Assert.Equal(2.0, limb.InitialClockAngle);
+            Assert.Equal(1.0, limb.FinalClockAngle);
+        }
+
+        [Fact]
         public void WideConicSensorProjectsOntoSurfaceAndLimb()
         {
             var sphere = new Ellipsoid(1.0, 1.0, 1.0);

@@ -48,7 +48,7 @@ namespace VALLELOR.Foundation.Geometry.Shapes
         /// </summary>
         public double InitialClockAngle
         {
-            get { return m_tangent.InitialClockAngle; }
+            get { return m_tangent.FinalClockAngle; }
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace VALLELOR.Foundation.Geometry.Shapes
         /// </summary>
         public double FinalClockAngle
         {
-            get { return m_tangent.FinalClockAngle; }
+            get { return m_tangent.InitialClockAngle; }
         }
 
         /// <summary>
