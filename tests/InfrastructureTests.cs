@@ -265,6 +265,29 @@ namespace VALLELOR.Tests
         }
 
         [Fact]
+        public void MessageQueueKeepsRunningAfterAnItemThrowsAndHandsASentFailureToTheSender()
+        {
+            MessageQueue queue = new MessageQueue();
+            ManualResetEvent started = new ManualResetEvent(false);
+            queue.MessageQueueStarted += (sender, e) => started.Set();
+            Thread worker = new Thread(() => { try { queue.Start(); } catch (Exception) { } }) { IsBackground = true };
+            worker.Start();
+            Assert.True(started.WaitOne(5000));
+
+            queue.Post(state => { throw new InvalidOperationException(); }, null);
+            Exception thrown = null;
+            Thread sending = new Thread(() => { try { queue.Send(state => { throw new ArgumentException(); }, null); } catch (Exception e) { thrown = e; } }) { IsBackground = true };
+            sending.Start();
+            Assert.True(sending.Join(5000));
+            Assert.IsType<ArgumentException>(thrown.InnerException);
+
+            int runs = 0;
+            queue.Send(state => ++runs, null);
+            queue.TerminateAndWait();
+            Assert.Equal(1, runs);
+        }
+
+        [Fact]
         public void RecurringTaskRunsAgainWhenTheSchedulerIsStoppedDuringItsRunAndStarted()
         {
             RecurringTaskScheduler scheduler = new RecurringTaskScheduler(1);

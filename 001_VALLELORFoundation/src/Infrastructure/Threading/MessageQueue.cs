@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 
 namespace VALLELOR.Foundation.Infrastructure.Threading
@@ -31,6 +32,11 @@ namespace VALLELOR.Foundation.Infrastructure.Threading
             /// </summary>
             public ManualResetEvent m_waitHandle; 
 
+            /// <summary>
+            /// Set when Run throws, so Wait hands the failure to the waiting caller.
+            /// </summary>
+            public ExceptionDispatchInfo m_exception;
+
             abstract public void Run();
 
             public void Signal()
@@ -45,6 +51,8 @@ namespace VALLELOR.Foundation.Infrastructure.Threading
             public void Wait()
             {
                 m_waitHandle.WaitOne();
+                if (m_exception != null)
+                    m_exception.Throw();
             }
 
             public void CreateWaitHandle()
@@ -489,7 +497,16 @@ namespace VALLELOR.Foundation.Infrastructure.Threading
                 while (!m_done && localQueue.Count > 0)
                 {
                     QueueArgs args = localQueue.Dequeue();
-                    args.Run();
+                    // A throwing item must not end the worker. The failure goes to a waiting
+                    // sender through Wait.
+                    try
+                    {
+                        args.Run();
+                    }
+                    catch (Exception e)
+                    {
+                        args.m_exception = ExceptionDispatchInfo.Capture(e);
+                    }
                     // Signal follows Run, so a sender resumes only after its item has completed.
                     args.Signal();
                 }
