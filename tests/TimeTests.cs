@@ -135,7 +135,7 @@ namespace VALLELOR.Tests
             // [0, 10) holds [2, 10).
             Assert.True(new TimeIntervalCollection(new TimeInterval(t0, t10, true, false)).Contains(new TimeInterval(t2, t10, true, false)));
             Assert.True(new TimeIntervalCollection<int>(new TimeInterval<int>(t0, t10, 1, true, false)).Contains(new TimeInterval<int>(t2, t10, 1, true, false)));
-            // (0, 10) holds (0, 5).
+            // (0, 10) holds (0, 5].
             Assert.True(new TimeIntervalCollection(new TimeInterval(t0, t10, false, false)).Contains(new TimeInterval(t0, t5, false, true)));
             Assert.True(new TimeIntervalCollection<int>(new TimeInterval<int>(t0, t10, 1, false, false)).Contains(new TimeInterval<int>(t0, t5, 1, false, true)));
             // {[0, 10), (10, 20]} lacks 10, so does not hold [2, 10].
